@@ -1,0 +1,44 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace CalleVo.Infrastructure
+{
+    public class CideryObjectToColorConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var colorInvalid = Color.White;
+            if (value != null && value is bool)
+            {
+                var valueIsBool = (bool)value;
+                switch (parameter.ToString())
+                {
+                    case "Follow":
+                        if (valueIsBool == false)
+                            return (Color)Xamarin.Forms.Application.Current.Resources["MediumGray"];
+                    
+                        
+                        return (Color)Xamarin.Forms.Application.Current.Resources["BrightGreen"];
+
+                    case "Like":
+                        if (valueIsBool == true)
+                            return (Color)Xamarin.Forms.Application.Current.Resources["BrightGreen"];
+                        
+
+                        return (Color)Xamarin.Forms.Application.Current.Resources["MediumGray"];
+
+
+                }
+            }
+            return colorInvalid;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+
+
+    }
+}

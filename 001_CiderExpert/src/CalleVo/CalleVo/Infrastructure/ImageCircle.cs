@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace CalleVo.Infrastructure
+{
+    public class ImageCircle : Image
+    {
+    }
+}

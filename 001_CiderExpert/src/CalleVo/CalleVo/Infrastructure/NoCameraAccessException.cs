@@ -1,0 +1,8 @@
+using System;
+
+namespace CalleVo.Infrastructure
+{
+    public class NoCameraAccessException : Exception
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+
+namespace CalleVo.Views
+{
+    [XamlCompilation (XamlCompilationOptions.Compile)]
+    public partial class CiderPageListViewHeaderCell : ViewCell
+    {
+        public CiderPageListViewHeaderCell ()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace CalleVo.DataAccessLayer.Interfaces
+{
+    public interface IDataSource
+    {
+        string GetDatabasePath();
+
+        string GetStoredJsonBaseFileName<CacheFormat>();
+        string GetInitalJsonFileName<CacheFormat>();
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalleVo.DataAccessLayer.Interfaces
+{
+    public interface INetworkingHelper
+    {
+        int DnsRefreshTimeout { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalleVo.DataAccessLayer.PublicModel
+{
+    public class PasswordResetRequestModel
+    {
+        public string Email { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalleVo.DataAccessLayer.JsonModel.Notifications
+{
+    public class NewCiderNotificationModel : NotificationBaseModel
+    {
+        public int CiderId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace CalleVo.DataAccessLayer.Infrastructure
+{
+    public class ObsoleteException : Exception
+    {
+        public ObsoleteException(String message) : base(message) { }
+    }
+}

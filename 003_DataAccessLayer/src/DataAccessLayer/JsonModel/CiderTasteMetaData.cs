@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CalleVo.DataAccessLayer.JsonModel
+{
+    public class CiderTasteMetaData
+    {
+        public List<CiderTasteInfo> Properties { get; set; }
+    }
+}

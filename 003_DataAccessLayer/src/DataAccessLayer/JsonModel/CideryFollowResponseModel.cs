@@ -1,0 +1,7 @@
+namespace CalleVo.DataAccessLayer.JsonModel
+{
+    public class CideryFollowResponseModel
+    {
+        public int NumFollowers { get; set; }
+    }
+}

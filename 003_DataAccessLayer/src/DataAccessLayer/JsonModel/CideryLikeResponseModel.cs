@@ -1,0 +1,7 @@
+namespace CalleVo.DataAccessLayer.JsonModel
+{
+    public class CideryLikeResponseModel
+    {
+        public int NumLikes { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace CalleVo.DataAccessLayer.JsonModel
+{
+    public enum FeedbackKind
+    {
+        None,
+        NotInterested,
+        NotAvailableNearMe,
+        NotAvailableAnymore
+    }
+}

@@ -1,0 +1,9 @@
+namespace CalleVo.DataAccessLayer.JsonModel
+{
+    public enum SulfiteKind
+    {
+        Unknown, 
+        Sulfites, 
+        NoSulfites
+    }
+}

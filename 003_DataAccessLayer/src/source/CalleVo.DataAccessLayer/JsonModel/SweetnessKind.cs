@@ -1,0 +1,12 @@
+namespace CalleVo.DataAccessLayer.JsonModel
+{
+    public enum SweetnessKind
+    {
+        Unknown,
+        Dry, 
+        SemiDry, 
+        SemiSweet, 
+        SemiSweetSweet,
+        Sweet
+    }
+}

@@ -1,0 +1,9 @@
+namespace CalleVo.DataAccessLayer.Interfaces
+{
+    public interface IDeviceCharactheristics
+    {
+        int Width { get; set; }
+        int Height { get; set; }
+        bool IsWide { get; }
+    }
+}

@@ -1,0 +1,1161 @@
+using DataAccessLayer;
+using Newtonsoft.Json;
+using CalleVo.DataAccessLayer.Data;
+using CalleVo.DataAccessLayer.Infrastructure;
+using CalleVo.DataAccessLayer.Interfaces;
+using CalleVo.DataAccessLayer.JsonModel;
+using CalleVo.DataAccessLayer.Internal;
+using CalleVo.DataAccessLayer.PublicModel;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using static CalleVo.DataAccessLayer.Data.FormsCiderRepository;
+
+namespace UITest.Utilities.Infrastructure {
+    public class TestHttpClient : ICEHttpClient {
+        private static List<Leader> _personalLeaderBoard = new List<Leader>();
+        private List<int> _removedCiders = new List<int>();
+        private List<RecentActivity> _activityFeed = new List<RecentActivity>();
+        private static readonly bool _isTestForManyCiders = false;  // Set to "true" to test a list of many ciders
+        int _activityFeedFetchCount = 0;
+        private User _user;
+        private PublicProfile _publicProfile;
+        private List<CiderListEntryModel> _manyCiderTestObjects = new List<CiderListEntryModel>();
+
+        private List<CiderListEntryModel> _ciderTestObjects = new List<CiderListEntryModel>() {
+            new CiderListEntryModel() { Id = 1, Name = "Blossom Nectar", CideryId = 1, Tagline = "", CideryName = "Tieton Cider Works", AvgLike = 0m, UserLike = 0 },
+                new CiderListEntryModel() { Id = 2, Name = "Raspberry Hopped Cider", CideryId = 2, Tagline = "", CideryName = "Eaglemount Wine & Cider", AvgLike = 0m, UserLike = 0 },
+                new CiderListEntryModel() { Id = 3, Name = "Precipice Perry Pear Cider", CideryId = 1, Tagline = "", CideryName = "Tieton Cider Works", AvgLike = 0m, UserLike = 0 },
+                new CiderListEntryModel() { Id = 4, Name = "Homestead Semisweet Cider", CideryId = 2, Tagline = "", CideryName = "Eaglemount Wine & Cider", AvgLike = 0m, UserLike = 0 },
+                new CiderListEntryModel() { Id = 5, Name = "Cyser", CideryId = 2, Tagline = "", CideryName = "Eaglemount Wine & Cider", AvgLike = 0m, UserLike = 0 },
+                new CiderListEntryModel() { Id = 6, Name = "Gold", CideryId = 3, Tagline = "", CideryName = "Schilling Cider", AvgLike = 0m, UserLike = 0 },
+                new CiderListEntryModel() { Id = 7, Name = "Oak Aged Cider", CideryId = 3, Tagline = "", CideryName = "Schilling Cider", AvgLike = 0m, UserLike = 0, Status = 1 }
+        };
+
+        public enum CiderIds {
+            BlossomNector = 1, RasperryHopped, PrecipicePerry, HomesteadSemisweet, Cyser, Gold, OakAged
+        }
+
+        public enum CideryIds {
+            Tieton = 1, Eaglemont, Schilling
+        }
+
+        private List<CiderRatingListEntryModel> _userRatingTestObjects = new List<CiderRatingListEntryModel>();
+        private List<MoreCiderDetails> _moreCiderDetailsTestObject = new List<MoreCiderDetails>() {
+            new MoreCiderDetails() { MetadataVersion = 13, Id = 1, Name = "Blossom Nectar", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 1 },
+                ABV = 7.0m, Category = 1, Organic = OrganicKind.CertifiedOrganic, Sulfites = SulfiteKind.NoSulfitesAdded, CideryReportedSweetness = SweetnessKind.MediumSweet,
+                Gluten = GlutenKind.GlutenFree, Availability = AvailabilityKind.YearRound, ReviewList = new List<Review>() },
+            new MoreCiderDetails() { MetadataVersion = 13, Id = 2, Name = "Raspberry Hopped Cider", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 2 },
+                ABV = 8.0m, Category = 5, Organic = OrganicKind.CertifiedOrganic, Sulfites = SulfiteKind.NoSulfitesAdded,
+                CideryReportedSweetness = SweetnessKind.Sweet, Gluten = GlutenKind.GlutenFree, Availability = AvailabilityKind.YearRound, ReviewList = new List<Review>() },
+            new MoreCiderDetails() { MetadataVersion = 13, Id = 3, Name = "Precipice Perry Pear Cider", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 1 },
+                ABV = 5.5m, Category = 2, Organic = (OrganicKind)2, Sulfites = (SulfiteKind)0, CideryReportedSweetness = (SweetnessKind)2, Gluten = (GlutenKind)2, Availability = (AvailabilityKind)2, ReviewList = new List<Review>() },
+            new MoreCiderDetails() { MetadataVersion = 13, Id = 4, Name = "Homestead Semisweet Cider", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 2 },
+                ABV = 8.0m, Category = 1, Organic = (OrganicKind)2, Sulfites = (SulfiteKind)0, CideryReportedSweetness = (SweetnessKind)3, Gluten = (GlutenKind)0, Availability = (AvailabilityKind)2, ReviewList = new List<Review>() },
+            new MoreCiderDetails() { MetadataVersion = 13, Id = 5, Name = "Cyser", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 2 },
+                ABV = 8.0m, Category = 4, Organic = (OrganicKind)2, Sulfites = (SulfiteKind)0, CideryReportedSweetness = (SweetnessKind)4, Gluten = (GlutenKind)0, Availability = (AvailabilityKind)2, ReviewList = new List<Review>() },
+            new MoreCiderDetails() { MetadataVersion = 13, Id = 6, Name = "Gold", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 3 },
+                ABV = 5.5m, Category = 4, Organic = (OrganicKind)3, Sulfites = (SulfiteKind)1, CideryReportedSweetness = (SweetnessKind)5, Gluten = (GlutenKind)2, JuiceSource = (JuiceSourceKind)1, Availability = (AvailabilityKind)2, ReviewList = new List<Review>() },
+            new MoreCiderDetails() { MetadataVersion = 13, Id = 7, Name = "Oak Aged Cider", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 3 },
+                ABV = 6.5m, Category = 4, Organic = (OrganicKind)3, Sulfites = (SulfiteKind)1, CideryReportedSweetness = (SweetnessKind)0, Gluten = (GlutenKind)2, JuiceSource = (JuiceSourceKind)1, Availability = (AvailabilityKind)2, IsRetired = true, ReviewList = new List<Review>() }
+        };
+
+        private List<CideryListEntryModel> _cideryTestObjects = new List<CideryListEntryModel>();
+
+        private LocationMetadataApiModel _locationMetaDataApiModel = new LocationMetadataApiModel() {
+            Version = 4,
+            Countries = new List<CountryInfoModel>() {
+                new CountryInfoModel() { Id = 1, Abbrev="US", Name="United States" },
+                new CountryInfoModel() { Id = 2, Abbrev="FR", Name="France" }
+            },
+            States = new List<StatesInCountryInfoModel>() {
+                new StatesInCountryInfoModel() {
+                    CountryId=1, StateTerm="State",
+                    States = new List<StatesInCountryInfoModel.StateInfo>() {
+                        new StatesInCountryInfoModel.StateInfo() { Abbrev="CA", Name="California" },
+                        new StatesInCountryInfoModel.StateInfo() { Abbrev="MN", Name="Minnesota" },
+                        new StatesInCountryInfoModel.StateInfo() { Abbrev="OR", Name="Oregon" },
+                        new StatesInCountryInfoModel.StateInfo() { Abbrev="WA", Name="Washington" }
+                    }
+                }
+            }
+        };
+
+        private CiderMetadata _ciderMetaData = new CiderMetadata() {
+            Version = 13, Properties = new List<CiderTasteInfo>() {
+                new CiderTasteInfo(){ DisplayOrder = 1, Name = "Fruit Aroma", PropertyId = 11,
+                    ShortDesc = "How strongly the fruit aroma (nose) comes through", MinValue = 1m, MaxValue = 5m, RaterLevel = 1, LongDesc = "" },
+                new CiderTasteInfo(){ DisplayOrder = 2, Name = "Sweetness", PropertyId = 9, ShortDesc = "From dry to very sweet", MinValue = 1m,
+                    MaxValue = 5m, RaterLevel = 1, LongDesc = "The way that you perceive sweetness." },
+                new CiderTasteInfo(){ DisplayOrder = 3, Name = "Tartness", PropertyId = 4, ShortDesc = "An initial sharp, biting taste",
+                    MinValue = 1m, MaxValue = 5m, RaterLevel = 2,
+                    LongDesc = "This taste is primarily from the malic acid in 'sharp' traditional cider apples. Tartness in some kinds of fruit ciders may be caused by other acids." },
+                new CiderTasteInfo(){ DisplayOrder = 4, Name = "Astringency", PropertyId = 1, ShortDesc = "Gives a dry, puckering feeling in mouth",
+                    MinValue = 1m, MaxValue = 5m, RaterLevel = 2,
+                    LongDesc = "This is technically a sensation, not a taste, and can leave your mouth feeling somewhat dry after swallowing. In traditional apple ciders, this is one result of higher levels of tannins. Other fruits, like blackthorn, quince and persimmon, as well as black tea, are typically astringent." },
+                new CiderTasteInfo(){ DisplayOrder = 5, Name = "Body", PropertyId = 7, ShortDesc = "From thin to full-bodied", MinValue = 1m, MaxValue = 5m,
+                    RaterLevel = 1, LongDesc = "A full-bodied cider will feel thicker, and even 'chewier' in your mouth, whereas a thin-bodied cider will not linger, and may even taste watery." },
+                new CiderTasteInfo(){ DisplayOrder = 0, Name = "Avg", PropertyId = 100, ShortDesc = null, LongDesc = null, MinValue = 0, MaxValue = 0, RaterLevel = 30 }
+            },
+            Categories = new List<CiderCategory>() {
+                new CiderCategory() { CategoryId = 1, Name = "Apple: Common/Draft", DisplayOrder = 1 },
+                new CiderCategory() { CategoryId = 2, Name = "Pear Common/Draft", DisplayOrder = 2 },
+                new CiderCategory() { CategoryId = 3, Name = "Apple: English", DisplayOrder = 3 },
+                new CiderCategory() { CategoryId = 4, Name = "Apple: Cyser", DisplayOrder = 4 },
+                new CiderCategory() { CategoryId = 5, Name = "Apple: Flavored", DisplayOrder = 5, HasCategoryDetails = true },
+                new CiderCategory() { CategoryId = 6, Name = "Other", DisplayOrder = 6 }
+            },
+            SearchDimensions = new List<CiderTasteSearchMetadata>() {
+                new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.Select, Name="Country", Options = new List<string>(){ "United States", "France" } },
+                new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.Category, Name="Category", Options = new List<string>(){ "Apple: Common/Draft", "Pear Common/Draft" }, QueryName = "Category" },
+                new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.Range, Name="Sweetness", Options = new List<string>(){ "No preference", "Dry", "Semi-Sweet", "Sweet" }, QueryName = "Sweetness" }
+            }
+        };
+
+
+        private static string _baseUrl = NetworkConstants.UrlBase + "api/v1/";
+        private static string _ciderUrlTemplate = _baseUrl + "cider/";
+        private static string _ciderReviewsUrlTemplate = _baseUrl + "cider/reviews/";
+        private static string _ciderSetRatingUrlTemplate = _baseUrl + "Taste/";
+        private static string _ciderNewReviewUrlTemplate = _baseUrl + "review?ciderId=";
+        private static string _ciderWishListUrlTemplate = _baseUrl + "wish/";
+        private static string _ciderRecommendFeedBackUrlTemplate = _baseUrl + "recommend/feedback/";
+        private static string _followLinkUrl = _baseUrl + "account/follow/";
+        private static string _reviewerLink = _baseUrl + "account/";
+        private static string _defaultImages = _reviewerLink + "defaultimages";
+        private static string _readUpdateDeleteReviewLink = _baseUrl + "review/";
+        private static string _featuredMenuUrl = _baseUrl + "menu/";
+        private static string _cideryUrlTemplate = _baseUrl + "cidery/";
+        private static string _cideryLikeTemplate = _baseUrl + "cidery/like/";
+        private static string _cideryUnlikeTemplate = _baseUrl + "cidery/unlike/";
+        private static string _cideryFollowTemplate = _baseUrl + "cidery/follow/";
+        private static string _cideryUnfollowTemplate = _baseUrl + "cidery/unfollow/";
+
+        private static Location _locationSchillingCiderHouse = new Location() {
+            Name = "Schilling Cider House",
+            Address = "708 N 34th St",
+            City = "Seattle",
+            State = "WA",
+            CountryId = 1,
+            IsBar = true,
+            IsRetail = true,
+            LocId = "123",
+            LocKind = "test",
+        };
+
+        private static Location _locationPccStore = new Location() {
+            Name = "PCC Natural Markets",
+            Address = "600 N 34th St",
+            City = "Seattle",
+            State = "WA",
+            CountryId = 1,
+            IsBar = false,
+            IsRetail = true,
+            LocId = "125",
+            LocKind = "test",
+        };
+
+        private static Location _locationSomePark = new Location() {
+            Name = "Some park",
+            Address = "701 N 34th St",
+            City = "Seattle",
+            State = "WA",
+            CountryId = 1,
+            IsBar = false,
+            IsRetail = false,
+            IsEventOnly = true,
+            LocId = "129",
+            LocKind = "test",
+        };
+
+        private static Location _locationTietonBar = new Location() {
+            Name = "Tieton Cider Works Bar",
+            Address = "619 West J Street",
+            City = "Yakama",
+            State = "WA",
+            CountryId = 1,
+            IsBar = true,
+            IsRetail = true,
+            LocId = "124",
+            LocKind = "test",
+        };
+
+        private static List<MoreCideryInfoObject> _cideryDetailsTestObjects = new List<MoreCideryInfoObject>();
+
+        private void AddCiderReview(int ciderId, int userId, string userName, int userScore, decimal reviewerRating, string text, string atLocation) {
+            MoreCiderDetails ciderInfo = _moreCiderDetailsTestObject.First(c => c.Id == ciderId);
+            MoreCideryInfoObject cideryInfo = _cideryDetailsTestObjects.First(c => c.CideryId == ciderInfo.Cidery.TargetId);
+            int revId = ciderId * 1000 + ciderInfo.ReviewList.Count();
+            Review newRev = new Review() {
+                ReviewId = revId,
+                CiderId = ciderId,
+                CiderName = ciderInfo.Name,
+                ReviewerId = userId,
+                ReviewerName = userName,
+                ReviewerScore = userScore,
+                ReviewerBadgetCount = 0,
+                ReviewerRating = reviewerRating,
+                ReviewerProfilePic = "",
+                ReviewDate = DateTime.Now,
+                ReviewerLink = new WebApiLinkModel() { TargetId = ciderId, Verb = "GET", Link = _reviewerLink },
+                ReadReviewLink = new WebApiLinkModel() { TargetId = ciderId, Verb = "GET", Link = _readUpdateDeleteReviewLink + ciderId.ToString() },
+                UpdateReviewLink = new WebApiLinkModel() { TargetId = ciderId, Verb = "PUT", Link = _readUpdateDeleteReviewLink + ciderId.ToString() },
+                DeleteReviewLink = new WebApiLinkModel() { TargetId = ciderId, Verb = "DELETE", Link = _readUpdateDeleteReviewLink + ciderId.ToString() },
+                ReviewVoteLink = new WebApiLinkModel() { TargetId = ciderId, Verb = "PUT", Link = _readUpdateDeleteReviewLink + ciderId.ToString() + "/vote/" },
+                ReportToAdminLink = new WebApiLinkModel() { TargetId = ciderId, Verb = "POST", Link = _readUpdateDeleteReviewLink + ciderId.ToString() + "/report" },
+                ReviewText = text, Location = atLocation
+            };
+            ciderInfo.ReviewList.Add(newRev);
+            RecentActivity activity = new RecentActivity() {
+                Id = _activityFeed.Count() + 100,
+                Kind = ciderInfo.ReviewList.Count() == 1 ? RecentActivity.ActivityKind.NewCiderReview : RecentActivity.ActivityKind.CiderReview,
+                CiderId = ciderId,
+                CiderName = ciderInfo.Name,
+                CideryId = cideryInfo.CideryId,
+                CideryName = cideryInfo.Name,
+                UserName = userName,
+                ReviewId = revId,
+                Description = text,
+                AtLocation = atLocation
+            };
+            cideryInfo.RecentActivity.Add(activity);
+            _activityFeed.Add(activity);
+        }
+
+        private MoreCideryInfoObject MakeCideryObject(int id, string name, int countryId, string city = null, string state = null, 
+                                                      string url = null, string facebook = null, string twitter = null, string instagram = null) {
+            var countryName = _locationMetaDataApiModel.Countries.FirstOrDefault(c => c.Id == countryId).Name;
+            var countryAbbrev = _locationMetaDataApiModel.Countries.FirstOrDefault(c => c.Id == countryId).Abbrev;
+            string abbrev = null;
+            var stateList = _locationMetaDataApiModel.States.FirstOrDefault(c => c.CountryId == countryId);
+            if (stateList != null) {
+                var stateInfo = stateList.States.FirstOrDefault(s => s.Abbrev == state);
+                if (stateInfo != null) {
+                    abbrev = state;
+                    state = stateInfo.Name;
+                } else {
+                    stateInfo = stateList.States.FirstOrDefault(s => s.Name == state);
+                    if (stateInfo != null) {
+                        abbrev = stateInfo.Abbrev;
+                    }
+                }
+            }
+            CideryListEntryModel cideryListModel = new CideryListEntryModel() {
+                CideryId=id, Name = name, CountryId = countryId, City = city, State = abbrev ?? state
+            };
+            _cideryTestObjects.Add(cideryListModel);
+
+            MoreCideryInfoObject cideryMoreInfo = new MoreCideryInfoObject() {
+                CideryId = id,
+                Name = name,
+                URL = url,
+                Ciders = new List<CiderListEntryModel>(),
+                LogoURL = null,
+                City = city,
+                State = state,
+                StateAbbrev = abbrev,
+                CountryId = 1,
+                CiderAvailability = AvailabilityKind.Unknown,
+                Country = "United States",
+                CountryAbbrev = "US",
+                FacebookPage = facebook,
+                TwitterUsername = twitter,
+                InstagramPage = instagram,
+                UserCanEditCidery = true,
+                UserCanAddCiders = true,
+                UserCanEditCideryName = true,
+                RecentActivity = new List<RecentActivity>(),
+                FollowLink = new WebApiLinkModel() { Link = _cideryFollowTemplate + id.ToString(), TargetId = id, Verb="PUT" },
+                UnfollowLink = new WebApiLinkModel() { Link = _cideryUnfollowTemplate + id.ToString(), TargetId = id, Verb="PUT" },
+                LikeLink = new WebApiLinkModel() { Link = _cideryLikeTemplate + id.ToString(), TargetId = id, Verb="PUT" },
+                UnlikeLink = new WebApiLinkModel() { Link = _cideryUnlikeTemplate + id.ToString(), TargetId = id, Verb="PUT" },
+            };
+            _cideryDetailsTestObjects.Add(cideryMoreInfo);
+            return cideryMoreInfo;
+        }
+
+
+        public TestHttpClient() {
+            MakeCideryObject(1, "Tieton Cider Works", countryId: 1);
+            MakeCideryObject(2, "Eaglemount Wine & Cider", countryId: 1, url: "http://eaglemountwinery.com/", facebook: "https://www.facebook.com/eaglemountwineandcider");
+            MakeCideryObject(3, "Schilling Cider", countryId: 1,
+                city: "Seattle", state: "WA",
+                url: "http://schillingcider.com/",
+                facebook: "http://www.facebook.com/SchillingCider", twitter: "SchillingCider", instagram: "https://www.instagram.com/schillingcider");
+
+            var cideryTestObject1Ciders = _ciderTestObjects.FindAll(c => c.CideryId == 1);
+            var cideryTestObject2Ciders = _ciderTestObjects.FindAll(c => c.CideryId == 2);
+            var cideryTestObject3Ciders = _ciderTestObjects.FindAll(c => c.CideryId == 3);
+            _cideryDetailsTestObjects.First(c => c.CideryId == 1).Ciders = cideryTestObject1Ciders;
+            _cideryDetailsTestObjects.First(c => c.CideryId == 2).Ciders = cideryTestObject2Ciders;
+            _cideryDetailsTestObjects.First(c => c.CideryId == 3).Ciders = cideryTestObject3Ciders;
+
+            AddCiderReview((int)CiderIds.Gold, 20, "Dana", 42, 5m, "Good!", "Schilling");
+        }
+
+        public void DeleteCider(int ciderId) {
+            _removedCiders.Add(ciderId);
+            _activityFeed.RemoveAll(ra => ra.CiderId == ciderId);
+            _ciderTestObjects.RemoveAll(c => c.Id == ciderId);
+            _moreCiderDetailsTestObject.RemoveAll(c => c.Id == ciderId);
+            foreach (var c in _cideryDetailsTestObjects) {
+                c.Ciders.RemoveAll(ci => ci.Id == ciderId);
+            };
+        }
+
+        public JsonResponseAddCider AddCider(EditCiderModel newCider) {
+            int newId = _ciderTestObjects.Max(c => c.Id);
+            CiderListEntryModel newCiderInfo = new CiderListEntryModel() {
+                Id = newId + 1,
+                Name = newCider.Name,
+                AvgLike = 0m,
+                UserLike = 0,
+                CideryId = newCider.CideryId.Value,
+            };
+            newCiderInfo.CideryName = _cideryTestObjects.First(c => c.CideryId == newCider.CideryId.Value).Name;
+
+            MoreCiderDetails newMoreCider = new MoreCiderDetails() {
+                MetadataVersion = 13,
+                Id = newId + 1,
+                Name = newCider.Name,
+                Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = newCider.CideryId.Value },
+                CategoryDetails = newCider.CategoryDetails,
+                ReviewList = new List<Review>()
+                };
+            CreateInitialTasteProperties(newMoreCider);
+            CreateWebApiForCiderDetails(newMoreCider);
+            newMoreCider.CideryReportedSweetness = newCider.Sweetness ?? default(SweetnessKind);
+            newMoreCider.ABV = newCider.ABV ?? default(decimal);
+            newMoreCider.Category = newCider.Category ?? default(int);
+            newMoreCider.Organic = newCider.Organic ?? default(OrganicKind);
+            newMoreCider.Sulfites = newCider.Sulfites ?? default(SulfiteKind);
+            newMoreCider.Gluten = newCider.Gluten ?? default(GlutenKind);
+            newMoreCider.Availability = newCider.Availability ?? default(AvailabilityKind);
+            newMoreCider.JuiceSource = newCider.JuiceSource ?? default(JuiceSourceKind);
+            newMoreCider.Sweetener = newCider.Sweetener ?? default(SweetenerKind);
+            newMoreCider.Artificial = newCider.Artificial ?? default(ArtificialKind);
+            newMoreCider.IsRetired = newCider.IsRetired ?? default(bool);
+            newMoreCider.IsHomebrew = newCider.IsHomebrew ?? default(bool);
+            _ciderTestObjects.Add(newCiderInfo);
+            _moreCiderDetailsTestObject.Add(newMoreCider);
+
+            var cideryDetails = _cideryDetailsTestObjects.FirstOrDefault(c => c.CideryId == newCider.CideryId.Value);
+            cideryDetails.Ciders.Add(newCiderInfo);
+            cideryDetails.CiderAvailability = _moreCiderDetailsTestObject.Where(c => c.Cidery.TargetId == cideryDetails.CideryId).Max(c => c.Availability);
+            var activity = new RecentActivity() {
+                Id = _activityFeed.Count() + 100,
+                Kind = RecentActivity.ActivityKind.NewCider,
+                CiderId = newCiderInfo.Id,
+                CiderName = newCiderInfo.Name,
+                CideryId = newCiderInfo.CideryId,
+                CideryName = newCiderInfo.CideryName,
+                UserName = "Dana"
+            };
+            cideryDetails.RecentActivity.Add(activity);
+            _activityFeed.Add(activity);
+
+            JsonResponseAddCider returnValue = new JsonResponseAddCider() {
+                ciderId = newId + 1,
+                link = $"{NetworkConstants.urlCiderList}/{(newId + 1).ToString()}",
+                basicInfo = newCiderInfo,
+                details = newMoreCider
+            };
+            return returnValue;
+        }
+
+        public event Action<DataAccessLayer.JsonModel.CheckInModel> OnUserCheckin;
+        public event Action<UpdateRatingInfo> OnTasteRatingCall;
+        public event Action<PersonalLeaderboardUpdate> OnPersonalLeaderboardUpdate;
+
+        Task<CEStatus<string>> ICEHttpClient.DeleteAsync(string url, string token) {
+            if (url.StartsWith(_readUpdateDeleteReviewLink)) {
+                int ciderId = GetObjectIdFromUrl(url, _readUpdateDeleteReviewLink.Length);
+                MoreCiderDetails ciderDetails = _moreCiderDetailsTestObject.First(c => c.Id == ciderId);
+                var review = ciderDetails.ReviewList.FirstOrDefault(r => r.ReviewerId == _user.UserId);
+                ciderDetails.ReviewList.Remove(review);
+                return Task.FromResult(new CEStatus<string>() { Succeeded = true, Result = "" });
+            }
+            throw new NotImplementedException();
+        }
+
+        async Task<CEStatus<string>> ICEHttpClient.GetAsync(string url, string token) {
+            const int ABV = 6;
+            CEStatus<string> apiResponse = new CEStatus<string>() { Succeeded = true };
+            if (url == NetworkConstants.urlCurrentUserInfo) {
+                var tokenVerifyModel = new TokenVerificationInfoModel() {
+                    UserInfo =
+                        new User() { UserId = 1, Username = token, IsTestAccount = (token == "test"), CanAddCideries = (token != "test"), CanEditAnyCiders = (token != "test"),
+                        IsAdmin = (token == "admin"), RaterLevel = 1, PublicProfile = new WebApiLinkModel() { TargetId = 1, Verb = "GET", Link = _reviewerLink + 1.ToString()},
+                        IsFollowingCideryIds = new List<int>(), LikesCideryIds = new List<int>()},
+                    CiderMetadataVersion = 1, LastCiderUpdate = DateTime.MinValue, LastCideryUpdate = DateTime.MinValue, LocMetadataVersion = 1,
+                    PublicProfile = new PublicProfile() {Username = token, UserId = 1, Score=0, BadgeCount=0, ProfilePic=null, Blog = null,
+                        Statement = null, TwitterName = null, IsFollowing = false, Badges = new PublicProfile.UserBadge[] {}, Timestamp = DateTime.UtcNow }
+                };
+                _user = tokenVerifyModel.UserInfo;
+                _publicProfile = tokenVerifyModel.PublicProfile;
+                apiResponse.Result = JsonConvert.SerializeObject(tokenVerifyModel);
+            } else if (url.StartsWith(NetworkConstants.urlRecentActivity2)) {
+                List<CalleVo.DataAccessLayer.JsonModel.FeaturedActivity> featuredEvents = null;
+                if (_activityFeedFetchCount % 2 == 0) {
+                    var tomorrow = DateTime.Today.AddDays(1);
+                    var (yr, mo, day) = (tomorrow.Year, tomorrow.Month, tomorrow.Day);
+                    var timezone = TimeZoneInfo.Local;
+                    featuredEvents = new List<CalleVo.DataAccessLayer.JsonModel.FeaturedActivity>() {
+                    new CalleVo.DataAccessLayer.JsonModel.FeaturedActivity() {
+                        Title = "Tieton Tasting Party", Description = "Get lots of Tieton cider here. It'll be great, you just see.", PlaceId = 1, Expiration = DateTime.UtcNow.AddDays(1),
+                        EventStart = new DateTime(yr, mo, day, 17, 0, 0), EventEnd = new DateTime(yr, mo, day, 20, 0, 0),
+                        TimezoneId = timezone.StandardName, TimezoneName = timezone.DisplayName, TimezoneOffset = timezone.BaseUtcOffset,
+                        RetailLocation = _locationSchillingCiderHouse, CheckinLocKind = "testevent", CheckinLocId="1", SponsorCideryId = 1,
+                        Kind = CalleVo.DataAccessLayer.JsonModel.FeaturedActivity.FeaturedKind.TodaysEvent,
+                        MenuLink = new WebApiLinkModel() { Link = _featuredMenuUrl + 1.ToString(), TargetId = 1, Verb = "GET" }
+                    },
+                    new CalleVo.DataAccessLayer.JsonModel.FeaturedActivity() {
+                        Title = "Tieton Cidery Event", Description = "Try the newest Tieton cider here.", PlaceId = 2, Expiration = DateTime.UtcNow.AddDays(1),
+                        EventStart = DateTime.Now.AddHours(-1), EventEnd = DateTime.Now.AddHours(1),
+                        TimezoneId = timezone.StandardName, TimezoneName = timezone.DisplayName, TimezoneOffset = timezone.BaseUtcOffset,
+                        RetailLocation = _locationTietonBar, CheckinLocKind = "testevent", CheckinLocId="2", SponsorCideryId = 1,
+                        Kind = CalleVo.DataAccessLayer.JsonModel.FeaturedActivity.FeaturedKind.FeaturedLocation,
+                        MenuLink = new WebApiLinkModel() { Link = _featuredMenuUrl + 2.ToString(), TargetId = 2, Verb = "GET" }
+                    },
+                    new CalleVo.DataAccessLayer.JsonModel.FeaturedActivity() {
+                        Title = "Cider at the Park Event", Description = "Drink cider at the park.", PlaceId = 3, Expiration = DateTime.UtcNow.AddDays(1),
+                        EventStart = DateTime.Now.AddHours(1), EventEnd = DateTime.Now.AddHours(3),
+                        TimezoneId = timezone.StandardName, TimezoneName = timezone.DisplayName, TimezoneOffset = timezone.BaseUtcOffset,
+                        RetailLocation = _locationSomePark, CheckinLocKind = "testevent", CheckinLocId="3",
+                        Kind = CalleVo.DataAccessLayer.JsonModel.FeaturedActivity.FeaturedKind.FeaturedLocation,
+                        MenuLink = new WebApiLinkModel() { Link = _featuredMenuUrl + 3.ToString(), TargetId = 3, Verb = "GET" }
+                    }
+                };
+                }
+                if (_activityFeedFetchCount > 0)
+                    AddCider(new EditCiderModel { Name = "Test Cider", ABV = ABV, CideryId = _cideryTestObjects[1].CideryId, Sweetness = SweetnessKind.SemiSweet });
+                _activityFeedFetchCount++;
+
+                RecentActivityFeed activityFeed = new RecentActivityFeed() {
+                    IsIncremental = false,
+                    NewEvents = _activityFeed.OrderByDescending(ra => ra.Id).ToList(),
+                    FeaturedEvents = featuredEvents,
+                    ReviewUpVoteUrlTemplate = _readUpdateDeleteReviewLink + "upvote",
+                    ReviewClearVoteUrlTemplate = _readUpdateDeleteReviewLink + "clearvote"
+                };
+                apiResponse.Result = JsonConvert.SerializeObject(activityFeed);
+            } else if (url == NetworkConstants.urlLeaders) {
+                LeaderBoard result = new LeaderBoard() {
+                    entries = new List<Leader>(),
+                    personal = _personalLeaderBoard
+                };
+                apiResponse.Result = JsonConvert.SerializeObject(result);
+            } else if (url.StartsWith(NetworkConstants.urlCiderList + "?")) {
+                if (_isTestForManyCiders) {
+                    PopulateManyCiderTestObjectsList();
+                }
+                CreateUserRatingList();
+
+                var result = new CiderListApiModel() {
+                    Timestamp = DateTime.UtcNow, IsIncremental = false, Message = null, CiderInfoTemplate = _ciderUrlTemplate, CiderReviewsTemplate = _ciderReviewsUrlTemplate, CideryInfoTemplate = _cideryUrlTemplate,
+                    Ciders = _isTestForManyCiders ? _manyCiderTestObjects : _ciderTestObjects,
+                    Ratings = _userRatingTestObjects,
+                    TopRatedLists = new List<TopRatedList>() {
+                        new TopRatedList() {IsDefault = true, Label="Overall", CiderIds = new List<int>()}
+                    }
+                };
+                apiResponse.Result = JsonConvert.SerializeObject(result);
+            } else if (url.StartsWith(NetworkConstants.urlCiderListUpdates)) {
+                var result = new CiderListApiModel() {
+                    Timestamp = DateTime.UtcNow, IsIncremental = true, Message = null, CiderInfoTemplate = _ciderUrlTemplate, CiderReviewsTemplate = _ciderReviewsUrlTemplate, CideryInfoTemplate = _cideryUrlTemplate,
+                    Ciders = _ciderTestObjects,
+                    RemoveFromList = _removedCiders,
+                    Ratings = _userRatingTestObjects,
+                    TopRatedLists = new List<TopRatedList>() {
+                        new TopRatedList() {IsDefault = true, Label="Overall", CiderIds = new List<int>()}
+                    }
+                };
+                apiResponse.Result = JsonConvert.SerializeObject(result);
+            } else if (url.StartsWith(NetworkConstants.urlCideryListUpdates) || url.StartsWith(NetworkConstants.urlCideryList + "?")) {
+                _cideryTestObjects.Add(new CideryListEntryModel() {
+                    CideryId = random.Next(3, 100),
+                    Name = RandomString(),
+                    CountryId = 1
+                });
+                var result = new CideryListApiModel() {
+                    CideryInfoTemplate = _cideryUrlTemplate,
+                    Timestamp = DateTime.UtcNow, IsIncremental = false,
+                    Cideries = _cideryTestObjects,
+                    Remove = null,
+                    LocationMetadata = _locationMetaDataApiModel
+                };
+                apiResponse.Result = JsonConvert.SerializeObject(result);
+            } else if (url.StartsWith(NetworkConstants.urlCiderList) && char.IsNumber(url[NetworkConstants.urlCiderList.Length + 1])) {
+                int ciderId = GetObjectIdFromUrl(url, NetworkConstants.urlCiderList.Length + 1);
+                var details = _moreCiderDetailsTestObject.FirstOrDefault(c => c.Id == ciderId);
+                CreateInitialTasteProperties(details);
+                CreateWebApiForCiderDetails(details);
+                apiResponse.Result = JsonConvert.SerializeObject(details);
+            } else if (url.Equals(NetworkConstants.urlMetadata)) {
+                AddLevelDescriptionToTasteMetaData(_ciderMetaData);
+                apiResponse.Result = JsonConvert.SerializeObject(_ciderMetaData);
+            } else if (url.StartsWith(_ciderReviewsUrlTemplate)) {
+                int ciderId = GetObjectIdFromUrl(url, _ciderReviewsUrlTemplate.Length);
+                var cider = _moreCiderDetailsTestObject.First(c => c.Id == ciderId);
+                apiResponse.Result = JsonConvert.SerializeObject(cider.ReviewList);
+            } else if (url.StartsWith(_cideryUrlTemplate) && char.IsNumber(url[_cideryUrlTemplate.Length])) {
+                int cideryId = GetObjectIdFromUrl(url, _cideryUrlTemplate.Length);
+
+                var moreCideryDetails = _cideryDetailsTestObjects.FirstOrDefault(c => c.CideryId == cideryId);
+                if (_isTestForManyCiders) {
+                    moreCideryDetails.Ciders = await GetCidersbyCidery(cideryId).ConfigureAwait(false);
+                }
+
+                apiResponse.Result = JsonConvert.SerializeObject(moreCideryDetails);
+            } else if (url.StartsWith(_reviewerLink) && !url.Contains("defaultimages")) {
+                PublicProfile profile = _publicProfile;
+                profile.Reviews = CreateReviewListForPublicProfile(profile.UserId);
+                apiResponse.Result = JsonConvert.SerializeObject(profile);
+            } else if (url.Equals(_defaultImages)) {
+                apiResponse.Result = JsonConvert.SerializeObject(new List<string>());
+            } else if (url.StartsWith(_featuredMenuUrl)) {
+                int menuId = GetObjectIdFromUrl(url, _featuredMenuUrl.Length);
+                var tasteMenuDetailObject = new TasteMenuDetailsObject() {
+                    Name = "Test Taste Menu", MenuId = menuId, FirstUsed = DateTime.UtcNow.ToString(), LastUsed = DateTime.UtcNow.ToString(),
+                    ExternalUrl = "https://www.tastingnotes.example"
+                };
+                apiResponse.Result = JsonConvert.SerializeObject(tasteMenuDetailObject);
+            } else if (url.StartsWith(NetworkConstants.urlFetchLocations)) {
+                (double lat, double lng, int dist) = (47.64959, -122.3491, 100);
+                int paramStart = url.IndexOf('?');
+                while (true) {
+                    int paramEnd = url.IndexOf('&', paramStart + 1);
+                    if (paramEnd < 0) {
+                        break;
+                    }
+                    string paramKeyVal = url.Substring(paramStart+1, paramEnd-paramStart-1);
+                    int eqIndex = paramKeyVal.IndexOf('=');
+                    string key = paramKeyVal.Substring(0, eqIndex);
+                    string value = paramKeyVal.Substring(eqIndex+1);
+                    if (key == "lat")
+                        lat = double.Parse(value);
+                    else if (key == "lng")
+                        lng = double.Parse(value);
+                    else if (key == "maxdist")
+                        dist = int.Parse(value);
+                    paramStart = paramEnd;
+                }
+
+                LocationLists results =
+                    (lat == 50 && lng == 50) ?
+                    new LocationLists() {
+                        Known = new List<Location>() {
+                            new Location() {
+                                Name = "Schilling Cider House",
+                                Address = "708 N 34th St",
+                                City = "Seattle",
+                                State = "WA",
+                                CountryId = 1,
+                                IsBar = true,
+                                IsRetail = true,
+                                LocId = "123",
+                                LocKind = "test",
+                                Latitude = lat,
+                                Longitude = lng,
+                                DistancefromUser = "2",
+                            },
+                            new Location() {
+                                Name = "PCC Natural Markets",
+                                Address = "600 N 34th St",
+                                City = "Seattle",
+                                State = "WA",
+                                CountryId = 1,
+                                IsBar = false,
+                                IsRetail = true,
+                                LocId = "125",
+                                LocKind = "test",
+                                Latitude = lat+0.0001,
+                                Longitude = lng+0.0001,
+                                DistancefromUser = "23",
+                            },
+                            new Location() {
+                                Name = "Some park",
+                                Address = "701 N 34th St",
+                                City = "Seattle",
+                                State = "WA",
+                                CountryId = 1,
+                                IsBar = false,
+                                IsRetail = false,
+                                IsEventOnly = true,
+                                LocId = "129",
+                                LocKind = "test",
+                                Latitude = lat-0.0001,
+                                Longitude = lng-0.0001,
+                                DistancefromUser = "25",
+                            },
+                        },
+                        More = new List<Location>()
+                    } :
+                    new LocationLists() {
+                        Known = new List<Location>() {
+                            new Location() {
+                                Name = "Schilling Cider House",
+                                Address = "708 N 34th St",
+                                City = "Seattle",
+                                State = "WA",
+                                CountryId = 1,
+                                IsBar = true,
+                                IsRetail = true,
+                                LocId = "123",
+                                LocKind = "test",
+                                Latitude = lat,
+                                Longitude = lng,
+                                DistancefromUser = "2",
+                            },
+                            new Location() {
+                                Name = "PCC Natural Markets",
+                                Address = "600 N 34th St",
+                                City = "Seattle",
+                                State = "WA",
+                                CountryId = 1,
+                                IsBar = false,
+                                IsRetail = true,
+                                LocId = "125",
+                                LocKind = "test",
+                                Latitude = lat+0.0001,
+                                Longitude = lng+0.0001,
+                                DistancefromUser = "23",
+                            },
+                            new Location() {
+                                Name = "Red Star Taco Bar",
+                                Address = "513 N 36th St",
+                                City = "Seattle",
+                                State = "WA",
+                                CountryId = 1,
+                                IsBar = false,
+                                IsRetail = true,
+                                LocId = "127",
+                                LocKind = "test",
+                                Latitude = lat+0.0005,
+                                Longitude = lng+0.0005,
+                                DistancefromUser = "30",
+                            },
+                            new Location() {
+                                Name = "Some park",
+                                Address = "701 N 34th St",
+                                City = "Seattle",
+                                State = "WA",
+                                CountryId = 1,
+                                IsBar = false,
+                                IsRetail = false,
+                                IsEventOnly = true,
+                                LocId = "129",
+                                LocKind = "test",
+                                Latitude = lat-0.0001,
+                                Longitude = lng-0.0001,
+                                DistancefromUser = "25",
+                            },
+                        },
+                        More = new List<Location>()
+                    };
+                apiResponse.Result = JsonConvert.SerializeObject(results);
+            } else if (url.StartsWith(NetworkConstants.urlOnlineRetailerCountries)) {
+                apiResponse.Result = JsonConvert.SerializeObject(new DataAccessLayer.JsonModel.Retailers.OnlineRetailerCountryList());
+            } else {
+                apiResponse.Succeeded = false;
+                apiResponse.Ex = new NotImplementedException();
+            }
+            return apiResponse;
+        }
+
+        private void CreateInitialTasteProperties(MoreCiderDetails details) {
+            if (details.UserTaste == null) {
+                details.UserTaste = new UserTaste() { Ratings = new List<Ratings>() };
+                details.AvgTaste = new AvgTaste() { Ratings = new List<Ratings>() };
+                foreach (CiderTasteInfo prop in _ciderMetaData.Properties) {
+                    details.UserTaste.Ratings.Add(new Ratings() { PropertyId = prop.PropertyId, RatingDesc = "Unrated" });
+                    details.AvgTaste.Ratings.Add(new Ratings() { PropertyId = prop.PropertyId, RatingDesc = "Unrated" });
+                }
+                details.UserTaste.Ratings.Add(new Ratings() { PropertyId = CiderTasteInfo.StarRatingPropId, RatingDesc = "Unrated" });
+                details.AvgTaste.Ratings.Add(new Ratings() { PropertyId = CiderTasteInfo.StarRatingPropId, RatingDesc = "Unrated" });
+            }
+        }
+
+        Task<CEStatus<byte[]>> ICEHttpClient.GetImage(string urlImage, string token) {
+            throw new NotImplementedException();
+        }
+
+        Task<string> ICEHttpClient.GetQRCode(string urlBase, string urlQRCode, string token) {
+            throw new NotImplementedException();
+        }
+
+        Task<CEStatus<string>> ICEHttpClient.PostAsync(string url, string token) {
+            throw new NotImplementedException();
+        }
+
+        private void CreateWebApiForCiderDetails(MoreCiderDetails details) {
+            if (details.Edit2 == null) {
+                details.Edit2 = new WebApiLinkModel() { TargetId = details.Id, Verb = "PUT", Link = _ciderUrlTemplate + details.Id.ToString() };
+                details.SetUserRating = new WebApiLinkModel() { TargetId = details.Id, Verb = "PUT", Link = _ciderSetRatingUrlTemplate + details.Id.ToString() };
+                details.NewReview = new WebApiLinkModel() { TargetId = details.Id, Verb = "POST", Link = _ciderNewReviewUrlTemplate + details.Id.ToString() };
+                details.ImageList = new WebApiLinkModel() { TargetId = details.Id, Verb = "GET", Link = _ciderUrlTemplate + details.Id.ToString() + "/image" };
+                details.AddImage = new WebApiLinkModel() { TargetId = details.Id, Verb = "POST", Link = _ciderUrlTemplate + details.Id.ToString() + "/image" };
+                details.Wishlist = new WebApiLinkModel() { TargetId = details.Id, Verb = "PUT", Link = _ciderWishListUrlTemplate + details.Id.ToString() };
+                details.CERecoFeedback = new WebApiLinkModel() { TargetId = details.Id, Verb = "PUT", Link = _ciderRecommendFeedBackUrlTemplate + details.Id.ToString() };
+            }
+        }
+
+        private int GetObjectIdFromUrl(string url, int startIndex) {
+            int ID_SIZE = 0;
+            char[] arr = url.ToCharArray();
+
+            for (int i = startIndex; i < url.Length; i++) {
+                if (char.IsNumber(arr[i])) {
+                    ID_SIZE++;
+                } else {
+                    break;
+                }
+            }
+
+            int ciderId = Convert.ToInt32(url.Substring(startIndex, ID_SIZE));
+            return ciderId;
+        }
+        private void CreateUserRatingList() {
+            var ciderList = _isTestForManyCiders ? _manyCiderTestObjects : _ciderTestObjects;
+            foreach (var cider in ciderList) {
+                if (cider.UserLike > 0) {
+
+                    if (!_userRatingTestObjects.Exists(o => o.CiderId == cider.Id)) {
+                        _userRatingTestObjects.Add(new CiderRatingListEntryModel() { CiderId = cider.Id, Rating = cider.UserLike });
+                    }
+                }
+            }
+        }
+        private List<Review> CreateReviewListForPublicProfile(int userId) {
+            List<Review> listOfReviewsForThisUser = new List<Review>();
+            foreach (MoreCiderDetails mcd in _moreCiderDetailsTestObject) {
+                listOfReviewsForThisUser.AddRange(mcd.ReviewList.FindAll(r => r.ReviewerId == userId));
+            }
+            return listOfReviewsForThisUser;
+        }
+        private List<TasteMenuItemModel> CreateTasteMenuItemModelListFromCiderListEntryModelList(List<CiderListEntryModel> ciderList) {
+            List<TasteMenuItemModel> listOfMenuItemsForTestMenu1 = new List<TasteMenuItemModel>();
+            foreach (CiderListEntryModel ce in ciderList) {
+                var tasteMenuItemModel = new TasteMenuItemModel() {
+                    CiderId = ce.Id, CiderInfo = ce, ItemDesc = null,
+                    LinkTrack = new WebApiLinkModel() { TargetId = ce.Id, Verb = "PUT", Link = _featuredMenuUrl + "item/" + ce.Id.ToString() }
+                };
+                listOfMenuItemsForTestMenu1.Add(tasteMenuItemModel);
+            }
+            return listOfMenuItemsForTestMenu1;
+        }
+
+        private void PopulateManyCiderTestObjectsList() {
+            if (_manyCiderTestObjects.Count != 0) {
+                var index = 0;
+                while (_manyCiderTestObjects.Contains(_ciderTestObjects[index]) && index < _ciderTestObjects.Count) {
+                    index++;
+                }
+                if (!_manyCiderTestObjects.Contains(_ciderTestObjects[index])) {
+                    _manyCiderTestObjects.Add(_ciderTestObjects[index]);
+                }
+                return;
+            }
+            var tieCount = 8000;
+            var userLikedTurnCount = 500;
+            var cyserCount = 4000;
+
+            var eagleCount = 4000;
+
+            while (cyserCount > 0 || eagleCount > 0) {
+                var tieObject = new CiderListEntryModel() {
+                    Id = tieCount,
+                    Name = RandomString(),
+                    CideryId = 1,
+                    Tagline = "",
+                    CideryName = "Tieton Cider Works",
+                    AvgLike = 0m,
+                    UserLike = 0
+                };
+
+                if (userLikedTurnCount > 0) {
+                    tieObject.UserLike = 1;
+                }
+                tieCount--;
+                userLikedTurnCount--;
+
+                _manyCiderTestObjects.Add(tieObject);
+                var eagleObject = new CiderListEntryModel() {
+                    Id = tieCount,
+                    Name = RandomString(),
+                    CideryId = 2,
+                    Tagline = "",
+                    CideryName = "Eaglemount Wine & Cider",
+                    AvgLike = 0m,
+                    UserLike = 0
+                };
+
+                if (userLikedTurnCount > 0) {
+                    eagleObject.UserLike = 2;
+                }
+                tieCount--;
+                userLikedTurnCount--;
+                _manyCiderTestObjects.Add(eagleObject);
+
+                cyserCount--;
+                eagleCount--;
+            }
+        }
+
+        private static readonly Random random = new Random();
+        public static string RandomString() {
+            const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
+            int length = random.Next(5, 15);
+            return new string(Enumerable.Repeat(chars, length)
+              .Select(s => s[random.Next(s.Length)]).ToArray());
+        }
+
+        private async Task<List<CiderListEntryModel>> GetCidersbyCidery(int cideryId) {
+            return await Task.Run(() => {
+                return _manyCiderTestObjects.FindAll(c => c.CideryId == cideryId);
+            }).ConfigureAwait(false);
+        }
+        private void AddLevelDescriptionToTasteMetaData(CiderMetadata metaData) {
+            if (metaData.Properties[0].LevelDescs == null) {
+                foreach (var p in metaData.Properties) {
+                    p.LevelDescs = new List<CiderTasteLevelInfo>() {
+                        new CiderTasteLevelInfo() { Desc = p.Name + ": 1", MinValue = 0.5m, MaxValue = 1.5m },
+                        new CiderTasteLevelInfo() { Desc = p.Name + ": 2", MinValue = 1.5m, MaxValue = 2.5m },
+                        new CiderTasteLevelInfo() { Desc = p.Name + ": 3", MinValue = 2.5m, MaxValue = 3.5m },
+                        new CiderTasteLevelInfo() { Desc = p.Name + ": 4", MinValue = 3.5m, MaxValue = 4.5m },
+                        new CiderTasteLevelInfo() { Desc = p.Name + ": 5", MinValue = 4.5m, MaxValue = 5.5m },
+                    };
+                }
+            }
+        }
+
+        async Task<string> ICEHttpClient.UploadImageUser(string urlUploadImage, byte[] newImage, string token) {
+            DataAccessLayer.JsonModel.ImageUploadResultApiModel result = new DataAccessLayer.JsonModel.ImageUploadResultApiModel() {
+                imageId = 0, altText = "Test", imageLink = "Test", iconLink = "Test", isNewDefault = false
+            };
+            await Task.Delay(5000);
+            return JsonConvert.SerializeObject(result);
+        }
+
+        async Task<string> ICEHttpClient.PostJsonAsync(string url, StringContent jsonContent, string token) {
+            object result = null;
+            if (url.StartsWith(_ciderNewReviewUrlTemplate)) {
+                string jsonString = await jsonContent.ReadAsStringAsync();
+                var newReviewModel = JsonConvert.DeserializeObject<ReviewEditModel>(jsonString);
+                int ciderId = GetObjectIdFromUrl(url, _ciderNewReviewUrlTemplate.Length);
+                var cider = _moreCiderDetailsTestObject.First(c => c.Id == ciderId);
+                var rating = cider.UserTaste.Ratings.FirstOrDefault(r => r.PropertyId == CiderTasteInfo.StarRatingPropId).Rating;
+                AddCiderReview(ciderId, _user.UserId, _user.Username, 10, rating, newReviewModel.Text, "");
+                result = new AddReviewResponseModel() { success = true, ciderurl = "https://www.tastingnotes.example" };
+            } else if (url.Equals(NetworkConstants.urlCiderList)) {
+                string content = await jsonContent.ReadAsStringAsync();
+                var newCider = JsonConvert.DeserializeObject<EditCiderModel>(content);
+                JsonResponseAddCider response = AddCider(newCider);
+                return JsonConvert.SerializeObject(response);
+            } else if (url.Equals(NetworkConstants.urlCideryList)) {
+                string content = await jsonContent.ReadAsStringAsync();
+                var newCideryModel = JsonConvert.DeserializeObject<EditCideryModel>(content);
+                int maxCideryId = _cideryTestObjects.Max(c => c.CideryId);
+                MakeCideryObject(maxCideryId + 1, newCideryModel.Name, newCideryModel.CountryId.Value, newCideryModel.City, newCideryModel.State, 
+                    newCideryModel.URL);
+                result = _cideryTestObjects.First(c => c.CideryId == maxCideryId + 1);
+            } else if (url == NetworkConstants.urlCheckin) {
+                string content = await jsonContent.ReadAsStringAsync();
+                var checkinModel = JsonConvert.DeserializeObject<DataAccessLayer.JsonModel.CheckInModel>(content);
+                OnUserCheckin?.Invoke(checkinModel);
+                result = "";
+            } else if (url.StartsWith(NetworkConstants.urlPersonalLeaderboardUpdate)) {
+                string content = await jsonContent.ReadAsStringAsync();
+                var model = JsonConvert.DeserializeObject<PersonalLeaderboardUpdate>(content);
+                OnPersonalLeaderboardUpdate?.Invoke(model);
+
+                var outputModel = new LeaderBoard() { success = true, personal = new List<Leader>(), entries = new List<Leader>() };
+                if (model.action == 0) {
+                    var newFollowing = new Leader() { username = model.entry, userprofile = new WebApiLinkModel { TargetId = model.entryId }, score = 100, position = 1 };
+                    outputModel.personal.Add(newFollowing);
+
+                    if (!_personalLeaderBoard.Any(l => l.username == model.entry))
+                        _personalLeaderBoard.Add(newFollowing);
+                } else {
+                    var existingFollowing = _personalLeaderBoard.FirstOrDefault(l => l.username == model.entry);
+                    if (existingFollowing != null)
+                        _personalLeaderBoard.Remove(existingFollowing);
+                }
+
+                result = outputModel;
+            } else if (url.Equals(NetworkConstants.urlCiderMerge) || url.Equals(NetworkConstants.urlCideryMerge))
+                result = new MergeResponseModel() { Message = "Changes submitted! These changes will be reviewed soon, so it might take a few days to see." };
+
+            if(result != null)
+                return JsonConvert.SerializeObject(result);
+            throw new NotImplementedException();
+        }
+
+        async Task<CEStatus<string>> ICEHttpClient.PostForLoginAsync(string url, StringContent jsonContent, string clientId) {
+            if (url == NetworkConstants.urlOauthToken) {
+                string content = await jsonContent.ReadAsStringAsync();
+
+                int userIndex = content.IndexOf("username=") + 9;
+                int userEndIndex = content.IndexOf("&password=");
+                int pwIndex = userEndIndex + 10;
+                string username = Uri.UnescapeDataString(content.Substring(userIndex, userEndIndex - userIndex));
+                string password = Uri.UnescapeDataString(content.Substring(pwIndex));
+
+                if (username != password)
+                    throw new HttpRequestException("401");
+
+                TokenModel responseMsg = new TokenModel() { access_token = username, token_type = "password", expires_in = 12345, error = null, error_description = null };
+                return new CEStatus<string>() { Succeeded = true, Result = JsonConvert.SerializeObject(responseMsg) };
+            }
+            throw new NotImplementedException();
+        }
+
+        Task<CEStatus<string>> ICEHttpClient.PutAsync(string url, string token) {
+            object result = null;
+            if (url.StartsWith(NetworkConstants.urlUpdateRaterLevel)) {
+                return Task.FromResult(new CEStatus<string> { Succeeded = true });
+            } else if (url.Contains("/upvote/")) {
+                int revId = GetObjectIdFromUrl(url, _readUpdateDeleteReviewLink.Length + 7);
+                var ciderDetails = _moreCiderDetailsTestObject.FirstOrDefault(c => c.ReviewList.Any(r => r.ReviewId == revId));
+                Review rev = null;
+                if(ciderDetails != null)
+                    rev = ciderDetails.ReviewList.FirstOrDefault(r => r.ReviewId == revId);
+                if(rev != null) {
+                    rev.UpVotes++;
+                    rev.UserVote++;
+                }
+                result = new ReviewVoteResponseModel() { reviewId = rev.ReviewId, votes = rev.UpVotes };
+            } else if (url.Contains("/clearvote/")) {
+                int revId = GetObjectIdFromUrl(url, _readUpdateDeleteReviewLink.Length+10);
+                var ciderDetails = _moreCiderDetailsTestObject.FirstOrDefault(c => c.ReviewList.Any(r => r.ReviewId == revId));
+                Review rev = null;
+                if (ciderDetails != null)
+                    rev = ciderDetails.ReviewList.FirstOrDefault(r => r.ReviewId == revId);
+                if (rev != null) {
+                    rev.UpVotes--;
+                    rev.UserVote--;
+                }
+                result = new ReviewVoteResponseModel() { reviewId = rev.ReviewId, votes = rev.UpVotes };
+            } else {
+                if (url.StartsWith(_featuredMenuUrl + "item/")) {
+                    return Task.FromResult(new CEStatus<string>() { Succeeded = true, Result = "" });
+                } else if (url.StartsWith(_cideryFollowTemplate)) {
+                    int id = GetObjectIdFromUrl(url, _cideryFollowTemplate.Length);
+                    var detail = _cideryDetailsTestObjects.First(c => c.CideryId == id);
+                    if (!_user.IsFollowingCideryIds.Contains(id)) {
+                        _user.IsFollowingCideryIds.Add(id);
+                        detail.NumFollowers++;
+                    }
+                    result = new CideryFollowResponseModel { NumFollowers = detail.NumFollowers };
+                } else if (url.StartsWith(_cideryUnfollowTemplate)) {
+                    int id = GetObjectIdFromUrl(url, _cideryUnfollowTemplate.Length);
+                    var detail = _cideryDetailsTestObjects.First(c => c.CideryId == id);
+                    if (_user.IsFollowingCideryIds.Contains(id)) {
+                        _user.IsFollowingCideryIds.Remove(id);
+                        detail.NumFollowers--;
+                    }
+                    result = new CideryFollowResponseModel { NumFollowers = detail.NumFollowers };
+                } else if (url.StartsWith(_cideryLikeTemplate)) {
+                    int id = GetObjectIdFromUrl(url, _cideryLikeTemplate.Length);
+                    var detail = _cideryDetailsTestObjects.First(c => c.CideryId == id);
+                    if (!_user.LikesCideryIds.Contains(id)) {
+                        _user.LikesCideryIds.Add(id);
+                        detail.NumLikes++;
+                    }
+                    result = new CideryLikeResponseModel { NumLikes = detail.NumLikes };
+                } else if (url.StartsWith(_cideryUnlikeTemplate)) {
+                    int id = GetObjectIdFromUrl(url, _cideryUnlikeTemplate.Length);
+                    var detail = _cideryDetailsTestObjects.First(c => c.CideryId == id);
+                    if (_user.LikesCideryIds.Contains(id)) {
+                        _user.LikesCideryIds.Remove(id);
+                        detail.NumLikes--;
+                    }
+                    result = new CideryLikeResponseModel { NumLikes = detail.NumLikes };
+                }
+                
+            }
+            if (result != null)
+                return Task.FromResult(new CEStatus<string>() { Succeeded = true, Result = JsonConvert.SerializeObject(result) });
+            throw new NotImplementedException();
+        }
+
+        Task<CEStatus<string>> ICEHttpClient.PutJsonUnauthenticatedAsync(string url, StringContent jsonContent) {
+            throw new NotImplementedException();
+        }
+
+        async Task<string> ICEHttpClient.PutJsonAsync(string url, StringContent jsonContent, string token) {
+            if (url.StartsWith(_ciderSetRatingUrlTemplate)) {
+                int ciderId = GetObjectIdFromUrl(url, _ciderSetRatingUrlTemplate.Length);
+                string jsonString = await jsonContent.ReadAsStringAsync();
+                var updateRatingInfo = JsonConvert.DeserializeObject<UpdateRatingInfo>(jsonString);
+                OnTasteRatingCall?.Invoke(updateRatingInfo);
+                int newRatingAvg = updateRatingInfo.rating;
+                var userRating = _moreCiderDetailsTestObject.FirstOrDefault(c => c.Id == ciderId).UserTaste.Ratings.FirstOrDefault(r => r.PropertyId == updateRatingInfo.kind);
+                userRating.Rating = newRatingAvg;
+              
+                var avgRating = _moreCiderDetailsTestObject.FirstOrDefault(c => c.Id == ciderId).AvgTaste.Ratings.FirstOrDefault(r => r.PropertyId == updateRatingInfo.kind);
+                avgRating.Rating = newRatingAvg;
+
+                var levelDes = _ciderMetaData.Properties.FirstOrDefault(p => p.PropertyId == updateRatingInfo.kind).LevelDescs.FirstOrDefault(d => d.MinValue < newRatingAvg && newRatingAvg < d.MaxValue);
+                if (levelDes != null) {
+                    userRating.RatingDesc = levelDes.Desc;
+                    avgRating.RatingDesc = levelDes.Desc;
+                } else {
+                    userRating.RatingDesc = "Unrated";
+                    avgRating.RatingDesc = "Unrated";
+                }
+                
+
+                if (updateRatingInfo.kind == CiderTasteInfo.StarRatingPropId) {
+                    _ciderTestObjects.FirstOrDefault(c => c.Id == ciderId).UserLike = newRatingAvg;
+                    _ciderTestObjects.FirstOrDefault(c => c.Id == ciderId).AvgLike = newRatingAvg;
+                    CreateUserRatingList();
+                }
+
+                SetRatingJsonResponse response = new SetRatingJsonResponse() { newAverage = (decimal)newRatingAvg, success = true, newDesc = avgRating.RatingDesc, newUserDesc = userRating.RatingDesc };
+                return JsonConvert.SerializeObject(response);
+            } else if (url.StartsWith(_readUpdateDeleteReviewLink)) {
+                string jsonString = await jsonContent.ReadAsStringAsync();
+                var newReviewModel = JsonConvert.DeserializeObject<ReviewEditModel>(jsonString);
+                int ciderId = GetObjectIdFromUrl(url, _readUpdateDeleteReviewLink.Length);
+                var cider = _moreCiderDetailsTestObject.FirstOrDefault(c => c.Id == ciderId);
+                var rev = cider.ReviewList.FirstOrDefault(r => r.ReviewerId == _user.UserId);
+                rev.ReviewText = newReviewModel.Text;
+                EditReviewResponseApiModel response = new EditReviewResponseApiModel() { ActivityUpdate = new RecentActivity(), CiderUrl = "https://www.tastingnotes.example" };
+                return JsonConvert.SerializeObject(response);
+            } else if (url.StartsWith(_ciderUrlTemplate) && char.IsNumber(url[_ciderUrlTemplate.Length])) {
+                int ciderId = GetObjectIdFromUrl(url, _ciderUrlTemplate.Length);
+                var moreDetails = _moreCiderDetailsTestObject.FirstOrDefault(c => c.Id == ciderId);
+                string jsonString = await jsonContent.ReadAsStringAsync();
+                var editModel = JsonConvert.DeserializeObject<EditCiderModel>(jsonString);
+                moreDetails.CategoryDetails = editModel.CategoryDetails;
+                if (editModel.Sweetness.HasValue) {
+                    moreDetails.CideryReportedSweetness = editModel.Sweetness.Value;
+                }
+                if (editModel.ABV.HasValue) {
+                    moreDetails.ABV = editModel.ABV.Value;
+                }
+                if (editModel.KCalPerServing.HasValue)
+                    moreDetails.KCalPerServing = editModel.KCalPerServing.Value;
+                if (editModel.ServingSize.HasValue) {
+                    moreDetails.ServingSize = editModel.ServingSize.Value;
+                    moreDetails.ServingSizeUnits = editModel.ServingSizeUnits;
+                }
+                if (editModel.SugarGramsPerServing.HasValue)
+                    moreDetails.SugarGramsPerServing = editModel.SugarGramsPerServing;
+                if (editModel.Category.HasValue) {
+                    moreDetails.Category = editModel.Category.Value;
+                }
+                if (editModel.Organic.HasValue) {
+                    moreDetails.Organic = editModel.Organic.Value;
+                }
+                if (editModel.Sulfites.HasValue) {
+                    moreDetails.Sulfites = editModel.Sulfites.Value;
+                }
+                if (editModel.Gluten.HasValue) {
+                    moreDetails.Gluten = editModel.Gluten.Value;
+                }
+                if (editModel.Availability.HasValue) {
+                    moreDetails.Availability = editModel.Availability.Value;
+                }
+                if (editModel.JuiceSource.HasValue) {
+                    moreDetails.JuiceSource = editModel.JuiceSource.Value;
+                }
+                if (editModel.Sweetener.HasValue) {
+                    moreDetails.Sweetener = editModel.Sweetener.Value;
+                }
+                if (editModel.Artificial.HasValue) {
+                    moreDetails.Artificial = editModel.Artificial.Value;
+                }
+                if (editModel.IsRetired.HasValue) {
+                    moreDetails.IsRetired = editModel.IsRetired.Value;
+                }
+                if (editModel.IsHomebrew.HasValue) {
+                    moreDetails.IsHomebrew = editModel.IsHomebrew.Value;
+                }
+
+                var cideryDetails = _cideryDetailsTestObjects.FirstOrDefault(c => c.CideryId == moreDetails.Cidery.TargetId);
+                cideryDetails.CiderAvailability = _moreCiderDetailsTestObject.Where(c => c.Cidery.TargetId == cideryDetails.CideryId).Max(c => c.Availability);
+
+                var result = new JsonResponseEditCider() { message = "Happy!", details = moreDetails };
+                return JsonConvert.SerializeObject(result);
+            } else if (url.StartsWith(NetworkConstants.urlCideryList) && char.IsNumber(url[NetworkConstants.urlCideryList.Length + 1])) {
+                int cideryId = GetObjectIdFromUrl(url, NetworkConstants.urlCideryList.Length + 1);
+                string jsonString = await jsonContent.ReadAsStringAsync();
+                var editModel = JsonConvert.DeserializeObject<EditCideryModel>(jsonString);
+                var cidery = _cideryTestObjects.FirstOrDefault(c => c.CideryId == cideryId);
+                if (cidery == null)
+                    throw new Exception("Not found");
+                var details = _cideryDetailsTestObjects.FirstOrDefault(c => c.CideryId == cideryId);
+                if (editModel.EditName) {
+                    cidery.Name = editModel.Name;
+                    details.Name = editModel.Name;
+                }
+                if (editModel.CountryId.HasValue) {
+                    cidery.CountryId = editModel.CountryId.Value;
+                    details.CountryId = editModel.CountryId.Value;
+                }
+                if (editModel.EditCity) {
+                    cidery.City = editModel.City;
+                    details.City = editModel.City;
+                }
+                if (editModel.EditState) {
+                    var stateList = _locationMetaDataApiModel.States.FirstOrDefault(c => c.CountryId == cidery.CountryId);
+                    if (stateList == null) {
+                        cidery.State = editModel.State;
+                        details.State = editModel.State;
+                        details.StateAbbrev = editModel.State;
+                    } else if (stateList.States.Any(s => s.Abbrev == editModel.State)) {
+                        var state = stateList.States.First(s => s.Abbrev == editModel.State);
+                        cidery.State = state.Abbrev;
+                        details.State = state.Name;
+                        details.StateAbbrev = state.Abbrev;
+                    }
+                }
+                if (editModel.EditURL) {
+                    details.URL = editModel.URL;
+                }
+                if (editModel.EditOperatingStatus) {
+                    details.NoLongerOperating = editModel.NoLongerOperating.Value;
+                    details.NoLongerOperatingMonth = editModel.NoLongerOperatingMonth.HasValue ? editModel.NoLongerOperatingMonth.Value : default(int);
+                    details.NoLongerOperatingYear = editModel.NoLongerOperatingYear.HasValue ? editModel.NoLongerOperatingYear.Value : default(int);
+                }
+
+                var response = new EditCideryResponseModel() {
+                    Message = "You did it!", Basic = cidery, Details = details
+                };
+
+                return JsonConvert.SerializeObject(response);
+            }
+            throw new NotImplementedException();
+        }
+
+        public Task<CEStatus<string>> GetStreamAsync(string url, string token) {
+            if(url.StartsWith(NetworkConstants.urlRecentActivityUpdates)) {
+                var activityUpdates = new RecentActivityFeed() {
+                    IsIncremental = false,
+                    ReviewUpVoteUrlTemplate = _readUpdateDeleteReviewLink + "upvote",
+                    ReviewClearVoteUrlTemplate = _readUpdateDeleteReviewLink + "clearvote",
+                    NewEvents = _activityFeed
+                };
+
+                var stream = new MemoryStream();
+                var sw = new StreamWriter(stream);
+                sw.Write(JsonConvert.SerializeObject(activityUpdates));
+                sw.Flush();
+                stream.Seek(0, SeekOrigin.Begin);
+                var result = new CEStatus<string>() {
+                    Succeeded = true,
+                    ErrorCode = CEReturnCode.None,
+                    StreamResult = stream
+                };
+
+                return Task.FromResult(result);
+            }
+            throw new NotImplementedException();
+        }
+    }
+}
