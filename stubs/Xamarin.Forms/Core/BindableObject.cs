@@ -7,6 +7,18 @@ using System.Runtime.CompilerServices;
 
 namespace Xamarin.Forms
 {
+    public delegate void PropertyChangingEventHandler(object sender, PropertyChangingEventArgs e);
+
+    public class PropertyChangingEventArgs : EventArgs
+    {
+        public PropertyChangingEventArgs(string propertyName)
+        {
+            PropertyName = propertyName;
+        }
+
+        public virtual string PropertyName { get; }
+    }
+
     public abstract class BindableObject : INotifyPropertyChanged
     {
         public static readonly BindableProperty BindingContextProperty =

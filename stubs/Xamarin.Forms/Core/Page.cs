@@ -10,7 +10,7 @@ using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
-    public class Page : VisualElement
+    public partial class Page : VisualElement
     {
         public static readonly BindableProperty TitleProperty =
             BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null, propertyChanged: (b, o, n) => PageTree.RaiseChanged());
