@@ -18,8 +18,6 @@ namespace Xamarin.Forms
     {
         public BindingMode Mode { get; set; }
         public string StringFormat { get; set; }
-        public object FallbackValue { get; set; }
-        public object TargetNullValue { get; set; }
     }
 
     public sealed class Binding : BindingBase
@@ -53,7 +51,7 @@ namespace Xamarin.Forms
         readonly BindingBase _binding;
         readonly BindableObject _target;
         readonly BindableProperty _property;
-        readonly List<INotifyPropertyChanged> _subscribed = new List<INotifyPropertyChanged>();
+        readonly List<KeyValuePair<INotifyPropertyChanged, string>> _subscribed = new List<KeyValuePair<INotifyPropertyChanged, string>>();
         object _leafObject;
         PropertyInfo _leafProperty;
         bool _applying;
@@ -108,9 +106,9 @@ namespace Xamarin.Forms
                 if (subscribe && current is INotifyPropertyChanged npc)
                 {
                     npc.PropertyChanged += OnSourceChanged;
-                    _subscribed.Add(npc);
+                    _subscribed.Add(new KeyValuePair<INotifyPropertyChanged, string>(npc, parts[i].Trim()));
                 }
-                var prop = current.GetType().GetProperty(parts[i].Trim(), BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
+                var prop = FindProperty(current.GetType(), parts[i]);
                 if (prop == null)
                     return false;
                 if (i == parts.Length - 1)
@@ -128,9 +126,29 @@ namespace Xamarin.Forms
             return true;
         }
 
+        // The most derived public property of that name (a property hidden with 'new' appears twice).
+        static PropertyInfo FindProperty(Type type, string name)
+        {
+            name = name.Trim();
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                var prop = t.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (prop != null && prop.GetIndexParameters().Length == 0)
+                    return prop;
+            }
+            return null;
+        }
+
         void OnSourceChanged(object sender, PropertyChangedEventArgs e)
         {
-            Apply();
+            foreach (var pair in _subscribed)
+            {
+                if (ReferenceEquals(pair.Key, sender) && (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == pair.Value))
+                {
+                    Apply();
+                    return;
+                }
+            }
         }
 
         public void Apply()
@@ -146,14 +164,12 @@ namespace Xamarin.Forms
                 return;
             }
             if (!ok)
-                value = _binding.FallbackValue ?? _property.DefaultValue;
+                value = _property.DefaultValue;
             else
             {
                 var b = AsBinding;
                 if (b?.Converter != null)
                     value = b.Converter.Convert(value, _property.ReturnType, b.ConverterParameter, CultureInfo.CurrentUICulture);
-                if (value == null && _binding.TargetNullValue != null)
-                    value = _binding.TargetNullValue;
                 if (_binding.StringFormat != null && value != BindableProperty.UnsetValue)
                     value = string.Format(CultureInfo.CurrentUICulture, _binding.StringFormat, value);
             }
@@ -196,8 +212,8 @@ namespace Xamarin.Forms
 
         void Unsubscribe()
         {
-            foreach (var npc in _subscribed)
-                npc.PropertyChanged -= OnSourceChanged;
+            foreach (var pair in _subscribed)
+                pair.Key.PropertyChanged -= OnSourceChanged;
             _subscribed.Clear();
         }
 
@@ -217,7 +233,7 @@ namespace Xamarin.Forms
             {
                 if (current == null)
                     return null;
-                var prop = current.GetType().GetProperty(part.Trim(), BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
+                var prop = FindProperty(current.GetType(), part);
                 if (prop == null)
                     return null;
                 current = prop.GetValue(current);
@@ -244,7 +260,7 @@ namespace Xamarin.Forms
                     npc.PropertyChanged += handler;
                     list.Add(npc);
                 }
-                var prop = current.GetType().GetProperty(part.Trim(), BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
+                var prop = FindProperty(current.GetType(), part);
                 current = prop?.GetValue(current);
             }
             return list;

@@ -4,12 +4,6 @@ using System.Collections.Generic;
 
 namespace Xamarin.Forms
 {
-    public enum DependencyFetchTarget
-    {
-        GlobalInstance,
-        NewInstance
-    }
-
     public static class DependencyService
     {
         static readonly object s_lock = new object();
@@ -40,15 +34,13 @@ namespace Xamarin.Forms
         }
 
         // Null when nothing is registered for T, as in the real library.
-        public static T Get<T>(DependencyFetchTarget fetchTarget = DependencyFetchTarget.GlobalInstance) where T : class
+        public static T Get<T>() where T : class
         {
             lock (s_lock)
             {
                 Type impl;
                 if (!s_types.TryGetValue(typeof(T), out impl))
                     return null;
-                if (fetchTarget == DependencyFetchTarget.NewInstance)
-                    return (T)Activator.CreateInstance(impl);
                 object instance;
                 if (!s_instances.TryGetValue(typeof(T), out instance))
                 {

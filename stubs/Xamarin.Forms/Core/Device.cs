@@ -12,24 +12,11 @@ namespace Xamarin.Forms
         public const string iOS = "iOS";
         public const string Android = "Android";
         public const string UWP = "UWP";
-        public const string macOS = "macOS";
-        public const string GTK = "GTK";
-        public const string Tizen = "Tizen";
-        public const string WPF = "WPF";
 
         // The stand-in plays an Android device.
         public static string RuntimePlatform
         {
             get { return Android; }
-        }
-
-        public static bool IsInvokeRequired
-        {
-            get
-            {
-                var host = PlatformHost.Current;
-                return host != null && !host.IsMainThread;
-            }
         }
 
         // Without a platform the action runs at once.
@@ -79,11 +66,6 @@ namespace Xamarin.Forms
                 default:
                     return 14;
             }
-        }
-
-        public static double GetNamedSize(NamedSize size, Element targetElement)
-        {
-            return GetNamedSize(size, targetElement?.GetType());
         }
     }
 }

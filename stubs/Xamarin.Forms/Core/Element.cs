@@ -12,8 +12,6 @@ namespace Xamarin.Forms
 
         public static readonly BindableProperty StyleIdProperty =
             BindableProperty.Create(nameof(StyleId), typeof(string), typeof(Element), null);
-        public static readonly BindableProperty AutomationIdProperty =
-            BindableProperty.Create(nameof(AutomationId), typeof(string), typeof(Element), null);
 
         // Set by the XAML loader on the root of each loaded file and on each template root.
         internal Dictionary<string, object> NameScope;
@@ -38,12 +36,6 @@ namespace Xamarin.Forms
         {
             get { return (string)GetValue(StyleIdProperty); }
             set { SetValue(StyleIdProperty, value); }
-        }
-
-        public string AutomationId
-        {
-            get { return (string)GetValue(AutomationIdProperty); }
-            set { SetValue(AutomationIdProperty, value); }
         }
 
         public string ClassId { get; set; }
@@ -86,26 +78,12 @@ namespace Xamarin.Forms
         {
         }
 
-        protected virtual void OnChildAdded(Element child)
-        {
-            ChildAdded?.Invoke(this, new ElementEventArgs(child));
-        }
-
-        protected virtual void OnChildRemoved(Element child)
-        {
-            ChildRemoved?.Invoke(this, new ElementEventArgs(child));
-        }
-
-        public event EventHandler<ElementEventArgs> ChildAdded;
-        public event EventHandler<ElementEventArgs> ChildRemoved;
-
-        // For containers: adopts a child (Parent, BindingContext) and raises ChildAdded.
+        // For containers: adopts a child (Parent, so BindingContext flows down).
         internal void AdoptChild(Element child)
         {
             if (child == null)
                 return;
             child.Parent = this;
-            OnChildAdded(child);
         }
 
         internal void ReleaseChild(Element child)
@@ -114,18 +92,7 @@ namespace Xamarin.Forms
                 return;
             if (ReferenceEquals(child.Parent, this))
                 child.Parent = null;
-            OnChildRemoved(child);
         }
-    }
-
-    public class ElementEventArgs : EventArgs
-    {
-        public ElementEventArgs(Element element)
-        {
-            Element = element;
-        }
-
-        public Element Element { get; }
     }
 
     public class NavigableElement : Element

@@ -18,8 +18,6 @@ namespace Xamarin.Forms
             BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
         public static readonly BindableProperty PaddingProperty =
             BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
-        public static readonly BindableProperty IsBusyProperty =
-            BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false);
 
         readonly ObservableCollection<ToolbarItem> _toolbarItems = new ObservableCollection<ToolbarItem>();
         bool _hasAppeared;
@@ -55,12 +53,6 @@ namespace Xamarin.Forms
         {
             get { return (Thickness)GetValue(PaddingProperty); }
             set { SetValue(PaddingProperty, value); }
-        }
-
-        public bool IsBusy
-        {
-            get { return (bool)GetValue(IsBusyProperty); }
-            set { SetValue(IsBusyProperty, value); }
         }
 
         public IList<ToolbarItem> ToolbarItems
@@ -190,12 +182,8 @@ namespace Xamarin.Forms
             BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), default(Color));
         public static readonly BindableProperty HasNavigationBarProperty =
             BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty HasBackButtonProperty =
-            BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
         public static readonly BindableProperty TitleIconImageSourceProperty =
             BindableProperty.CreateAttached("TitleIconImageSource", typeof(ImageSource), typeof(NavigationPage), null);
-        public static readonly BindableProperty BackButtonTitleProperty =
-            BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(NavigationPage), null);
 
         readonly List<Page> _stack = new List<Page>();
 
@@ -245,10 +233,6 @@ namespace Xamarin.Forms
             get { return _stack.ToArray(); }
         }
 
-        public event EventHandler<NavigationEventArgs> Pushed;
-        public event EventHandler<NavigationEventArgs> Popped;
-        public event EventHandler<NavigationEventArgs> PoppedToRoot;
-
         public static bool GetHasNavigationBar(BindableObject page)
         {
             return (bool)page.GetValue(HasNavigationBarProperty);
@@ -259,16 +243,6 @@ namespace Xamarin.Forms
             page.SetValue(HasNavigationBarProperty, value);
         }
 
-        public static bool GetHasBackButton(Page page)
-        {
-            return (bool)page.GetValue(HasBackButtonProperty);
-        }
-
-        public static void SetHasBackButton(Page page, bool value)
-        {
-            page.SetValue(HasBackButtonProperty, value);
-        }
-
         public static ImageSource GetTitleIconImageSource(BindableObject bindable)
         {
             return (ImageSource)bindable.GetValue(TitleIconImageSourceProperty);
@@ -277,16 +251,6 @@ namespace Xamarin.Forms
         public static void SetTitleIconImageSource(BindableObject bindable, ImageSource value)
         {
             bindable.SetValue(TitleIconImageSourceProperty, value);
-        }
-
-        public static string GetBackButtonTitle(BindableObject page)
-        {
-            return (string)page.GetValue(BackButtonTitleProperty);
-        }
-
-        public static void SetBackButtonTitle(BindableObject page, string value)
-        {
-            page.SetValue(BackButtonTitleProperty, value);
         }
 
         void Push(Page page)
@@ -314,7 +278,6 @@ namespace Xamarin.Forms
                 page.SendAppearing();
             }
             OnPropertyChanged(nameof(CurrentPage));
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
             PageTree.RaiseChanged();
             return Task.CompletedTask;
         }
@@ -337,7 +300,6 @@ namespace Xamarin.Forms
             }
             page.Parent = null;
             OnPropertyChanged(nameof(CurrentPage));
-            Popped?.Invoke(this, new NavigationEventArgs(page));
             PageTree.RaiseChanged();
             return Task.FromResult(page);
         }
@@ -362,7 +324,6 @@ namespace Xamarin.Forms
             foreach (var page in removed)
                 page.Parent = null;
             OnPropertyChanged(nameof(CurrentPage));
-            PoppedToRoot?.Invoke(this, new NavigationEventArgs(RootPage));
             PageTree.RaiseChanged();
             return Task.CompletedTask;
         }
@@ -507,15 +468,5 @@ namespace Xamarin.Forms
             get { return (Color)GetValue(UnselectedTabColorProperty); }
             set { SetValue(UnselectedTabColorProperty, value); }
         }
-    }
-
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(Page page)
-        {
-            Page = page;
-        }
-
-        public Page Page { get; }
     }
 }

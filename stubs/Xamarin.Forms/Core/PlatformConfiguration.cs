@@ -66,20 +66,10 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
             return config;
         }
 
-        public static bool UsingSafeArea(this IPlatformElementConfiguration<iOS, FormsElement> config)
-        {
-            return (bool)config.Element.GetValue(UseSafeAreaProperty);
-        }
-
         public static IPlatformElementConfiguration<iOS, FormsElement> SetModalPresentationStyle(this IPlatformElementConfiguration<iOS, FormsElement> config, UIModalPresentationStyle value)
         {
             config.Element.SetValue(ModalPresentationStyleProperty, value);
             return config;
-        }
-
-        public static UIModalPresentationStyle ModalPresentationStyle(this IPlatformElementConfiguration<iOS, FormsElement> config)
-        {
-            return (UIModalPresentationStyle)config.Element.GetValue(ModalPresentationStyleProperty);
         }
     }
 }

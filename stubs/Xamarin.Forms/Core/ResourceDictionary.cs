@@ -53,17 +53,6 @@ namespace Xamarin.Forms
             _inner.Add(key, value);
         }
 
-        // Implicit styles (no x:Key) are kept under their target type's full name, as the real library does.
-        public void Add(Style style)
-        {
-            _inner[style.TargetType.FullName] = style;
-        }
-
-        public void Add(ResourceDictionary mergedResourceDictionary)
-        {
-            _merged.Add(mergedResourceDictionary);
-        }
-
         public bool ContainsKey(string key)
         {
             object value;

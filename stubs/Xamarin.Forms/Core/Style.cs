@@ -42,10 +42,6 @@ namespace Xamarin.Forms
 
         public Type TargetType { get; }
         public Style BasedOn { get; set; }
-        public string BaseResourceKey { get; set; }
-        public bool ApplyToDerivedTypes { get; set; }
-        public bool CanCascade { get; set; }
-        public string Class { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
 
         // BasedOn first, so the derived style's setters win.
@@ -103,7 +99,6 @@ namespace Xamarin.Forms
 
         public Type TargetType { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
-        public bool IsSealed { get; internal set; }
 
         internal abstract void AttachTo(BindableObject target);
         internal abstract void DetachFrom(BindableObject target);
@@ -137,7 +132,6 @@ namespace Xamarin.Forms
 
         internal override void AttachTo(BindableObject target)
         {
-            IsSealed = true;
             if (_targets.ContainsKey(target))
                 return;
             var state = new TargetState();

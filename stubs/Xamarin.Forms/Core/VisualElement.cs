@@ -14,10 +14,6 @@ namespace Xamarin.Forms
             BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty WidthRequestProperty =
             BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumHeightRequestProperty =
-            BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumWidthRequestProperty =
-            BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty IsEnabledProperty =
             BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(VisualElement), true);
         public static readonly BindableProperty IsVisibleProperty =
@@ -26,14 +22,10 @@ namespace Xamarin.Forms
             BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d);
         public static readonly BindableProperty ScaleProperty =
             BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
-        public static readonly BindableProperty RotationProperty =
-            BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty TranslationXProperty =
             BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty TranslationYProperty =
             BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty InputTransparentProperty =
-            BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty IsFocusedProperty =
             BindableProperty.Create(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
 
@@ -63,18 +55,6 @@ namespace Xamarin.Forms
             set { SetValue(WidthRequestProperty, value); }
         }
 
-        public double MinimumHeightRequest
-        {
-            get { return (double)GetValue(MinimumHeightRequestProperty); }
-            set { SetValue(MinimumHeightRequestProperty, value); }
-        }
-
-        public double MinimumWidthRequest
-        {
-            get { return (double)GetValue(MinimumWidthRequestProperty); }
-            set { SetValue(MinimumWidthRequestProperty, value); }
-        }
-
         public bool IsEnabled
         {
             get { return (bool)GetValue(IsEnabledProperty); }
@@ -99,12 +79,6 @@ namespace Xamarin.Forms
             set { SetValue(ScaleProperty, value); }
         }
 
-        public double Rotation
-        {
-            get { return (double)GetValue(RotationProperty); }
-            set { SetValue(RotationProperty, value); }
-        }
-
         public double TranslationX
         {
             get { return (double)GetValue(TranslationXProperty); }
@@ -115,12 +89,6 @@ namespace Xamarin.Forms
         {
             get { return (double)GetValue(TranslationYProperty); }
             set { SetValue(TranslationYProperty, value); }
-        }
-
-        public bool InputTransparent
-        {
-            get { return (bool)GetValue(InputTransparentProperty); }
-            set { SetValue(InputTransparentProperty, value); }
         }
 
         public bool IsFocused
@@ -137,16 +105,6 @@ namespace Xamarin.Forms
         public double Height
         {
             get { return HeightRequest; }
-        }
-
-        public double X
-        {
-            get { return 0; }
-        }
-
-        public double Y
-        {
-            get { return 0; }
         }
 
         public ResourceDictionary Resources
@@ -166,9 +124,7 @@ namespace Xamarin.Forms
         }
 
         public event EventHandler<FocusEventArgs> Focused;
-        public event EventHandler<FocusEventArgs> Unfocused;
         public event EventHandler SizeChanged;
-        public event EventHandler MeasureInvalidated;
 
         public bool Focus()
         {
@@ -186,12 +142,11 @@ namespace Xamarin.Forms
             if (!IsFocused)
                 return;
             SetValueCore(IsFocusedProperty, false, true);
-            Unfocused?.Invoke(this, new FocusEventArgs(this, false));
         }
 
+        // Nothing is measured here.
         protected virtual void InvalidateMeasure()
         {
-            MeasureInvalidated?.Invoke(this, EventArgs.Empty);
         }
 
         internal void SendSizeChanged()
