@@ -177,9 +177,9 @@ namespace Xamarin.Forms
     public class NavigationPage : Page
     {
         public static readonly BindableProperty BarBackgroundColorProperty =
-            BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), default(Color));
+            BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), Color.Default);
         public static readonly BindableProperty BarTextColorProperty =
-            BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), default(Color));
+            BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
         public static readonly BindableProperty HasNavigationBarProperty =
             BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
         public static readonly BindableProperty TitleIconImageSourceProperty =
@@ -436,26 +436,10 @@ namespace Xamarin.Forms
 
     public class TabbedPage : MultiPage<Page>
     {
-        public static readonly BindableProperty BarBackgroundColorProperty =
-            BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(TabbedPage), default(Color));
-        public static readonly BindableProperty BarTextColorProperty =
-            BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(TabbedPage), default(Color));
         public static readonly BindableProperty SelectedTabColorProperty =
-            BindableProperty.Create(nameof(SelectedTabColor), typeof(Color), typeof(TabbedPage), default(Color));
+            BindableProperty.Create(nameof(SelectedTabColor), typeof(Color), typeof(TabbedPage), Color.Default);
         public static readonly BindableProperty UnselectedTabColorProperty =
-            BindableProperty.Create(nameof(UnselectedTabColor), typeof(Color), typeof(TabbedPage), default(Color));
-
-        public Color BarBackgroundColor
-        {
-            get { return (Color)GetValue(BarBackgroundColorProperty); }
-            set { SetValue(BarBackgroundColorProperty, value); }
-        }
-
-        public Color BarTextColor
-        {
-            get { return (Color)GetValue(BarTextColorProperty); }
-            set { SetValue(BarTextColorProperty, value); }
-        }
+            BindableProperty.Create(nameof(UnselectedTabColor), typeof(Color), typeof(TabbedPage), Color.Default);
 
         public Color SelectedTabColor
         {

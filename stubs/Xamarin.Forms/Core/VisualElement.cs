@@ -9,7 +9,7 @@ namespace Xamarin.Forms
     public class VisualElement : NavigableElement
     {
         public static readonly BindableProperty BackgroundColorProperty =
-            BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), default(Color));
+            BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
         public static readonly BindableProperty HeightRequestProperty =
             BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty WidthRequestProperty =
