@@ -253,7 +253,7 @@ namespace CalleVo.Data.Internal
 
         public async Task<CEStatus<Cidery>> AddCidery (EditCideryModel editInfo)
         {
-            var response = await _serviceWrapper.PostNewObject<EditCideryModel> (NetworkConstants.urlCideryList, editInfo, useCache: false).ConfigureAwait (continueOnCapturedContext: false);
+            var response = await _serviceWrapper.PostNewObject<EditCideryModel> (NetworkConstants.urlCideryList, editInfo, reportCrashOnConflict: false).ConfigureAwait (continueOnCapturedContext: false);
             if (!response.Succeeded)
                 return new CEStatus<Cidery> { Succeeded = false, ErrorCode = response.ErrorCode, ErrorMessage = response.ErrorMessage, Ex = response.Ex };
             var cideryListModel = JsonConvert.DeserializeObject<CideryListEntryModel> (response.Result);

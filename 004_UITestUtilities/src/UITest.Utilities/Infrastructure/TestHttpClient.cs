@@ -46,11 +46,11 @@ namespace UITest.Utilities.Infrastructure {
         private List<CiderRatingListEntryModel> _userRatingTestObjects = new List<CiderRatingListEntryModel>();
         private List<MoreCiderDetails> _moreCiderDetailsTestObject = new List<MoreCiderDetails>() {
             new MoreCiderDetails() { MetadataVersion = 13, Id = 1, Name = "Blossom Nectar", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 1 },
-                ABV = 7.0m, Category = 1, Organic = OrganicKind.CertifiedOrganic, Sulfites = SulfiteKind.NoSulfitesAdded, CideryReportedSweetness = SweetnessKind.MediumSweet,
-                Gluten = GlutenKind.GlutenFree, Availability = AvailabilityKind.YearRound, ReviewList = new List<Review>() },
+                ABV = 7.0m, Category = 1, Organic = OrganicKind.Organic, Sulfites = SulfiteKind.NoSulfites, CideryReportedSweetness = SweetnessKind.SemiSweet,
+                Gluten = GlutenKind.NoGluten, Availability = AvailabilityKind.National, ReviewList = new List<Review>() },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 2, Name = "Raspberry Hopped Cider", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 2 },
-                ABV = 8.0m, Category = 5, Organic = OrganicKind.CertifiedOrganic, Sulfites = SulfiteKind.NoSulfitesAdded,
-                CideryReportedSweetness = SweetnessKind.Sweet, Gluten = GlutenKind.GlutenFree, Availability = AvailabilityKind.YearRound, ReviewList = new List<Review>() },
+                ABV = 8.0m, Category = 5, Organic = OrganicKind.Organic, Sulfites = SulfiteKind.NoSulfites,
+                CideryReportedSweetness = SweetnessKind.Sweet, Gluten = GlutenKind.NoGluten, Availability = AvailabilityKind.National, ReviewList = new List<Review>() },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 3, Name = "Precipice Perry Pear Cider", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 1 },
                 ABV = 5.5m, Category = 2, Organic = (OrganicKind)2, Sulfites = (SulfiteKind)0, CideryReportedSweetness = (SweetnessKind)2, Gluten = (GlutenKind)2, Availability = (AvailabilityKind)2, ReviewList = new List<Review>() },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 4, Name = "Homestead Semisweet Cider", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 2 },
@@ -109,9 +109,9 @@ namespace UITest.Utilities.Infrastructure {
                 new CiderCategory() { CategoryId = 6, Name = "Other", DisplayOrder = 6 }
             },
             SearchDimensions = new List<CiderTasteSearchMetadata>() {
-                new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.Select, Name="Country", Options = new List<string>(){ "United States", "France" } },
-                new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.Category, Name="Category", Options = new List<string>(){ "Apple: Common/Draft", "Pear Common/Draft" }, QueryName = "Category" },
-                new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.Range, Name="Sweetness", Options = new List<string>(){ "No preference", "Dry", "Semi-Sweet", "Sweet" }, QueryName = "Sweetness" }
+                new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.CountryDropDown, Name="Country", Options = new List<string>(){ "United States", "France" } },
+                new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.DropDown, Name="Category", Options = new List<string>(){ "Apple: Common/Draft", "Pear Common/Draft" }, QueryName = "Category" },
+                new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.Slider1to3, Name="Sweetness", Options = new List<string>(){ "No preference", "Dry", "Semi-Sweet", "Sweet" }, QueryName = "Sweetness" }
             }
         };
 
@@ -211,7 +211,7 @@ namespace UITest.Utilities.Infrastructure {
             ciderInfo.ReviewList.Add(newRev);
             RecentActivity activity = new RecentActivity() {
                 Id = _activityFeed.Count() + 100,
-                Kind = ciderInfo.ReviewList.Count() == 1 ? RecentActivity.ActivityKind.NewCiderReview : RecentActivity.ActivityKind.CiderReview,
+                Kind = ciderInfo.ReviewList.Count() == 1 ? RecentActivity.ActivityKind.FirstRatePlusReview : RecentActivity.ActivityKind.NewReview,
                 CiderId = ciderId,
                 CiderName = ciderInfo.Name,
                 CideryId = cideryInfo.CideryId,
@@ -336,7 +336,7 @@ namespace UITest.Utilities.Infrastructure {
             newMoreCider.Availability = newCider.Availability ?? default(AvailabilityKind);
             newMoreCider.JuiceSource = newCider.JuiceSource ?? default(JuiceSourceKind);
             newMoreCider.Sweetener = newCider.Sweetener ?? default(SweetenerKind);
-            newMoreCider.Artificial = newCider.Artificial ?? default(ArtificialKind);
+            newMoreCider.Artificial = newCider.Artificial ?? default(ArtificialIngredientKind);
             newMoreCider.IsRetired = newCider.IsRetired ?? default(bool);
             newMoreCider.IsHomebrew = newCider.IsHomebrew ?? default(bool);
             _ciderTestObjects.Add(newCiderInfo);

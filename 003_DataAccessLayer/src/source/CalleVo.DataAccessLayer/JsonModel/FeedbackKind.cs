@@ -5,6 +5,8 @@ namespace CalleVo.DataAccessLayer.JsonModel
         None,
         NotInterested,
         NotAvailableNearMe,
-        NotAvailableAnymore
+        NotAvailableAnymore,
+        NotAvailable,
+        Disliked
     }
 }

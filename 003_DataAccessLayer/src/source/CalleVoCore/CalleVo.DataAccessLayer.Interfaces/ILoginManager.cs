@@ -6,7 +6,7 @@ using CalleVo.DataAccessLayer.PublicModel;
 
 namespace CalleVo.DataAccessLayer.Interfaces
 {
-    public enum LoginResult {Success, InvalidToken, OtherFailure}
+    public enum LoginResult {Success, InvalidToken, OtherFailure, BadUsernameOrPassword, CompleteLogin}
 
     public interface ILoginManager
     {

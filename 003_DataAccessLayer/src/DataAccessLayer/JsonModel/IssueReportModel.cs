@@ -1,0 +1,14 @@
+namespace CalleVo.DataAccessLayer.JsonModel
+{
+    public class IssueReportModel
+    {
+        public enum ReportKind
+        {
+            CiderIssue
+        }
+
+        public ReportKind Kind { get; set; }
+        public int ObjectId { get; set; }
+        public string Comment { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalleVo.DataAccessLayer.JsonModel
+{
+    public class MergeResponseModel
+    {
+        public string Message { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace CalleVo.DataAccessLayer.JsonModel
+{
+    // The current user's ratings of a cider
+    public class UserTaste
+    {
+        public List<Ratings> Ratings { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+namespace CalleVo.DataAccessLayer.Interfaces
+{
+    public enum ErrorSeverity
+    {
+        Log,
+        Info,
+        Information,
+        Development,
+        Characteristics,
+        Minor,
+        Warning,
+        Error,
+        Unexpected,
+        Critical
+    }
+}

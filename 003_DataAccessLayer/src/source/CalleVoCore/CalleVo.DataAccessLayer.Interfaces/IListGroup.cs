@@ -1,0 +1,7 @@
+namespace CalleVo.DataAccessLayer.Interfaces
+{
+    // Marks the items that can be shown in a grouped list (ListGroup<IListGroup>)
+    public interface IListGroup
+    {
+    }
+}
