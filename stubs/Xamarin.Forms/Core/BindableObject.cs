@@ -25,6 +25,7 @@ namespace Xamarin.Forms
             BindableProperty.Create("BindingContext", typeof(object), typeof(BindableObject), null);
 
         readonly Dictionary<BindableProperty, object> _values = new Dictionary<BindableProperty, object>();
+        Dictionary<BindableProperty, object> _createdDefaults;
         readonly Dictionary<BindableProperty, BindingExpression> _bindings = new Dictionary<BindableProperty, BindingExpression>();
         // Properties whose current value came from a Style (a local value replaces it, a new Style may).
         internal readonly HashSet<BindableProperty> StyleSetProperties = new HashSet<BindableProperty>();
@@ -98,8 +99,10 @@ namespace Xamarin.Forms
                 return value;
             if (property.DefaultValueCreator != null)
             {
-                value = property.DefaultValueCreator(this);
-                _values[property] = value;
+                if (_createdDefaults == null)
+                    _createdDefaults = new Dictionary<BindableProperty, object>();
+                if (!_createdDefaults.TryGetValue(property, out value))
+                    _createdDefaults[property] = value = property.DefaultValueCreator(this);
                 return value;
             }
             return property.DefaultValue;
