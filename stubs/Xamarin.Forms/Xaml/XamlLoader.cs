@@ -316,6 +316,11 @@ namespace Xamarin.Forms.Xaml
                     result = Template(element, parents);
                     return;
                 }
+                if (!element.HasElements && element.Value.Trim().Length > 0 && ContentProperty(type) == null)
+                {
+                    result = Convert(element.Value, type, element);    // <Color x:Key="...">#F7941D</Color>
+                    return;
+                }
                 object obj = Instantiate(type, element);
                 Fill(obj, element, parents, scope);
                 result = obj;
