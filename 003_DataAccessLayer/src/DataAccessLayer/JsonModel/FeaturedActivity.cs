@@ -28,7 +28,7 @@ namespace CalleVo.DataAccessLayer.JsonModel
         public Location RetailLocation { get; set; }
         public string CheckinLocKind { get; set; }
         public string CheckinLocId { get; set; }
-        public int SponsorCideryId { get; set; }
+        public int? SponsorCideryId { get; set; }
         public FeaturedKind Kind { get; set; }
         public WebApiLinkModel MenuLink { get; set; }
 

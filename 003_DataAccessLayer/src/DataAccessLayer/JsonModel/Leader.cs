@@ -14,6 +14,8 @@ namespace CalleVo.DataAccessLayer.JsonModel
         public string userprofilepic { get; set; }
         public int score { get; set; }
         public int position { get; set; }
+        public int badgecount { get; set; }
+        public string medal { get; set; }
 
         // Set by the client for the users the current user follows
         [JsonIgnore]

@@ -77,18 +77,6 @@ namespace CalleVo.DataAccessLayer.PublicModel
             }
         }
 
-        // Takes the values of a newer list entry (the instance bound to the pages stays the same)
-        public void Update(CiderListEntryModel basicInfo)
-        {
-            BasicInfo.Name = basicInfo.Name;
-            BasicInfo.CideryId = basicInfo.CideryId;
-            BasicInfo.CideryName = basicInfo.CideryName;
-            BasicInfo.Tagline = basicInfo.Tagline;
-            BasicInfo.AvgLike = basicInfo.AvgLike;
-            BasicInfo.UserLike = basicInfo.UserLike;
-            BasicInfo.Status = basicInfo.Status;
-        }
-
         public void ClearCachedDetails()
         {
             Details = null;
