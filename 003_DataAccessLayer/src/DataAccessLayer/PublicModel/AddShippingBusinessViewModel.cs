@@ -104,9 +104,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
                 if (_website != value)
                 {
                     if (value == null || value.Length < 8)
-                        _website = "https://";
-                    else
-                        _website = value;
+                        value = "https://";
                     SetMonitoredProperty(ref _website, value);
                 }
             }

@@ -1577,7 +1577,7 @@ namespace CalleVo.DataAccessLayer.Data
 		public async Task<CEStatus<List<FAQEntryModel>>> GetFAQEntries()
 		{
 			CEStatus<List<FAQEntryModel>> result = new CEStatus<List<FAQEntryModel>>();
-			if (_faq == null || DateTime.Now.Subtract(_faqFetchedAt).CompareTo(TimeSpan.FromDays(1)) < 0)
+			if (_faq == null || DateTime.Now.Subtract(_faqFetchedAt).CompareTo(TimeSpan.FromDays(1)) > 0)
 			{
 				try
 				{
@@ -1590,6 +1590,7 @@ namespace CalleVo.DataAccessLayer.Data
 					if (!getResponse.Succeeded)
 						throw getResponse.Ex;
 					_faq = JsonConvert.DeserializeObject<FAQListModel>(getResponse.Result);
+					_faqFetchedAt = DateTime.Now;
 					result.Succeeded = true;
 					result.Result = _faq.Entries;
 				}

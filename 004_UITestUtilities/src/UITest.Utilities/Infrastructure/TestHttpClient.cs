@@ -476,7 +476,7 @@ namespace UITest.Utilities.Infrastructure {
                 apiResponse.Result = JsonConvert.SerializeObject(result);
             } else if (url.StartsWith(NetworkConstants.urlCideryListUpdates) || url.StartsWith(NetworkConstants.urlCideryList + "?")) {
                 _cideryTestObjects.Add(new CideryListEntryModel() {
-                    CideryId = random.Next(3, 100),
+                    CideryId = _cideryTestObjects.Max(c => c.CideryId) + 1,
                     Name = RandomString(),
                     CountryId = 1
                 });

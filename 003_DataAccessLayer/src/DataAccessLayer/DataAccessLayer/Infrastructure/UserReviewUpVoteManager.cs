@@ -50,8 +50,8 @@ namespace CalleVo.DataAccessLayer.Infrastructure
         {
             foreach(Review rev in reviews)
             {
-                bool UserHasVotedAndLocalCacheIsOutdated = rev.UserVote == (int)Vote.VotedLike ? !IsReviewUpvoted(rev.ReviewerId) : IsReviewUpvoted(rev.ReviewerId);
-                if (UserHasVotedAndLocalCacheIsOutdated && IsReviewUpvoted(rev.ReviewerId))
+                bool UserHasVotedAndLocalCacheIsOutdated = rev.UserVote == (int)Vote.VotedLike ? !IsReviewUpvoted(rev.ReviewId) : IsReviewUpvoted(rev.ReviewId);
+                if (UserHasVotedAndLocalCacheIsOutdated && IsReviewUpvoted(rev.ReviewId))
                 {
                     rev.UserVote = (int)Vote.VotedLike;
                     rev.UpVotes = rev.UpVotes + 1;
