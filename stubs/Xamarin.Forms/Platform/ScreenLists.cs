@@ -1,0 +1,7 @@
+namespace Xamarin.Forms.Platform.Console
+{
+    internal sealed partial class Walker
+    {
+        bool DrawItems(Element element) => false;
+    }
+}
