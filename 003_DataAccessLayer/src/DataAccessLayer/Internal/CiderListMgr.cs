@@ -419,7 +419,11 @@ namespace CalleVo.DataAccessLayer.Internal
             await _repo.InvokeOnUIThread(() =>
             {
                 Replace(_wishlist, wishlist);
+                foreach (var cider in _recommendedCiders)
+                    cider.CERecommends = false;
                 Replace(_recommendedCiders, recommended);
+                foreach (var cider in recommended)
+                    cider.CERecommends = true;
                 Replace(_userRatedCiders, rated);
                 foreach (var stale in _topRatedLists.Where(t => !topRated.Any(l => l.Item1.Label == t.Label)).ToList())
                     _topRatedLists.Remove(stale);
