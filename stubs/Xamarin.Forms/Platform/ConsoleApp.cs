@@ -30,7 +30,7 @@ namespace Xamarin.Forms.Platform.Console
                     }
                     catch (Exception ex)
                     {
-                        output.WriteLine("error: " + (ex is AggregateException app ? string.Join(Environment.NewLine, app.InnerExceptions) : ex.Message));
+                        output.WriteLine("error: " + (ex is AggregateException app ? string.Join(Environment.NewLine, app.InnerExceptions) : ex.Message.Split('\n')[0]));
                         screen = session.Screen;
                     }
                     var lines = session.Printed;
