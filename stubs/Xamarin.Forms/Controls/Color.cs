@@ -32,12 +32,7 @@ namespace Xamarin.Forms
         public double A { get; }
         public bool IsDefault => _isDefault;
 
-        public static Color FromRgb(int r, int g, int b)
-        {
-            return new Color(r / 255.0, g / 255.0, b / 255.0);
-        }
-
-        public static Color FromRgba(int r, int g, int b, int a)
+        static Color FromRgba(int r, int g, int b, int a)
         {
             return new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
         }
@@ -103,14 +98,7 @@ namespace Xamarin.Forms
         public static readonly Color Black = FromHex("#000000");
         public static readonly Color White = FromHex("#FFFFFF");
         public static readonly Color Red = FromHex("#FF0000");
-        public static readonly Color Green = FromHex("#008000");
-        public static readonly Color Blue = FromHex("#0000FF");
-        public static readonly Color Yellow = FromHex("#FFFF00");
-        public static readonly Color Orange = FromHex("#FFA500");
-        public static readonly Color DarkOrange = FromHex("#FF8C00");
-        public static readonly Color Gray = FromHex("#808080");
         public static readonly Color DarkGray = FromHex("#A9A9A9");
-        public static readonly Color LightGray = FromHex("#D3D3D3");
         public static readonly Color MediumSeaGreen = FromHex("#3CB371");
     }
 }

@@ -29,11 +29,6 @@ namespace Xamarin.Forms
             Uri uri;
             return Uri.TryCreate(source, UriKind.Absolute, out uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
         }
-
-        public static implicit operator ImageSource(Uri uri)
-        {
-            return uri == null ? null : FromUri(uri);
-        }
     }
 
     public sealed class FileImageSource : ImageSource
@@ -45,11 +40,6 @@ namespace Xamarin.Forms
         {
             get { return (string)GetValue(FileProperty); }
             set { SetValue(FileProperty, value); }
-        }
-
-        public static implicit operator FileImageSource(string file)
-        {
-            return (FileImageSource)FromFile(file);
         }
 
         public override string ToString()

@@ -10,11 +10,6 @@ namespace Xamarin.Forms
         {
             return new UrlWebViewSource { Url = url };
         }
-
-        public static implicit operator WebViewSource(Uri url)
-        {
-            return new UrlWebViewSource { Url = url?.AbsoluteUri };
-        }
     }
 
     public class UrlWebViewSource : WebViewSource
