@@ -8,7 +8,6 @@ using AndroidX.Core.Content;
 using CalleVo.DataAccessLayer;
 using CalleVo.DataAccessLayer.Interfaces;
 using Plugin.CurrentActivity;
-using CalleVo.Resources;
 using FFImageLoading.Helpers;
 using FFImageLoading.Drawables;
 
