@@ -108,9 +108,17 @@ namespace Xamarin.Forms.Platform.Console
             });
         }
 
+        // Sets a slider's value, or swipes a collection view until item number value (from 1) is the centre one.
         public string Slide(string target, double value)
         {
-            return Act(screen => ((Slider)screen.Find(target, i => i.Element is Slider, "a slider").Element).Value = value);
+            return Act(screen =>
+            {
+                var element = screen.Find(target, i => i.Element is Slider || i.Element is ItemsView, "a slider or collection view").Element;
+                if (element is Slider slider)
+                    slider.Value = value;
+                else
+                    ((ItemsView)element).SendScrolled((int)value - 1);
+            });
         }
 
         // The device's back key: the top modal page or navigation stack goes back one page.

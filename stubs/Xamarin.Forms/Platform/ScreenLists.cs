@@ -14,6 +14,12 @@ namespace Xamarin.Forms.Platform.Console
                 case ListView listView:
                     DrawList(listView);
                     return true;
+                case ItemsView itemsView:
+                    DrawItemsView(itemsView);
+                    return true;
+                case TableView tableView:
+                    DrawTable(tableView);
+                    return true;
                 default:
                     return false;
             }
@@ -27,9 +33,46 @@ namespace Xamarin.Forms.Platform.Console
             _indent++;
             HeaderOrFooter("header", listView.Header);
             foreach (var cell in cells)
-                DrawCell(cell, cell.IsGroupHeader ? null : (Action)(() => listView.NotifyRowTapped(cell)));
+                DrawCell(cell, cell.IsGroupHeader ? "group" : "item", cell.IsGroupHeader ? null : (Action)(() => listView.NotifyRowTapped(cell)));
             HeaderOrFooter("footer", listView.Footer);
             _indent--;
+        }
+
+        // A collection view: one row per item view; tapping a row selects its item (unless SelectionMode is None).
+        void DrawItemsView(ItemsView itemsView)
+        {
+            var views = itemsView.RealizedItems;
+            Line("list", itemsView, views.Count + " items");
+            _indent++;
+            var selectable = itemsView is SelectableItemsView selectableView && selectableView.SelectionMode != SelectionMode.None;
+            foreach (var view in views)
+            {
+                if (!view.IsVisible)
+                    continue;
+                var row = Row("item", view, selectable ? () => itemsView.NotifyItemTapped(view.BindingContext) : (Action)null);
+                row.Text = Merged(view, Walk);
+            }
+            _indent--;
+        }
+
+        // A table view: its sections' titles, then their cells (a ViewCell's view drawn as any view).
+        void DrawTable(TableView tableView)
+        {
+            foreach (var section in tableView.Root)
+            {
+                if (!string.IsNullOrEmpty(section.Title))
+                    Line("section", null, section.Title);
+                _indent++;
+                foreach (var cell in section)
+                {
+                    AddNames(cell);
+                    if (cell is ViewCell viewCell)
+                        Walk(viewCell.View);
+                    else
+                        DrawCell(cell, "cell", null);
+                }
+                _indent--;
+            }
         }
 
         void HeaderOrFooter(string kind, object content)
@@ -41,12 +84,12 @@ namespace Xamarin.Forms.Platform.Console
         }
 
         // A list row: the texts of its cell; tapping it taps the list's item. Its context actions follow it.
-        void DrawCell(Cell cell, Action tap)
+        void DrawCell(Cell cell, string kind, Action tap)
         {
             AddNames(cell);
             if (cell is ViewCell viewCell && (viewCell.View == null || !viewCell.View.IsVisible))
                 return;
-            var row = Row(tap == null ? "group" : "item", cell, tap);
+            var row = Row(kind, cell, tap);
             row.Text = Merged(cell, c => CellContent((Cell)c));
             _indent++;
             foreach (var action in cell.ContextActions)
