@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Forms' platform (the renderer), written from this project's calls: draws the page on screen
 // as text, one numbered line for each visible element that shows something or can be acted on.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -239,7 +238,8 @@ namespace Xamarin.Forms.Platform.Console
             switch (element)
             {
                 case Label label:
-                    Line("label", label, LabelText(label));
+                    if (!string.IsNullOrEmpty(LabelText(label)))
+                        Line("label", label, LabelText(label));
                     break;
                 case Button button:
                     Line("button", button, button.Text, button.SendClicked);
