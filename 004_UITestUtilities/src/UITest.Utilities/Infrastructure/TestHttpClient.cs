@@ -23,6 +23,7 @@ namespace UITest.Utilities.Infrastructure {
         int _activityFeedFetchCount = 0;
         private User _user;
         private PublicProfile _publicProfile;
+        private Dictionary<string, string> _registeredAccountEmails = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private List<CiderListEntryModel> _manyCiderTestObjects = new List<CiderListEntryModel>();
 
         private List<CiderListEntryModel> _ciderTestObjects = new List<CiderListEntryModel>() {
@@ -659,6 +660,8 @@ namespace UITest.Utilities.Infrastructure {
                 apiResponse.Result = JsonConvert.SerializeObject(results);
             } else if (url.StartsWith(NetworkConstants.urlOnlineRetailerCountries)) {
                 apiResponse.Result = JsonConvert.SerializeObject(new DataAccessLayer.JsonModel.Retailers.OnlineRetailerCountryList());
+            } else if (url.Equals(NetworkConstants.urlLocMetadataWithoutOauth)) {
+                apiResponse.Result = JsonConvert.SerializeObject(_locationMetaDataApiModel);
             } else {
                 apiResponse.Succeeded = false;
                 apiResponse.Ex = new NotImplementedException();
@@ -886,6 +889,24 @@ namespace UITest.Utilities.Infrastructure {
                 }
 
                 result = outputModel;
+            } else if (url.Equals(NetworkConstants.urlCreateAccount)) {
+                string content = await jsonContent.ReadAsStringAsync();
+                var registerModel = JsonConvert.DeserializeObject<RegisterApiModel>(content);
+                var response = new RegisterApiResponseModel() { Code = RegisterApiResponseModel.RespKind.Success };
+                if (_registeredAccountEmails.ContainsKey(registerModel.UserName)) {
+                    response.Code = RegisterApiResponseModel.RespKind.UsernameAlreadyUsed;
+                    response.ErrorMessage = "The username " + registerModel.UserName + " is already taken";
+                } else if (_registeredAccountEmails.Values.Any(e => string.Equals(e, registerModel.Email, StringComparison.OrdinalIgnoreCase))) {
+                    response.Code = RegisterApiResponseModel.RespKind.EmailAlreadyUsed;
+                    response.ErrorMessage = "There is already an account for " + registerModel.Email;
+                } else if (registerModel.Password != registerModel.UserName) {
+                    // the login rule: the password equals the user name
+                    response.Code = RegisterApiResponseModel.RespKind.BadPassword;
+                    response.ErrorMessage = "The password must be the same as the username";
+                } else {
+                    _registeredAccountEmails.Add(registerModel.UserName, registerModel.Email);
+                }
+                result = response;
             } else if (url.Equals(NetworkConstants.urlCiderMerge) || url.Equals(NetworkConstants.urlCideryMerge))
                 result = new MergeResponseModel() { Message = "Changes submitted! These changes will be reviewed soon, so it might take a few days to see." };
 
@@ -982,7 +1003,14 @@ namespace UITest.Utilities.Infrastructure {
             throw new NotImplementedException();
         }
 
-        Task<CEStatus<string>> ICEHttpClient.PutJsonUnauthenticatedAsync(string url, StringContent jsonContent) {
+        async Task<CEStatus<string>> ICEHttpClient.PutJsonUnauthenticatedAsync(string url, StringContent jsonContent) {
+            if (url == NetworkConstants.urlRecoverForgottenPassword) {
+                string content = await jsonContent.ReadAsStringAsync();
+                var resetRequest = JsonConvert.DeserializeObject<PasswordResetRequestModel>(content);
+                if (_registeredAccountEmails.Values.Any(e => string.Equals(e, resetRequest.Email, StringComparison.OrdinalIgnoreCase)))
+                    return new CEStatus<string>() { Succeeded = true, Result = JsonConvert.SerializeObject("A password reset mail was sent to " + resetRequest.Email) };
+                return new CEStatus<string>() { Succeeded = false, ErrorCode = CEReturnCode.UserDoesntExist, ErrorMessage = "No account for " + resetRequest.Email };
+            }
             throw new NotImplementedException();
         }
 
