@@ -151,7 +151,7 @@ namespace Xamarin.Forms.Platform.Console
                 var dialog = _host.PendingDialog ?? throw new InvalidOperationException("Nothing to answer");
                 if (!dialog.Answer(text))
                     throw new ArgumentException("Answer one of: " + string.Join(" | ", dialog.Buttons));
-            });
+            }, true);
         }
 
         // Waits until the screen (or a line printed since the wait began) shows text; TimeoutException if not.
@@ -239,11 +239,14 @@ namespace Xamarin.Forms.Platform.Console
             return text.IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
-        string Act(Action<Screen> action)
+        // An alert on screen takes the fingers: only `answer` acts then.
+        string Act(Action<Screen> action, bool answering = false)
         {
             Settle();
             _loop.Invoke(() =>
             {
+                if (!answering && _host.PendingDialog != null)
+                    throw new InvalidOperationException("An alert waits for `answer`");
                 action(Platform.Console.Screen.Build(_host));
                 return true;
             });
