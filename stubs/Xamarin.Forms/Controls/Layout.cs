@@ -9,12 +9,18 @@ namespace Xamarin.Forms
     public abstract class Layout : View
     {
         public static readonly BindableProperty PaddingProperty =
-            BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
+            BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness),
+                defaultValueCreator: b => ((Layout)b).CreateDefaultPadding());
 
         public Thickness Padding
         {
             get { return (Thickness)GetValue(PaddingProperty); }
             set { SetValue(PaddingProperty, value); }
+        }
+
+        internal virtual Thickness CreateDefaultPadding()
+        {
+            return default(Thickness);
         }
 
         // Parents a single content view (ContentView, ScrollView, Frame).
@@ -148,9 +154,9 @@ namespace Xamarin.Forms
         public static readonly BindableProperty CornerRadiusProperty =
             BindableProperty.Create(nameof(CornerRadius), typeof(float), typeof(Frame), -1f);
 
-        public Frame()
+        internal override Thickness CreateDefaultPadding()
         {
-            Padding = new Thickness(20);
+            return new Thickness(20);
         }
 
         public Color BorderColor
