@@ -8,9 +8,6 @@ namespace Xamarin.Forms
 {
     public abstract class Cell : Element
     {
-        public static readonly BindableProperty IsEnabledProperty =
-            BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(Cell), true);
-
         readonly ElementCollection<MenuItem> _contextActions;
 
         protected Cell()
@@ -18,21 +15,10 @@ namespace Xamarin.Forms
             _contextActions = new ElementCollection<MenuItem>(this);
         }
 
-        public bool IsEnabled
-        {
-            get { return (bool)GetValue(IsEnabledProperty); }
-            set { SetValue(IsEnabledProperty, value); }
-        }
-
         // Shown by the console with the cell; a context action is tapped through MenuItem.SendClicked.
         public IList<MenuItem> ContextActions
         {
             get { return _contextActions; }
-        }
-
-        public bool HasContextActions
-        {
-            get { return _contextActions.Count > 0; }
         }
 
         // True for the header cell of a group in a grouped ListView.
@@ -110,8 +96,6 @@ namespace Xamarin.Forms
             BindableProperty.Create(nameof(Text), typeof(string), typeof(TextCell), null);
         public static readonly BindableProperty DetailProperty =
             BindableProperty.Create(nameof(Detail), typeof(string), typeof(TextCell), null);
-        public static readonly BindableProperty TextColorProperty =
-            BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(TextCell), Color.Default);
 
         public string Text
         {
@@ -123,12 +107,6 @@ namespace Xamarin.Forms
         {
             get { return (string)GetValue(DetailProperty); }
             set { SetValue(DetailProperty, value); }
-        }
-
-        public Color TextColor
-        {
-            get { return (Color)GetValue(TextColorProperty); }
-            set { SetValue(TextColorProperty, value); }
         }
     }
 }

@@ -25,7 +25,6 @@ namespace Xamarin.Forms
         {
             void Add(View view, int left, int top);
             void Add(View view, int left, int right, int top, int bottom);
-            void AddHorizontal(View view);
             void AddVertical(View view);
         }
 
@@ -47,15 +46,6 @@ namespace Xamarin.Forms
                 SetRow(view, top);
                 SetRowSpan(view, Math.Max(1, bottom - top));
                 Add(view);
-            }
-
-            // A new column after the last used one, on row 0.
-            public void AddHorizontal(View view)
-            {
-                int column = 0;
-                foreach (var child in this)
-                    column = Math.Max(column, GetColumn(child) + GetColumnSpan(child));
-                Add(view, column, 0);
             }
 
             // A new row below the last used one, in column 0.

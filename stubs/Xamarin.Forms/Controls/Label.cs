@@ -47,8 +47,6 @@ namespace Xamarin.Forms
             BindableProperty.Create(nameof(FontFamily), typeof(string), typeof(Span), null);
         public static readonly BindableProperty FontSizeProperty =
             BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Span), -1d);
-        public static readonly BindableProperty FontAttributesProperty =
-            BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(Span), FontAttributes.None);
 
         public string Text
         {
@@ -85,12 +83,6 @@ namespace Xamarin.Forms
         {
             get { return (double)GetValue(FontSizeProperty); }
             set { SetValue(FontSizeProperty, value); }
-        }
-
-        public FontAttributes FontAttributes
-        {
-            get { return (FontAttributes)GetValue(FontAttributesProperty); }
-            set { SetValue(FontAttributesProperty, value); }
         }
     }
 

@@ -1,6 +1,5 @@
 // Stand-in for Xamarin.Forms, written from this project's calls: MenuItem (context actions) and ToolbarItem.
 using System;
-using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
@@ -16,10 +15,6 @@ namespace Xamarin.Forms
             BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(MenuItem), null);
         public static readonly BindableProperty IsDestructiveProperty =
             BindableProperty.Create(nameof(IsDestructive), typeof(bool), typeof(MenuItem), false);
-        public static readonly BindableProperty CommandProperty =
-            BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(MenuItem), null);
-        public static readonly BindableProperty CommandParameterProperty =
-            BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(MenuItem), null);
 
         public string Text
         {
@@ -39,25 +34,11 @@ namespace Xamarin.Forms
             set { SetValue(IsDestructiveProperty, value); }
         }
 
-        public ICommand Command
-        {
-            get { return (ICommand)GetValue(CommandProperty); }
-            set { SetValue(CommandProperty, value); }
-        }
-
-        public object CommandParameter
-        {
-            get { return GetValue(CommandParameterProperty); }
-            set { SetValue(CommandParameterProperty, value); }
-        }
-
         public event EventHandler Clicked;
 
         // The console's tap on the item.
         internal void SendClicked()
         {
-            if (Command != null && Command.CanExecute(CommandParameter))
-                Command.Execute(CommandParameter);
             Clicked?.Invoke(this, EventArgs.Empty);
         }
     }

@@ -25,8 +25,6 @@ namespace Xamarin.Forms
         public double Top { get; set; }
         public double Right { get; set; }
         public double Bottom { get; set; }
-        public double HorizontalThickness => Left + Right;
-        public double VerticalThickness => Top + Bottom;
 
         public static implicit operator Thickness(double uniformSize)
         {
@@ -89,9 +87,6 @@ namespace Xamarin.Forms
 
         public double Value { get; }
         public GridUnitType GridUnitType { get; }
-        public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
-        public bool IsAuto => GridUnitType == GridUnitType.Auto;
-        public bool IsStar => GridUnitType == GridUnitType.Star;
 
         public static readonly GridLength Auto = new GridLength(1, GridUnitType.Auto);
         public static readonly GridLength Star = new GridLength(1, GridUnitType.Star);
@@ -103,7 +98,7 @@ namespace Xamarin.Forms
 
         public override string ToString()
         {
-            return IsAuto ? "Auto" : IsStar ? $"{Value}*" : Value.ToString();
+            return GridUnitType == GridUnitType.Auto ? "Auto" : GridUnitType == GridUnitType.Star ? $"{Value}*" : Value.ToString();
         }
     }
 
