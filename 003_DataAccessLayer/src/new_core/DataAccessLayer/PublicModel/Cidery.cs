@@ -155,7 +155,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
          return _details;
       }
 
-      public async Task<IObservableCollection<Cider>> GetCiderListAsync(bool forceReload)
+      public async Task<IObservableCollection<Cider>> GetCiderListAsync(bool forceReload = false)
       {
          await GetDetailsAsync("GetCiderListAsyncMethod", forceReload).ConfigureAwait(continueOnCapturedContext: false);
          IObservableCollection<Cider> ciderList = await _repo.ToCiderList(_details.Ciders).ConfigureAwait(continueOnCapturedContext: false);

@@ -34,7 +34,7 @@ namespace CalleVo.DataAccessLayer.Interfaces
 
         void StartBackgroundListRefresh();
 
-        Task<bool> IsCiderListAvailable(bool forceReload);
+        Task<bool> IsCiderListAvailable(bool forceDownload = false);
         Task<CEStatus<IEnumerable<Cider>>> GetFilteredListOfCidersAsync(string[] searchTerms);
         BaseObservableCollection<TopRatedViewModel> GetTopRatedCiders();
         Task<Cider> GetCider(int ciderId);
@@ -63,7 +63,7 @@ namespace CalleVo.DataAccessLayer.Interfaces
         string GetCountryName(int countyId);
         Task<IEnumerable<CiderTasteSearchMetadata>> GetTasteSearchMetadata();
  
-        Task<bool> IsCideryListAvailable(bool forceReload);
+        Task<bool> IsCideryListAvailable(bool forceDownload = false);
         Task<CEStatus<IEnumerable<Cidery>>> GetFilteredListOfCideriesAsync(string[] searchTerms);
         Task<IObservableCollection<Cidery>> SearchCideriesByState(int countryId, string state);
 
@@ -105,7 +105,7 @@ namespace CalleVo.DataAccessLayer.Interfaces
         Task<CEStatus<List<FAQEntryModel>>> GetFAQEntries();
         Task SubmitIssueReportRequest(IssueReportModel model);
         Task SubmitContactRequest(ContactRequestModel model);
-        void ReportException(string name, Exception ex, ErrorSeverity severity, string key = null, string value = null);
+        void ReportException(string name, Exception ex, ErrorSeverity severity = ErrorSeverity.Error, string key = null, string value = null);
         void ReportException(string name, Exception ex, ErrorSeverity severity, Dictionary<string,string> keyValues);
 
         Task<string> DeleteAsync(WebApiLinkModel deleteLink);
