@@ -6,6 +6,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Xamarin.Forms
 {
+    [ContentProperty(nameof(Platforms))]
     public class OnPlatform<T>
     {
         private T _android;

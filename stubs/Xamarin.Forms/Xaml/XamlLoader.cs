@@ -36,17 +36,6 @@ namespace Xamarin.Forms.Xaml
         private static readonly Dictionary<string, Type> TypeCache = new Dictionary<string, Type>();
         private static readonly Dictionary<string, XDocument> DocumentCache = new Dictionary<string, XDocument>();
 
-        // Content properties: where child elements without property-element syntax go (base types included).
-        private static readonly Dictionary<string, string> ContentProperties = new Dictionary<string, string>
-        {
-            { "Xamarin.Forms.Layout`1", "Children" }, { "Xamarin.Forms.ContentPage", "Content" },
-            { "Xamarin.Forms.ContentView", "Content" }, { "Xamarin.Forms.ScrollView", "Content" },
-            { "Xamarin.Forms.ViewCell", "View" }, { "Xamarin.Forms.FormattedString", "Spans" },
-            { "Xamarin.Forms.Style", "Setters" },
-            { "Xamarin.Forms.TriggerBase", "Setters" }, { "Xamarin.Forms.OnPlatform`1", "Platforms" },
-            { "Xamarin.Forms.TableView", "Root" }
-        };
-
         private readonly Type _callingType;
         private readonly string _resourceName;
         private readonly object _root;
@@ -374,16 +363,11 @@ namespace Xamarin.Forms.Xaml
             return local.Substring(local.IndexOf('.') + 1);
         }
 
-        // The content property of type or of its nearest base type in the table; null for collections (TableRoot,
-        // TableSection, ResourceDictionary), whose child elements are added to themselves.
+        // The [ContentProperty] of type (base types included); null for collections (TableRoot, TableSection,
+        // ResourceDictionary), whose child elements are added to themselves.
         private static string ContentProperty(Type type)
         {
-            for (; type != null; type = type.BaseType)
-            {
-                if (ContentProperties.TryGetValue(type.IsGenericType ? type.GetGenericTypeDefinition().FullName : type.FullName, out string name))
-                    return name;
-            }
-            return null;
+            return type.GetCustomAttribute<ContentPropertyAttribute>(true)?.Name;
         }
 
         private object Convert(object value, Type type, XElement element)
