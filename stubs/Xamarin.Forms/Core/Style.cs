@@ -102,7 +102,17 @@ namespace Xamarin.Forms
 
         internal abstract void AttachTo(BindableObject target);
         internal abstract void DetachFrom(BindableObject target);
-        internal abstract void Refresh(BindableObject target);
+        internal abstract void Refresh(BindableObject target, bool applying);
+
+        // Reverts the triggers that no longer match before applying those that do, so that two triggers setting the
+        // same property don't undo each other.
+        internal static void RefreshAll(BindableObject target, IEnumerable<TriggerBase> triggers)
+        {
+            foreach (var trigger in triggers)
+                trigger.Refresh(target, false);
+            foreach (var trigger in triggers)
+                trigger.Refresh(target, true);
+        }
     }
 
     [ContentProperty(nameof(Setters))]
@@ -135,9 +145,9 @@ namespace Xamarin.Forms
             if (_targets.ContainsKey(target))
                 return;
             var state = new TargetState();
-            state.Handler = (sender, e) => Refresh(target);
+            state.Handler = (sender, e) => RefreshAll(target, (target as VisualElement)?.Triggers ?? new TriggerBase[] { this });
             _targets[target] = state;
-            Refresh(target);
+            RefreshAll(target, new TriggerBase[] { this });
         }
 
         internal override void DetachFrom(BindableObject target)
@@ -158,17 +168,20 @@ namespace Xamarin.Forms
             state.Watched.Clear();
         }
 
-        internal override void Refresh(BindableObject target)
+        internal override void Refresh(BindableObject target, bool applying)
         {
             TargetState state;
             if (!_targets.TryGetValue(target, out state) || Binding == null)
                 return;
-            Unwatch(state);
-            state.Watched = BindingExpression.Watch(Binding, target.BindingContext, state.Handler);
+            if (!applying)
+            {
+                Unwatch(state);
+                state.Watched = BindingExpression.Watch(Binding, target.BindingContext, state.Handler);
+            }
             bool matches = Matches(BindingExpression.Evaluate(Binding, target.BindingContext));
-            if (matches && !state.Applied)
+            if (applying && matches && !state.Applied)
                 Apply(target, state);
-            else if (!matches && state.Applied)
+            else if (!applying && !matches && state.Applied)
                 Revert(target, state);
         }
 

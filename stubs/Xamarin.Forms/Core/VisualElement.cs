@@ -156,8 +156,7 @@ namespace Xamarin.Forms
 
         internal override void PropagateBindingContext()
         {
-            foreach (var trigger in _triggers)
-                trigger.Refresh(this);
+            TriggerBase.RefreshAll(this, _triggers);
             base.PropagateBindingContext();
         }
 
