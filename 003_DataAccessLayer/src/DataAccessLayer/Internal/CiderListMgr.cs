@@ -344,7 +344,7 @@ namespace CalleVo.DataAccessLayer.Internal
             var added = JsonConvert.DeserializeObject<JsonResponseAddCider>(response.Result);
             var basicInfo = added.basicInfo;
             if (string.IsNullOrEmpty(basicInfo.CideryName))
-                basicInfo.CideryName = cidery.Name;
+                basicInfo.CideryName = cidery?.Name;
 
             await SQLDatabase.Current.InsertNewCider(basicInfo);
             Cider cider;

@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using CalleVo.DataAccessLayer.JsonModel;
+using CalleVo.DataAccessLayer.PublicModel;
+using Xunit;
+
+namespace CiderExpert.Tests
+{
+    // The cider and cidery lists: loaded from the service, kept in the local database, searched there.
+    public class ListTests : System.IDisposable
+    {
+        readonly DataLayer _layer = new DataLayer();
+
+        public void Dispose() => _layer.Dispose();
+
+        [Fact]
+        public async Task CiderList_LoadsFully_ThenIncrementally_WithAdditionsAndRemovals()
+        {
+            var repo = await _layer.Start();
+            var blossom = await repo.GetCiderNoLoad(1);
+            Assert.Equal("Blossom Nectar", blossom.Name);
+            Assert.Equal(7, (await repo.GetCiderList(Enumerable.Range(1, 8).ToList())).Count);
+
+            var added = _layer.Service.AddCider(new EditCiderModel { Name = "Dry Hop", CideryId = 3 });
+            _layer.Service.DeleteCider(7);
+            await repo.IsCiderListAvailable(true);
+
+            Assert.Null(await repo.GetCiderNoLoad(7));
+            Assert.Equal("Dry Hop", (await repo.GetCiderNoLoad(added.ciderId)).Name);
+            Assert.Same(blossom, await repo.GetCiderNoLoad(1));
+        }
+
+        [Fact]
+        public async Task Search_KeepsEntriesMatchingEveryTerm()
+        {
+            var repo = await _layer.Start();
+            async Task<IEnumerable<string>> Ciders(params string[] terms) => (await repo.GetFilteredListOfCidersAsync(terms)).Result.Select(c => c.Name);
+
+            Assert.Equal(new[] { "Blossom Nectar", "Precipice Perry Pear Cider" }, await Ciders("tieton"));
+            Assert.Equal(new[] { "Precipice Perry Pear Cider" }, await Ciders("Perry", "TIETON"));
+            Assert.Empty(await Ciders("gold", "tieton"));
+            Assert.Equal(new[] { "Schilling Cider" }, (await repo.GetFilteredListOfCideriesAsync(new[] { "seattle" })).Result.Select(c => c.Name));
+        }
+
+        [Fact]
+        public async Task FollowingACidery_UpdatesItsDetailsAndTheUser()
+        {
+            var repo = await _layer.Start();
+            var schilling = await repo.GetCidery(3);
+
+            Assert.True(await repo.FollowOrUnfollowCideryAsync(schilling, true));
+            var details = await schilling.GetDetailsAsync("test");
+            Assert.True(details.UserFollows);
+            Assert.Equal(1, details.NumFollowers);
+            Assert.Contains(3, repo.CurrentUser.IsFollowingCideryIds);
+
+            Assert.True(await repo.FollowOrUnfollowCideryAsync(schilling, false));
+            Assert.False(details.UserFollows);
+            Assert.DoesNotContain(3, repo.CurrentUser.IsFollowingCideryIds);
+        }
+
+        [Fact]
+        public async Task Caches_SurviveARestartWithoutTheService()
+        {
+            var repo = await _layer.Start();
+            var gold = await repo.GetCider(6);
+            var details = await repo.GetMoreCiderDetails("test", gold);
+            var rated = await repo.SetRating(gold, 4, details.SetUserRating);
+            Assert.Equal(1, rated.Result.NumberOfUserRatedCiders);
+
+            _layer.Unreachable = true;
+            var restarted = await _layer.Start();
+
+            var goldAgain = await restarted.GetCiderNoLoad(6);
+            Assert.Equal(4, goldAgain.BasicInfo.UserLike);
+            Assert.Contains(goldAgain, restarted.GetListOfUserRatedCiders());
+            Assert.Equal("Tieton Cider Works", (await restarted.GetCideryNoLoad(1)).Name);
+        }
+    }
+}
