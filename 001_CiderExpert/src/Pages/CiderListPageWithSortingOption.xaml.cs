@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 using CalleVo.DataAccessLayer.PublicModel;
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.Infrastructure;
-using CalleVo.DataAccessLayer.Utils;
 using CalleVo.Interfaces;
 
 namespace CalleVo.Pages

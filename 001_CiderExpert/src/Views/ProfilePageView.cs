@@ -1,10 +1,6 @@
 using FFImageLoading.Work;
-using CalleVo.DataAccessLayer.Enums;
-using CalleVo.DataAccessLayer.Helpers;
 using CalleVo.DataAccessLayer.Interfaces;
-using CalleVo.DataAccessLayer.PubicModel.SendModels;
 using CalleVo.Infrastructure;
-using CalleVo.ViewModels;
 using Sentry;
 using System;
 using System.Collections.Generic;
@@ -16,28 +12,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CalleVo.DataAccessLayer.PublicModel;
 using CalleVo.Pages.Account;
-using CalleVo.DataAccessLayer.PubicModel.RecieveModels;
 using Xamarin.Essentials;
 
 namespace CalleVo.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PersonalUserPageView : ContentView
 	{
-		private class PersonalUserPageViewModel
-		{
-			public List<Review> Reviews { get; }
-			public int Count { get; }
-            public PermissionKind Permission { get; }
-
-            public PersonalUserPageViewModel(PublicProfile profile, PermissionKind permission)
-			{
-				Reviews = profile.Reviews;
-				Count = Reviews.Count;
-                Permission = permission;
-			}
-		}
-
 		public ListView UserPageListView { get; set; }
 		private IDataRepository _data;
 		private PublicProfile _profile;
@@ -94,21 +74,6 @@ namespace CalleVo.Views
 			await _enclosingPage.Navigation.PushModalAsync(new Pages.NewVersion.BadgePage(_data, _profile, true));
 		}
 
-		private async void DrunkList_Tapped(object sender, EventArgs e)
-		{
-			await _enclosingPage.Navigation.PushAsync(new BeerListView(_profile, _data, _enclosingPage, true));
-		}
-
-		private async void Boozemark_Tapped(object sender, EventArgs e)
-		{
-			await _enclosingPage.Navigation.PushAsync(new BeerListView(_profile, _data, _enclosingPage, false));
-		}
-
-        private async void Recommended_Tapped(object sender, EventArgs e)
-        {
-            await _enclosingPage.Navigation.PushAsync(new SeenRegionsView(_profile, _data, _enclosingPage, true));
-        }
-
 		private void MyCiders_Tapped(object sender, EventArgs e)
 		{
 			CidersLayout.IsVisible = !CidersLayout.IsVisible;
@@ -153,12 +118,6 @@ namespace CalleVo.Views
 		{
 			int unseenCount = _data.Notifications.Where(n => !n.HaveSeen).Count();
 			NotificationsLbl.Text = unseenCount > 0 ? $"Notifications ({unseenCount})" : "Notifications";
-		}
-
-		private async void Notifications_Tapped(object sender, EventArgs e)
-		{
-			await _enclosingPage.Navigation.PushModalAsync(new NotificationPage(_data, _profile, _enclosingPage, this));
-			ProfileEvents.CheckPushNotifications(_data);
 		}
 	}
 }

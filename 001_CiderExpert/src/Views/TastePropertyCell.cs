@@ -20,7 +20,7 @@ namespace CalleVo.Views
             _addlInfoLabel = new Label() { FontSize = 15 };
 
             _addlInfoLabel.SetBinding(Label.TextProperty, new Binding () { Path ="Item.ItemDesc" });
-			_addlInfoLabel.SetBinding(IsVisibleProperty, new Binding() { Path = "HasDescription" });
+			_addlInfoLabel.SetBinding(Label.IsVisibleProperty, new Binding() { Path = "HasDescription" });
             WrapperLayout.Children.Add(_addlInfoLabel);
         }
     }

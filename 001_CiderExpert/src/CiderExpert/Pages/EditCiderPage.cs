@@ -5,7 +5,6 @@ using CalleVo.Infrastructure;
 using CalleVo.Pages;
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.JsonModel;
-using CalleVo.DataAccessLayer.ServiceModel;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using CalleVo.DataAccessLayer.PublicModel;
 

@@ -1,6 +1,4 @@
 using CalleVo.Infrastructure;
-using CalleVo.Pages.Custom;
-using CalleVo.DataAccessLayer.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,9 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CiderView = CalleVo.Views.PointView;
 using CalleVo.DataAccessLayer.JsonModel;
-using CalleVo.DataAccessLayer.Clients;
 using Xamarin.Essentials;
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.Infrastructure;

@@ -12,7 +12,6 @@ using CalleVo.DataAccessLayer.Infrastructure;
 using Xamarin.Essentials;
 using System.Threading;
 using System.Net.Http;
-using static CalleVo.AppResources.ImageResources;
 using CalleVo.DataAccessLayer.PublicModel;
 using CalleVo.DataAccessLayer.JsonModel;
 

@@ -1,4 +1,3 @@
-using CalleVo.Comparers;
 using CalleVo.DataAccessLayer.Infrastructure;
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.PublicModel;

@@ -7,7 +7,6 @@ using CalleVo.DataAccessLayer.JsonModel;
 using CalleVo.Pages.NewVersion;
 using System.Threading.Tasks;
 using CalleVo.DataAccessLayer.PublicModel;
-using CalleVo.Pages.TemplatedPage;
 using CalleVo.Pages.Account;
 using CalleVo.DataAccessLayer.Infrastructure;
 using CalleVo.Infrastructure;
@@ -241,8 +240,8 @@ namespace CalleVo.Views
                         }
 
                         var detailsPage = await CiderPage.CreateCiderPage(
-                            _data, cider, sourcePageName: "RecentActivityPage",
-                            scrollToRevID: revToScrollToOnCiderPg);
+                            _data, cider, fromPageName: "RecentActivityPage",
+                            reviewIdToScrollTo: revToScrollToOnCiderPg);
                         await _enclosingPage.PushAsync(detailsPage);
                     }
                 }

@@ -13,8 +13,22 @@ using CalleVo.DataAccessLayer.Infrastructure;
 
 namespace CalleVo.Pages
 {
+    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class EditCiderView : ScrollView
     {
+        private static Dictionary<string, string> _servingSizeUnitsDictionary = new Dictionary<string, string>
+        {
+            { "none", "none" },
+            { "milliliters", "ml" },
+            { "ounces", "oz" }
+        };
+
+        private static readonly string[] takePhotoActionSheetOptions = new string[]
+        {
+            "Choose from device",
+            "Use Camera"
+        };
+
         bool _isAddingCider;
         IDataRepository _data;
         Cider _cider; // the cider page we got here from, even if adding cider, so we can get to cidery. May have blank info for cider if adding
@@ -85,7 +99,11 @@ namespace CalleVo.Pages
             SugarEntry.Text = _details.SugarGramsPerServing.ToString();
 
             // set up button handlers
-            EditDetailsBtn.Clicked += (s, e) => { _containingPage.HandleEditOpinionClicked(s, e); };
+            EditDetailsBtn.Clicked += async (sender, args) =>
+            {
+                var editCiderDetailsPage = new EditCiderDetailsPage(_details, currentUser, _deltas, this);
+                await this.Navigation.PushModalAsync(editCiderDetailsPage);
+            };
             PhotoBtn.Clicked += async (s, e) => { await HandlePhotoButtonClick(); };
             PhotoOnlyBtn.Clicked += async (s, e) => { await HandlePhotoButtonClick(); };
             SaveBtn.Clicked += async (s, e) => { await HandleSaveBtnClick(); };

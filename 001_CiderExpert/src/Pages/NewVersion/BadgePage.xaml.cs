@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CalleVo.DataAccessLayer.Client;
 using CalleVo.DataAccessLayer.Interfaces;
-using CalleVo.DataAccessLayer.Model;
 using CalleVo.DataAccessLayer.PublicModel;
 using Xamarin.Forms;
 using Image = Xamarin.Forms.Image;

@@ -1,5 +1,6 @@
 using System;
 using CalleVo.DataAccessLayer.Infrastructure;
+using CalleVo.Infrastructure;
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.JsonModel;
 using CalleVo.DataAccessLayer.PublicModel;
@@ -58,7 +59,7 @@ namespace CalleVo.Pages
         {
             var cider = new Cider(new CiderListEntryModel { Id = 6221, CideryId = 116, Name = "Farmstead Cider", CideryName = "Orchard Hollow Cidery"}, _data);
             var details = await _data.GetMoreCiderDetails(null, cider);
-            var detailsPage = await CiderPage.CreateCiderPage(_data, cider, this.GetType().Name, expectedVersion: 0);
+            var detailsPage = await CiderPage.CreateCiderPage(_data, cider, this.GetType().Name, reviewIdToScrollTo: 0);
             await this.Navigation.PushAsync(detailsPage);
         }
 

@@ -24,7 +24,8 @@ namespace CalleVo.DataAccessLayer.JsonModel
             NewTopRated = 5,
             FirstRatePlusReview = 6,
             UpdatedReview = 7,
-            CiderCheckin = 8
+            CiderCheckin = 8,
+            HasNewRev = NewReview, AddedToTopRatedList = NewTopRated, CreatedBeverage = CiderCheckin, NewEvent = CiderCheckin
         };
 
         public int Id { set; get; }

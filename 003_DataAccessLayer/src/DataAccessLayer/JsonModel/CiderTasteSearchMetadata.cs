@@ -17,6 +17,7 @@ namespace CalleVo.DataAccessLayer.JsonModel
             Slider1to3 = 1,
             DropDown = 2,
             CountryDropDown = 3,
+            TasteProperty = Slider1to3, Other = DropDown, Country = CountryDropDown,
         }
     }
 }

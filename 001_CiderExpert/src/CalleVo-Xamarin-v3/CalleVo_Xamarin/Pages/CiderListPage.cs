@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using CalleVo.DataAccessLayer.Impl;
 using CalleVo.DataAccessLayer.Infrastructure;
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.PublicModel;

@@ -18,7 +18,7 @@ namespace CalleVo.Infrastructure
         protected IDataRepository _data;
         protected UserLocationQuery _locationQuery;
 
-        public ContentPageBase(string pageName, IDataRepository data)
+        public ContentPageBase(string pageName, IDataRepository data = null)
         {
 
             if (string.IsNullOrEmpty(pageName))
@@ -34,7 +34,7 @@ namespace CalleVo.Infrastructure
 
         }
 
-        protected ActivityIndicator SetContentWithActivityIndicator(View content, Boolean startsRunning)
+        protected ActivityIndicator SetContentWithActivityIndicator(View content, Boolean startsRunning = false)
         {
             this._activityIndicator = new ActivityIndicator
             {
@@ -186,7 +186,7 @@ namespace CalleVo.Infrastructure
             });
         }
 
-        public void ReportException(string name, Exception ex, ErrorSeverity severity)
+        public void ReportException(string name, Exception ex, ErrorSeverity severity = ErrorSeverity.Error)
         {
             Task.Run(() => {
                 var analyticsServices = CEServiceResolver.GetAnalyticsServices();

@@ -569,7 +569,7 @@ namespace CalleVo.Pages.NewVersion
 
 
 
-                        mainPage.TabSwitch(4, gotoHome: true);
+                        mainPage.TabSwitch(4, supressTabSwitchAct: true);
 
 
 

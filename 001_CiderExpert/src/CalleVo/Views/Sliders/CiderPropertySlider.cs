@@ -2,7 +2,6 @@ using FFImageLoading.Forms;
 using Plugin.Toasts;
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.PublicModel;
-using CalleVo.Views.PopupViews;
 using System;
 using System.Threading.Tasks;
 using CalleVo.DataAccessLayer.Infrastructure;

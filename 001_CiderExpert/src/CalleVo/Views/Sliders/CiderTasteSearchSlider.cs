@@ -2,8 +2,6 @@ using FFImageLoading.Forms;
 using Plugin.Toasts;
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.PublicModel;
-using CalleVo.Views.LandingPages;
-using CalleVo.Views.PopupViews;
 using System;
 using System.Threading.Tasks;
 using CalleVo.DataAccessLayer.Infrastructure;

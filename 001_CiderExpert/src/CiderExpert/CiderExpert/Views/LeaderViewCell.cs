@@ -7,7 +7,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using XamarinEssentialExtensions;
 
 namespace CalleVo.Views
 {

@@ -1,3 +1,4 @@
+using EmailValidation;
 using CalleVo.DataAccessLayer.Infrastructure;
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.JsonModel;

@@ -1,3 +1,4 @@
+using CalleVo.Infrastructure;
 using CalleVo.DataAccessLayer.Infrastructure;
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.PublicModel;

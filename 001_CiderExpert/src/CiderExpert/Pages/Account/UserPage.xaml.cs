@@ -3,12 +3,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CalleVo.Infrastructure;
 using CalleVo.Interfaces;
-using CalleVo.ViewModels;
 using CalleVo.DataAccessLayer.PublicModel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using CalleVo.Views;
-using CalleVo.CiderList;
 using CalleVo.Pages.NewVersion;
 using CalleVo.DataAccessLayer.Interfaces;
 using System.Linq;
@@ -171,6 +169,12 @@ namespace CalleVo.Pages.Account
 
         Task IReviewListContainerPage.DisplayAlert(string title, string message, string cancel) => DisplayAlert(title, message, cancel);
         Task<bool> IReviewListContainerPage.DisplayAlert(string title, string message, string accept, string cancel) => DisplayAlert(title, message, accept, cancel);
+
+        Task IReviewListContainerPage.Refresh()
+        {
+            (this as IReviewListContainerPage).RefreshNoLoad();
+            return Task.CompletedTask;
+        }
 
         void IReviewListContainerPage.RefreshNoLoad() 
         {

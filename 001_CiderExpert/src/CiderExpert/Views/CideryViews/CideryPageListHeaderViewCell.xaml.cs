@@ -25,7 +25,7 @@ namespace CalleVo.Views.CideryViews
 
         private async void AddCiderBtn_Clicked(object sender, EventArgs e)
         {
-            EditCiderPage addPage = await EditCiderPage.CreatePage(new Cider(_cidery, _data), _data);
+            EditCiderPage addPage = await EditCiderPage.CreatePage(new Cider(new CalleVo.DataAccessLayer.JsonModel.CiderListEntryModel { CideryId = _cidery.CideryId, CideryName = _cidery.Name }, _data), _data);
 
             if (addPage != null && _enclosingPage != null)
             {

@@ -13,15 +13,16 @@ using CalleVo.DataAccessLayer.Infrastructure;
 
 namespace CalleVo.Views.CideryViews
 { 
+    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class EditCideryContentView : ContentView
     {
-        private Interfaces.IDataRepository _data;
+        private DataAccessLayer.Interfaces.IDataRepository _data;
         private ContentPageBase _enclosingPage;
         private EditCideryViewModel _editCideryViewModel;
 
         private SemaphoreSlim _saveChangesBtnLock = new SemaphoreSlim(1);
 
-        public EditCideryContentView(Interfaces.IDataRepository data, ContentPageBase enclosingPage, int countryId, Cidery editingCidery, MoreCideryInfoObject details, bool editShippingInfoOnly)
+        public EditCideryContentView(DataAccessLayer.Interfaces.IDataRepository data, ContentPageBase enclosingPage, int countryId, Cidery editingCidery, MoreCideryInfoObject details, bool editShippingInfoOnly)
         {
             BindingContext = _editCideryViewModel = new EditCideryViewModel(data, details, editingCidery, countryId, editShippingInfoOnly);
 
@@ -63,7 +64,7 @@ namespace CalleVo.Views.CideryViews
             }
             catch (Exception ex)
             {
-                _data.ReportException("DisplayPickStatesForShippingFailure", ex, Interfaces.ErrorSeverity.Characteristics);
+                _data.ReportException("DisplayPickStatesForShippingFailure", ex, DataAccessLayer.Interfaces.ErrorSeverity.Characteristics);
             }
             finally
             {
@@ -82,7 +83,7 @@ namespace CalleVo.Views.CideryViews
             }
             catch (Exception ex)
             {
-                _data.ReportException("DisplayPickCountriesForShippingFailure", ex, Interfaces.ErrorSeverity.Characteristics);
+                _data.ReportException("DisplayPickCountriesForShippingFailure", ex, DataAccessLayer.Interfaces.ErrorSeverity.Characteristics);
             }
             finally
             {
@@ -169,12 +170,12 @@ namespace CalleVo.Views.CideryViews
                 await _enclosingPage.Navigation.PopModalAsync();
         }
 
-        public static EditCideryContentView CreateView(Interfaces.IDataRepository data, AddCideryPage enclosingPage)
+        public static EditCideryContentView CreateView(DataAccessLayer.Interfaces.IDataRepository data, AddCideryPage enclosingPage)
         {
             return new EditCideryContentView(data, enclosingPage, 1, null, null, false);
         }
 
-        public static EditCideryContentView CreateView(Cidery cidery, MoreCideryInfoObject details, Interfaces.IDataRepository data, EditCideryPage enclosingPage, bool editShippingInfoOnly)
+        public static EditCideryContentView CreateView(Cidery cidery, MoreCideryInfoObject details, DataAccessLayer.Interfaces.IDataRepository data, EditCideryPage enclosingPage, bool editShippingInfoOnly)
         {
             var view = new EditCideryContentView(data, enclosingPage, cidery.CountryId, cidery, details, editShippingInfoOnly);
             return view;

@@ -4,7 +4,6 @@ namespace CalleVo.Pages.NewVersion
 	using System.Threading;
 	using Xamarin.Forms;
 	using CalleVo.DataAccessLayer.Interfaces;
-	using CalleVo.DataAccessLayer.Models;
 	using CalleVo.DataAccessLayer.PublicModel;
 	using CalleVo.Infrastructure;
 

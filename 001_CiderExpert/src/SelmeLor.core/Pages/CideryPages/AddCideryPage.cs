@@ -1,6 +1,5 @@
 using CalleVo.DataAccessLayer.PublicModel;
 using CalleVo.Infrastructure;
-using CalleVo.LocalDataModel;
 using CalleVo.Views;
 using CalleVo.Views.CideryViews;
 using Xamarin.Forms;

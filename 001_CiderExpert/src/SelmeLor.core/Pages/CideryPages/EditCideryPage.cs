@@ -1,12 +1,10 @@
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.PublicModel;
 using CalleVo.Infrastructure;
-using CalleVo.LocalDataModel;
 using CalleVo.Views.CideryViews;
 using CalleVo.DataAccessLayer.JsonModel;
 using System;
 using System.Threading.Tasks;
-using CalleVo.DataAccessLayer.V2.AwsRequest;
 using CalleVo.Pages.NewVersion;
 using Xamarin.Forms;
 using NavPage = Xamarin.Forms.NavigationPage;

@@ -2,7 +2,6 @@ using CalleVo.DataAccessLayer.JsonModel;
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.PublicModel;
 using CalleVo.Infrastructure;
-using CalleVo.LocalDataModel;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,7 +1,6 @@
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.PublicModel;
 using CalleVo.Infrastructure;
-using CalleVo.LocalDataModel;
 using System;
 using System.Threading.Tasks;
 using CalleVo.Views.CideryViews;

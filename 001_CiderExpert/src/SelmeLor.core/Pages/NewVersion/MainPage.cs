@@ -4,7 +4,6 @@ using CalleVo.DataAccessLayer.Infrastructure;
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.PublicModel;
 using CalleVo.Infrastructure;
-using CalleVo.LocalDataModel;
 using CalleVo.Pages.CideryPages;
 using CalleVo.Pages.Account;
 using Xamarin.Forms;

@@ -234,7 +234,7 @@ namespace CalleVo.Pages.Account
                         model.NewUsername = trimmedUsername;
                     }
 
-                    var result = await _data.UpdateUserAccountAsync(_data.CurrentUser.AccountUpdate, model, _profile, allowLocationUpdate: true);
+                    var result = await _data.UpdateUserAccountAsync(_data.CurrentUser.AccountUpdate, model, _profile, awaitServerResponse: true);
                     if (result == CEReturnCode.Success)
                     {
                         UpdateStartPageOption();

@@ -1,7 +1,6 @@
 using System;
 
 using Xamarin.Forms;
-using CalleVo.ViewModels;
 using CalleVo.Infrastructure;
 using Xamarin.Essentials;
 using System.Diagnostics;
@@ -11,7 +10,7 @@ namespace CalleVo.Pages.Account
     /// <summary>
     /// Page content
     /// </summary>
-    public class UserPageView : ContentView
+    public partial class UserPageView : ContentView
     {
         private Grid MainLayout;
         private ImageCircle ProfilePicture;
@@ -33,11 +32,6 @@ namespace CalleVo.Pages.Account
         private Label ReviewLabel;
         private Image RecentActArrow;
         private Label NoRevsLabel;
-
-        public UserPageView ()
-		{
-			InitializeComponent ();
-		}
 
         /// <summary>
         /// Builds the layout of the view.
@@ -283,160 +277,6 @@ namespace CalleVo.Pages.Account
         private static T FromResources<T>(string key)
         {
             return (T)Application.Current.Resources[key];
-        }
-
-        /// <summary>
-        /// Event: If user image is tapped. Takes the user to profile gallery page.
-        /// </summary>
-        /// <param name="sender">Sender.</param>
-        /// <param name="e">E.</param>
-        async void UserImage_Tapped(object sender, EventArgs e)
-        {
-            
-            UserVM LoggedIn = UserVM.GetLoggedInUserVM();
-            string loggedIn = "";
-            if (LoggedIn != null)
-            {
-                loggedIn = LoggedIn.Username;
-            }
-            string ApiString = "api/media/user/" + new UserViewModel().Username;
-            if (new UserViewModel().Username == loggedIn)
-                ApiString += "?user=" + loggedIn;
-            Debug.WriteLine("ApiString: " + ApiString);
-            NewPage newPage = new NewPage(new GalleryMainPage(ApiString), "Photos", new GalleryMainPage(ApiString).FooterStackLayout);
-            newPage.LoadChildPages();
-            newPage.MainLayout.Padding = 0;
-            await Navigation.PushAsync(newPage);
-        }
-
-        /// <summary>
-        /// Opens the user's ratings list.
-        /// </summary>
-        /// <param name="sender">Sender.</param>
-        /// <param name="e">E.</param>
-        async void DrunkList_Tapped(System.Object sender, System.EventArgs e)
-        {
-            //saves to back navigation stack
-            NewPage newPage = new NewPage(new PublicListMainPage(new UserViewModel().Username), new PublicListMainPage(new UserViewModel().Username).FooterStackLayout, "Ratings");
-            await Navigation.PushAsync(newPage);
-        }
-
-
-        /// <summary>
-        /// Badge the tapped.
-        /// </summary>
-        /// <param name="sender">Sender.</param>
-        /// <param name="e">E.</param>
-        async void Badge_Tapped(System.Object sender, System.EventArgs e)
-        {
-            //saves to back navigation stack
-            NewPage newPage = new NewPage(new BadgeMainPage(new UserViewModel().Username), new BadgeMainPage(new UserViewModel().Username).FooterStackLayout, "Badges");
-            await Navigation.PushAsync(newPage);
-        }
-
-        /// <summary>
-        /// Adds the review tapped.
-        /// </summary>
-        /// <param name="sender">Sender.</param>
-        /// <param name="e">E.</param>
-        async void AddReview_Tapped(System.Object sender, System.EventArgs e)
-        {
-            Navigation.ModalPopped += Navigation_ModalPopped;
-            //pushes the page onto the screen without adding it to the back stack
-            await Navigation.PushModalAsync(new NavigationPage(new AddReviewPopup()));
-        }
-
-        /// <summary>
-        /// Navigations the modal popped.
-        /// At the moment it doesn't do anything. But there someone could add another event to it to refresh data after a review is added
-        /// </summary>
-        /// <param name="sender">Sender.</param>
-        /// <param name="e">E.</param>
-        void Navigation_ModalPopped(object sender, ModalPoppedEventArgs e)
-        {
-        }
-
-        /// <summary>
-        /// RecentActivity the tapped.
-        /// </summary>
-        /// <param name="sender">Sender.</param>
-        /// <param name="e">E.</param>
-        async void RecentActivity_Tapped(System.Object sender, System.EventArgs e)
-        {
-			//saves to back navigation stack
-			NewPage newPage = new NewPage(new ActivityMainPage(new UserViewModel().Username), new ActivityMainPage(new UserViewModel().Username).FooterStackLayout, "Latest Reviews");
-			await Navigation.PushAsync(newPage);
-        }
-
-        /// <summary>
-        /// About the tapped.
-        /// </summary>
-        /// <param name="sender">Sender.</param>
-        /// <param name="e">E.</param>
-        async void About_Tapped(System.Object sender, System.EventArgs e)
-        {
-            //saves to back navigation stack
-            NewPage newPage = new NewPage(new AboutPage(new UserViewModel().Username), new AboutPage(new UserViewModel().Username).FooterStackLayout, "About " + new UserViewModel().Username);
-            await Navigation.PushAsync(newPage);
-        }
-
-        /// <summary>
-        /// Blogs the tapped.
-        /// </summary>
-        /// <param name="sender">Sender.</param>
-        /// <param name="e">E.</param>
-        void Blog_Tapped(System.Object sender, System.EventArgs e)
-        {
-            UserViewModel UVM = new UserViewModel();
-            Device.OpenUri(new Uri(UVM.Blog));
-        }
-
-        /// <summary>
-        /// Friends the tapped.
-        /// </summary>
-        /// <param name="sender">Sender.</param>
-        /// <param name="e">E.</param>
-        async void Friends_Tapped(System.Object sender, System.EventArgs e)
-        {
-            //saves to back navigation stack
-            NewPage newPage = new NewPage(new FollowingFollowerTabbedPage(), new FollowingFollowerTabbedPage().FooterStackLayout, "Following");
-            await Navigation.PushAsync(newPage);
-        }
-
-        /// <summary>
-        /// Opens the follow management page.
-        /// </summary>
-        /// <param name="sender">Sender.</param>
-        /// <param name="e">E.</param>
-        async void FollowManage_Clicked(System.Object sender, System.EventArgs e)
-        {
-            //saves to back navigation stack
-            NewPage newPage = new NewPage(new FollowManagePage(), new FollowManagePage().FooterStackLayout, "Follow Manage");
-            await Navigation.PushAsync(newPage);
-        }
-
-        /// <summary>
-        /// Opens the profile update page.
-        /// </summary>
-        /// <param name="sender">Sender.</param>
-        /// <param name="e">E.</param>
-        async void AboutMeManage_Clicked(System.Object sender, System.EventArgs e)
-        {
-            //saves to back navigation stack
-            NewPage newPage = new NewPage(new UserUpdateProfilePage(), new UserUpdateProfilePage().FooterStackLayout, "User Update Profile");
-            await Navigation.PushAsync(newPage);
-        }
-
-        /// <summary>
-        /// Copies the tag to the clipboard
-        /// </summary>
-        /// <param name="sender">Sender.</param>
-        /// <param name="e">E.</param>
-        async void Copy_Clicked(object sender, EventArgs e)
-        {
-            Clipboard.SetTextAsync("#tastingnotes.example");
-            // toaster service
-            await ServiceObj.DisplayMessage("Pasted to clipboard");
         }
     }
 }

@@ -1,4 +1,3 @@
-using DataAccessLayer.AccountMgr;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

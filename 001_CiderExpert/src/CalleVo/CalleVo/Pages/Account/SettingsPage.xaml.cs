@@ -1,10 +1,4 @@
-using DataAccessLayer.Models;
 using CalleVo.Infrastructure;
-using CalleVo.Logic.Converters;
-using CalleVo.Logic.Sync;
-using CalleVo.Logic.Utils;
-using CalleVo.Pages.HelpPages;
-using CalleVo.Pages.Settings;
 using Sentry;
 using System;
 using System.Collections.Generic;
@@ -17,9 +11,27 @@ using Xamarin.Forms.Xaml;
 
 namespace CalleVo.Pages.Account
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsView : ContentView
     {
+        private Grid MainLayout;
+        private AbsoluteLayout EditPhotoLay;
+        private ImageCircle ProfilePicture;
+        private Label Username;
+        private Span Score;
+        private Span BadgeCount;
+        private Span DrunkListLabel;
+        private Label DisplayDrunkListLayout;
+        private Span StartPageLabel;
+        private Label DisplayStartPage;
+        private RelativeLayout HelpLayout;
+        private RelativeLayout AboutLayout;
+        private RelativeLayout ContactLayout;
+        private RelativeLayout ViewLogsLayout;
+        private Frame ViewLogsFrameLayout;
+        private AbsoluteLayout EditAboutLay;
+        private Label EditAbout;
+        private AbsoluteLayout LogoutLayout;
+
         //================================================
         //      Layout:
         //================================================
@@ -251,165 +263,6 @@ namespace CalleVo.Pages.Account
 
             frame.Content = layout;
             return frame;
-        }
-
-        //================================================
-        //      Main Functions:
-        //================================================
-        //Change Drunk List Visibility
-        private async void ChangeDrunkListVisibility(object sender, EventArgs e)
-        {
-            DisplayDrunkListLayout.IsEnabled = false;
-            changeDrunkListVisibility();
-            DisplayDrunkListLayout.IsEnabled = true;
-        }
-
-        private async void changeDrunkListVisibility()
-        {
-            if (CacheUtils.IsOfflineMode())
-            {
-                await App.DisplayPageModal(new OfflinePage());
-                return;
-            }
-            bool evt = GetVisibleDrunkListState();
-            if (evt)
-            {
-                DrunkListLabel.Text = "Only your friends";
-            }
-            else
-            {
-                DrunkListLabel.Text = "Anyone";
-            }
-            evt = !evt;
-            _ = SyncFlow.TimedSync();
-
-            App.Database.setSettingsPrivacySetting(SettingsManager.IsEventOnDrunkListEnabled(evt));
-            App.Database.setSettingsDrunkListNamesPrivacySetting(SettingsManager.IsNameOnDrunkListEnabled(evt));
-            App.Database.setSettingsRatingsPrivacySetting(SettingsManager.IsRatingsDrunkListEnabled(evt));
-
-            SyncFlow.PushChanges();
-
-            SettingsView.PublicEvents = SettingsManager.IsEventOnDrunkListEnabled(evt);
-            SettingsView.PublicNames = SettingsManager.IsNameOnDrunkListEnabled(evt);
-            SettingsView.PublicRatings = SettingsManager.IsRatingsDrunkListEnabled(evt);
-        }
-        //Start Page Button
-        private async void ChangeStartPage(object sender, EventArgs e)
-        {
-            DisplayStartPage.IsEnabled = false;
-            changeStartPage();
-            updateMainPage(2);
-            DisplayStartPage.IsEnabled = true;
-        }
-
-        private void changeStartPage()
-        {
-            DocumentsStorage.SaveString(DocumentsStorage.StartTab, (Infrastructure.SettingsManager.AccountSettings.StarUpPage == 3 ? 1 : 3).ToString());
-            DocumentsStorage.Flush(DocumentsStorage.StartTab);
-            Infrastructure.SettingsManager.AccountSettings.StarUpPage = Infrastructure.SettingsManager.AccountSettings.StarUpPage == 3 ? 1 : 3;
-
-            _ = SyncFlow.TimedSync();
-
-            App.Database.setSettingsStartUpPage(Infrastructure.SettingsManager.GetStartPage() == 3 ? 1 : 3);
-        }
-
-        private async void helpButton(object sender, EventArgs e)
-        {
-            if (await Connectivity.HasAccessToBackend())
-            {
-                await App.DisplayPageModal(new HelpPageView());
-            }
-            else
-            {
-                await App.DisplayPageModal(new OfflinePage());
-            }
-        }
-
-        private async void aboutButton(object sender, EventArgs e)
-        {
-            if (await Connectivity.HasAccessToBackend())
-            {
-                Xamarin.Essentials.Launcher.OpenAsync("https://support.example/");
-            }
-            else
-            {
-                await App.DisplayPageModal(new OfflinePage());
-            }
-        }
-
-        private async void feedbacksupportButton(object sender, EventArgs e)
-        {
-            if (await Connectivity.HasAccessToBackend())
-            {
-                Xamarin.Essentials.Launcher.OpenAsync("https://support.example/");
-            }
-            else
-            {
-                await App.DisplayPageModal(new OfflinePage());
-            }
-        }
-
-        //Move to Log's page
-        private async void CheckViewLogsPage(object sender, EventArgs e)
-        {
-            ViewLogsLayout.IsEnabled = false;
-            moveToLogs();
-            if (CacheUtils.IsOfflineMode())
-            {
-                await App.DisplayPageModal(new OfflinePage());
-                ViewLogsLayout.IsEnabled = true;
-                return;
-            }
-            ViewLogsLayout.IsEnabled = true;
-        }
-
-        private async void moveToLogs()
-        {
-            if (loginDetails.IsOfflineMode())
-            {
-                return;
-            }
-            if (await Connectivity.HasAccessToBackend())
-            {
-                await App.DisplayPageModal(new BingePage(loginDetails.AccountID));
-            }
-            else
-            {
-                await App.DisplayPageModal(new OfflinePage());
-            }
-        }
-
-        private async void loggingOut(object sender, EventArgs e)
-        {
-            LogoutLayout.IsEnabled = false;
-            logout();
-        }
-
-        private async Task logout()
-        {
-            await QuestionModal.ShowModal("Log out?", "Are you sure you want to log out? Any unsynced data will not be uploaded when you log out.").ContinueWith((Task<bool> obj) =>
-            {
-                if (obj.Result)
-                {
-                    loginDetails.OfflineMode = false;
-
-                    DocumentsStorage.SaveString(DocumentsStorage.OfflineMode, ((int)loginDetails.GetOfflineMode()).ToString());
-                    DocumentsStorage.Flush(DocumentsStorage.OfflineMode);
-                    ViewModelLocator.Cleanup();
-                    loginDetails = null;
-
-                    App.RemovePageHistory();
-                    App.SetPageHistory(new StartPage());
-                }
-                LogoutLayout.IsEnabled = true;
-                return true;
-            });
-        }
-
-        //Edit About Function
-        private async void editAbout(object sender, EventArgs e)
-        {
-            App.OpenModal(new AboutChange());
         }
     }
 }

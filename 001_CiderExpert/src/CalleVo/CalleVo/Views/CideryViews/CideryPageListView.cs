@@ -5,7 +5,6 @@ namespace CalleVo.Views.CideryViews
     using CalleVo.DataAccessLayer.Interfaces;
     using CalleVo.DataAccessLayer.JsonModel;
     using CalleVo.DataAccessLayer.PublicModel;
-    using CalleVo.DataAccessLayer.TableModel;
     using CalleVo.Pages.CideryPages;
     using CalleVo.Pages.NewVersion;
     using System;
