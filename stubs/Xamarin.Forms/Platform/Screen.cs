@@ -78,7 +78,8 @@ namespace Xamarin.Forms.Platform.Console
             }
             else
             {
-                _text.AppendLine("== " + Flat(top.Title) + " == (" + top.GetType().Name + ")");
+                var title = string.IsNullOrEmpty(top.Title) ? "" : Flat(top.Title) + " ";
+                _text.AppendLine("== " + title + "(" + top.GetType().Name + ") ==");
                 var chain = new List<Page>();
                 for (var page = PageTree.CurrentRootPage; page != null; page = page.CurrentChild)
                     chain.Add(page);
