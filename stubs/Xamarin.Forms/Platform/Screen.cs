@@ -113,7 +113,9 @@ namespace Xamarin.Forms.Platform.Console
             for (int i = 0; i < tabs.Children.Count; i++)
             {
                 var tab = tabs.Children[i];
-                line.Append(i == 0 ? " " : " | ").Append(i + 1).Append(' ').Append(Flat(tab.Title ?? tab.GetType().Name));
+                // A tab shows its title, else its icon.
+                var icon = tab.IconImageSource is FileImageSource file ? System.IO.Path.GetFileNameWithoutExtension(file.File) : null;
+                line.Append(i == 0 ? " " : " | ").Append(i + 1).Append(' ').Append(Flat(tab.Title ?? icon ?? tab.GetType().Name));
                 if (ReferenceEquals(tab, tabs.CurrentPage))
                     line.Append('*');
                 var badge = BadgeText(tab);
@@ -249,7 +251,7 @@ namespace Xamarin.Forms.Platform.Console
                     Line("imagebutton", imageButton, SourceText(imageButton.Source), imageButton.SendClicked);
                     break;
                 case InputView input:
-                    var shown = string.IsNullOrEmpty(input.Text) ? "(" + input.Placeholder + ")"
+                    var shown = string.IsNullOrEmpty(input.Text) ? (string.IsNullOrEmpty(input.Placeholder) ? "\"\"" : "(" + input.Placeholder + ")")
                         : input is Entry entry && entry.IsPassword ? new string('*', input.Text.Length) : "\"" + input.Text + "\"";
                     Line(input.GetType().Name.ToLowerInvariant(), input, shown);
                     break;
