@@ -6,7 +6,7 @@ using CalleVo.DataAccessLayer.PublicModel;
 
 namespace CalleVo.DataAccessLayer.Interfaces
 {
-    public enum LoginResult {Success, InvalidToken, OtherFailure, BadUsernameOrPassword, CompleteLogin}
+    public enum LoginResult {Success, InvalidToken, OtherFailure, BadUsernameOrPassword = InvalidToken, CompleteLogin = Success}
 
     public interface ILoginManager
     {
