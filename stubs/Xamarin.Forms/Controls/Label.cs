@@ -117,7 +117,12 @@ namespace Xamarin.Forms
     public class Label : View
     {
         public static readonly BindableProperty TextProperty =
-            BindableProperty.Create(nameof(Text), typeof(string), typeof(Label), null);
+            BindableProperty.Create(nameof(Text), typeof(string), typeof(Label), null,
+                propertyChanged: (b, o, n) =>
+                {
+                    if (n != null)
+                        ((Label)b).FormattedText = null;
+                });
         public static readonly BindableProperty FormattedTextProperty =
             BindableProperty.Create(nameof(FormattedText), typeof(FormattedString), typeof(Label), null,
                 propertyChanged: (b, o, n) =>
@@ -125,6 +130,8 @@ namespace Xamarin.Forms
                     var label = (Label)b;
                     label.ReleaseChild(o as Element);
                     label.AdoptChild(n as Element);
+                    if (n != null)
+                        label.Text = null;
                 });
         public static readonly BindableProperty TextColorProperty =
             BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Label), Color.Default);
