@@ -7,7 +7,7 @@ namespace CalleVo.DataAccessLayer.JsonModel
     {
         public bool success { get; set; }
         public int kind { get; set; }
-        public List<Leader> entries { get; set; }
-        public List<Leader> personal { get; set; }
+        public List<Leader> entries { get; set; } = new List<Leader>();
+        public List<Leader> personal { get; set; } = new List<Leader>();
     }
 }

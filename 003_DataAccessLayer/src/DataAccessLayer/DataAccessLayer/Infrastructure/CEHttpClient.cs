@@ -246,7 +246,8 @@ namespace CalleVo.DataAccessLayer.Infrastructure
                 {
                     result.ErrorMessage = hrex.Message;
                     result.Ex = hrex;
-                    result.ErrorCode = CEReturnCode.NetworkTimeout;
+                    if (hrex.StatusCode == null) // no answer; an answer's status is already mapped
+                        result.ErrorCode = CEReturnCode.NetworkTimeout;
                 }
                 catch(TaskCanceledException tcex)
                 {

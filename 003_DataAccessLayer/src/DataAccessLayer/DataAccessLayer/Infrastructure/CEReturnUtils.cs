@@ -8,6 +8,8 @@ namespace CalleVo.DataAccessLayer.Infrastructure
         public static CEReturnCode ExceptionToReturnCode(Exception ex)
         {
             CEReturnCode retVal = CEReturnCode.Failure;
+            if (ex is HttpRequestException statusEx && statusEx.StatusCode.HasValue) // .NET names the status in StatusCode, not first in the message
+                return ExceptionToReturnCode(new HttpRequestException(((int)statusEx.StatusCode.Value).ToString()));
 
             if (ex is HttpRequestException && ex.Message.Substring(0, 3) == "409")
                 retVal = CEReturnCode.Conflict;
