@@ -455,7 +455,10 @@ namespace CalleVo.DataAccessLayer.Internal
             var json = JsonConvert.SerializeObject(content);
             var jsonContent = new StringContent(json, Encoding.UTF8, "application/json");
 
-            return await _httpclient.PutJsonUnauthenticatedAsync(url, jsonContent).ConfigureAwait(false);
+            var result = await _httpclient.PutJsonUnauthenticatedAsync(url, jsonContent).ConfigureAwait(false);
+            if (result.ErrorCode == CEReturnCode.DataNotFound) // no account has that e-mail address
+                result.ErrorCode = CEReturnCode.UserDoesntExist;
+            return result;
         }
 
         public async Task<CEStatus<string>> DeleteAsync(string urlDelete)

@@ -20,6 +20,9 @@ namespace CalleVo.DataAccessLayer.Infrastructure
             if (ex is HttpRequestException && ex.Message.Substring(0, 3) == "401")
                 retVal = CEReturnCode.Unauthorized;
 
+            if (ex is HttpRequestException && ex.Message.Substring(0, 3) == "404")
+                retVal = CEReturnCode.DataNotFound;
+
             if (ex is HttpRequestException && ex.Message.Substring(0, 3) == "410")
                 retVal = CEReturnCode.Gone;
 
@@ -46,6 +49,9 @@ namespace CalleVo.DataAccessLayer.Infrastructure
 
             if (httpResponse.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 retVal = CEReturnCode.Unauthorized;
+
+            if (httpResponse.StatusCode == System.Net.HttpStatusCode.NotFound)
+                retVal = CEReturnCode.DataNotFound;
 
             if (httpResponse.StatusCode == System.Net.HttpStatusCode.Gone)
                 retVal = CEReturnCode.Gone;
