@@ -1,6 +1,9 @@
 // Stand-in for Xamarin.Forms, written from this project's calls: WebView, WebViewSource/UrlWebViewSource and the
-// navigation event args. Nothing is loaded: the console shows the Source URL and may report navigations.
+// navigation event args. On the console platform a page is fetched, not shown: each URL, and each redirect target,
+// is reported as a navigation (Navigating, then Navigated where the fetch ends).
 using System;
+using System.Net.Http;
+using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
@@ -83,7 +86,8 @@ namespace Xamarin.Forms
     public class WebView : View
     {
         public static readonly BindableProperty SourceProperty =
-            BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView), null);
+            BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView), null,
+                propertyChanged: (bindable, oldValue, newValue) => ((WebView)bindable).Load());
 
         public WebViewSource Source
         {
@@ -93,6 +97,44 @@ namespace Xamarin.Forms
 
         public event EventHandler<WebNavigatingEventArgs> Navigating;
         public event EventHandler<WebNavigatedEventArgs> Navigated;
+
+        // Once the code that set Source has run (so its handlers are attached): GETs the URL without following
+        // redirects; Navigating for the URL and for each redirect target; Navigated for the last one.
+        void Load()
+        {
+            if (!(Source is UrlWebViewSource source) || PlatformHost.Current == null)
+                return;
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+                {
+                    var url = source.Url;
+                    for (int hops = 0; hops < 10; hops++)
+                    {
+                        var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url);
+                        Navigating?.Invoke(this, navigating);
+                        if (navigating.Cancel)
+                            return;
+                        var result = WebNavigationResult.Success;
+                        try
+                        {
+                            var response = await client.GetAsync(url);
+                            if ((int)response.StatusCode / 100 == 3 && response.Headers.Location != null)
+                            {
+                                url = new Uri(new Uri(url), response.Headers.Location).ToString();
+                                continue;
+                            }
+                        }
+                        catch (Exception ex) when (ex is HttpRequestException || ex is InvalidOperationException)
+                        {
+                            result = WebNavigationResult.Failure;
+                        }
+                        Navigated?.Invoke(this, new WebNavigatedEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url, result));
+                        return;
+                    }
+                }
+            });
+        }
 
         // The console's report of a page load: Navigating, then (unless cancelled) Navigated. True when it loaded.
         internal bool SendNavigation(string url)
