@@ -4,6 +4,7 @@ using CalleVo.DataAccessLayer.Data;
 using CalleVo.DataAccessLayer.Infrastructure;
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.JsonModel;
+using CalleVo.DataAccessLayer.JsonModel.Notifications;
 using CalleVo.DataAccessLayer.Internal;
 using CalleVo.DataAccessLayer.PublicModel;
 using System;
@@ -16,7 +17,7 @@ using static CalleVo.DataAccessLayer.Data.FormsCiderRepository;
 
 namespace UITest.Utilities.Infrastructure {
     public class TestHttpClient : ICEHttpClient {
-        private static List<Leader> _personalLeaderBoard = new List<Leader>();
+        private List<Leader> _personalLeaderBoard = new List<Leader>();
         private List<int> _removedCiders = new List<int>();
         private List<RecentActivity> _activityFeed = new List<RecentActivity>();
         private static readonly bool _isTestForManyCiders = false;  // Set to "true" to test a list of many ciders
@@ -24,6 +25,26 @@ namespace UITest.Utilities.Infrastructure {
         private User _user;
         private PublicProfile _publicProfile;
         private Dictionary<string, string> _registeredAccountEmails = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        // The other users (their reviews are in the ciders' review lists), the badges to earn, what the current user has seen
+        // (badges by category, notifications up to a time), the messages to the users and the new ciders of followed cideries
+        private List<PublicProfile> _otherUsers = new List<PublicProfile>() {
+            new PublicProfile() { UserId = 20, Username = "Dana", Score = 42, CountryId = 1, State = "WA", City = "Seattle", Blog = "https://dana.example/blog", Statement = "Dry ciders from the Northwest.",
+                DrunkList = new CiderRatingListEntryModel[] { new CiderRatingListEntryModel() { CiderId = 6, Rating = 5 }, new CiderRatingListEntryModel() { CiderId = 2, Rating = 3 } } },
+            new PublicProfile() { UserId = 21, Username = "Alex", Score = 17, CountryId = 2, Statement = "Cidre from Normandy, and pears.",
+                DrunkList = new CiderRatingListEntryModel[] { new CiderRatingListEntryModel() { CiderId = 3, Rating = 4 } } },
+            new PublicProfile() { UserId = 22, Username = "Sam", Score = 8, CountryId = 1, State = "OR" }
+        };
+        private static readonly string[][] _badgeKinds = { new[] { "Explorer", "Joined Cider Expert" }, new[] { "Reviewer", "Wrote a review" }, new[] { "Follower", "Follows another Cider Expert" } };
+        private HashSet<string> _seenBadges = new HashSet<string>();
+        private DateTime _notificationsSeenAt = DateTime.MinValue;
+        private List<AdminMessageNotificationModel> _adminMessages = new List<AdminMessageNotificationModel>() {
+            new AdminMessageNotificationModel() { Id = 1, CiderId = 6, Message = "Gold won a medal this week", NotificationDateStamp = DateTime.UtcNow.AddDays(-1) },
+            new AdminMessageNotificationModel() { Id = 2, CideryId = 3, Message = "Schilling Cider opened a new tap room", NotificationDateStamp = DateTime.UtcNow.AddDays(-2) },
+            new AdminMessageNotificationModel() { Id = 3, RetailPlaceId = 123, Message = "Cider week at Schilling Cider House", NotificationDateStamp = DateTime.UtcNow.AddDays(-3) }
+        };
+        private List<NewCiderNotificationModel> _newCiderNotifications = new List<NewCiderNotificationModel>();
+        private string _accountUpdateLink = _baseUrl + "account/update";
         private List<CiderListEntryModel> _manyCiderTestObjects = new List<CiderListEntryModel>();
 
         private List<CiderListEntryModel> _ciderTestObjects = new List<CiderListEntryModel>() {
@@ -136,6 +157,7 @@ namespace UITest.Utilities.Infrastructure {
         private static string _cideryUnfollowTemplate = _baseUrl + "cidery/unfollow/";
 
         private static Location _locationSchillingCiderHouse = new Location() {
+            RetailPlaceId = 123, CideriesSeenHere = new List<int>() { 3, 2 }, Website = "https://schillingcider.example/ciderhouse",
             Name = "Schilling Cider House",
             Address = "708 N 34th St",
             City = "Seattle",
@@ -148,6 +170,7 @@ namespace UITest.Utilities.Infrastructure {
         };
 
         private static Location _locationPccStore = new Location() {
+            RetailPlaceId = 125, CideriesSeenHere = new List<int>() { 1, 2, 3 },
             Name = "PCC Natural Markets",
             Address = "600 N 34th St",
             City = "Seattle",
@@ -160,6 +183,7 @@ namespace UITest.Utilities.Infrastructure {
         };
 
         private static Location _locationSomePark = new Location() {
+            RetailPlaceId = 129,
             Name = "Some park",
             Address = "701 N 34th St",
             City = "Seattle",
@@ -173,6 +197,8 @@ namespace UITest.Utilities.Infrastructure {
         };
 
         private static Location _locationTietonBar = new Location() {
+            RetailPlaceId = 124, TastingRoomFor = new List<int>() { 1 }, CideriesSeenHere = new List<int>() { 1 },
+            Menu = new TasteMenuDetailsObject() { Name = "Tieton Tasting Room Menu", MenuId = 4, ExternalUrl = "https://tietonciderworks.example/menu" },
             Name = "Tieton Cider Works Bar",
             Address = "619 West J Street",
             City = "Yakama",
@@ -185,6 +211,17 @@ namespace UITest.Utilities.Infrastructure {
         };
 
         private static List<MoreCideryInfoObject> _cideryDetailsTestObjects = new List<MoreCideryInfoObject>();
+
+        // The places (by RetailPlaceId): the bars and shops above, and the online retailers with the countries and US states they ship to
+        private List<Location> _retailPlaces = new List<Location>() {
+            _locationSchillingCiderHouse, _locationPccStore, _locationSomePark, _locationTietonBar,
+            new Location() { RetailPlaceId = 201, LocId = "201", LocKind = "online", IsOnline = true, Name = "Cider Cellar Online", Website = "https://cidercellar.example/",
+                UsesShippingService = true, ShipToState = new List<string>() { "OR", "WA" }, ShipsToCountry = new List<int>() },
+            new Location() { RetailPlaceId = 202, LocId = "202", LocKind = "online", IsOnline = true, Name = "Cidre Direct", Website = "https://cidredirect.example/",
+                ShipToState = new List<string>() { "CA" }, ShipsToCountry = new List<int>() { 2 } }
+        };
+        private static string _eventUrlTemplate = _baseUrl + "event/";
+        private List<CalleVo.DataAccessLayer.JsonModel.FeaturedActivity> _featuredEvents = new List<CalleVo.DataAccessLayer.JsonModel.FeaturedActivity>();
 
         private void AddCiderReview(int ciderId, int userId, string userName, int userScore, decimal reviewerRating, string text, string atLocation) {
             MoreCiderDetails ciderInfo = _moreCiderDetailsTestObject.First(c => c.Id == ciderId);
@@ -201,7 +238,7 @@ namespace UITest.Utilities.Infrastructure {
                 ReviewerRating = reviewerRating,
                 ReviewerProfilePic = "",
                 ReviewDate = DateTime.Now,
-                ReviewerLink = new WebApiLinkModel() { TargetId = ciderId, Verb = "GET", Link = _reviewerLink },
+                ReviewerLink = ProfileLink(userId),
                 ReadReviewLink = new WebApiLinkModel() { TargetId = ciderId, Verb = "GET", Link = _readUpdateDeleteReviewLink + ciderId.ToString() },
                 UpdateReviewLink = new WebApiLinkModel() { TargetId = ciderId, Verb = "PUT", Link = _readUpdateDeleteReviewLink + ciderId.ToString() },
                 DeleteReviewLink = new WebApiLinkModel() { TargetId = ciderId, Verb = "DELETE", Link = _readUpdateDeleteReviewLink + ciderId.ToString() },
@@ -217,7 +254,7 @@ namespace UITest.Utilities.Infrastructure {
                 CiderName = ciderInfo.Name,
                 CideryId = cideryInfo.CideryId,
                 CideryName = cideryInfo.Name,
-                UserName = userName,
+                UserName = userName, UserId = userId, UserLink = ProfileLink(userId),
                 ReviewId = revId,
                 Description = text,
                 AtLocation = atLocation
@@ -294,7 +331,23 @@ namespace UITest.Utilities.Infrastructure {
             _cideryDetailsTestObjects.First(c => c.CideryId == 2).Ciders = cideryTestObject2Ciders;
             _cideryDetailsTestObjects.First(c => c.CideryId == 3).Ciders = cideryTestObject3Ciders;
 
+            // Older activity, more than the feed's first page holds: the other users' check-ins at the places
+            var places = new[] { _locationSchillingCiderHouse, _locationPccStore, _locationTietonBar };
+            for (int i = 0; i < 110; i++) {
+                var (user, place, cider) = (_otherUsers[i % _otherUsers.Count], places[i % places.Length], _ciderTestObjects[i % _ciderTestObjects.Count]);
+                _activityFeed.Add(new RecentActivity() { Id = _activityFeed.Count() + 100, Kind = RecentActivity.ActivityKind.CiderCheckin, CiderId = cider.Id, CiderName = cider.Name,
+                    CideryId = cider.CideryId, CideryName = cider.CideryName, UserName = user.Username, UserId = user.UserId, UserLink = ProfileLink(user.UserId), UserScore = user.Score,
+                    AtLocation = place.Name, AtLocationLink = new WebApiLinkModel() { TargetId = place.RetailPlaceId, Verb = "GET", Link = NetworkConstants.urlRetailPlaceInfo + "/" + place.RetailPlaceId } });
+            }
+
             AddCiderReview((int)CiderIds.Gold, 20, "Dana", 42, 5m, "Good!", "Schilling");
+            _activityFeed.Add(new RecentActivity() { Id = _activityFeed.Count() + 100, Kind = RecentActivity.ActivityKind.NewTopRated, CiderId = (int)CiderIds.Gold, CiderName = "Gold",
+                CideryId = (int)CideryIds.Schilling, CideryName = "Schilling Cider", Description = "Overall" });
+
+            _cideryDetailsTestObjects.First(c => c.CideryId == 1).TastingRoom = _locationTietonBar;
+            var eaglemount = _cideryDetailsTestObjects.First(c => c.CideryId == 2);
+            (eaglemount.ShipsToCountryIds, eaglemount.ShipsToUSStates, eaglemount.UrlForShippingOrders) = (new HashSet<int>() { 2 }, new HashSet<string>() { "CA", "WA" }, "https://eaglemountwinery.example/shop");
+            _cideryDetailsTestObjects.First(c => c.CideryId == 3).ShipsToUSStates = new HashSet<string>() { "WA" };
         }
 
         public void DeleteCider(int ciderId) {
@@ -353,10 +406,12 @@ namespace UITest.Utilities.Infrastructure {
                 CiderName = newCiderInfo.Name,
                 CideryId = newCiderInfo.CideryId,
                 CideryName = newCiderInfo.CideryName,
-                UserName = "Dana"
+                UserName = "Dana", UserId = 20, UserLink = ProfileLink(20)
             };
             cideryDetails.RecentActivity.Add(activity);
             _activityFeed.Add(activity);
+            if (_user != null && _user.IsFollowingCideryIds.Contains(newCiderInfo.CideryId))
+                _newCiderNotifications.Add(new NewCiderNotificationModel() { CiderId = newCiderInfo.Id, NotificationDateStamp = DateTime.UtcNow });
 
             JsonResponseAddCider returnValue = new JsonResponseAddCider() {
                 ciderId = newId + 1,
@@ -390,13 +445,18 @@ namespace UITest.Utilities.Infrastructure {
                     UserInfo =
                         new User() { UserId = 1, Username = token, IsTestAccount = (token == "test"), CanAddCideries = (token != "test"), CanEditAnyCiders = (token != "test"),
                         IsAdmin = (token == "admin"), RaterLevel = 1, PublicProfile = new WebApiLinkModel() { TargetId = 1, Verb = "GET", Link = _reviewerLink + 1.ToString()},
-                        IsFollowingCideryIds = new List<int>(), LikesCideryIds = new List<int>()},
+                        IsFollowingCideryIds = _user?.IsFollowingCideryIds ?? new List<int>(), LikesCideryIds = _user?.LikesCideryIds ?? new List<int>(),
+                        IsFollowingUserIds = _personalLeaderBoard.Select(l => l.userprofile.TargetId).ToList(), AccountUpdate = new WebApiLinkModel() { Verb = "PUT", Link = _accountUpdateLink },
+                        InviteCode = token.ToUpper() + "-1", InviteRegistrationUrl = NetworkConstants.UrlBase + "register?invite=" + token.ToUpper() + "-1" },
                     CiderMetadataVersion = 1, LastCiderUpdate = DateTime.MinValue, LastCideryUpdate = DateTime.MinValue, LocMetadataVersion = 1,
                     PublicProfile = new PublicProfile() {Username = token, UserId = 1, Score=0, BadgeCount=0, ProfilePic=null, Blog = null,
                         Statement = null, TwitterName = null, IsFollowing = false, Badges = new PublicProfile.UserBadge[] {}, Timestamp = DateTime.UtcNow }
                 };
                 _user = tokenVerifyModel.UserInfo;
                 _publicProfile = tokenVerifyModel.PublicProfile;
+                GetPublicProfile(_user.UserId);
+                tokenVerifyModel.Notifications = new UserNotificationsModel() { WhenRetrieved = _notificationsSeenAt, NewReviewVotes = new ReviewVoteNotificationModel[0],
+                    RecentSeenReviewVotes = new ReviewVoteNotificationModel[0], NewCiderNotifications = _newCiderNotifications.ToArray(), AdminMessageNotifications = _adminMessages.ToArray() };
                 apiResponse.Result = JsonConvert.SerializeObject(tokenVerifyModel);
             } else if (url.StartsWith(NetworkConstants.urlRecentActivity2)) {
                 List<CalleVo.DataAccessLayer.JsonModel.FeaturedActivity> featuredEvents = null;
@@ -431,23 +491,31 @@ namespace UITest.Utilities.Infrastructure {
                     }
                 };
                 }
+                if (featuredEvents != null)
+                    _featuredEvents = featuredEvents;
                 if (_activityFeedFetchCount > 0)
                     AddCider(new EditCiderModel { Name = "Test Cider", ABV = ABV, CideryId = _cideryTestObjects[1].CideryId, Sweetness = SweetnessKind.SemiSweet });
                 _activityFeedFetchCount++;
 
                 RecentActivityFeed activityFeed = new RecentActivityFeed() {
                     IsIncremental = false,
-                    NewEvents = _activityFeed.OrderByDescending(ra => ra.Id).ToList(),
+                    NewEvents = _activityFeed.OrderByDescending(ra => ra.Id).Take(QueryInt(url, "n", 100)).ToList(),
                     FeaturedEvents = featuredEvents,
                     ReviewUpVoteUrlTemplate = _readUpdateDeleteReviewLink + "upvote",
                     ReviewClearVoteUrlTemplate = _readUpdateDeleteReviewLink + "clearvote"
                 };
                 apiResponse.Result = JsonConvert.SerializeObject(activityFeed);
-            } else if (url == NetworkConstants.urlLeaders) {
-                LeaderBoard result = new LeaderBoard() {
-                    entries = new List<Leader>(),
-                    personal = _personalLeaderBoard
+            } else if (url.StartsWith(NetworkConstants.urlPrevRecenActivity)) {
+                RecentActivityFeed activityFeed = new RecentActivityFeed() {
+                    IsIncremental = true,
+                    NewEvents = _activityFeed.Where(ra => ra.Id < QueryInt(url, "before", 0)).OrderByDescending(ra => ra.Id).Take(QueryInt(url, "n", 50)).ToList(),
+                    FeaturedEvents = _featuredEvents,
+                    ReviewUpVoteUrlTemplate = _readUpdateDeleteReviewLink + "upvote",
+                    ReviewClearVoteUrlTemplate = _readUpdateDeleteReviewLink + "clearvote"
                 };
+                apiResponse.Result = JsonConvert.SerializeObject(activityFeed);
+            } else if (url == NetworkConstants.urlLeaders) {
+                LeaderBoard result = GetLeaderBoard(true);
                 apiResponse.Result = JsonConvert.SerializeObject(result);
             } else if (url.StartsWith(NetworkConstants.urlCiderList + "?")) {
                 if (_isTestForManyCiders) {
@@ -512,8 +580,9 @@ namespace UITest.Utilities.Infrastructure {
 
                 apiResponse.Result = JsonConvert.SerializeObject(moreCideryDetails);
             } else if (url.StartsWith(_reviewerLink) && !url.Contains("defaultimages")) {
-                PublicProfile profile = _publicProfile;
-                profile.Reviews = CreateReviewListForPublicProfile(profile.UserId);
+                PublicProfile profile = GetPublicProfile(GetObjectIdFromUrl(url, _reviewerLink.Length));
+                if (profile == null)
+                    (apiResponse.Succeeded, apiResponse.ErrorCode) = (false, CEReturnCode.Gone);
                 apiResponse.Result = JsonConvert.SerializeObject(profile);
             } else if (url.Equals(_defaultImages)) {
                 apiResponse.Result = JsonConvert.SerializeObject(new List<string>());
@@ -523,6 +592,12 @@ namespace UITest.Utilities.Infrastructure {
                     Name = "Test Taste Menu", MenuId = menuId, FirstUsed = DateTime.UtcNow.ToString(), LastUsed = DateTime.UtcNow.ToString(),
                     ExternalUrl = "https://www.tastingnotes.example"
                 };
+                // An event sponsored by a cidery pours that cidery's ciders; the others link to their menu on the web
+                var sponsoredEvent = _featuredEvents.FirstOrDefault(e => e.MenuLink?.TargetId == menuId && e.SponsorCideryId.HasValue);
+                if (sponsoredEvent != null) {
+                    tasteMenuDetailObject.Ciders = CreateTasteMenuItemModelListFromCiderListEntryModelList(_ciderTestObjects.FindAll(c => c.CideryId == sponsoredEvent.SponsorCideryId.Value));
+                    (tasteMenuDetailObject.Name, tasteMenuDetailObject.NumberOfCiders, tasteMenuDetailObject.ExternalUrl) = (sponsoredEvent.Title + " Menu", tasteMenuDetailObject.Ciders.Count, null);
+                }
                 apiResponse.Result = JsonConvert.SerializeObject(tasteMenuDetailObject);
             } else if (url.StartsWith(NetworkConstants.urlFetchLocations)) {
                 (double lat, double lng, int dist) = (47.64959, -122.3491, 100);
@@ -659,7 +734,43 @@ namespace UITest.Utilities.Infrastructure {
                     };
                 apiResponse.Result = JsonConvert.SerializeObject(results);
             } else if (url.StartsWith(NetworkConstants.urlOnlineRetailerCountries)) {
-                apiResponse.Result = JsonConvert.SerializeObject(new DataAccessLayer.JsonModel.Retailers.OnlineRetailerCountryList());
+                var countryIds = _retailPlaces.Where(p => p.IsOnline).SelectMany(p => p.ShipsToCountry).Concat(_cideryDetailsTestObjects.SelectMany(c => c.ShipsToCountryIds ?? new HashSet<int>()));
+                apiResponse.Result = JsonConvert.SerializeObject(new DataAccessLayer.JsonModel.Retailers.OnlineRetailerCountryList() { CountryIds = new HashSet<int>(countryIds) });
+            } else if (url.Equals(NetworkConstants.urlOnlineRetailers)) {
+                apiResponse.Result = JsonConvert.SerializeObject(new OnlineRetailerListApiModel() {
+                    OnlineRetailerTemplate = NetworkConstants.urlRetailPlaceInfo + "/", OnlineRetailers = _retailPlaces.Where(p => p.IsOnline).Select(ToRetailerApiModel).ToList()
+                });
+            } else if (url.StartsWith(NetworkConstants.urlSearchCideriesThatShipToLocation)) {
+                var query = System.Web.HttpUtility.ParseQueryString(new Uri(url).Query);
+                int countryId = int.Parse(query["countryId"]);
+                string state = query["state"];
+                Func<IEnumerable<int>, IEnumerable<string>, bool> shipsHere = (countries, states) => state != null ? (states?.Contains(state) ?? false) : (countries?.Contains(countryId) ?? false);
+                apiResponse.Result = JsonConvert.SerializeObject(new ShippingSearchResponseApiModel() {
+                    OnlineRetailerTemplate = NetworkConstants.urlRetailPlaceInfo + "/",
+                    CideryIds = _cideryDetailsTestObjects.Where(c => shipsHere(c.ShipsToCountryIds, c.ShipsToUSStates)).Select(c => c.CideryId).Distinct().ToList(),
+                    RetailerInfo = _retailPlaces.Where(p => p.IsOnline && shipsHere(p.ShipsToCountry, p.ShipToState)).Select(ToRetailerApiModel).ToList()
+                });
+            } else if (url.StartsWith(NetworkConstants.urlRetailPlaceInfo + "/")) {
+                int placeId = GetObjectIdFromUrl(url, NetworkConstants.urlRetailPlaceInfo.Length + 1);
+                var place = _retailPlaces.FirstOrDefault(p => p.RetailPlaceId == placeId);
+                if (place == null)
+                    (apiResponse.Succeeded, apiResponse.ErrorCode) = (false, CEReturnCode.DataNotFound);
+                apiResponse.Result = JsonConvert.SerializeObject(place);
+            } else if (url.StartsWith(NetworkConstants.locationByNameUrl + "?")) {
+                var query = System.Web.HttpUtility.ParseQueryString(new Uri(url).Query);
+                Func<string, string, bool> matches = (value, wanted) => wanted == null || (value != null && value.IndexOf(wanted, StringComparison.OrdinalIgnoreCase) >= 0);
+                var found = _retailPlaces.Where(p => !p.IsOnline && p.CountryId == int.Parse(query["countryId"]) && matches(p.Name, query["retailName"])
+                                                     && matches(p.City, query["city"]) && (query["state"] == null || p.State == query["state"])).ToList();
+                apiResponse.Result = JsonConvert.SerializeObject(new LocationLists() { Known = found, More = new List<Location>() });
+            } else if (url.StartsWith(NetworkConstants.urlCiderySearchByState)) {
+                var query = System.Web.HttpUtility.ParseQueryString(new Uri(url).Query);
+                var cideryIds = _cideryTestObjects.Where(c => c.CountryId == int.Parse(query["countryId"]) && (query["state"] == null || c.State == query["state"])).Select(c => c.CideryId);
+                apiResponse.Result = JsonConvert.SerializeObject(new SearchByStateCideryListModel() { CideryIds = cideryIds.ToList() });
+            } else if (url.StartsWith(_eventUrlTemplate)) {
+                var featured = _featuredEvents.FirstOrDefault(e => e.CheckinLocId == url.Substring(_eventUrlTemplate.Length));
+                if (featured == null)
+                    (apiResponse.Succeeded, apiResponse.ErrorCode) = (false, CEReturnCode.DataNotFound);
+                apiResponse.Result = JsonConvert.SerializeObject(featured);
             } else if (url.Equals(NetworkConstants.urlLocMetadataWithoutOauth)) {
                 apiResponse.Result = JsonConvert.SerializeObject(_locationMetaDataApiModel);
             } else {
@@ -706,6 +817,24 @@ namespace UITest.Utilities.Infrastructure {
             }
         }
 
+        private static RetailerApiModel ToRetailerApiModel(Location place) {
+            return new RetailerApiModel() { Name = place.Name, Website = place.Website, RetailPlaceId = place.RetailPlaceId, Tagline = place.LocalDelivery ? "Local delivery" : null };
+        }
+
+        // Adds or edits an online retailer: a new one takes every field, an edit only the fields it marks as changed
+        private EditReponseModel EditOnlineRetailer(Location retailer, OnlineRetailerEditApiModel model, string verb) {
+            bool isNew = verb == "added";
+            if (isNew || model.ChangeName)
+                retailer.Name = model.Name;
+            if (isNew || model.ChangeWebsite)
+                retailer.Website = model.Website;
+            if (isNew || model.ChangeShippingInfo) {
+                (retailer.LocalDelivery, retailer.UsesShippingService) = (model.LocalDelivery, model.UsesShippingService);
+                (retailer.ShipToState, retailer.ShipsToCountry) = (model.ShipToState.ToList(), model.ShipsToCountry.ToList());
+            }
+            return new EditReponseModel() { RetailPlaceId = retailer.RetailPlaceId, Message = retailer.Name + " was " + verb + "." };
+        }
+
         private int GetObjectIdFromUrl(string url, int startIndex) {
             int ID_SIZE = 0;
             char[] arr = url.ToCharArray();
@@ -739,6 +868,48 @@ namespace UITest.Utilities.Infrastructure {
             }
             return listOfReviewsForThisUser;
         }
+        private static WebApiLinkModel ProfileLink(int userId) {
+            return new WebApiLinkModel() { TargetId = userId, Verb = "GET", Link = _reviewerLink + userId.ToString() };
+        }
+
+        private static int QueryInt(string url, string key, int fallback) {
+            var match = System.Text.RegularExpressions.Regex.Match(url, "[?&]" + key + "=(\\d+)");
+            return match.Success ? int.Parse(match.Groups[1].Value) : fallback;
+        }
+
+        // A user's badges (earned or still to earn): joined; wrote a review; follows someone (the current user only)
+        private PublicProfile.UserBadge[] GetBadges(int userId, bool earned) {
+            var has = new[] { true, CreateReviewListForPublicProfile(userId).Count > 0, userId == _user?.UserId && _personalLeaderBoard.Count > 0 };
+            return Enumerable.Range(0, _badgeKinds.Length).Where(i => has[i] == earned).Select(i => new PublicProfile.UserBadge() {
+                Category = _badgeKinds[i][0], Desc = _badgeKinds[i][1], Level = 1, ImageUrl = _baseUrl + "badge/" + _badgeKinds[i][0].ToLower() + ".png",
+                HasBeenNotified = userId != _user?.UserId || _seenBadges.Contains(_badgeKinds[i][0]) }).ToArray();
+        }
+
+        // The public profile of the current user or of another user, as it stands now (null for an unknown user)
+        private PublicProfile GetPublicProfile(int userId) {
+            var profile = userId == _user?.UserId ? _publicProfile : _otherUsers.FirstOrDefault(u => u.UserId == userId);
+            if (profile != null) {
+                profile.Reviews = CreateReviewListForPublicProfile(userId);
+                profile.Badges = GetBadges(userId, true);
+                profile.UnearnedBadges = userId == _user?.UserId ? GetBadges(userId, false) : null;
+                profile.BadgeCount = profile.Badges.Length;
+                profile.IsFollowing = _personalLeaderBoard.Any(l => l.userprofile.TargetId == userId);
+                profile.Timestamp = DateTime.UtcNow;
+            }
+            return profile;
+        }
+
+        // Everyone by score, and the users the current user follows
+        private LeaderBoard GetLeaderBoard(bool success) {
+            var users = _otherUsers.Select(u => GetPublicProfile(u.UserId)).ToList();
+            if (_user != null)
+                users.Add(GetPublicProfile(_user.UserId));
+            var entries = users.OrderByDescending(u => u.Score).Select((u, i) => new Leader() {
+                username = u.Username, userprofile = ProfileLink(u.UserId), userprofilepic = u.ProfilePic, score = u.Score, badgecount = u.BadgeCount, position = i + 1 }).ToList();
+            return new LeaderBoard() { success = success, entries = entries,
+                personal = entries.Where(l => _personalLeaderBoard.Any(p => p.userprofile.TargetId == l.userprofile.TargetId)).ToList() };
+        }
+
         private List<TasteMenuItemModel> CreateTasteMenuItemModelListFromCiderListEntryModelList(List<CiderListEntryModel> ciderList) {
             List<TasteMenuItemModel> listOfMenuItemsForTestMenu1 = new List<TasteMenuItemModel>();
             foreach (CiderListEntryModel ce in ciderList) {
@@ -875,20 +1046,20 @@ namespace UITest.Utilities.Infrastructure {
                 var model = JsonConvert.DeserializeObject<PersonalLeaderboardUpdate>(content);
                 OnPersonalLeaderboardUpdate?.Invoke(model);
 
-                var outputModel = new LeaderBoard() { success = true, personal = new List<Leader>(), entries = new List<Leader>() };
-                if (model.action == 0) {
-                    var newFollowing = new Leader() { username = model.entry, userprofile = new WebApiLinkModel { TargetId = model.entryId }, score = 100, position = 1 };
-                    outputModel.personal.Add(newFollowing);
+                // only a known user can be followed
+                var followed = _otherUsers.FirstOrDefault(u => string.Equals(u.Username, model.entry, StringComparison.OrdinalIgnoreCase));
+                if (model.action == 0 && followed != null) {
+                    var newFollowing = new Leader() { username = followed.Username, userprofile = ProfileLink(followed.UserId), score = followed.Score, position = 1 };
 
-                    if (!_personalLeaderBoard.Any(l => l.username == model.entry))
+                    if (!_personalLeaderBoard.Any(l => l.username == followed.Username))
                         _personalLeaderBoard.Add(newFollowing);
-                } else {
-                    var existingFollowing = _personalLeaderBoard.FirstOrDefault(l => l.username == model.entry);
+                } else if (model.action != 0) {
+                    var existingFollowing = _personalLeaderBoard.FirstOrDefault(l => string.Equals(l.username, model.entry, StringComparison.OrdinalIgnoreCase));
                     if (existingFollowing != null)
                         _personalLeaderBoard.Remove(existingFollowing);
                 }
 
-                result = outputModel;
+                result = GetLeaderBoard(model.action != 0 || followed != null);
             } else if (url.Equals(NetworkConstants.urlCreateAccount)) {
                 string content = await jsonContent.ReadAsStringAsync();
                 var registerModel = JsonConvert.DeserializeObject<RegisterApiModel>(content);
@@ -907,6 +1078,11 @@ namespace UITest.Utilities.Infrastructure {
                     _registeredAccountEmails.Add(registerModel.UserName, registerModel.Email);
                 }
                 result = response;
+            } else if (url.Equals(NetworkConstants.urlOnlineRetailers)) {
+                var retailer = new Location() { RetailPlaceId = _retailPlaces.Max(p => p.RetailPlaceId) + 1, LocKind = "online", IsOnline = true };
+                retailer.LocId = retailer.RetailPlaceId.ToString();
+                _retailPlaces.Add(retailer);
+                result = EditOnlineRetailer(retailer, JsonConvert.DeserializeObject<OnlineRetailerEditApiModel>(await jsonContent.ReadAsStringAsync()), "added");
             } else if (url.Equals(NetworkConstants.urlCiderMerge) || url.Equals(NetworkConstants.urlCideryMerge))
                 result = new MergeResponseModel() { Message = "Changes submitted! These changes will be reviewed soon, so it might take a few days to see." };
 
@@ -1015,6 +1191,14 @@ namespace UITest.Utilities.Infrastructure {
         }
 
         async Task<string> ICEHttpClient.PutJsonAsync(string url, StringContent jsonContent, string token) {
+            if (url == _accountUpdateLink) {
+                var update = JsonConvert.DeserializeObject<AccountUpdateModel>(await jsonContent.ReadAsStringAsync());
+                if (update.NewBadgesSeenAt.HasValue)
+                    _seenBadges.UnionWith(GetBadges(_user.UserId, true).Select(b => b.Category));
+                if (update.NotificationsSeenAt.HasValue)
+                    _notificationsSeenAt = update.NotificationsSeenAt.Value;
+                return JsonConvert.SerializeObject("");
+            }
             if (url.StartsWith(_ciderSetRatingUrlTemplate)) {
                 int ciderId = GetObjectIdFromUrl(url, _ciderSetRatingUrlTemplate.Length);
                 string jsonString = await jsonContent.ReadAsStringAsync();
@@ -1157,6 +1341,10 @@ namespace UITest.Utilities.Infrastructure {
                 };
 
                 return JsonConvert.SerializeObject(response);
+            } else if (url.StartsWith(NetworkConstants.urlOnlineRetailers + "/")) {
+                int placeId = GetObjectIdFromUrl(url, NetworkConstants.urlOnlineRetailers.Length + 1);
+                var retailer = _retailPlaces.FirstOrDefault(p => p.IsOnline && p.RetailPlaceId == placeId) ?? throw new HttpRequestException("404");
+                return JsonConvert.SerializeObject(EditOnlineRetailer(retailer, JsonConvert.DeserializeObject<OnlineRetailerEditApiModel>(await jsonContent.ReadAsStringAsync()), "changed"));
             }
             throw new NotImplementedException();
         }
@@ -1167,7 +1355,7 @@ namespace UITest.Utilities.Infrastructure {
                     IsIncremental = false,
                     ReviewUpVoteUrlTemplate = _readUpdateDeleteReviewLink + "upvote",
                     ReviewClearVoteUrlTemplate = _readUpdateDeleteReviewLink + "clearvote",
-                    NewEvents = _activityFeed
+                    NewEvents = _activityFeed.Where(ra => ra.Id > QueryInt(url, "after", 0)).OrderByDescending(ra => ra.Id).ToList()
                 };
 
                 var stream = new MemoryStream();
