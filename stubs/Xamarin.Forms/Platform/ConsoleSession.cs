@@ -131,7 +131,8 @@ namespace Xamarin.Forms.Platform.Console
             });
         }
 
-        // Selects tab n (from 1) of the tabbed page on screen.
+        // Selects tab n (from 1) of the tabbed page on screen. Tapping the selected tab again is reported as the
+        // app's own tab renderer reports it: through the page's RegisterTabReselected(), when it has one.
         public string Tab(int n)
         {
             return Act(screen =>
@@ -139,6 +140,8 @@ namespace Xamarin.Forms.Platform.Console
                 var tabs = screen.Tabs ?? throw new InvalidOperationException("No tabs on screen");
                 if (n < 1 || n > tabs.Children.Count)
                     throw new ArgumentException("No tab " + n);
+                if (tabs.CurrentPage == tabs.Children[n - 1])
+                    tabs.GetType().GetMethod("RegisterTabReselected", System.Type.EmptyTypes)?.Invoke(tabs, null);
                 tabs.CurrentPage = tabs.Children[n - 1];
             });
         }
