@@ -27,13 +27,16 @@ namespace CalleVo.Views
         public bool HasProperty
         {
             get => _hasProperty;
-            set => SetMonitoredProperty(ref _hasProperty, value);
+            set { SetMonitoredProperty(ref _hasProperty, value); OnPropertyChanged(nameof(IsVisible)); }
         }
 
         public bool TableVisible
         {
             get => _tableVisible;
-            set => SetMonitoredProperty(ref _tableVisible, value);
+            set { SetMonitoredProperty(ref _tableVisible, value); OnPropertyChanged(nameof(IsVisible)); }
         }
+
+        // The row shows while the table is open and the cider has a value for it.
+        public bool IsVisible => _tableVisible && _hasProperty;
     }
 }

@@ -20,6 +20,22 @@ namespace Xamarin.Forms
             BindableProperty.Create(nameof(CornerRadius), typeof(int), typeof(Button), -1);
         public static readonly BindableProperty BorderWidthProperty =
             BindableProperty.Create(nameof(BorderWidth), typeof(double), typeof(Button), -1d);
+        public static readonly BindableProperty CommandProperty =
+            BindableProperty.Create(nameof(Command), typeof(System.Windows.Input.ICommand), typeof(Button), null);
+        public static readonly BindableProperty CommandParameterProperty =
+            BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(Button), null);
+
+        public System.Windows.Input.ICommand Command
+        {
+            get { return (System.Windows.Input.ICommand)GetValue(CommandProperty); }
+            set { SetValue(CommandProperty, value); }
+        }
+
+        public object CommandParameter
+        {
+            get { return GetValue(CommandParameterProperty); }
+            set { SetValue(CommandParameterProperty, value); }
+        }
 
         public string Text
         {
@@ -75,6 +91,8 @@ namespace Xamarin.Forms
         // The console's tap.
         internal void SendClicked()
         {
+            if (Command != null && Command.CanExecute(CommandParameter))
+                Command.Execute(CommandParameter);
             Clicked?.Invoke(this, EventArgs.Empty);
         }
     }

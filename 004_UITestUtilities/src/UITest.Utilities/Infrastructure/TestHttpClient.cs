@@ -45,6 +45,13 @@ namespace UITest.Utilities.Infrastructure {
         };
         private List<NewCiderNotificationModel> _newCiderNotifications = new List<NewCiderNotificationModel>();
         private string _accountUpdateLink = _baseUrl + "account/update";
+        // Each account's edits by user name, replayed on each token check (a renamed account's old name maps to null: its
+        // token is gone); the default profile pictures; the FAQ; the messages and issue reports sent to the service
+        private Dictionary<string, List<Action<User, PublicProfile>>> _accountEdits = new Dictionary<string, List<Action<User, PublicProfile>>>(StringComparer.OrdinalIgnoreCase);
+        private List<string> _defaultProfileImages = new[] { "apple", "pear", "barrel", "orchard" }.Select(n => NetworkConstants.UrlBase + "images/avatars/" + n + ".png").ToList();
+        private string[][] _faqEntries = { new[] { "How do I rate a cider?", "rate" }, new[] { "Who can see my ratings?", "privacy" }, new[] { "How do I add a missing cider?", "addcider" } };
+        public List<ContactRequestModel> ContactRequests { get; } = new List<ContactRequestModel>();
+        public List<IssueReportModel> IssueReports { get; } = new List<IssueReportModel>();
         private List<CiderListEntryModel> _manyCiderTestObjects = new List<CiderListEntryModel>();
 
         private List<CiderListEntryModel> _ciderTestObjects = new List<CiderListEntryModel>() {
@@ -131,7 +138,7 @@ namespace UITest.Utilities.Infrastructure {
                 new CiderCategory() { CategoryId = 6, Name = "Other", DisplayOrder = 6 }
             },
             SearchDimensions = new List<CiderTasteSearchMetadata>() {
-                new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.CountryDropDown, Name="Country", Options = new List<string>(){ "United States", "France" } },
+                new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.CountryDropDown, Name="Country", QueryName = "Country", Options = new List<string>(){ "United States", "France" } },
                 new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.DropDown, Name="Category", Options = new List<string>(){ "Apple: Common/Draft", "Pear Common/Draft" }, QueryName = "Category" },
                 new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.Slider1to3, Name="Sweetness", Options = new List<string>(){ "No preference", "Dry", "Semi-Sweet", "Sweet" }, QueryName = "Sweetness" }
             }
@@ -295,10 +302,10 @@ namespace UITest.Utilities.Infrastructure {
                 City = city,
                 State = state,
                 StateAbbrev = abbrev,
-                CountryId = 1,
+                CountryId = countryId,
                 CiderAvailability = AvailabilityKind.Unknown,
-                Country = "United States",
-                CountryAbbrev = "US",
+                Country = countryName,
+                CountryAbbrev = countryAbbrev,
                 FacebookPage = facebook,
                 TwitterUsername = twitter,
                 InstagramPage = instagram,
@@ -345,6 +352,8 @@ namespace UITest.Utilities.Infrastructure {
                 CideryId = (int)CideryIds.Schilling, CideryName = "Schilling Cider", Description = "Overall" });
 
             _cideryDetailsTestObjects.First(c => c.CideryId == 1).TastingRoom = _locationTietonBar;
+            var houseCiders = CreateTasteMenuItemModelListFromCiderListEntryModelList(_ciderTestObjects.FindAll(c => c.CideryId == (int)CideryIds.Schilling));
+            _locationSchillingCiderHouse.Menu = new TasteMenuDetailsObject() { Name = "Schilling Cider House Menu", MenuId = 5, NumberOfCiders = houseCiders.Count, Ciders = houseCiders };
             var eaglemount = _cideryDetailsTestObjects.First(c => c.CideryId == 2);
             (eaglemount.ShipsToCountryIds, eaglemount.ShipsToUSStates, eaglemount.UrlForShippingOrders) = (new HashSet<int>() { 2 }, new HashSet<string>() { "CA", "WA" }, "https://eaglemountwinery.example/shop");
             _cideryDetailsTestObjects.First(c => c.CideryId == 3).ShipsToUSStates = new HashSet<string>() { "WA" };
@@ -358,6 +367,37 @@ namespace UITest.Utilities.Infrastructure {
             foreach (var c in _cideryDetailsTestObjects) {
                 c.Ciders.RemoveAll(ci => ci.Id == ciderId);
             };
+        }
+
+        // A merge of two ciders (or cideries): a user who may edit any cider merges at once (the merged one's ciders,
+        // reviews and activity go to the survivor, and it leaves the lists); anyone else's request waits for review.
+        private MergeResponseModel Merge(bool ciders, CiderApiMergeModel model) {
+            string survivor = ciders ? _ciderTestObjects.FirstOrDefault(c => c.Id == model.SurvivorId)?.Name : _cideryTestObjects.FirstOrDefault(c => c.CideryId == model.SurvivorId)?.Name;
+            string merged = ciders ? _ciderTestObjects.FirstOrDefault(c => c.Id == model.ToMergeId)?.Name : _cideryTestObjects.FirstOrDefault(c => c.CideryId == model.ToMergeId)?.Name;
+            if (survivor == null || merged == null)
+                throw new HttpRequestException("404 (Not Found)");
+            if (model.SurvivorId == model.ToMergeId)
+                throw new HttpRequestException("400 (Bad Request)");
+            if (!_user.CanEditAnyCiders)
+                return new MergeResponseModel() { Message = "Changes submitted! Merging " + merged + " into " + survivor + " will be reviewed soon, so it might take a few days to see." };
+
+            if (ciders) {
+                _moreCiderDetailsTestObject.First(c => c.Id == model.SurvivorId).ReviewList.AddRange(_moreCiderDetailsTestObject.First(c => c.Id == model.ToMergeId).ReviewList);
+                DeleteCider(model.ToMergeId);
+            } else {
+                var survivorDetails = _cideryDetailsTestObjects.First(c => c.CideryId == model.SurvivorId);
+                var mergedDetails = _cideryDetailsTestObjects.First(c => c.CideryId == model.ToMergeId);
+                foreach (var cider in mergedDetails.Ciders) {
+                    cider.CideryId = survivorDetails.CideryId;
+                    cider.CideryName = survivorDetails.Name;
+                    _moreCiderDetailsTestObject.First(c => c.Id == cider.Id).Cidery.TargetId = survivorDetails.CideryId;
+                }
+                survivorDetails.Ciders.AddRange(mergedDetails.Ciders);
+                survivorDetails.RecentActivity.AddRange(mergedDetails.RecentActivity);
+                _cideryDetailsTestObjects.Remove(mergedDetails);
+                _cideryTestObjects.RemoveAll(c => c.CideryId == model.ToMergeId);
+            }
+            return new MergeResponseModel() { Message = merged + " was merged into " + survivor + "." };
         }
 
         public JsonResponseAddCider AddCider(EditCiderModel newCider) {
@@ -440,7 +480,9 @@ namespace UITest.Utilities.Infrastructure {
         async Task<CEStatus<string>> ICEHttpClient.GetAsync(string url, string token) {
             const int ABV = 6;
             CEStatus<string> apiResponse = new CEStatus<string>() { Succeeded = true };
-            if (url == NetworkConstants.urlCurrentUserInfo) {
+            if (url == NetworkConstants.urlCurrentUserInfo && _accountEdits.TryGetValue(token, out var edits) && edits == null) {
+                (apiResponse.Succeeded, apiResponse.ErrorCode, apiResponse.ErrorMessage) = (false, CEReturnCode.Unauthorized, "The user name " + token + " was changed");
+            } else if (url == NetworkConstants.urlCurrentUserInfo) {
                 var tokenVerifyModel = new TokenVerificationInfoModel() {
                     UserInfo =
                         new User() { UserId = 1, Username = token, IsTestAccount = (token == "test"), CanAddCideries = (token != "test"), CanEditAnyCiders = (token != "test"),
@@ -454,6 +496,7 @@ namespace UITest.Utilities.Infrastructure {
                 };
                 _user = tokenVerifyModel.UserInfo;
                 _publicProfile = tokenVerifyModel.PublicProfile;
+                _accountEdits.GetValueOrDefault(token)?.ForEach(edit => edit(_user, _publicProfile));
                 GetPublicProfile(_user.UserId);
                 tokenVerifyModel.Notifications = new UserNotificationsModel() { WhenRetrieved = _notificationsSeenAt, NewReviewVotes = new ReviewVoteNotificationModel[0],
                     RecentSeenReviewVotes = new ReviewVoteNotificationModel[0], NewCiderNotifications = _newCiderNotifications.ToArray(), AdminMessageNotifications = _adminMessages.ToArray() };
@@ -527,9 +570,9 @@ namespace UITest.Utilities.Infrastructure {
                     Timestamp = DateTime.UtcNow, IsIncremental = false, Message = null, CiderInfoTemplate = _ciderUrlTemplate, CiderReviewsTemplate = _ciderReviewsUrlTemplate, CideryInfoTemplate = _cideryUrlTemplate,
                     Ciders = _isTestForManyCiders ? _manyCiderTestObjects : _ciderTestObjects,
                     Ratings = _userRatingTestObjects,
-                    TopRatedLists = new List<TopRatedList>() {
-                        new TopRatedList() {IsDefault = true, Label="Overall", CiderIds = new List<int>()}
-                    }
+                    TopRatedLists = GetTopRatedLists(),
+                    WishlistCiderIds = _wishlist.ToList(),
+                    RecommendedCiderIds = GetRecommendedCiderIds()
                 };
                 apiResponse.Result = JsonConvert.SerializeObject(result);
             } else if (url.StartsWith(NetworkConstants.urlCiderListUpdates)) {
@@ -538,9 +581,9 @@ namespace UITest.Utilities.Infrastructure {
                     Ciders = _ciderTestObjects,
                     RemoveFromList = _removedCiders,
                     Ratings = _userRatingTestObjects,
-                    TopRatedLists = new List<TopRatedList>() {
-                        new TopRatedList() {IsDefault = true, Label="Overall", CiderIds = new List<int>()}
-                    }
+                    TopRatedLists = GetTopRatedLists(),
+                    WishlistCiderIds = _wishlist.ToList(),
+                    RecommendedCiderIds = GetRecommendedCiderIds()
                 };
                 apiResponse.Result = JsonConvert.SerializeObject(result);
             } else if (url.StartsWith(NetworkConstants.urlCideryListUpdates) || url.StartsWith(NetworkConstants.urlCideryList + "?")) {
@@ -557,11 +600,17 @@ namespace UITest.Utilities.Infrastructure {
                     LocationMetadata = _locationMetaDataApiModel
                 };
                 apiResponse.Result = JsonConvert.SerializeObject(result);
+            } else if (url.StartsWith(NetworkConstants.urlSearchByTaste)) {
+                apiResponse.Result = JsonConvert.SerializeObject(new TastePropSearchModel() { CiderIds = SearchByTaste(url) });
+            } else if (url.StartsWith(_ciderUrlTemplate) && url.EndsWith("/image")) {
+                int ciderId = GetObjectIdFromUrl(url, _ciderUrlTemplate.Length);
+                apiResponse.Result = JsonConvert.SerializeObject(new ImageList() { Images = GetCiderImages(ciderId) });
             } else if (url.StartsWith(NetworkConstants.urlCiderList) && char.IsNumber(url[NetworkConstants.urlCiderList.Length + 1])) {
                 int ciderId = GetObjectIdFromUrl(url, NetworkConstants.urlCiderList.Length + 1);
                 var details = _moreCiderDetailsTestObject.FirstOrDefault(c => c.Id == ciderId);
                 CreateInitialTasteProperties(details);
                 CreateWebApiForCiderDetails(details);
+                details.UserCanEditCider = _user?.CanEditAnyCiders ?? false;
                 apiResponse.Result = JsonConvert.SerializeObject(details);
             } else if (url.Equals(NetworkConstants.urlMetadata)) {
                 AddLevelDescriptionToTasteMetaData(_ciderMetaData);
@@ -585,7 +634,11 @@ namespace UITest.Utilities.Infrastructure {
                     (apiResponse.Succeeded, apiResponse.ErrorCode) = (false, CEReturnCode.Gone);
                 apiResponse.Result = JsonConvert.SerializeObject(profile);
             } else if (url.Equals(_defaultImages)) {
-                apiResponse.Result = JsonConvert.SerializeObject(new List<string>());
+                apiResponse.Result = JsonConvert.SerializeObject(_defaultProfileImages);
+            } else if (url.StartsWith(NetworkConstants.urlFAQList + "?plat=")) {
+                string plat = url.Substring(url.IndexOf("?plat=") + 6);
+                apiResponse.Result = JsonConvert.SerializeObject(new FAQListModel() {
+                    Entries = _faqEntries.Select(e => new FAQEntryModel() { Desc = e[0], Url = NetworkConstants.UrlBase + "faq/" + plat + "/" + e[1] }).ToList() });
             } else if (url.StartsWith(_featuredMenuUrl)) {
                 int menuId = GetObjectIdFromUrl(url, _featuredMenuUrl.Length);
                 var tasteMenuDetailObject = new TasteMenuDetailsObject() {
@@ -732,6 +785,11 @@ namespace UITest.Utilities.Infrastructure {
                         },
                         More = new List<Location>()
                     };
+                foreach (var loc in results.Known) {
+                    var place = _retailPlaces.FirstOrDefault(p => p.LocId == loc.LocId);
+                    if (place != null)
+                        (loc.RetailPlaceId, loc.Website, loc.CideriesSeenHere, loc.TastingRoomFor, loc.Menu) = (place.RetailPlaceId, place.Website, place.CideriesSeenHere, place.TastingRoomFor, place.Menu);
+                }
                 apiResponse.Result = JsonConvert.SerializeObject(results);
             } else if (url.StartsWith(NetworkConstants.urlOnlineRetailerCountries)) {
                 var countryIds = _retailPlaces.Where(p => p.IsOnline).SelectMany(p => p.ShipsToCountry).Concat(_cideryDetailsTestObjects.SelectMany(c => c.ShipsToCountryIds ?? new HashSet<int>()));
@@ -802,7 +860,22 @@ namespace UITest.Utilities.Infrastructure {
         }
 
         Task<CEStatus<string>> ICEHttpClient.PostAsync(string url, string token) {
+            if (url.StartsWith(NetworkConstants.urlUploadNewProfileImage + "?d=")) {
+                string picture = url.Substring(NetworkConstants.urlUploadNewProfileImage.Length + 3);
+                if (!_defaultProfileImages.Contains(picture))
+                    return Task.FromResult(new CEStatus<string>() { Succeeded = false, ErrorCode = CEReturnCode.BadServerRequest, ErrorMessage = "Not a default picture: " + picture });
+                AddAccountEdit(token, (user, profile) => profile.ProfilePic = picture);
+                return Task.FromResult(new CEStatus<string>() { Succeeded = true, Result = JsonConvert.SerializeObject(picture) });
+            }
             throw new NotImplementedException();
+        }
+
+        // Applies an edit to the current user and keeps it for the account's next token checks
+        private void AddAccountEdit(string token, Action<User, PublicProfile> edit) {
+            if (!_accountEdits.TryGetValue(token, out var edits) || edits == null)
+                _accountEdits[token] = edits = new List<Action<User, PublicProfile>>();
+            edits.Add(edit);
+            edit(_user, _publicProfile);
         }
 
         private void CreateWebApiForCiderDetails(MoreCiderDetails details) {
@@ -833,6 +906,73 @@ namespace UITest.Utilities.Infrastructure {
                 (retailer.ShipToState, retailer.ShipsToCountry) = (model.ShipToState.ToList(), model.ShipsToCountry.ToList());
             }
             return new EditReponseModel() { RetailPlaceId = retailer.RetailPlaceId, Message = retailer.Name + " was " + verb + "." };
+        }
+
+        private List<int> _wishlist = new List<int>();
+        private Dictionary<int, FeedbackKind> _recommendationFeedback = new Dictionary<int, FeedbackKind>();
+        private Dictionary<int, List<ImageCider>> _ciderImages = new Dictionary<int, List<ImageCider>>();
+
+        // Top rated: every cider with an average rating, best first, overall and per category.
+        private List<TopRatedList> GetTopRatedLists() {
+            var rated = _ciderTestObjects.Where(c => c.AvgLike > 0).OrderByDescending(c => c.AvgLike).ToList();
+            var lists = new List<TopRatedList>() { new TopRatedList() { IsDefault = true, Label = "Overall", CiderIds = rated.Select(c => c.Id).ToList() } };
+            foreach (var category in _ciderMetaData.Categories.OrderBy(c => c.DisplayOrder)) {
+                var ids = rated.Where(c => _moreCiderDetailsTestObject.Any(d => d.Id == c.Id && d.Category == category.CategoryId)).Select(c => c.Id).ToList();
+                if (ids.Any())
+                    lists.Add(new TopRatedList() { Label = category.Name, CiderIds = ids });
+            }
+            return lists;
+        }
+
+        // Recommended: ciders not yet rated, still made, in a category of a cider the user rated 4 stars or more, without feedback.
+        private List<int> GetRecommendedCiderIds() {
+            var likedCategories = _moreCiderDetailsTestObject.Where(d => _ciderTestObjects.Any(c => c.Id == d.Id && c.UserLike >= 4)).Select(d => d.Category).ToList();
+            return _moreCiderDetailsTestObject.Where(d => !d.IsRetired && likedCategories.Contains(d.Category) && !_recommendationFeedback.ContainsKey(d.Id)
+                && _ciderTestObjects.Any(c => c.Id == d.Id && c.UserLike == 0)).Select(d => d.Id).ToList();
+        }
+
+        // Taste search: ?Country=<id>&Category=<option index>&Sweetness=<1 dry, 2 semi-sweet, 3 sweet>; 0 or absent is no preference.
+        private List<int> SearchByTaste(string url) {
+            var query = url.Substring(url.IndexOf('?') + 1).Split('&').Select(p => p.Split('=')).Where(p => p.Length == 2 && int.TryParse(p[1], out _))
+                .ToDictionary(p => p[0], p => int.Parse(p[1]));
+            var categoryOptions = _ciderMetaData.SearchDimensions.First(d => d.QueryName == "Category").Options;
+            return _ciderTestObjects.Where(c => {
+                var details = _moreCiderDetailsTestObject.FirstOrDefault(d => d.Id == c.Id);
+                if (details == null)
+                    return false;
+                if (query.TryGetValue("Country", out int country) && country != 0 && _cideryTestObjects.First(y => y.CideryId == c.CideryId).CountryId != country)
+                    return false;
+                if (query.TryGetValue("Category", out int option) && option != 0
+                    && _ciderMetaData.Categories.FirstOrDefault(k => k.Name == categoryOptions[option])?.CategoryId != details.Category)
+                    return false;
+                if (query.TryGetValue("Sweetness", out int sweetness) && sweetness != 0) {
+                    var kind = details.CideryReportedSweetness;
+                    int level = kind == SweetnessKind.Dry || kind == SweetnessKind.SemiDry ? 1 : kind == SweetnessKind.SemiSweet ? 2 : kind == SweetnessKind.Unknown ? 0 : 3;
+                    if (level != sweetness)
+                        return false;
+                }
+                return true;
+            }).Select(c => c.Id).ToList();
+        }
+
+        private List<ImageCider> GetCiderImages(int ciderId) {
+            if (!_ciderImages.ContainsKey(ciderId))
+                _ciderImages[ciderId] = new List<ImageCider>();
+            return _ciderImages[ciderId];
+        }
+
+        // An uploaded cider photo: the first one of a cider becomes its default image.
+        private DataAccessLayer.JsonModel.ImageUploadResultApiModel AddCiderImage(int ciderId, byte[] image) {
+            var images = GetCiderImages(ciderId);
+            int imageId = ciderId * 1000 + images.Count + 1;
+            string link = _ciderUrlTemplate + ciderId + "/image/" + imageId + "-" + image.Length + ".jpg";
+            images.Add(new ImageCider() { Id = imageId, LargeUrl = link, IsDefault = images.Count == 0 });
+            var details = _moreCiderDetailsTestObject.First(c => c.Id == ciderId);
+            if (images.Count == 1) {
+                details.LargeImageUrl = link;
+                details.IconUrl = link;
+            }
+            return new DataAccessLayer.JsonModel.ImageUploadResultApiModel() { imageId = imageId, altText = details.Name, imageLink = link, iconLink = link, isNewDefault = images.Count == 1 };
         }
 
         private int GetObjectIdFromUrl(string url, int startIndex) {
@@ -1007,9 +1147,15 @@ namespace UITest.Utilities.Infrastructure {
         }
 
         async Task<string> ICEHttpClient.UploadImageUser(string urlUploadImage, byte[] newImage, string token) {
+            if (urlUploadImage.StartsWith(_ciderUrlTemplate))
+                return JsonConvert.SerializeObject(AddCiderImage(GetObjectIdFromUrl(urlUploadImage, _ciderUrlTemplate.Length), newImage));
+            int imageId = _accountEdits.Values.Sum(e => e?.Count ?? 0) + 1;
+            string imageLink = urlUploadImage + "/" + imageId + "-" + newImage.Length + ".jpg";
             DataAccessLayer.JsonModel.ImageUploadResultApiModel result = new DataAccessLayer.JsonModel.ImageUploadResultApiModel() {
-                imageId = 0, altText = "Test", imageLink = "Test", iconLink = "Test", isNewDefault = false
+                imageId = imageId, altText = token, imageLink = imageLink, iconLink = imageLink + "?icon", isNewDefault = false
             };
+            if (urlUploadImage == NetworkConstants.urlUploadNewProfileImage)
+                AddAccountEdit(token, (user, profile) => profile.ProfilePic = result.iconLink);
             await Task.Delay(5000);
             return JsonConvert.SerializeObject(result);
         }
@@ -1027,11 +1173,15 @@ namespace UITest.Utilities.Infrastructure {
             } else if (url.Equals(NetworkConstants.urlCiderList)) {
                 string content = await jsonContent.ReadAsStringAsync();
                 var newCider = JsonConvert.DeserializeObject<EditCiderModel>(content);
+                if (_ciderTestObjects.Any(c => c.CideryId == newCider.CideryId && string.Equals(c.Name, newCider.Name?.Trim(), StringComparison.OrdinalIgnoreCase)))
+                    throw new HttpRequestException("409 (Conflict)");   // the cidery already lists a cider of that name
                 JsonResponseAddCider response = AddCider(newCider);
                 return JsonConvert.SerializeObject(response);
             } else if (url.Equals(NetworkConstants.urlCideryList)) {
                 string content = await jsonContent.ReadAsStringAsync();
                 var newCideryModel = JsonConvert.DeserializeObject<EditCideryModel>(content);
+                if (_cideryTestObjects.Any(c => string.Equals(c.Name, newCideryModel.Name, StringComparison.OrdinalIgnoreCase)))
+                    throw new HttpRequestException("409 (Conflict)");   // a cidery of that name is listed
                 int maxCideryId = _cideryTestObjects.Max(c => c.CideryId);
                 MakeCideryObject(maxCideryId + 1, newCideryModel.Name, newCideryModel.CountryId.Value, newCideryModel.City, newCideryModel.State, 
                     newCideryModel.URL);
@@ -1084,7 +1234,21 @@ namespace UITest.Utilities.Infrastructure {
                 _retailPlaces.Add(retailer);
                 result = EditOnlineRetailer(retailer, JsonConvert.DeserializeObject<OnlineRetailerEditApiModel>(await jsonContent.ReadAsStringAsync()), "added");
             } else if (url.Equals(NetworkConstants.urlCiderMerge) || url.Equals(NetworkConstants.urlCideryMerge))
-                result = new MergeResponseModel() { Message = "Changes submitted! These changes will be reviewed soon, so it might take a few days to see." };
+                result = Merge(url.Equals(NetworkConstants.urlCiderMerge), JsonConvert.DeserializeObject<CiderApiMergeModel>(await jsonContent.ReadAsStringAsync()));
+            else if (url.Equals(NetworkConstants.urlSubmitContact)) {
+                var contact = JsonConvert.DeserializeObject<ContactRequestModel>(await jsonContent.ReadAsStringAsync());
+                if (string.IsNullOrWhiteSpace(contact.Message))
+                    throw new HttpRequestException("400");
+                contact.Username = contact.Username ?? token;
+                ContactRequests.Add(contact);
+                result = "Message " + ContactRequests.Count + " from " + contact.Username + " received";
+            } else if (url.Equals(NetworkConstants.urlSubmitIssueReport)) {
+                var report = JsonConvert.DeserializeObject<IssueReportModel>(await jsonContent.ReadAsStringAsync());
+                if (!_ciderTestObjects.Any(c => c.Id == report.ObjectId))
+                    throw new HttpRequestException("404");
+                IssueReports.Add(report);
+                result = "Issue report " + IssueReports.Count + " about cider " + report.ObjectId + " received";
+            }
 
             if(result != null)
                 return JsonConvert.SerializeObject(result);
@@ -1114,6 +1278,19 @@ namespace UITest.Utilities.Infrastructure {
             object result = null;
             if (url.StartsWith(NetworkConstants.urlUpdateRaterLevel)) {
                 return Task.FromResult(new CEStatus<string> { Succeeded = true });
+            } else if (url.StartsWith(_ciderWishListUrlTemplate)) {
+                int ciderId = GetObjectIdFromUrl(url, _ciderWishListUrlTemplate.Length);
+                bool add = url.EndsWith("?add=true");
+                if (add && !_wishlist.Contains(ciderId))
+                    _wishlist.Add(ciderId);
+                else if (!add)
+                    _wishlist.Remove(ciderId);
+                _moreCiderDetailsTestObject.First(c => c.Id == ciderId).IsInWishlist = add;
+                return Task.FromResult(new CEStatus<string>() { Succeeded = true, Result = "" });
+            } else if (url.StartsWith(_ciderRecommendFeedBackUrlTemplate)) {
+                int ciderId = GetObjectIdFromUrl(url, _ciderRecommendFeedBackUrlTemplate.Length);
+                _recommendationFeedback[ciderId] = (FeedbackKind)int.Parse(url.Substring(url.IndexOf("?kind=") + 6));
+                return Task.FromResult(new CEStatus<string>() { Succeeded = true, Result = "" });
             } else if (url.Contains("/upvote/")) {
                 int revId = GetObjectIdFromUrl(url, _readUpdateDeleteReviewLink.Length + 7);
                 var ciderDetails = _moreCiderDetailsTestObject.FirstOrDefault(c => c.ReviewList.Any(r => r.ReviewId == revId));
@@ -1191,12 +1368,43 @@ namespace UITest.Utilities.Infrastructure {
         }
 
         async Task<string> ICEHttpClient.PutJsonAsync(string url, StringContent jsonContent, string token) {
+            if (url.StartsWith(_ciderUrlTemplate) && url.Contains("/image/")) {
+                int ciderId = GetObjectIdFromUrl(url, _ciderUrlTemplate.Length);
+                int imageId = GetObjectIdFromUrl(url, url.IndexOf("/image/") + 7);
+                var setDefault = JsonConvert.DeserializeObject<SetDefaultCider>(await jsonContent.ReadAsStringAsync());
+                var images = GetCiderImages(ciderId);
+                if (setDefault.Default && images.Any(i => i.Id == imageId)) {
+                    images.ForEach(i => i.IsDefault = i.Id == imageId);
+                    var details = _moreCiderDetailsTestObject.First(c => c.Id == ciderId);
+                    details.LargeImageUrl = images.First(i => i.IsDefault).LargeUrl;
+                    details.IconUrl = details.LargeImageUrl;
+                }
+                return "";
+            }
             if (url == _accountUpdateLink) {
                 var update = JsonConvert.DeserializeObject<AccountUpdateModel>(await jsonContent.ReadAsStringAsync());
                 if (update.NewBadgesSeenAt.HasValue)
                     _seenBadges.UnionWith(GetBadges(_user.UserId, true).Select(b => b.Category));
                 if (update.NotificationsSeenAt.HasValue)
                     _notificationsSeenAt = update.NotificationsSeenAt.Value;
+                if (update.ChangeUsername == true) {
+                    if (_accountEdits.ContainsKey(update.NewUsername) || _registeredAccountEmails.ContainsKey(update.NewUsername) ||
+                        _otherUsers.Any(u => string.Equals(u.Username, update.NewUsername, StringComparison.OrdinalIgnoreCase)))
+                        throw new HttpRequestException("409");
+                    AddAccountEdit(token, (user, profile) => user.Username = profile.Username = update.NewUsername);
+                    (_accountEdits[update.NewUsername], _accountEdits[token]) = (_accountEdits[token], null);
+                    token = update.NewUsername;
+                }
+                AddAccountEdit(token, (user, profile) => {
+                    if (update.ChangeBlogUrl == true) profile.Blog = update.NewBlogUrl;
+                    if (update.ChangeStatement == true) profile.Statement = update.NewStatement;
+                    if (update.ChangeTwitterName == true) profile.TwitterName = update.NewTwitterName;
+                    if (update.ChangeCountry) profile.CountryId = update.NewCountryId;
+                    if (update.ChangeState) profile.State = update.NewState;
+                    if (update.ChangeCity) profile.City = update.NewCity;
+                    if (update.ChangePrivacyOptions) user.ShowOnlyMyCountry = update.NewShowOnlyMyCountry;
+                    if (update.ChangeDrunkListVisibility) user.DrunkListVisibility = update.NewDrunkListVisibility;
+                });
                 return JsonConvert.SerializeObject("");
             }
             if (url.StartsWith(_ciderSetRatingUrlTemplate)) {
@@ -1243,6 +1451,12 @@ namespace UITest.Utilities.Infrastructure {
                 var moreDetails = _moreCiderDetailsTestObject.FirstOrDefault(c => c.Id == ciderId);
                 string jsonString = await jsonContent.ReadAsStringAsync();
                 var editModel = JsonConvert.DeserializeObject<EditCiderModel>(jsonString);
+                if (editModel.Name != null) {
+                    var entry = _ciderTestObjects.First(c => c.Id == ciderId);
+                    if (_ciderTestObjects.Any(c => c.Id != ciderId && c.CideryId == entry.CideryId && string.Equals(c.Name, editModel.Name.Trim(), StringComparison.OrdinalIgnoreCase)))
+                        throw new HttpRequestException("409 (Conflict)");
+                    entry.Name = moreDetails.Name = editModel.Name.Trim();
+                }
                 moreDetails.CategoryDetails = editModel.CategoryDetails;
                 if (editModel.Sweetness.HasValue) {
                     moreDetails.CideryReportedSweetness = editModel.Sweetness.Value;
@@ -1334,6 +1548,11 @@ namespace UITest.Utilities.Infrastructure {
                     details.NoLongerOperating = editModel.NoLongerOperating.Value;
                     details.NoLongerOperatingMonth = editModel.NoLongerOperatingMonth.HasValue ? editModel.NoLongerOperatingMonth.Value : default(int);
                     details.NoLongerOperatingYear = editModel.NoLongerOperatingYear.HasValue ? editModel.NoLongerOperatingYear.Value : default(int);
+                }
+                if (editModel.EditShippingInfo) {
+                    details.UrlForShippingOrders = editModel.CanShip ? (editModel.OnlineOrderUrl ?? details.URL) : null;
+                    details.ShipsToUSStates = editModel.ShipToState;
+                    details.ShipsToCountryIds = editModel.ShipsToCountry;
                 }
 
                 var response = new EditCideryResponseModel() {

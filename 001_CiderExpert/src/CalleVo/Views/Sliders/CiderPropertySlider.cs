@@ -10,7 +10,7 @@ using Xamarin.Forms;
 
 namespace CalleVo.Views.Sliders
 {
-    public class CiderPropertySlider : View
+    public class CiderPropertySlider : Slider
     {
         private Cider _cider;
         private IDataRepository _data;
@@ -35,6 +35,17 @@ namespace CalleVo.Views.Sliders
                 await HandleRateSliderChange();
             };
             MaxProgress = 5;
+            // What the platform's slider renderer does: a slide sets NewRating and calls SliderChange.
+            Maximum = MaxProgress;
+            IsEnabled = IsSliderEnabled;
+            ValueChanged += async (s, e) =>
+            {
+                if ((int)Math.Round(e.NewValue) != Rating)
+                {
+                    NewRating = (int)Math.Round(e.NewValue);
+                    await SliderChange();
+                }
+            };
             if (CEServiceResolver.ScreenDimensions.IsWide)
             {
                 WidthRequest = 230;
@@ -116,6 +127,15 @@ namespace CalleVo.Views.Sliders
         {
             get { return (bool)GetValue(IsSliderEnabledProperty); }
             set { SetValue(IsSliderEnabledProperty, value); }
+        }
+
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == RatingProperty.PropertyName)
+                Value = Rating;
+            else if (propertyName == IsSliderEnabledProperty.PropertyName)
+                IsEnabled = IsSliderEnabled;
         }
     }
 }

@@ -10,7 +10,7 @@ using Xamarin.Forms;
 
 namespace CalleVo.Views.Sliders
 {
-    public class CiderTasteSearchSlider : View
+    public class CiderTasteSearchSlider : Slider
     {
         private CiderTasteSearchMetadata _tasteSearchData;
         private Label _descLabel;
@@ -29,6 +29,13 @@ namespace CalleVo.Views.Sliders
             _tasteSearchData = tasteSearchData;
             SliderChange += HandleTasteSearchSliderChange;
             MaxProgress = tasteSearchData.Options.Count - 1;
+            // What the platform's slider renderer does: a slide sets NewRating and calls SliderChange.
+            Maximum = MaxProgress;
+            ValueChanged += async (s, e) =>
+            {
+                NewRating = (int)Math.Round(e.NewValue);
+                await SliderChange();
+            };
             if(CEServiceResolver.ScreenDimensions.IsWide)
             {
                 WidthRequest = 260;
