@@ -25,6 +25,13 @@ namespace CalleVo
 
         public string ShortName { get; }
 
+        // The group header's button (the cidery page's "add a cider") shows instead of the title
+        public string HeaderBtnText { get; set; }
+
+        public bool ShowHeaderBtn { get; set; }
+
+        public bool ShowTitle => !ShowHeaderBtn;
+
         public void Replace(IEnumerable<T> items)
         {
             Clear();
@@ -66,6 +73,8 @@ namespace CalleVo
         public CideryListsManager(MoreCideryInfoObject details, ListGroup<IListGroup> ciders, ListGroup<IListGroup> recentActivity)
         {
             Details = details;
+            ciders.HeaderBtnText = "Add Missing Cider";
+            ciders.ShowHeaderBtn = details.UserCanAddCiders;
             Add(ciders);
             Add(recentActivity);
         }

@@ -104,9 +104,9 @@ namespace CalleVo.Pages
                 var editCiderDetailsPage = new EditCiderDetailsPage(_details, currentUser, _deltas, this);
                 await this.Navigation.PushModalAsync(editCiderDetailsPage);
             };
-            PhotoBtn.Clicked += async (s, e) => { await HandlePhotoButtonClick(); };
+            PhotoBtn.Clicked += async (s, e) => { if (await HandleSaveBtnClick()) await HandlePhotoButtonClick(); };
             PhotoOnlyBtn.Clicked += async (s, e) => { await HandlePhotoButtonClick(); };
-            SaveBtn.Clicked += async (s, e) => { await HandleSaveBtnClick(); };
+            SaveBtn.Clicked += async (s, e) => { if (await HandleSaveBtnClick()) await PopPage(); };
             CancelBtn.Clicked += async (s, e) => { await PopPage(); }; // just pop the page, which will end up calling to background mode if necessary (by calling AppearingAsync)
 
             SetUnchanged();

@@ -166,6 +166,8 @@ namespace CalleVo.DataAccessLayer.PublicModel
 
         public async Task<MoreCiderDetails> GetDetailsAsync(string fromInfoString, bool forceReload = false)
         {
+            if (CiderId == 0)   // a cider being added: the service knows nothing of it yet
+                return _details ?? (Details = new MoreCiderDetails());
             if (_details == null || forceReload)
             {
                 var details = await _repo.GetMoreCiderDetails(fromInfoString, this).ConfigureAwait(false);

@@ -12,7 +12,6 @@ namespace CalleVo.DataAccessLayer.Infrastructure
         Gone,
         UserNotValidated,
         ProfileRemovedErrorFromServiceCall,
-        CideryExists,
         DataNotFound,
         InvalidURL,
         NULL_RESPONSE,
@@ -20,6 +19,8 @@ namespace CalleVo.DataAccessLayer.Infrastructure
         Success,
         UserDoesntExist,
         UserNameConflict,
-        httpConflict
+        // the names the app reads for the service's 409 on adding a cider or a cidery
+        httpConflict = Conflict,
+        CideryExists = Conflict
     }
 }

@@ -126,6 +126,7 @@ namespace CalleVo.Views.CideryViews
                         _previousSearch = null;
                         ItemsSource = null;
                         _fullCiderList = newList;
+                        _fullList = new CideryListsManager(_details, newList, _recentActivity);
                         _curDisplayedCiderList = newList;
                         SetListView();
                     }
