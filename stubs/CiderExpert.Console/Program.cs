@@ -24,6 +24,8 @@ namespace CiderExpert.Console
             DependencyService.Register<ILocalFile, LocalFile>();
             DependencyService.Register<IToastNotificator, ToastNotificatorImplementation>();
             DependencyService.Register<ITwitterSharing, TwitterSharing>();
+            DependencyService.Register<CalleVo.Interfaces.IPhotoOptions, PhotoOptions>();
+            DependencyService.Register<CalleVo.Pages.IImageResizer, ImageResizer>();
         }
     }
 }

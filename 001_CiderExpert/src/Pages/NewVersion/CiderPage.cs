@@ -49,6 +49,9 @@ namespace CalleVo.Pages.NewVersion {
 
             _detailsSection = new CiderDetailsView(this, data, cider, _showCiderPageToolTips, !InstructionalTooltipMgr.HasTooltipBeenSeen(InstructionalTooltipMgr.CiderRateViewTooltips));
             _detailsSection.EnableTastePropertyRate_Changed += UpdateTastePropertySection;
+            var reportIssueBtn = new ToolbarItem { Text = "Report Issue" };
+            reportIssueBtn.Clicked += async (s, e) => await Navigation.PushAsync(ReportIssuePage.CreatePage(cider, data));
+            ToolbarItems.Add(reportIssueBtn);
 
             // Get Metadata
             _ciderTasteMetadata = ciderTasteMetaData;

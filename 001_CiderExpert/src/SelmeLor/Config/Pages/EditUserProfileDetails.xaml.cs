@@ -235,7 +235,7 @@ namespace CalleVo.Pages.Account
                     }
 
                     var result = await _data.UpdateUserAccountAsync(_data.CurrentUser.AccountUpdate, model, _profile, awaitServerResponse: true);
-                    if (result == CEReturnCode.Success)
+                    if (result == CEReturnCode.Ok)
                     {
                         UpdateStartPageOption();
 
@@ -255,7 +255,7 @@ namespace CalleVo.Pages.Account
                                 "Awesome, thanks for letting people know!", "Ok");
                         await PopPage();
                     }
-                    else if (result == CEReturnCode.UserNameConflict)
+                    else if (result == CEReturnCode.Conflict)
                     {
                         await DisplayAlert("Error saving username", "Username already exist", "Ok");
                     }

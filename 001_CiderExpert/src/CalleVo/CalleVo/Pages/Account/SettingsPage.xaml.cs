@@ -198,7 +198,8 @@ namespace CalleVo.Pages.Account
 
         private static T GetResource<T>(string key)
         {
-            return (T)Application.Current.Resources[key];
+            var value = Application.Current.Resources[key];
+            return value is OnPlatform<T> onPlatform ? onPlatform : (T)value;
         }
 
         private static Span CreateValueSpan()
