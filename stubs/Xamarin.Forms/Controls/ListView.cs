@@ -63,6 +63,18 @@ namespace Xamarin.Forms
         public int ItemIndex { get; }
     }
 
+    public class ItemVisibilityEventArgs : EventArgs
+    {
+        public ItemVisibilityEventArgs(object item, int itemIndex)
+        {
+            Item = item;
+            ItemIndex = itemIndex;
+        }
+
+        public object Item { get; }
+        public int ItemIndex { get; }
+    }
+
     public class ListView : ItemsView<Cell>
     {
         public static readonly BindableProperty IsGroupingEnabledProperty =
@@ -201,6 +213,15 @@ namespace Xamarin.Forms
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
         public event EventHandler Refreshing;
+        public event EventHandler<ItemVisibilityEventArgs> ItemAppearing;
+
+        // The console's slide on a list: scrolled until item number index (from 0) shows.
+        internal void SendItemAppearing(int index)
+        {
+            var cells = new List<Cell>(RealizedCells).FindAll(c => !c.IsGroupHeader);
+            if (index >= 0 && index < cells.Count)
+                ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(cells[index].BindingContext, index));
+        }
 
         // The cells in list order: for grouped lists each group's header cell (Cell.IsGroupHeader) before its items.
         internal IReadOnlyList<Cell> RealizedCells

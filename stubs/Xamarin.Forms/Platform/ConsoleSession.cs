@@ -108,14 +108,17 @@ namespace Xamarin.Forms.Platform.Console
             });
         }
 
-        // Sets a slider's value, or swipes a collection view until item number value (from 1) is the centre one.
+        // Sets a slider's value, swipes a collection view until item number value (from 1) is the centre one, or scrolls a
+        // list until item number value shows.
         public string Slide(string target, double value)
         {
             return Act(screen =>
             {
-                var element = screen.Find(target, i => i.Element is Slider || i.Element is ItemsView, "a slider or collection view").Element;
+                var element = screen.Find(target, i => i.Element is Slider || i.Element is ItemsView || i.Element is ListView, "a slider, list or collection view").Element;
                 if (element is Slider slider)
                     slider.Value = value;
+                else if (element is ListView list)
+                    list.SendItemAppearing((int)value - 1);
                 else
                     ((ItemsView)element).SendScrolled((int)value - 1);
             });

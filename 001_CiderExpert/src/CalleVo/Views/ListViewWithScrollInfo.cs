@@ -7,6 +7,8 @@ namespace CalleVo.Views
     {
         public ListViewWithScrollInfo() : base(App.ListElementCaching)
         {
+            // the end of the list is reached when its last item shows
+            ItemAppearing += (sender, e) => AtEndOfList = ItemsSource is System.Collections.IList items && e.ItemIndex == items.Count - 1;
         }
 
         public const string NoPreviousScroll = "None";

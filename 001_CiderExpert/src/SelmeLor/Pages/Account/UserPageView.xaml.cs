@@ -276,7 +276,8 @@ namespace CalleVo.Pages.Account
         /// </summary>
         private static T FromResources<T>(string key)
         {
-            return (T)Application.Current.Resources[key];
+            var value = Application.Current.Resources[key];
+            return value is OnPlatform<T> onPlatform ? onPlatform : (T)value;
         }
     }
 }
