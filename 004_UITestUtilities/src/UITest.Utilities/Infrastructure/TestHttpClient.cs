@@ -228,6 +228,7 @@ namespace UITest.Utilities.Infrastructure {
                 ShipToState = new List<string>() { "CA" }, ShipsToCountry = new List<int>() { 2 } }
         };
         private static string _eventUrlTemplate = _baseUrl + "event/";
+        private Dictionary<string, int> _shoppingLinkClicks = new Dictionary<string, int>();
         private List<CalleVo.DataAccessLayer.JsonModel.FeaturedActivity> _featuredEvents = new List<CalleVo.DataAccessLayer.JsonModel.FeaturedActivity>();
 
         private void AddCiderReview(int ciderId, int userId, string userName, int userScore, decimal reviewerRating, string text, string atLocation) {
@@ -1228,6 +1229,10 @@ namespace UITest.Utilities.Infrastructure {
                     _registeredAccountEmails.Add(registerModel.UserName, registerModel.Email);
                 }
                 result = response;
+            } else if (url.Equals(NetworkConstants.urlShoppingLinkTrack)) {
+                var click = JsonConvert.DeserializeObject<Dictionary<string, string>>(await jsonContent.ReadAsStringAsync());
+                string clicked = click["kind"] + ":" + click["key"];
+                result = _shoppingLinkClicks[clicked] = _shoppingLinkClicks.GetValueOrDefault(clicked) + 1;
             } else if (url.Equals(NetworkConstants.urlOnlineRetailers)) {
                 var retailer = new Location() { RetailPlaceId = _retailPlaces.Max(p => p.RetailPlaceId) + 1, LocKind = "online", IsOnline = true };
                 retailer.LocId = retailer.RetailPlaceId.ToString();
