@@ -1,0 +1,204 @@
+using System;
+using System.Threading;
+using Xunit;
+
+namespace CiderExpert.Tests
+{
+    // Jobs 32-38 (JOBS.md): shipping, places, taste menus and events, run as a user runs them on the console platform
+    // against the service stand-in (the fake's retailers: Cider Cellar Online ships to OR and WA, Cidre Direct to CA and
+    // France; Eaglemount ships to CA, WA and France, Schilling to WA).
+    public class PlaceJobTests
+    {
+        static ConsoleApp LoggedIn(string user = "dana")
+        {
+            var app = new ConsoleApp();
+            app.LogIn(user, user);
+            return app;
+        }
+
+        [Fact]
+        public void Job32_OrderCider_FindsWhoShipsToTheCountryOrState()
+        {
+            using (var app = LoggedIn())
+            {
+                app.Session.Tap("Order Cider");
+                var france = app.Session.Tap("SearchBtn");
+                Assert.Contains("Eaglemount Wine & Cider", france);
+                Assert.Contains("Cidre Direct", france);
+                Assert.DoesNotContain("Cider Cellar Online", france);
+                app.Session.Tap("SEARCH BY US STATE");
+                app.Session.Pick("USStatePicker", "Oregon");
+                var oregon = app.Session.Tap("SearchBtn");
+                Assert.Contains("Cider Cellar Online", oregon);
+                Assert.DoesNotContain("Eaglemount", oregon);
+                Assert.Contains("Sorry, none found.", app.Session.Type("SearchBar", "xyz"));
+            }
+        }
+
+        [Fact]
+        public void Job33_EditShippingInfo_SearchesACideryToEdit()
+        {
+            using (var app = LoggedIn())
+            {
+                app.Session.Tap("Order Cider");
+                Assert.Contains("EDIT SHIPPING INFORMATION", app.Session.Tap("SearchAndEditBtn"));
+                Assert.Contains("Type in a cidery or retailer name", app.Session.Type("SearchBar", "e"));
+                var found = app.Session.Type("SearchBar", "eagle");
+                Assert.DoesNotContain("Schilling", found);
+                var edit = app.Session.Tap("Eaglemount Wine & Cider");
+                Assert.Contains("(EditCideryPage)", edit);
+                Assert.Contains("(CA, WA currently selected)", edit);
+            }
+        }
+
+        [Fact]
+        public void Job34_AddOnlineRetailer_ThenEditIt()
+        {
+            using (var app = LoggedIn())
+            {
+                app.Session.Tap("Order Cider");
+                app.Session.Tap("SearchAndEditBtn");
+                app.Session.Type("SearchBar", "pommes");
+                Assert.Contains("ADD NEW RETAILER", app.Session.Tap("AddRetailBusiness"));
+                app.Session.Type("3", "Pommes Online");
+                app.Session.Type("5", "http://pommes.example/");
+                Assert.Contains("Please enter a valid URL", app.Session.Tap("SaveBtn"));
+                app.Session.Answer("Okay");
+                app.Session.Type("5", "https://pommes.example/");
+                app.Session.Tap("13");
+                app.Session.Tap("WA");
+                Assert.Contains("(WA currently selected)", app.Session.Tap("SaveBtn"));
+                Assert.Contains("Pommes Online was added.", app.Session.Tap("SaveBtn"));
+                var details = app.Session.Answer("Okay");
+                Assert.Contains("(LocationDetailsPage)", details);
+                Assert.Contains("Ships to 1 US States", details);
+                Assert.Contains("EDIT RETAILER", app.Session.Tap("editicon.png"));
+                app.Session.Type("3", "Pommes Direct");
+                Assert.Contains("Pommes Direct was changed.", app.Session.Tap("SaveBtn"));
+                app.Session.Answer("Okay");
+                Assert.Contains("Pommes Direct", app.Session.Back());
+            }
+        }
+
+        [Fact]
+        public void Job35_CiderSpot_NearMeByNameAndLocalCideries()
+        {
+            Environment.SetEnvironmentVariable("CIDEREXPERT_POSITION", "47.6496,-122.3491");
+            try
+            {
+                using (var app = LoggedIn())
+                {
+                    Thread.Sleep(2500); // the location tracker takes the position 2 s after the start
+                    Assert.Contains("DistanceEntry", app.Session.Tap("Find a Cider Spot"));
+                    var near = app.Session.Tap("SearchBtn");
+                    Assert.Contains("Schilling Cider House | 0.0 mi", near);
+                    Assert.DoesNotContain("Tieton Cider Works Bar", near);
+                    app.Session.Tap("SEARCH");
+                    app.Session.Type("NameEntry", "zzz");
+                    Assert.Contains("Nothing found", app.Session.Tap("SearchBtn"));
+                    app.Session.Type("NameEntry", "cider");
+                    var byName = app.Session.Tap("SearchBtn");
+                    Assert.Contains("Tieton Cider Works Bar", byName);
+                    Assert.DoesNotContain("PCC", byName);
+                    app.Session.Tap("LOCAL CIDERIES");
+                    app.Session.Pick("StatePicker", "Washington");
+                    var local = app.Session.Tap("SearchBtn");
+                    Assert.Contains("Schilling Cider | Seattle, WA", local);
+                    Assert.DoesNotContain("Eaglemount", local);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CIDEREXPERT_POSITION", null);
+            }
+        }
+
+        [Fact]
+        public void Job35_CiderSpot_WithoutAPosition_SaysSo()
+        {
+            using (var app = LoggedIn())
+            {
+                app.Session.Tap("Find a Cider Spot");
+                Assert.Contains("Can not resolve your current location", app.Session.Tap("NEAR ME"));
+            }
+        }
+
+        [Fact]
+        public void Job36_PlaceDetails_CideriesSeenThereMapAndRetailerShipping()
+        {
+            using (var app = LoggedIn())
+            {
+                app.Session.Tap("Find a Cider Spot");
+                app.Session.Type("NameEntry", "house");
+                app.Session.Tap("SearchBtn");
+                var place = app.Session.Tap("Schilling Cider House");
+                Assert.Contains("They've stocked ciders from these cideries:", place);
+                Assert.Contains("Eaglemount Wine & Cider", place);
+                app.Session.Tap("708 N 34th St, Seattle, WA");
+                Assert.Contains("[open] geo:0,0?q=708 N 34th St, Seattle, WA(Schilling Cider House)", app.Session.Printed);
+                Assert.Contains("CideryName: Schilling Cider", app.Session.Tap("Schilling Cider"));
+
+                app.Session.Tab(1);
+                app.Session.Tap("Order Cider");
+                app.Session.Tap("SEARCH BY US STATE");
+                app.Session.Pick("USStatePicker", "Washington");
+                app.Session.Tap("SearchBtn");
+                app.Session.Tap("Cider Cellar Online");
+                app.Session.Tap("ShippingBusinessUrl");
+                Assert.Contains("[open] https://cidercellar.example/", app.Session.Printed);
+                Assert.Contains("ShipsToUSStatesFullList: OR, WA", app.Session.Tap("Ships to 2 US States"));
+            }
+        }
+
+        // The featured events show in the feed's FEATURED list (the fake sends them on every other feed fetch).
+        static string OpenFeaturedEvent(ConsoleApp app, string title)
+        {
+            var feed = app.Session.Tab(2);
+            for (int i = 0; i < 3 && !feed.Contains("FeaturedBtn"); i++)
+                feed = app.Session.Tap("tap to pull to refresh");
+            app.Session.Tap("FeaturedBtn");
+            return app.Session.Tap(title);
+        }
+
+        [Fact]
+        public void Job37_TasteMenus_EventCidersAndExternalMenus()
+        {
+            using (var app = LoggedIn())
+            {
+                OpenFeaturedEvent(app, "Tieton Cidery Event at Tieton Cider Works Bar");
+                var menu = app.Session.Tap("See the menu");
+                Assert.Contains("Tieton Cidery Event Menu", menu);
+                Assert.Contains("Precipice Perry Pear Cider | by Tieton Cider Works", menu);
+                Assert.DoesNotContain("Gold", menu);
+                Assert.Contains("(CiderPage)", app.Session.Tap("Blossom Nectar"));
+                app.Session.Back();
+                app.Session.Back();
+                app.Session.Back();
+                app.Session.Tap("Cider at the Park Event at Some park");
+                Assert.Contains("WebBrowser: https://www.tastingnotes.example", app.Session.Tap("See the menu"));
+
+                app.Session.Tab(5);
+                app.Session.Type("SearchBar", "tieton");
+                app.Session.Tap("Tieton Cider Works");
+                Assert.Contains("WebBrowser: https://tietonciderworks.example/menu", app.Session.Tap("MenuBtn"));
+            }
+        }
+
+        [Fact]
+        public void Job38_Event_CheckInThenLeave()
+        {
+            using (var app = LoggedIn())
+            {
+                Assert.DoesNotContain("Check into event", OpenFeaturedEvent(app, "Cider at the Park Event at Some park"));
+                app.Session.Back();
+                Assert.Contains("Sponsored by Tieton Cider Works", app.Session.Tap("Tieton Cidery Event at Tieton Cider Works Bar"));
+                Assert.Contains("Leave event", app.Session.Tap("Check into event"));
+                app.Session.Back();
+                Assert.Contains("CheckedInEvent: Event details for Tieton Cidery Event", app.Session.Tab(1));
+                app.Session.Tap("CheckedInEvent");
+                Assert.Contains("Check into event", app.Session.Tap("Leave event"));
+                Assert.DoesNotContain("CheckedInEvent", app.Session.Back());
+            }
+        }
+    }
+}
