@@ -1,5 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using CalleVo.DataAccessLayer.Internal;
+using CalleVo.DataAccessLayer.JsonModel;
+using CalleVo.DataAccessLayer.PublicModel;
 using Xunit;
 
 namespace CiderExpert.Tests
@@ -198,6 +204,75 @@ namespace CiderExpert.Tests
                 app.Session.Tap("CheckedInEvent");
                 Assert.Contains("Check into event", app.Session.Tap("Leave event"));
                 Assert.DoesNotContain("CheckedInEvent", app.Session.Back());
+            }
+        }
+    }
+
+    // The rules jobs 34, 35 and 38 rest on: distances, the near-me list, the event check-in's end, the retailer edit.
+    public class PlaceRuleTests
+    {
+        [Fact]
+        public void Distance_IsTheGreatCircleInMetersAndMiles()
+        {
+            var origin = new Coordinates { Latitude = 0, Longitude = 0 };
+            var north = new Coordinates { Latitude = 1, Longitude = 0 };
+            Assert.Equal(111319.49, origin.DistanceFromInMeters(north), 1);
+            Assert.Equal(69.17, north.DistanceFromInMiles(origin), 2);
+            Assert.Equal(0, north.DistanceFromInMeters(north));
+        }
+
+        [Fact]
+        public async Task NearMe_ListsThePlacesButNotTheEventOnlyOnes()
+        {
+            using (var layer = new DataLayer())
+            {
+                var repo = await layer.Start();
+                for (int i = 0; i < 50 && !repo.CanRetrieveLocationsNearMe(); i++)
+                    await Task.Delay(100); // the tracker takes the position 2 s after the start
+                var near = await repo.GetListOfLocationsNearMe(5);
+                Assert.Equal(new[] { "Schilling Cider House", "PCC Natural Markets" }, near.Known.Select(l => l.Name));
+                Assert.Contains(repo.GetLatestLocationListFromServer(), l => l.DisplayName == "PCC Natural Markets");
+            }
+        }
+
+        [Fact]
+        public async Task EventCheckIn_HoldsUntilTheEventEnds()
+        {
+            using (var layer = new DataLayer())
+            {
+                var repo = await layer.Start();
+                Func<string, DateTime, FeaturedActivity> featured = (id, end) => new FeaturedActivity { Title = "Event " + id, CheckinLocKind = "testevent", CheckinLocId = id,
+                    RetailLocation = new Location { Name = "Some park", LocId = "129", LocKind = "test" }, EventEnd = end };
+                var running = featured("1", DateTime.UtcNow.AddHours(1));
+                repo.SetLocation(running);
+                Assert.True(repo.IsCheckedIntoEvent(running));
+                Assert.Same(running, repo.GetCurrentEvent());
+                Assert.Equal("Some park", repo.GetCurrentLocation().Name);
+                repo.SetLocation(featured("2", DateTime.UtcNow.AddMinutes(-1)));
+                Assert.False(repo.IsCheckedIntoEvent(running));
+                Assert.Null(repo.GetCurrentEvent());
+                Assert.Null(repo.GetCurrentLocation());
+            }
+        }
+
+        [Fact]
+        public async Task RetailerEdit_MarksOnlyWhatChanged_AndWantsAnHttpsSite()
+        {
+            using (var layer = new DataLayer())
+            {
+                var repo = await layer.Start();
+                var retailer = new Location { Name = "Cider Cellar Online", Website = "https://cidercellar.example/", ShipToState = new List<string> { "WA" }, ShipsToCountry = new List<int>() };
+                var model = new AddShippingBusinessViewModel(repo, retailer, false);
+                Assert.False(model.CreateEditModel(retailer, out _).ChangeShippingInfo);
+                model.AllUSStatesList.First(s => s.Abbrev == "OR").Ships = true;
+                var edit = model.CreateEditModel(retailer, out string message);
+                Assert.Null(message);
+                Assert.True(edit.ChangeShippingInfo);
+                Assert.False(edit.ChangeName || edit.ChangeWebsite);
+                Assert.Equal(new[] { "OR", "WA" }, edit.ShipToState.OrderBy(s => s));
+                model.Website = "http://cidercellar.example/";
+                Assert.Null(model.CreateEditModel(retailer, out message));
+                Assert.Equal("Please enter a valid URL for the Website entry", message);
             }
         }
     }
