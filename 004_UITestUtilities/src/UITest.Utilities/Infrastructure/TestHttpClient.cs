@@ -52,6 +52,9 @@ namespace UITest.Utilities.Infrastructure {
         private string[][] _faqEntries = { new[] { "How do I rate a cider?", "rate" }, new[] { "Who can see my ratings?", "privacy" }, new[] { "How do I add a missing cider?", "addcider" } };
         public List<ContactRequestModel> ContactRequests { get; } = new List<ContactRequestModel>();
         public List<IssueReportModel> IssueReports { get; } = new List<IssueReportModel>();
+        // Merged ciders' ids and the cider each was merged into: the service redirects the merged one's details there
+        // (6221, Farmstead Cider, is the cider the debug page opens)
+        private Dictionary<int, int> _mergedCiders = new Dictionary<int, int>() { { 6221, 4 } };
         private List<CiderListEntryModel> _manyCiderTestObjects = new List<CiderListEntryModel>();
 
         private List<CiderListEntryModel> _ciderTestObjects = new List<CiderListEntryModel>() {
@@ -217,7 +220,7 @@ namespace UITest.Utilities.Infrastructure {
             LocKind = "test",
         };
 
-        private static List<MoreCideryInfoObject> _cideryDetailsTestObjects = new List<MoreCideryInfoObject>();
+        private List<MoreCideryInfoObject> _cideryDetailsTestObjects = new List<MoreCideryInfoObject>();
 
         // The places (by RetailPlaceId): the bars and shops above, and the online retailers with the countries and US states they ship to
         private List<Location> _retailPlaces = new List<Location>() {
@@ -385,6 +388,7 @@ namespace UITest.Utilities.Infrastructure {
             if (ciders) {
                 _moreCiderDetailsTestObject.First(c => c.Id == model.SurvivorId).ReviewList.AddRange(_moreCiderDetailsTestObject.First(c => c.Id == model.ToMergeId).ReviewList);
                 DeleteCider(model.ToMergeId);
+                _mergedCiders[model.ToMergeId] = model.SurvivorId;
             } else {
                 var survivorDetails = _cideryDetailsTestObjects.First(c => c.CideryId == model.SurvivorId);
                 var mergedDetails = _cideryDetailsTestObjects.First(c => c.CideryId == model.ToMergeId);
@@ -399,6 +403,13 @@ namespace UITest.Utilities.Infrastructure {
                 _cideryTestObjects.RemoveAll(c => c.CideryId == model.ToMergeId);
             }
             return new MergeResponseModel() { Message = merged + " was merged into " + survivor + "." };
+        }
+
+        // Where a cidery ships to: its order site (the cidery's own site unless another is given), US states and countries
+        private static void SetShippingInfo(MoreCideryInfoObject details, EditCideryModel model) {
+            details.UrlForShippingOrders = model.CanShip ? (string.IsNullOrWhiteSpace(model.OnlineOrderUrl) ? details.URL : model.OnlineOrderUrl) : null;
+            details.ShipsToUSStates = model.ShipToState;
+            details.ShipsToCountryIds = model.ShipsToCountry;
         }
 
         public JsonResponseAddCider AddCider(EditCiderModel newCider) {
@@ -608,6 +619,7 @@ namespace UITest.Utilities.Infrastructure {
                 apiResponse.Result = JsonConvert.SerializeObject(new ImageList() { Images = GetCiderImages(ciderId) });
             } else if (url.StartsWith(NetworkConstants.urlCiderList) && char.IsNumber(url[NetworkConstants.urlCiderList.Length + 1])) {
                 int ciderId = GetObjectIdFromUrl(url, NetworkConstants.urlCiderList.Length + 1);
+                ciderId = _mergedCiders.GetValueOrDefault(ciderId, ciderId);
                 var details = _moreCiderDetailsTestObject.FirstOrDefault(c => c.Id == ciderId);
                 CreateInitialTasteProperties(details);
                 CreateWebApiForCiderDetails(details);
@@ -1184,8 +1196,8 @@ namespace UITest.Utilities.Infrastructure {
                 if (_cideryTestObjects.Any(c => string.Equals(c.Name, newCideryModel.Name, StringComparison.OrdinalIgnoreCase)))
                     throw new HttpRequestException("409 (Conflict)");   // a cidery of that name is listed
                 int maxCideryId = _cideryTestObjects.Max(c => c.CideryId);
-                MakeCideryObject(maxCideryId + 1, newCideryModel.Name, newCideryModel.CountryId.Value, newCideryModel.City, newCideryModel.State, 
-                    newCideryModel.URL);
+                SetShippingInfo(MakeCideryObject(maxCideryId + 1, newCideryModel.Name, newCideryModel.CountryId.Value, newCideryModel.City, newCideryModel.State, 
+                    newCideryModel.URL), newCideryModel);
                 result = _cideryTestObjects.First(c => c.CideryId == maxCideryId + 1);
             } else if (url == NetworkConstants.urlCheckin) {
                 string content = await jsonContent.ReadAsStringAsync();
@@ -1249,7 +1261,7 @@ namespace UITest.Utilities.Infrastructure {
                 result = "Message " + ContactRequests.Count + " from " + contact.Username + " received";
             } else if (url.Equals(NetworkConstants.urlSubmitIssueReport)) {
                 var report = JsonConvert.DeserializeObject<IssueReportModel>(await jsonContent.ReadAsStringAsync());
-                if (!_ciderTestObjects.Any(c => c.Id == report.ObjectId))
+                if (!_ciderTestObjects.Any(c => c.Id == _mergedCiders.GetValueOrDefault(report.ObjectId, report.ObjectId)))
                     throw new HttpRequestException("404");
                 IssueReports.Add(report);
                 result = "Issue report " + IssueReports.Count + " about cider " + report.ObjectId + " received";
@@ -1554,11 +1566,8 @@ namespace UITest.Utilities.Infrastructure {
                     details.NoLongerOperatingMonth = editModel.NoLongerOperatingMonth.HasValue ? editModel.NoLongerOperatingMonth.Value : default(int);
                     details.NoLongerOperatingYear = editModel.NoLongerOperatingYear.HasValue ? editModel.NoLongerOperatingYear.Value : default(int);
                 }
-                if (editModel.EditShippingInfo) {
-                    details.UrlForShippingOrders = editModel.CanShip ? (editModel.OnlineOrderUrl ?? details.URL) : null;
-                    details.ShipsToUSStates = editModel.ShipToState;
-                    details.ShipsToCountryIds = editModel.ShipsToCountry;
-                }
+                if (editModel.EditShippingInfo)
+                    SetShippingInfo(details, editModel);
 
                 var response = new EditCideryResponseModel() {
                     Message = "You did it!", Basic = cidery, Details = details
