@@ -36,7 +36,9 @@ namespace CalleVo.DataAccessLayer.Utility
 
         public SQLiteLocalDatabase(string databasePath)
         {
-            _db = new SQLiteAsyncConnection(databasePath);
+            // Without FullMutex sqlite-net serializes the connection's calls itself: two lists written at once (InsertAll's
+            // savepoints) would otherwise break each other's transaction.
+            _db = new SQLiteAsyncConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
             _tablesReady = CreateTables();
         }
 

@@ -3,7 +3,7 @@ using Xamarin.Forms.Xaml;
 
 namespace CalleVo.Views
 {
-    public class RatingBarView : View
+    public class RatingBarView : ContentView
     {
         public static readonly BindableProperty RatingProperty =
             BindableProperty.Create("Rating", typeof(float), typeof(RatingBarView), 0.0f, BindingMode.TwoWay);
@@ -30,6 +30,17 @@ namespace CalleVo.Views
         {
             get { return (bool)GetValue(isUserRatedProperty); }
             set { SetValue(isUserRatedProperty, value); }
+        }
+
+        // What the platform's rating bar renderer shows: the rating as stars.
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == RatingProperty.PropertyName)
+            {
+                int stars = System.Math.Max(0, System.Math.Min(5, (int)System.Math.Round(Rating)));
+                Content = new Label { Text = new string('★', stars) + new string('☆', 5 - stars) };
+            }
         }
     }
 }
