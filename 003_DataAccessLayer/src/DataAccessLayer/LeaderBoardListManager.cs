@@ -99,10 +99,10 @@ namespace DataAccessLayer
             var newLeaderboard = JsonConvert.DeserializeObject<LeaderBoard>(response.Result);
             UpdateLeaderboard (newLeaderboard);
             _lastRefreshTime = DateTime.UtcNow;
-            if (!_leaderBoard.success) {
+            if (!newLeaderboard.success) {
                 return null;
             }
-            return _leaderBoard.personal;
+            return newLeaderboard.personal;
         }
 
         public async Task<List<Leader>> DeleteUserFromPersonalLeaderBoard (string user, int userId)
