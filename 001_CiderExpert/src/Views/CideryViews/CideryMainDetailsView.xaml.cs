@@ -72,7 +72,7 @@ namespace CalleVo.Views.CideryViews
             }
 
             SetupContactButton(WebsiteLbl, d => d.URL);
-            SetupContactButton(ShippingBusinessUrl, d => d.UrlForShippingDisplay, "", d => _data.RegisterOnlineStoreClickAsync(d.CideryId, true, true));
+            SetupContactButton(ShippingBusinessUrl, d => d.UrlForShippingOrders, "", d => _data.RegisterOnlineStoreClickAsync(d.CideryId, true, true));
             SetupContactButton(OwnershipDetails, d => d.OwnerUrl);
             SetupTastingRoomButton(TastingRoomLoc, d => d.TastingRoom, enclosingPage);
 

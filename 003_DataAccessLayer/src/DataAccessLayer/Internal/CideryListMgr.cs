@@ -285,6 +285,8 @@ namespace CalleVo.Data.Internal
                     throw new Exception ("Trying to edit non-existent cidery: " + editInfo.Id.ToString());
                 var responseJson = await _serviceWrapper.PutAsync (editInfo, NetworkConstants.urlCideryList + "/" + editInfo.Id.ToString (), "EditCidery").ConfigureAwait (continueOnCapturedContext: false);
                 var response = JsonConvert.DeserializeObject<EditCideryResponseModel> (responseJson);
+                if (response.Details?.ShipsToCountryIds != null)   // the names the page shows are not sent
+                    response.Details.ShipsToCountryNameList = _locationMetadata.Countries.Where(c => response.Details.ShipsToCountryIds.Contains(c.Id)).Select(c => c.Name).ToList();
                 await SQLDatabase.Current.UpdateCidery(response.Basic);
 
                 var newCountry = _locationMetadata.Countries.FirstOrDefault(c => c.Id == response.Basic.CountryId);
