@@ -90,7 +90,8 @@ namespace UITest.Utilities.Infrastructure {
             new MoreCiderDetails() { MetadataVersion = 13, Id = 5, Name = "Cyser", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 2 },
                 ABV = 8.0m, Category = 4, Organic = (OrganicKind)2, Sulfites = (SulfiteKind)0, CideryReportedSweetness = (SweetnessKind)4, Gluten = (GlutenKind)0, Availability = (AvailabilityKind)2, ReviewList = new List<Review>() },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 6, Name = "Gold", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 3 },
-                ABV = 5.5m, Category = 4, Organic = (OrganicKind)3, Sulfites = (SulfiteKind)1, CideryReportedSweetness = (SweetnessKind)5, Gluten = (GlutenKind)2, JuiceSource = (JuiceSourceKind)1, Availability = (AvailabilityKind)2, ReviewList = new List<Review>() },
+                ABV = 5.5m, Category = 4, Organic = (OrganicKind)3, Sulfites = (SulfiteKind)1, CideryReportedSweetness = (SweetnessKind)5, Gluten = (GlutenKind)2, JuiceSource = (JuiceSourceKind)1, Availability = (AvailabilityKind)2, ReviewList = new List<Review>(),
+                IconUrl = "https://images.ciderexpert.example/cider/6.jpg" },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 7, Name = "Oak Aged Cider", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 3 },
                 ABV = 6.5m, Category = 4, Organic = (OrganicKind)3, Sulfites = (SulfiteKind)1, CideryReportedSweetness = (SweetnessKind)0, Gluten = (GlutenKind)2, JuiceSource = (JuiceSourceKind)1, Availability = (AvailabilityKind)2, IsRetired = true, ReviewList = new List<Review>() }
         };
