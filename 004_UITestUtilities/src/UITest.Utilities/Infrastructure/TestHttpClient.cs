@@ -502,9 +502,10 @@ namespace UITest.Utilities.Infrastructure {
                         IsAdmin = (token == "admin"), RaterLevel = 1, PublicProfile = new WebApiLinkModel() { TargetId = 1, Verb = "GET", Link = _reviewerLink + 1.ToString()},
                         IsFollowingCideryIds = _user?.IsFollowingCideryIds ?? new List<int>(), LikesCideryIds = _user?.LikesCideryIds ?? new List<int>(),
                         IsFollowingUserIds = _personalLeaderBoard.Select(l => l.userprofile.TargetId).ToList(), AccountUpdate = new WebApiLinkModel() { Verb = "PUT", Link = _accountUpdateLink },
-                        InviteCode = token.ToUpper() + "-1", InviteRegistrationUrl = NetworkConstants.UrlBase + "register?invite=" + token.ToUpper() + "-1" },
+                        InviteCode = token.ToUpper() + "-1", InviteRegistrationUrl = NetworkConstants.UrlBase + "register?invite=" + token.ToUpper() + "-1",
+                        ReviewVotesReceived = CreateReviewListForPublicProfile(1).Sum(r => r.UpVotes) },
                     CiderMetadataVersion = 1, LastCiderUpdate = DateTime.MinValue, LastCideryUpdate = DateTime.MinValue, LocMetadataVersion = 1,
-                    PublicProfile = new PublicProfile() {Username = token, UserId = 1, Score=0, BadgeCount=0, ProfilePic=null, Blog = null,
+                    PublicProfile = token == "noprofile" ? null : new PublicProfile() {Username = token, UserId = 1, Score=0, BadgeCount=0, ProfilePic=null, Blog = null,
                         Statement = null, TwitterName = null, IsFollowing = false, Badges = new PublicProfile.UserBadge[] {}, Timestamp = DateTime.UtcNow }
                 };
                 _user = tokenVerifyModel.UserInfo;
@@ -625,6 +626,7 @@ namespace UITest.Utilities.Infrastructure {
                 CreateInitialTasteProperties(details);
                 CreateWebApiForCiderDetails(details);
                 details.UserCanEditCider = _user?.CanEditAnyCiders ?? false;
+                details.UserCanSetDefaultImage = _user?.CanEditAnyCiders ?? false;
                 apiResponse.Result = JsonConvert.SerializeObject(details);
             } else if (url.Equals(NetworkConstants.urlMetadata)) {
                 AddLevelDescriptionToTasteMetaData(_ciderMetaData);
@@ -1056,7 +1058,7 @@ namespace UITest.Utilities.Infrastructure {
         // Everyone by score, and the users the current user follows
         private LeaderBoard GetLeaderBoard(bool success) {
             var users = _otherUsers.Select(u => GetPublicProfile(u.UserId)).ToList();
-            if (_user != null)
+            if (_user != null && _publicProfile != null)
                 users.Add(GetPublicProfile(_user.UserId));
             var entries = users.OrderByDescending(u => u.Score).Select((u, i) => new Leader() {
                 username = u.Username, userprofile = ProfileLink(u.UserId), userprofilepic = u.ProfilePic, score = u.Score, badgecount = u.BadgeCount, position = i + 1 }).ToList();
@@ -1182,7 +1184,8 @@ namespace UITest.Utilities.Infrastructure {
                 int ciderId = GetObjectIdFromUrl(url, _ciderNewReviewUrlTemplate.Length);
                 var cider = _moreCiderDetailsTestObject.First(c => c.Id == ciderId);
                 var rating = cider.UserTaste.Ratings.FirstOrDefault(r => r.PropertyId == CiderTasteInfo.StarRatingPropId).Rating;
-                AddCiderReview(ciderId, _user.UserId, _user.Username, 10, rating, newReviewModel.Text, "");
+                string taggedAt = newReviewModel.TagLocWithReview == true ? _retailPlaces.FirstOrDefault(p => p.LocId == newReviewModel.LocId)?.Name : null;
+                AddCiderReview(ciderId, _user.UserId, _user.Username, 10, rating, newReviewModel.Text, taggedAt ?? "");
                 result = new AddReviewResponseModel() { success = true, ciderurl = "https://www.tastingnotes.example" };
             } else if (url.Equals(NetworkConstants.urlCiderList)) {
                 string content = await jsonContent.ReadAsStringAsync();
