@@ -96,15 +96,27 @@ namespace Xamarin.Forms
             get { return (bool)GetValue(IsFocusedProperty); }
         }
 
-        // No layout happens: the size is the requested one, or -1 as before a real layout pass.
+        // No measuring happens: the size is the requested one, else the one the console platform gave when it first
+        // showed the element (its parent's), or -1 as before a real layout pass.
         public double Width
         {
-            get { return WidthRequest; }
+            get { return WidthRequest >= 0 ? WidthRequest : _shownWidth; }
         }
 
         public double Height
         {
-            get { return HeightRequest; }
+            get { return HeightRequest >= 0 ? HeightRequest : _shownHeight; }
+        }
+
+        double _shownWidth = -1, _shownHeight = -1;
+
+        // The console platform's one layout pass: the first time it shows the element, the element takes the given size.
+        internal void ShowAtSize(double width, double height)
+        {
+            if (_shownWidth >= 0)
+                return;
+            (_shownWidth, _shownHeight) = (width, height);
+            SendSizeChanged();
         }
 
         public ResourceDictionary Resources

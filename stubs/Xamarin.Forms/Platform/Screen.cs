@@ -222,6 +222,12 @@ namespace Xamarin.Forms.Platform.Console
         {
             if (element == null || element is VisualElement visual && !visual.IsVisible)
                 return;
+            if (element is VisualElement shown)
+            {
+                // A phone-sized screen: an element shown for the first time takes its parent's size (SizeChanged).
+                var parent = element.Parent as VisualElement;
+                shown.ShowAtSize(parent != null && parent.Width >= 0 ? parent.Width : 360, parent != null && parent.Height >= 0 ? parent.Height : 640);
+            }
             AddNames(element);
             var view = element as View;
             var taps = view?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();

@@ -41,7 +41,8 @@ namespace UITest.Utilities.Infrastructure {
         private List<AdminMessageNotificationModel> _adminMessages = new List<AdminMessageNotificationModel>() {
             new AdminMessageNotificationModel() { Id = 1, CiderId = 6, Message = "Gold won a medal this week", NotificationDateStamp = DateTime.UtcNow.AddDays(-1) },
             new AdminMessageNotificationModel() { Id = 2, CideryId = 3, Message = "Schilling Cider opened a new tap room", NotificationDateStamp = DateTime.UtcNow.AddDays(-2) },
-            new AdminMessageNotificationModel() { Id = 3, RetailPlaceId = 123, Message = "Cider week at Schilling Cider House", NotificationDateStamp = DateTime.UtcNow.AddDays(-3) }
+            new AdminMessageNotificationModel() { Id = 3, RetailPlaceId = 123, Message = "Cider week at Schilling Cider House", NotificationDateStamp = DateTime.UtcNow.AddDays(-3) },
+            new AdminMessageNotificationModel() { Id = 4, Message = "Welcome to Cider Expert!", NotificationDateStamp = DateTime.UtcNow.AddDays(-4) }
         };
         private List<NewCiderNotificationModel> _newCiderNotifications = new List<NewCiderNotificationModel>();
         private string _accountUpdateLink = _baseUrl + "account/update";
@@ -981,7 +982,7 @@ namespace UITest.Utilities.Infrastructure {
         private DataAccessLayer.JsonModel.ImageUploadResultApiModel AddCiderImage(int ciderId, byte[] image) {
             var images = GetCiderImages(ciderId);
             int imageId = ciderId * 1000 + images.Count + 1;
-            string link = _ciderUrlTemplate + ciderId + "/image/" + imageId + "-" + image.Length + ".jpg";
+            string link = "https://images.tastingnotes.example/cider/" + ciderId + "/" + imageId + "-" + image.Length + ".jpg";
             images.Add(new ImageCider() { Id = imageId, LargeUrl = link, IsDefault = images.Count == 0 });
             var details = _moreCiderDetailsTestObject.First(c => c.Id == ciderId);
             if (images.Count == 1) {
