@@ -12,8 +12,8 @@ namespace CiderExpert.Tests
 {
     // Jobs 39-44 (JOBS.md): the activity feed, the leaderboard, profiles, badges and notifications, run as a user runs
     // them on the console platform against the service stand-in. The fake's other users: Dana (42, a review of Gold, a
-    // blog), Alex (17), Sam (8); their older check-ins go beyond the feed's first page of 100; three messages to the
-    // user name Gold, Schilling Cider and Schilling Cider House.
+    // blog), Alex (17), Sam (8); their older check-ins go beyond the feed's first page of 100; the messages to the
+    // user name Gold, Schilling Cider and Schilling Cider House, and a welcome names nothing.
     public class SocialJobTests
     {
         static ConsoleApp LoggedIn()
@@ -203,6 +203,7 @@ namespace CiderExpert.Tests
                 app.Session.Back();
                 Assert.Contains("(LocationDetailsPage)", app.Session.Tap("Cider week at Schilling Cider House"));
                 app.Session.Back();
+                Assert.Contains("(NotificationsPage)", app.Session.Tap("Welcome to Cider Expert!"));
                 var profile = app.Session.Back();
                 Assert.Contains("tap NotificationsLbl: Notifications\n", profile);
                 Assert.DoesNotContain("NAVPerson* (", profile);
