@@ -12,7 +12,7 @@ namespace CiderExpert.Tests
     // reads it. The app's data folder lies under the temp dir; Restart() starts the app again over the same folder.
     public sealed class ConsoleApp : IDisposable
     {
-        static readonly Lazy<ServiceStandIn> Service = new Lazy<ServiceStandIn>(() => ServiceStandIn.Start(Environment.GetEnvironmentVariable("CIDEREXPERT_API")));
+        internal static readonly Lazy<ServiceStandIn> Service = new Lazy<ServiceStandIn>(() => ServiceStandIn.Start(Environment.GetEnvironmentVariable("CIDEREXPERT_API")));
 
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "CiderExpert.Tests", Guid.NewGuid().ToString("N"));
         readonly Func<App> _createApp;
