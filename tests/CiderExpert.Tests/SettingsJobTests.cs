@@ -109,7 +109,7 @@ namespace CiderExpert.Tests
         }
 
         [Fact]
-        public void Job47_ProfilePicture_DefaultAvatar_AndNoPhotoFromAFileThatIsNone()
+        public void Job47_ProfilePicture_DefaultAvatar_ThenATakenPhoto_NotAFileThatIsNone()
         {
             using (var app = OnSettings("pictureuser"))
             {
@@ -127,7 +127,14 @@ namespace CiderExpert.Tests
                 app.Session.Tap("EDIT");
                 app.Session.Tap("PickPhoto");
                 Assert.Contains("Please choose a JPEG or PNG photo", app.Session.Answer(notAPhoto));
+                app.Session.Answer("Ok");
+                string photo = Path.Combine(app.Folder, "me.jpg");
+                File.WriteAllBytes(photo, Jpeg(640, 480));
+                app.Session.Tap("TakePhoto");
+                app.Session.Answer(photo);
+                app.Session.Wait("Your photo was uploaded", TimeSpan.FromSeconds(20));
                 Assert.Null(App.GetInProgressPicture());
+                Assert.EndsWith("-25.jpg?icon", Account("pictureuser").PublicProfile.ProfilePic);
             }
         }
 
