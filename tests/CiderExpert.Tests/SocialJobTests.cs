@@ -48,7 +48,10 @@ namespace CiderExpert.Tests
                 app.Session.Slide(Regex.Match(feed, @"\[(\d+)\] list: ").Groups[1].Value, 100);
                 Assert.True(ListCount(WaitFor(app, s => ListCount(s) > 100)) > 100);
 
-                Assert.Contains("It's lonely here", app.Session.Tap("FollowingBtn"));
+                // no other user is followed: their check-ins leave (the user's own entries stay)
+                var following = app.Session.Tap("FollowingBtn");
+                Assert.DoesNotContain(" checked in", following);
+                Assert.True(ListCount(following) < 100);
                 app.Session.Tap("PublicBtn");
                 app.Session.Tap("Alex (17) checked in");
                 app.Session.Wait("(UserPage)");
