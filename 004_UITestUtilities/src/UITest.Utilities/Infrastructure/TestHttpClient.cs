@@ -169,7 +169,7 @@ namespace UITest.Utilities.Infrastructure {
         private static string _cideryUnfollowTemplate = _baseUrl + "cidery/unfollow/";
 
         private static Location _locationSchillingCiderHouse = new Location() {
-            RetailPlaceId = 123, CideriesSeenHere = new List<int>() { 3, 2 }, Website = "https://schillingcider.example/ciderhouse",
+            RetailPlaceId = 123, Latitude = 47.64959, Longitude = -122.3491, CideriesSeenHere = new List<int>() { 3, 2 }, Website = "https://schillingcider.example/ciderhouse",
             Name = "Schilling Cider House",
             Address = "708 N 34th St",
             City = "Seattle",
@@ -182,7 +182,7 @@ namespace UITest.Utilities.Infrastructure {
         };
 
         private static Location _locationPccStore = new Location() {
-            RetailPlaceId = 125, CideriesSeenHere = new List<int>() { 1, 2, 3 },
+            RetailPlaceId = 125, Latitude = 47.6499, Longitude = -122.3495, CideriesSeenHere = new List<int>() { 1, 2, 3 },
             Name = "PCC Natural Markets",
             Address = "600 N 34th St",
             City = "Seattle",
@@ -195,7 +195,7 @@ namespace UITest.Utilities.Infrastructure {
         };
 
         private static Location _locationSomePark = new Location() {
-            RetailPlaceId = 129,
+            RetailPlaceId = 129, Latitude = 47.6494, Longitude = -122.3496,
             Name = "Some park",
             Address = "701 N 34th St",
             City = "Seattle",
@@ -209,7 +209,7 @@ namespace UITest.Utilities.Infrastructure {
         };
 
         private static Location _locationTietonBar = new Location() {
-            RetailPlaceId = 124, TastingRoomFor = new List<int>() { 1 }, CideriesSeenHere = new List<int>() { 1 },
+            RetailPlaceId = 124, Latitude = 46.6021, Longitude = -120.5059, TastingRoomFor = new List<int>() { 1 }, CideriesSeenHere = new List<int>() { 1 },
             Menu = new TasteMenuDetailsObject() { Name = "Tieton Tasting Room Menu", MenuId = 4, ExternalUrl = "https://tietonciderworks.example/menu" },
             Name = "Tieton Cider Works Bar",
             Address = "619 West J Street",
@@ -227,6 +227,8 @@ namespace UITest.Utilities.Infrastructure {
         // The places (by RetailPlaceId): the bars and shops above, and the online retailers with the countries and US states they ship to
         private List<Location> _retailPlaces = new List<Location>() {
             _locationSchillingCiderHouse, _locationPccStore, _locationSomePark, _locationTietonBar,
+            new Location() { RetailPlaceId = 127, LocId = "127", LocKind = "test", Name = "Red Star Taco Bar", Address = "513 N 36th St", City = "Seattle", State = "WA", CountryId = 1,
+                IsRetail = true, Latitude = 47.6493, Longitude = -122.3487, CideriesSeenHere = new List<int>() { 3 } },
             new Location() { RetailPlaceId = 201, LocId = "201", LocKind = "online", IsOnline = true, Name = "Cider Cellar Online", Website = "https://cidercellar.example/",
                 UsesShippingService = true, ShipToState = new List<string>() { "OR", "WA" }, ShipsToCountry = new List<int>() },
             new Location() { RetailPlaceId = 202, LocId = "202", LocKind = "online", IsOnline = true, Name = "Cidre Direct", Website = "https://cidredirect.example/",
@@ -806,7 +808,13 @@ namespace UITest.Utilities.Infrastructure {
                     var place = _retailPlaces.FirstOrDefault(p => p.LocId == loc.LocId);
                     if (place != null)
                         (loc.RetailPlaceId, loc.Website, loc.CideriesSeenHere, loc.TastingRoomFor, loc.Menu) = (place.RetailPlaceId, place.Website, place.CideriesSeenHere, place.TastingRoomFor, place.Menu);
+                    if (place != null && !(lat == 50 && lng == 50))
+                        (loc.Latitude, loc.Longitude) = (place.Latitude, place.Longitude);
                 }
+                // Away from the test position (50, 50) the places stay where they are: only those within maxdist meters answer
+                var maxDistance = System.Web.HttpUtility.ParseQueryString(new Uri(url).Query)["maxdist"];
+                if (!(lat == 50 && lng == 50) && maxDistance != null)
+                    results.Known.RemoveAll(l => FindDistance.DistanceFromInMeters(new Coordinates() { Latitude = lat, Longitude = lng }, l.LocationCoordinates) > int.Parse(maxDistance));
                 apiResponse.Result = JsonConvert.SerializeObject(results);
             } else if (url.StartsWith(NetworkConstants.urlOnlineRetailerCountries)) {
                 var countryIds = _retailPlaces.Where(p => p.IsOnline).SelectMany(p => p.ShipsToCountry).Concat(_cideryDetailsTestObjects.SelectMany(c => c.ShipsToCountryIds ?? new HashSet<int>()));
