@@ -168,6 +168,11 @@ namespace CiderExpert.Tests
                 Assert.Contains("item: Raspberry", filtered);
                 Assert.DoesNotContain("item: Precipice", filtered);
                 Assert.Contains("(CiderPage)", app.Session.Tap("Raspberry Hopped Cider | by"));
+                app.Session.Tap("clearratingbar.png");
+                Assert.Contains("You haven't rated this Cider", WaitFor(app, s => s.Contains("You haven't rated")));
+                app.Session.Back();
+                app.Session.Back();
+                Assert.DoesNotContain("item: Raspberry", app.Session.Tap("Drunk List"));
             }
         }
 
