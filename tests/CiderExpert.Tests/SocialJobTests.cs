@@ -199,6 +199,8 @@ namespace CiderExpert.Tests
                 Assert.Contains("NAVPerson (", app.Session.Wait("NAVPerson ("));
                 app.Session.Tab(4);
                 var notifications = app.Session.Tap("NotificationsLbl");
+                Assert.Contains("tap NotificationsLbl: Notifications\n", app.Session.Back());
+                app.Session.Tap("NotificationsLbl");
                 Assert.Contains("item: Gold won a medal this week | Gold from Schilling Cider", notifications);
                 Assert.Contains("(CiderPage)", app.Session.Tap("Gold won a medal this week"));
                 app.Session.Back();

@@ -34,6 +34,7 @@ namespace CalleVo.Views
             UpdateTextSpans();
 			UpdateBadgeHeaderText();
             UpdateNotificationsHeaderText();
+            _data.NotificationCountChanged += count => UpdateNotificationsHeaderText();
 		}
 
 		public void UpdateTextSpans()
