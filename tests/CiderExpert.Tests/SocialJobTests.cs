@@ -167,15 +167,17 @@ namespace CiderExpert.Tests
         {
             using (var app = LoggedIn())
             {
-                app.Session.Tab(4);
-                // the profile's badges are read once the cider list is ready; until then the page shows no NEW
-                var badges = app.Session.Tap("BadgeHeader");
-                for (int i = 0; i < 50 && !badges.Contains("BADGES  NEW!"); i++)
+                // the profile's badges are read once the cider list is ready: the page shows NEW when it next appears
+                var profile = app.Session.Tab(4);
+                for (int i = 0; i < 50 && !profile.Contains("Badges NEW!"); i++)
                 {
-                    app.Session.Tap("DoneBtn");
                     Thread.Sleep(100);
-                    badges = app.Session.Tap("BadgeHeader");
+                    app.Session.Tab(1);
+                    profile = app.Session.Tab(4);
                 }
+                Assert.Contains("tap BadgeHeader: Badges NEW!", profile);
+                var badges = app.Session.Tap("BadgeHeader");
+                Assert.Contains("BADGES  NEW!", badges);
                 Assert.Contains("label: Explorer", badges);
                 Assert.Contains("label: NEW!", badges);
                 Assert.Equal(3, Regex.Matches(badges, "label: (Explorer|Reviewer|Follower)").Count);

@@ -155,6 +155,7 @@ namespace CalleVo.Pages.Account
             {
                 var content = _content as PersonalUserPageView;
                 content.UpdateTextSpans();
+                content.UpdateBadgeHeaderText();
                 content.UpdateNotificationsHeaderText();
             }
         }
