@@ -117,15 +117,27 @@ namespace CiderExpert.Tests
                 app.Session.Pick("CountryPicker", "United States");
                 Assert.Contains("choose at least one taste option", app.Session.Tap("SearchBtn"));
                 app.Session.Answer("Ok");
-                string slider = Nth(screen, "slider", 1, "Sweetness");
-                Assert.Contains("tasteRatingLabel: Dry", app.Session.Slide(slider, 1));
+                Func<string> slider = () => Nth(app.Session.Show(), "slider", 1, "Sweetness");
+                Assert.Contains("tasteRatingLabel: Dry", app.Session.Slide(slider(), 1));
                 var dry = app.Session.Tap("SearchBtn");
                 Assert.Contains("Precipice Perry Pear Cider", dry);
                 Assert.DoesNotContain("item: Gold", dry);
-                app.Session.Slide(slider, 3);
+                app.Session.Slide(slider(), 3);
                 var sweet = app.Session.Tap("SearchBtn");
                 Assert.Contains("item: Gold", sweet);
                 Assert.DoesNotContain("Precipice Perry Pear Cider", sweet);
+                app.Session.Slide(slider(), 0);
+                app.Session.Pick(Nth(app.Session.Show(), "picker", 2), "Pear Common/Draft");
+                Assert.Contains("choose at least one taste option", app.Session.Tap("SearchBtn"));
+                app.Session.Answer("Ok");
+                app.Session.Slide(slider(), 1);
+                var pear = app.Session.Tap("SearchBtn");
+                Assert.Contains("item: Precipice Perry Pear Cider", pear);
+                app.Session.Pick(Nth(app.Session.Show(), "picker", 2), "Apple: Common/Draft");
+                Assert.DoesNotContain("Precipice Perry Pear Cider", app.Session.Tap("SearchBtn"));
+                app.Session.Pick(Nth(app.Session.Show(), "picker", 2), "No preference");
+                app.Session.Slide(slider(), 3);
+                app.Session.Tap("SearchBtn");
                 Assert.Contains("(CiderPage)", app.Session.Tap("Gold | by"));
             }
         }

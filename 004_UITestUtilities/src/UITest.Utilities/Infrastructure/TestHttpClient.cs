@@ -144,7 +144,7 @@ namespace UITest.Utilities.Infrastructure {
             },
             SearchDimensions = new List<CiderTasteSearchMetadata>() {
                 new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.CountryDropDown, Name="Country", QueryName = "Country", Options = new List<string>(){ "United States", "France" } },
-                new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.DropDown, Name="Category", Options = new List<string>(){ "Apple: Common/Draft", "Pear Common/Draft" }, QueryName = "Category" },
+                new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.DropDown, Name="Category", Options = new List<string>(){ "No preference", "Apple: Common/Draft", "Pear Common/Draft" }, QueryName = "Category" },
                 new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.Slider1to3, Name="Sweetness", Options = new List<string>(){ "No preference", "Dry", "Semi-Sweet", "Sweet" }, QueryName = "Sweetness" }
             }
         };
