@@ -21,7 +21,8 @@ namespace CiderExpert.Server
         private readonly SemaphoreSlim _serviceLock = new SemaphoreSlim(1);
         private readonly Action<string> _log;
 
-        public TestHttpClient Service { get; } = new TestHttpClient();
+        // The fake answering the requests; a new one may take its place (a fresh service state on the same URL)
+        public TestHttpClient Service { get; set; } = new TestHttpClient();
 
         public string Url { get; }
 

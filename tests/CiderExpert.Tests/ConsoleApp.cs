@@ -3,13 +3,15 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using CalleVo;
 using CiderExpert.Server;
+using UITest.Utilities.Infrastructure;
 using Xamarin.Forms.Platform.Console;
 
 namespace CiderExpert.Tests
 {
     // Runs the app as the console program does (its platform services, new App() on the console platform) against
     // the service stand-in: one per test process, on a free loopback port that CIDEREXPERT_API names before anything
-    // reads it. The app's data folder lies under the temp dir; Restart() starts the app again over the same folder.
+    // reads it. Each ConsoleApp gets a fresh service state (a new fake behind the same URL), so no test sees another's.
+    // The app's data folder lies under the temp dir; Restart() starts the app again over the same folder and service.
     public sealed class ConsoleApp : IDisposable
     {
         internal static readonly Lazy<ServiceStandIn> Service = new Lazy<ServiceStandIn>(() => ServiceStandIn.Start(Environment.GetEnvironmentVariable("CIDEREXPERT_API")));
@@ -26,6 +28,7 @@ namespace CiderExpert.Tests
         public ConsoleApp(Func<App> createApp = null)
         {
             _createApp = createApp ?? (() => new App());
+            Service.Value.Service = new TestHttpClient();
             Start();
         }
 
