@@ -17,12 +17,13 @@ namespace DataAccessLayer
         LeaderBoard _leaderBoard;
         WebServiceWrapper _serviceWrapper;
         FormsCiderRepository _repo;
+        Task _firstLoad;    // the board a follow or unfollow updates must be there first
 
         public LeaderBoardListManager (WebServiceWrapper serviceWrapper, FormsCiderRepository repo)
         {
             _repo = repo;
             _serviceWrapper = serviceWrapper;
-            Task.Run(async () => { await LoadLeaderBoard().ConfigureAwait(false); }).ConfigureAwait(false);
+            _firstLoad = Task.Run(async () => { await LoadLeaderBoard().ConfigureAwait(false); });
         }
 
         async Task LoadLeaderBoard ()
@@ -92,6 +93,7 @@ namespace DataAccessLayer
 
         public async Task<List<Leader>> AddNewUserToPersonalLeaderBoard(string user, int userId = 0)
         {
+            await _firstLoad;
             var leaderBoardUpdateObj = new PersonalLeaderboardUpdate () { action = 0, entry = user, entryId = userId };
             var response = await _serviceWrapper.PostNewObject<PersonalLeaderboardUpdate>(NetworkConstants.urlPersonalLeaderboardUpdate, leaderBoardUpdateObj, true);
             if (!response.Succeeded)
@@ -107,6 +109,7 @@ namespace DataAccessLayer
 
         public async Task<List<Leader>> DeleteUserFromPersonalLeaderBoard (string user, int userId)
         {
+            await _firstLoad.ConfigureAwait (continueOnCapturedContext: false);
             var leaderBoardUpdateObj = new PersonalLeaderboardUpdate () { action = 3, entry = user, entryId = userId };
             var response = await _serviceWrapper.PostNewObject<PersonalLeaderboardUpdate>(NetworkConstants.urlPersonalLeaderboardUpdate, leaderBoardUpdateObj, true).ConfigureAwait (continueOnCapturedContext: false);
 
