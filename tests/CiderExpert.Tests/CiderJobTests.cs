@@ -8,8 +8,8 @@ namespace CiderExpert.Tests
 {
     // Jobs 10-18 and 20-24 (JOBS.md): Cider Home, the searches, the cider lists, the cider page, rating, check-in,
     // reviews, likes, Boozemarks, recommendation feedback, the personal menu and cider photos, run as a user runs them
-    // on the console platform against the service stand-in. The stand-in's state is shared by all tests of the run,
-    // so each test rates the ciders it looks at itself and checks orders and contents relative to them.
+    // on the console platform against the service stand-in (a fresh state for each test's ConsoleApp); each test rates
+    // the ciders it looks at itself and checks orders and contents relative to them.
     public class CiderJobTests
     {
         static ConsoleApp LoggedIn()

@@ -8,7 +8,7 @@ using Xunit;
 namespace CiderExpert.Tests
 {
     // Jobs 25-31 (JOBS.md): adding, editing and merging ciders and cideries, and the cidery page, run as a user runs them
-    // on the console platform against the service stand-in. The stand-in is shared by the test process, so the tests
+    // on the console platform against the service stand-in (a fresh state for each test's ConsoleApp); the tests
     // change only what they add themselves, Tieton's place and shipping, and Raspberry Hopped Cider's ABV.
     public class CideryJobTests
     {

@@ -13,7 +13,7 @@ using Xunit;
 namespace CiderExpert.Tests
 {
     // Jobs 7, 8 and 45-54 (JOBS.md): settings, account editing and the support pages, run as a user runs them on the
-    // console platform against the service stand-in. The service is shared by the tests: each test has its own user.
+    // console platform against the service stand-in. Each test has its own user (and service state).
     public class SettingsJobTests
     {
         static ConsoleApp OnSettings(string user)

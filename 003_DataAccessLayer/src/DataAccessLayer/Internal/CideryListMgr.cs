@@ -157,11 +157,12 @@ namespace CalleVo.Data.Internal
 
         public async Task<CEStatus<IEnumerable<Cidery>>> GetFilteredListOfCideriesAsync (string[] searchTerms)
         {
-            var filteredCideries = await SQLDatabase.Current.FilterCideryList(searchTerms);
             var resultList = new List<Cidery>();
             await _cacheLock.WaitAsync();
             try
             {
+                // under the lock: a full reload empties the table before it fills it again
+                var filteredCideries = await SQLDatabase.Current.FilterCideryList(searchTerms);
                 foreach (var cListEntry in filteredCideries)
                 {
                     Cidery cidery;
