@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using CalleVo.DataAccessLayer.Infrastructure;
+using CalleVo.DataAccessLayer.JsonModel;
 using CalleVo.DataAccessLayer.PublicModel;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace CiderExpert.Tests
@@ -36,6 +40,17 @@ namespace CiderExpert.Tests
         }
 
         static int ListCount(string screen) => int.Parse(Regex.Match(screen, @"\] list: (\d+) items").Groups[1].Value);
+
+        // Whether the service has the user's badges as seen (asked over HTTP, in turn with the app's requests)
+        static bool BadgesSeenByService(string user)
+        {
+            using (var http = new HttpClient())
+            {
+                http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", user);
+                var info = JsonConvert.DeserializeObject<TokenVerificationInfoModel>(http.GetStringAsync(NetworkConstants.urlCurrentUserInfo).Result);
+                return info.PublicProfile.Badges.All(b => b.HasBeenNotified);
+            }
+        }
 
         [Fact]
         public void Job39_ActivityFeed_LoadsEarlierFiltersAndOpensWhatAnEntryNames()
@@ -186,6 +201,9 @@ namespace CiderExpert.Tests
                 app.Session.Answer("Ok");
 
                 Assert.Contains("tap BadgeHeader: Badges\n", app.Session.Tap("DoneBtn"));
+                // the app tells the service in the background (not awaited): the restart comes once the service has it
+                for (int i = 0; i < 100 && !BadgesSeenByService("dana"); i++)
+                    Thread.Sleep(100);
                 app.Restart();
                 app.Session.Wait("(CiderHomePage)");
                 app.Session.Tab(4);
