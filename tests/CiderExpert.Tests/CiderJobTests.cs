@@ -12,13 +12,6 @@ namespace CiderExpert.Tests
     // the ciders it looks at itself and checks orders and contents relative to them.
     public class CiderJobTests
     {
-        static ConsoleApp LoggedIn()
-        {
-            var app = new ConsoleApp();
-            app.LogIn("dana", "dana");
-            return app;
-        }
-
         // Searches the cider by name on the Search tab and opens its page.
         static string OpenCider(ConsoleApp app, string name)
         {
@@ -72,7 +65,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job10_CiderHome_TilesOpenWhatTheyName()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 foreach (var (tile, header) in new[] { ("Top Rated Ciders", "TOP RATED"), ("Boozemarks", "BOOZEMARKS"), ("Personal Cider Menu", "MY PERSONAL MENU"),
                     ("Recommended for Me", "RECOMMENDED FOR ME"), ("Drunk List", "DRUNK LIST"), ("Find a Cider Spot", "CIDER SPOT"), ("Order Cider", "FIND CIDERIES OR RETAILERS THAT SHIP") })
@@ -89,7 +82,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job11_SearchByName_FiltersCidersAndCideriesAndOpensThem()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 app.Session.Tab(5);
                 var all = app.Session.Type("SearchBar", "Cider");
@@ -111,7 +104,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job12_SearchByTaste_BuildsTheQueryFromPickersAndSliders()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 var screen = app.Session.Tap("Search by Taste Properties");
                 app.Session.Pick("CountryPicker", "United States");
@@ -145,7 +138,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job13_CiderLists_TopRatedByCategoryAndRecommended()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 RateCider(app, "Blossom Nectar", 5);
                 RefreshCiderList(app);
@@ -166,7 +159,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job14_DrunkList_SortsByNameOrRatingAndFilters()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 RateCider(app, "Raspberry Hopped Cider", 5);
                 RateCider(app, "Precipice Perry Pear Cider", 2);
@@ -191,7 +184,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job15_CiderPage_DetailsDescriptionTableAndReviews()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 var page = OpenCider(app, "Gold");
                 Assert.Contains("tap: Schilling Cider, Seattle, WA, US", page);
@@ -210,7 +203,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job16_Rate_StarsTasteSlidersAndQuickRate()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 OpenCider(app, "Oak Aged Cider");
                 var rated = Rate(app, 3);
@@ -236,7 +229,7 @@ namespace CiderExpert.Tests
             Environment.SetEnvironmentVariable("CIDEREXPERT_POSITION", "47.6496,-122.3491");
             try
             {
-                using (var app = LoggedIn())
+                using (var app = ConsoleApp.LoggedIn())
                 {
                     Thread.Sleep(2500); // the location tracker takes the position 2 s after the start
                     OpenCider(app, "Gold");
@@ -261,7 +254,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job18_Review_WriteEditDelete()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 OpenCider(app, "Raspberry Hopped Cider");
                 Rate(app, 4);
@@ -287,7 +280,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job20_LikeAReview_AndTakeTheLikeBack()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 var page = OpenCider(app, "Gold");
                 string like = Nth(page, "LikeBtn", 1, "Good! |");
@@ -300,7 +293,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job21_Boozemark_AddsToAndRemovesFromTheBoozemarksList()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 OpenCider(app, "Precipice Perry Pear Cider");
                 Assert.Contains("Boozemark: boozemarkFilled.png", app.Session.Tap("Boozemark"));
@@ -320,7 +313,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job22_RecommendationFeedback_TakesTheCiderOffTheRecommendations()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 RateCider(app, "Gold", 5);
                 RefreshCiderList(app);
@@ -339,7 +332,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job23_PersonalMenu_AddFromSearchAndRemove()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 app.Session.Tab(5);
                 var found = app.Session.Type("SearchBar", "Cyser");
@@ -357,7 +350,7 @@ namespace CiderExpert.Tests
         {
             string photo = System.IO.Path.GetTempFileName();
             System.IO.File.WriteAllBytes(photo, TinyJpeg);
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 OpenCider(app, "Blossom Nectar");
                 app.Session.Tap("CiderPicture");

@@ -12,13 +12,6 @@ namespace CiderExpert.Tests
     // change only what they add themselves, Tieton's place and shipping, and Raspberry Hopped Cider's ABV.
     public class CideryJobTests
     {
-        static ConsoleApp LoggedIn()
-        {
-            var app = new ConsoleApp();
-            app.LogIn("dana", "dana");
-            return app;
-        }
-
         // The number of the screen line that shows text (for the entries without a name)
         static string Line(string screen, string text)
         {
@@ -56,7 +49,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job25_AddCider_RefusesADuplicateName_ThenShowsOnTheCideryAndInSearch()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 OpenCidery(app, "Tieton Cider Works");
                 Assert.Contains("NEW CIDER", app.Session.Tap("Add Missing Cider"));
@@ -82,7 +75,7 @@ namespace CiderExpert.Tests
             string photo = Path.Combine(Path.GetTempPath(), "CiderExpert.Tests", "j7-photo.png");
             Directory.CreateDirectory(Path.GetDirectoryName(photo));
             File.WriteAllBytes(photo, new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, 4, 0, 0, 0, 3, 8, 2, 0, 0, 0 });
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 OpenCidery(app, "Raspberry Hopped Cider");
                 Assert.Contains("EDIT CIDER", app.Session.Tap("EditIcon"));
@@ -99,7 +92,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job26_ReportDuplicateCider_MergesItIntoTheOtherOne()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 OpenCidery(app, "Schilling Cider");
                 app.Session.Tap("Add Missing Cider");
@@ -121,7 +114,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job27_CideryPage_ShowsPlaceLinksCidersAndActivity_AndFiltersItsCiders()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 var page = OpenCidery(app, "Schilling Cider");
                 Assert.Contains("Seattle, WA, US", page);
@@ -140,7 +133,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job28_LikeFollowAndOpenTheCiderysLinksAndTastingRoom()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 OpenCidery(app, "Schilling Cider");
                 Assert.Contains("1  Likes", app.Session.Tap("LikeLayout"));
@@ -162,7 +155,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job29_AddCidery_ChecksTheName_ThenOpensTheNewCiderysPage()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 app.Session.Tab(5);
                 app.Session.Type("SearchBar", "orchard");
@@ -186,7 +179,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job30_EditCidery_PlaceAndWhereItShips()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 OpenCidery(app, "Tieton Cider Works");
                 var form = app.Session.Tap("EditIcon");
@@ -214,7 +207,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job31_MergeDuplicateCidery_LeavesOnlyTheOtherOne()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 AddCidery(app, "J7 Schilling Twin");
                 app.Session.Tap("EditIcon");

@@ -48,6 +48,14 @@ namespace CiderExpert.Tests
             Start();
         }
 
+        // Starts the app and logs in, the password being the user name (the service stand-in's rule).
+        public static ConsoleApp LoggedIn(string user = "dana")
+        {
+            var app = new ConsoleApp();
+            app.LogIn(user, user);
+            return app;
+        }
+
         // Logs in on the login page and returns the screen once the main page shows.
         public string LogIn(string user, string password)
         {

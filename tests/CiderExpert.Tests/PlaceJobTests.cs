@@ -15,17 +15,10 @@ namespace CiderExpert.Tests
     // France; Eaglemount ships to CA, WA and France, Schilling to WA).
     public class PlaceJobTests
     {
-        static ConsoleApp LoggedIn(string user = "dana")
-        {
-            var app = new ConsoleApp();
-            app.LogIn(user, user);
-            return app;
-        }
-
         [Fact]
         public void Job32_OrderCider_FindsWhoShipsToTheCountryOrState()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 app.Session.Tap("Order Cider");
                 var france = app.Session.Tap("SearchBtn");
@@ -44,7 +37,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job33_EditShippingInfo_SearchesACideryToEdit()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 app.Session.Tap("Order Cider");
                 Assert.Contains("EDIT SHIPPING INFORMATION", app.Session.Tap("SearchAndEditBtn"));
@@ -60,7 +53,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job34_AddOnlineRetailer_ThenEditIt()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 app.Session.Tap("Order Cider");
                 app.Session.Tap("SearchAndEditBtn");
@@ -92,7 +85,7 @@ namespace CiderExpert.Tests
             Environment.SetEnvironmentVariable("CIDEREXPERT_POSITION", "47.6496,-122.3491");
             try
             {
-                using (var app = LoggedIn())
+                using (var app = ConsoleApp.LoggedIn())
                 {
                     Thread.Sleep(2500); // the location tracker takes the position 2 s after the start
                     Assert.Contains("DistanceEntry", app.Session.Tap("Find a Cider Spot"));
@@ -122,7 +115,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job35_CiderSpot_WithoutAPosition_SaysSo()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 app.Session.Tap("Find a Cider Spot");
                 Assert.Contains("Can not resolve your current location", app.Session.Tap("NEAR ME"));
@@ -132,7 +125,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job36_PlaceDetails_CideriesSeenThereMapAndRetailerShipping()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 app.Session.Tap("Find a Cider Spot");
                 app.Session.Type("NameEntry", "house");
@@ -169,7 +162,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job37_TasteMenus_EventCidersAndExternalMenus()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 OpenFeaturedEvent(app, "Tieton Cidery Event at Tieton Cider Works Bar");
                 var menu = app.Session.Tap("See the menu");
@@ -193,7 +186,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job38_Event_CheckInThenLeave()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 Assert.DoesNotContain("Check into event", OpenFeaturedEvent(app, "Cider at the Park Event at Some park"));
                 app.Session.Back();

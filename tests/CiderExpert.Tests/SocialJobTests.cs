@@ -20,13 +20,6 @@ namespace CiderExpert.Tests
     // user name Gold, Schilling Cider and Schilling Cider House, and a welcome names nothing.
     public class SocialJobTests
     {
-        static ConsoleApp LoggedIn()
-        {
-            var app = new ConsoleApp();
-            app.LogIn("dana", "dana");
-            return app;
-        }
-
         // Shows the screen again until it passes the check (the app answers from the service in the background).
         static string WaitFor(ConsoleApp app, Func<string, bool> check)
         {
@@ -55,7 +48,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job39_ActivityFeed_LoadsEarlierFiltersAndOpensWhatAnEntryNames()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 app.Session.Tab(2);
                 var feed = app.Session.Wait("list: 100 items");
@@ -88,7 +81,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job40_Leaderboard_FollowsByNameRefusesAnUnknownOneRemovesInvitesAndOpensAUser()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 app.Session.Tab(3);
                 Assert.Matches(@"Dana \| 2 \| 42[\s\S]*Alex \| \d \| 17[\s\S]*Sam \| \d \| 8", app.Session.Wait("Sam |"));
@@ -124,7 +117,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job41_AnotherUsersProfile_FollowUnfollowReviewsDrunkListBadgesAboutBlog()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 app.Session.Tab(3);
                 app.Session.Wait("Dana |");
@@ -157,7 +150,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job42_MyProfile_MyCidersReviewsAboutAndRefresh()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 var profile = app.Session.Tab(4);
                 Assert.Contains("MY PROFILE", profile);
@@ -180,7 +173,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job43_Badges_EarnedAndUnearned_SeenOnceViewed()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 // the profile's badges are read once the cider list is ready: the page shows NEW when it next appears
                 var profile = app.Session.Tab(4);
@@ -214,7 +207,7 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job44_Notifications_OpenTheirCiderCideryAndRetailer_SeenClearsTheTabBadge()
         {
-            using (var app = LoggedIn())
+            using (var app = ConsoleApp.LoggedIn())
             {
                 Assert.Contains("NAVPerson (", app.Session.Wait("NAVPerson ("));
                 app.Session.Tab(4);
