@@ -367,21 +367,9 @@ namespace CalleVo.DataAccessLayer.Internal
             return new CEStatus<Cider> { Succeeded = true, Result = cider };
         }
 
-        public async Task<CEStatus<string>> MergeCider(CiderApiMergeModel ciderApiMergeModel)
+        public Task<CEStatus<string>> MergeCider(CiderApiMergeModel ciderApiMergeModel)
         {
-            var response = await _serviceWrapper.PostNewObject<CiderApiMergeModel>(NetworkConstants.urlCiderMerge, ciderApiMergeModel, true);
-            var result = new CEStatus<string>() { Succeeded = false };
-            if (!response.Succeeded)
-            {
-                result.ErrorCode = response.ErrorCode;
-                result.ErrorMessage = "Unable to contact server, please try again";
-                result.Ex = response.Ex;
-                return result;
-            }
-            var jsonResult = JsonConvert.DeserializeObject<MergeResponseModel>(response.Result);
-            result.Succeeded = true;
-            result.Result = jsonResult.Message;
-            return result;
+            return CalleVo.Data.Internal.CideryListMgr.PostMerge(_serviceWrapper, NetworkConstants.urlCiderMerge, ciderApiMergeModel);
         }
 
         #region the user's lists

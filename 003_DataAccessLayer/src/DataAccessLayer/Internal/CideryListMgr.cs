@@ -305,9 +305,15 @@ namespace CalleVo.Data.Internal
             return new CEStatus<Cidery>{ Succeeded = true, Result = cidery, ErrorMessage = errMsg };
         }
 
-        public async Task<CEStatus<string>> MergeCidery(CideryApiMergeModel cideryApiMergeModel)
+        public Task<CEStatus<string>> MergeCidery(CideryApiMergeModel cideryApiMergeModel)
         {
-            var response = await _serviceWrapper.PostNewObject<CideryApiMergeModel>(NetworkConstants.urlCideryMerge, cideryApiMergeModel, true);
+            return PostMerge(_serviceWrapper, NetworkConstants.urlCideryMerge, cideryApiMergeModel);
+        }
+
+        // Posts a merge (of cideries, or of ciders) and returns the service's message.
+        internal static async Task<CEStatus<string>> PostMerge<TMergeModel>(WebServiceWrapper serviceWrapper, string url, TMergeModel mergeModel)
+        {
+            var response = await serviceWrapper.PostNewObject<TMergeModel>(url, mergeModel, true);
             var result = new CEStatus<string>() {Succeeded = false};
             if (!response.Succeeded)
             {
