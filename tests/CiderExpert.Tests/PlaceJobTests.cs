@@ -190,7 +190,10 @@ namespace CiderExpert.Tests
             {
                 Assert.DoesNotContain("Check into event", OpenFeaturedEvent(app, "Cider at the Park Event at Some park"));
                 app.Session.Back();
-                Assert.Contains("Sponsored by Tieton Cider Works", app.Session.Tap("Tieton Cidery Event at Tieton Cider Works Bar"));
+                var eventPage = app.Session.Tap("Tieton Cidery Event at Tieton Cider Works Bar");
+                Assert.Contains("Tieton Cider Works Bar, 619 West J Street, Yakama, WA", eventPage);
+                Assert.Contains("CideryName: Tieton Cider Works", app.Session.Tap("Sponsored by Tieton Cider Works"));
+                app.Session.Back();
                 Assert.Contains("Leave event", app.Session.Tap("Check into event"));
                 app.Session.Back();
                 Assert.Contains("CheckedInEvent: Event details for Tieton Cidery Event", app.Session.Tab(1));

@@ -38,5 +38,8 @@ namespace CalleVo.DataAccessLayer.JsonModel
 
         [JsonIgnore]
         public string DisplayName => RetailLocation == null ? Title : Title + " at " + RetailLocation.DisplayName;
+
+        [JsonIgnore]
+        public string LocationSummary => RetailLocation == null ? null : RetailLocation.DisplayName + ", " + RetailLocation.GetLocationAddressString();
     }
 }

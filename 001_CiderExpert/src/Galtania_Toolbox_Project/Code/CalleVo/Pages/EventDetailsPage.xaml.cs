@@ -98,7 +98,7 @@ namespace CalleVo.Pages
 
             try
             {
-                Cidery cidery = await _data.GetCidery(_viewModel.Activity.PlaceId);
+                Cidery cidery = await _data.GetCidery(_viewModel.Activity.SponsorCideryId.Value);
 
                 cideryPage = await CideryDetailsPage.CreatePage(cidery, _data, nameof(EventDetailsPage));
             }
