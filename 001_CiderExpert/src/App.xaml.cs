@@ -42,6 +42,8 @@ namespace CalleVo
             LocalSettings = new Infrastructure.LocalSettings();
             ScreenDim = new DeviceCharactheristics { Width = 400, Height = 800 };
             CEServiceResolver.LocalSettings = LocalSettings;
+            LocalSettings.AddSetting("ceAppPlatform", Device.RuntimePlatform);
+            LocalSettings.AddSetting("ceAppVersion", typeof(App).Assembly.GetName().Version.ToString(3));
             CEServiceResolver.ScreenDimensions = ScreenDim;
             if (CEServiceResolver.GetAnalyticsService<DebugTraceFileLogger>() == null)
                 CEServiceResolver.RegisterService(new DebugTraceFileLogger(_localFile));

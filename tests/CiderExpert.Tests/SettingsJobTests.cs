@@ -155,7 +155,9 @@ namespace CiderExpert.Tests
         {
             using (var app = OnSettings("reader"))
             {
-                Assert.Contains("Cider Expert is a project of", app.Session.Tap("About App"));
+                var about = app.Session.Tap("About App");
+                Assert.Contains("Cider Expert is a project of", about);
+                Assert.Contains("VersionLabel: Cider Expert for Android version 1.0.0", about);
                 app.Session.Tap("WebLink");
                 Assert.Contains(app.Session.Printed, line => line.Contains("https://www.app-site.example/"));
             }
