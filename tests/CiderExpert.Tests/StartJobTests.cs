@@ -48,19 +48,23 @@ namespace CiderExpert.Tests
             }
         }
 
-        // The page's link shows on iOS only (the stand-in plays Android), so the app starts on the page here.
-        class AppOnNoFacebookInfo : App
-        {
-            protected override void OnStart() => MainPage = new NoFacebookLoginInfoPage();
-        }
-
+        // The login page's link shows on iOS only: the console platform plays the device CIDEREXPERT_PLATFORM names.
         [Fact]
-        public void Job4_NoFacebookInfo_LeadsToSetPasswordAndBackToLogin()
+        public void Job4_NoFacebookInfo_OnIOS_LeadsToSetPasswordAndBackToLogin()
         {
-            using (var app = new ConsoleApp(() => new AppOnNoFacebookInfo()))
+            System.Environment.SetEnvironmentVariable("CIDEREXPERT_PLATFORM", "iOS");
+            try
             {
-                Assert.Contains("(RecoverPasswordContentPage)", app.Session.Tap("Set Password"));
-                Assert.Contains("(LoginPageNew)", app.Session.Tap("Cancel"));
+                using (var app = new ConsoleApp())
+                {
+                    Assert.Contains("(NoFacebookLoginInfoPage)", app.Session.Tap("Tap here for instructions"));
+                    Assert.Contains("(RecoverPasswordContentPage)", app.Session.Tap("Set Password"));
+                    Assert.Contains("(LoginPageNew)", app.Session.Tap("Cancel"));
+                }
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("CIDEREXPERT_PLATFORM", null);
             }
         }
 

@@ -13,11 +13,8 @@ namespace Xamarin.Forms
         public const string Android = "Android";
         public const string UWP = "UWP";
 
-        // The stand-in plays an Android device.
-        public static string RuntimePlatform
-        {
-            get { return Android; }
-        }
+        // The stand-in plays an Android device unless the console platform is told otherwise when it starts.
+        public static string RuntimePlatform { get; internal set; } = Android;
 
         // Without a platform the action runs at once.
         public static void BeginInvokeOnMainThread(Action action)

@@ -25,6 +25,7 @@ namespace Xamarin.Forms.Platform.Console
             _loop = new UiLoop();
             _host = new ConsoleHost(_loop);
             PlatformHost.Current = _host;
+            Device.RuntimePlatform = Environment.GetEnvironmentVariable("CIDEREXPERT_PLATFORM") ?? Device.Android;
             PropertiesFile.Install();
             App = _loop.Invoke(() =>
             {
