@@ -150,23 +150,42 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job42_MyProfile_MyCidersReviewsAboutAndRefresh()
         {
-            using (var app = ConsoleApp.LoggedIn())
+            using (var app = ConsoleApp.LoggedIn("nora"))
             {
+                app.Session.Tab(5);
+                app.Session.Type("SearchBar", "Gold");
+                app.Session.Tap("Gold | by");
+                app.Session.Wait("(CiderPage)");
+                app.Session.Tap("ratingstarempty.png");
+                app.Session.Tap("AddOrEditReviewLabel");
+                app.Session.Type("Review", "Crisp.");
+                app.Session.Tap("SubmitLabel");
+                app.Session.Answer("Ok");
+
                 var profile = app.Session.Tab(4);
                 Assert.Contains("MY PROFILE", profile);
                 Assert.Contains("Score: 0", profile);
+                Assert.DoesNotContain("LocLabel", profile);
+                app.Session.Tap("Refresh");
+                Assert.Contains("list: 1 items", app.Session.Tap("My Reviews"));
                 app.Session.Tap("My Ciders");
                 Assert.Contains("BOOZEMARKS", app.Session.Tap("Boozemarks"));
-                app.Session.Back();
+                Assert.Contains("list: 1 items", app.Session.Back());
                 Assert.Contains("(CiderListPageWithSortingOption)", app.Session.Tap("Drunk List"));
                 app.Session.Back();
                 Assert.Contains("(CiderListPage)", app.Session.Tap("Recommended for me"));
                 app.Session.Back();
-                Assert.Matches("You have not written any reviews yet|list: [1-9]", app.Session.Tap("My Reviews"));
                 Assert.DoesNotContain("tap Blog", app.Session.Tap("About"));
 
-                var refresh = Regex.Matches(app.Session.Show(), @"\[(\d+)\] toolbar: ").Last().Groups[1].Value;
-                Assert.Contains("label: dana", app.Session.Tap(refresh));
+                // the location shows once the profile has one
+                app.Session.Tap("Settings");
+                app.Session.Tap("Edit Profile");
+                app.Session.Pick("StatePicker", "Oregon");
+                app.Session.Type("CityEntry", "Portland");
+                app.Session.Tap("SaveBtn");
+                app.Session.Answer("Ok");
+                app.Session.Back();
+                Assert.Contains("LocLabel: Portland, OR, United States", app.Session.Tap("Refresh"));
             }
         }
 

@@ -44,11 +44,11 @@ namespace CalleVo.Views
 			ContribCountSection.IsVisible = _data.CurrentUser.ContributionViews >= 50;
 			ContribCount.Text = ((Math.Round(_data.CurrentUser.ContributionViews / 100.0, 0) * 100.0).ToString("N0"));
 			string locStr = _profile.GetLocationString(_data);
-			if (string.IsNullOrWhiteSpace(locStr)) LocLabel.IsVisible = false;
-			else LocLabel.Text = locStr;
+			LocLabel.IsVisible = !string.IsNullOrWhiteSpace(locStr);
+			LocLabel.Text = locStr;
 		}
 
-        public async Task HandleRefresh()
+        public async Task<PublicProfile> HandleRefresh()
 		{
 			//this locked is required because the scrollview can invoke data refreshes faster than the refreshes can complete
 			if (_lock.Wait(0)) //sync because cancellation tokens work weirdly in async locked statements
@@ -68,6 +68,7 @@ namespace CalleVo.Views
 				_lock.Release();
 				_enclosingPage.StopActivityIndicator();
 			}
+			return _profile;
 		}
 
 		private async void Badge_Tapped(object sender, EventArgs e)

@@ -50,12 +50,12 @@ namespace CalleVo.Pages.Account
                 var refreshButton = new ToolbarItem()
                 {
                     IconImageSource = "reload.png",
-                    Text = "Settings"
+                    Text = "Refresh"
                 };
 
                 refreshButton.Clicked += async (sender, e) =>
                 {
-                    await (_content as PersonalUserPageView).HandleRefresh();
+                    _publicProfile = await (_content as PersonalUserPageView).HandleRefresh();
                 };
 
                 ToolbarItems.Add(refreshButton);
