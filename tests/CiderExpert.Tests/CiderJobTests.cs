@@ -184,9 +184,16 @@ namespace CiderExpert.Tests
         [Fact]
         public void Job15_CiderPage_DetailsDescriptionTableAndReviews()
         {
-            using (var app = ConsoleApp.LoggedIn())
+            using (var app = ConsoleApp.LoggedIn("fan"))
             {
+                app.Session.Tab(3);
+                app.Session.Wait("Dana |");
+                app.Session.Tap("LabelFoll");
+                app.Session.Type("AddUser_Entry", "Dana");
+                app.Session.Tap("InviteIcon.png");
+                app.Session.Answer("Ok");
                 var page = OpenCider(app, "Gold");
+                Assert.Matches(@"group: Ratings by people you follow\n\s*\[\d+\] item: ★★★★★\n\s*\[\d+\] tap: Dana \(42\)", page);
                 Assert.Contains("tap: Schilling Cider, Seattle, WA, US", page);
                 Assert.Contains("label: ABV: 5.5%", page);
                 Assert.Contains("group: Reviews", page);
@@ -196,6 +203,8 @@ namespace CiderExpert.Tests
                 Assert.Contains("label: Sweetness rated by cidery", table);
                 Assert.Contains("label: Apple: Cyser", table);
                 Assert.DoesNotContain("Sweetness rated by cidery", app.Session.Tap("See Less Information"));
+                Assert.Contains("label: Seattle, WA, United States", app.Session.Tap("Dana (42)"));
+                app.Session.Back();
                 Assert.Contains("(CideryDetailsPage)", app.Session.Tap("Schilling Cider, Seattle, WA, US"));
             }
         }

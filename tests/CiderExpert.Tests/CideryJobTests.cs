@@ -184,6 +184,7 @@ namespace CiderExpert.Tests
                 OpenCidery(app, "Tieton Cider Works");
                 var form = app.Session.Tap("EditIcon");
                 Assert.Contains("EDIT CIDERY", form);
+                app.Session.Type("2", "Tieton Cider Co");
                 app.Session.Type("8", "Tieton");
                 app.Session.Pick("10", "Washington");
                 app.Session.Toggle("CideryShipsCheckBox");
@@ -201,6 +202,7 @@ namespace CiderExpert.Tests
                 Assert.Contains("France", page);
                 app.Session.Tap("ShippingBusinessUrl");
                 Assert.Contains("[open] https://tietonciderworks.example/shop", app.Session.Printed);
+                Assert.Contains("Blossom Nectar | by Tieton Cider Co |", SearchAfterRefresh(app, "tieton"));
             }
         }
 

@@ -75,6 +75,10 @@ namespace CiderExpert.Tests
                 var list = Regex.Match(app.Session.Show(), @"\[(\d+)\] list: ").Groups[1].Value;
                 app.Session.Tap(list);
                 Assert.Equal(100, ListCount(WaitFor(app, s => !s.Contains("refreshing") && ListCount(s) == 100)));
+                // the cider the fake adds on later fetches opens: its category 0 is the metadata's Unknown
+                var testCider = app.Session.Tap("Test Cider");
+                Assert.Contains("CiderName: Test Cider", testCider);
+                Assert.DoesNotContain("-- alert", testCider);
             }
         }
 

@@ -140,7 +140,8 @@ namespace UITest.Utilities.Infrastructure {
                 new CiderCategory() { CategoryId = 3, Name = "Apple: English", DisplayOrder = 3 },
                 new CiderCategory() { CategoryId = 4, Name = "Apple: Cyser", DisplayOrder = 4 },
                 new CiderCategory() { CategoryId = 5, Name = "Apple: Flavored", DisplayOrder = 5, HasCategoryDetails = true },
-                new CiderCategory() { CategoryId = 6, Name = "Other", DisplayOrder = 6 }
+                new CiderCategory() { CategoryId = 6, Name = "Other", DisplayOrder = 6 },
+                new CiderCategory() { CategoryId = 0, Name = "Unknown", DisplayOrder = 7 }
             },
             SearchDimensions = new List<CiderTasteSearchMetadata>() {
                 new CiderTasteSearchMetadata() {Kind = CiderTasteSearchMetadata.SelectionKind.CountryDropDown, Name="Country", QueryName = "Country", Options = new List<string>(){ "United States", "France" } },
@@ -630,6 +631,9 @@ namespace UITest.Utilities.Infrastructure {
                 CreateWebApiForCiderDetails(details);
                 details.UserCanEditCider = _user?.CanEditAnyCiders ?? false;
                 details.UserCanSetDefaultImage = _user?.CanEditAnyCiders ?? false;
+                details.RatingsByOthers = _otherUsers.Where(u => _personalLeaderBoard.Any(l => l.userprofile.TargetId == u.UserId))
+                    .SelectMany(u => (u.DrunkList ?? new CiderRatingListEntryModel[0]).Where(r => r.CiderId == ciderId)
+                        .Select(r => new RatingByOtherApiModel() { Username = u.Username, UserScore = u.Score, Rating = r.Rating, UserProfile = ProfileLink(u.UserId) })).ToList();
                 apiResponse.Result = JsonConvert.SerializeObject(details);
             } else if (url.Equals(NetworkConstants.urlMetadata)) {
                 AddLevelDescriptionToTasteMetaData(_ciderMetaData);
@@ -1549,6 +1553,7 @@ namespace UITest.Utilities.Infrastructure {
                 if (editModel.EditName) {
                     cidery.Name = editModel.Name;
                     details.Name = editModel.Name;
+                    details.Ciders.ForEach(cider => cider.CideryName = editModel.Name);
                 }
                 if (editModel.CountryId.HasValue) {
                     cidery.CountryId = editModel.CountryId.Value;
