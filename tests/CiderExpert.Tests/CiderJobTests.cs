@@ -13,7 +13,7 @@ namespace CiderExpert.Tests
     public class CiderJobTests
     {
         // Searches the cider by name on the Search tab and opens its page.
-        static string OpenCider(ConsoleApp app, string name)
+        internal static string OpenCider(ConsoleApp app, string name)
         {
             app.Session.Tab(5);
             app.Session.Type("SearchBar", name);

@@ -156,10 +156,7 @@ namespace CiderExpert.Tests
         {
             using (var app = ConsoleApp.LoggedIn("nora"))
             {
-                app.Session.Tab(5);
-                app.Session.Type("SearchBar", "Gold");
-                app.Session.Tap("Gold | by");
-                app.Session.Wait("(CiderPage)");
+                CiderJobTests.OpenCider(app, "Gold");
                 app.Session.Tap("ratingstarempty.png");
                 app.Session.Tap("AddOrEditReviewLabel");
                 app.Session.Type("Review", "Crisp.");
