@@ -105,6 +105,13 @@ namespace CiderExpert.Tests
                 Assert.Contains("Who can see your ratings Everybody", settings);
                 Assert.Contains("Start on page Activity", settings);
                 Assert.Equal("OR", Account("renamed").PublicProfile.State);
+
+                app.Session.Tap("Edit Profile");
+                app.Session.Type("CityEntry", "Bend");
+                Assert.Contains("Username and details saved", app.Session.Tap("SaveBtn"));
+                app.Session.Answer("Ok");
+                Assert.Equal("OR", Account("renamed").PublicProfile.State);
+                Assert.Equal("Bend", Account("renamed").PublicProfile.City);
             }
         }
 

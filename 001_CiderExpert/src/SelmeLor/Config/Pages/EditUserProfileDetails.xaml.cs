@@ -373,7 +373,7 @@ namespace CalleVo.Pages.Account
                     model.NewState = _updatedStateAbbrev;
                     model.NewCity = CityEntry.Text;
                 }
-                else if (StateEntry.Text != _profile.State)
+                else if (StateEntry.IsVisible && StateEntry.Text != _profile.State)
                 {
                     model.ChangeState = true;
                     model.ChangeCity = true;
