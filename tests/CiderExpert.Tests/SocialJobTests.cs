@@ -123,16 +123,17 @@ namespace CiderExpert.Tests
         {
             using (var app = ConsoleApp.LoggedIn())
             {
+                // the service's Dana, not the logged-in dana (text matching ignores case)
                 app.Session.Tab(3);
-                app.Session.Wait("Dana |");
-                app.Session.Tap("Dana");
-                var profile = app.Session.Wait("(UserPage)");
+                app.Session.Wait("Dana | 2 | 42");
+                app.Session.Tap("Dana | 2 | 42");
+                var profile = app.Session.Wait("Score: 42");
                 Assert.Contains("Seattle, WA, United States", profile);
                 Assert.Contains("Badges: 2", profile);
                 Assert.Contains("Unfollow", app.Session.Tap("Follow"));
                 app.Session.Back();
                 Assert.Contains("Dana | 2 | 42", app.Session.Tap("LabelFoll"));
-                app.Session.Tap("Dana");
+                app.Session.Tap("Dana | 2 | 42");
                 app.Session.Wait("(UserPage)");
                 Assert.Contains("tap: Follow", app.Session.Tap("Unfollow"));
 
