@@ -41,6 +41,17 @@ namespace CiderExpert.Tests
                     Assert.Contains("typ=image/jpg", shared);
                     Assert.Contains("STREAM=\"content://", shared);
 
+                    // Downloads not writable (a file stands where the folder goes): the review is sent, nothing is shared
+                    var downloads = Path.Combine(app.Folder, "android", "Download");
+                    Directory.Delete(downloads, true);
+                    File.WriteAllText(downloads, "");
+                    app.Session.Tap("AddOrEditReviewLabel");
+                    app.Session.Type("Review", "Crisp and golden, still");
+                    app.Session.Tap("SubmitLabel");
+                    app.Session.Wait("Success!");
+                    app.Session.Answer("Ok");
+                    Assert.Single(app.Session.Printed, line => line.StartsWith("StartActivity:"));
+
                     // Without the Twitter app the switch stays hidden and the review is sent unshared
                     Environment.SetEnvironmentVariable(TwitterPackages, "");
                     Assert.DoesNotContain("TwitterSwitch", app.Session.Tap("AddOrEditReviewLabel"));

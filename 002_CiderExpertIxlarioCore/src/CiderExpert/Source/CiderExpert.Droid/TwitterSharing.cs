@@ -36,11 +36,11 @@ namespace CalleVo.Droid
             var shareIntent = new Intent(Intent.ActionSend);
             shareIntent.PutExtra(Intent.ExtraText, text);
 
-            var extImgPath = CopyFileToExternalStorage(imagePath);
-
+            string extImgPath = null;
             bool tweetViaIntent = false;
             try
             {
+                extImgPath = CopyFileToExternalStorage(imagePath);
                 if (!String.IsNullOrWhiteSpace(extImgPath))
                 {                  
                     Android.Net.Uri photoURI = FileProvider.GetUriForFile(context, $"com.dravevo.ciderexpert.fileprovider", new Java.IO.File(extImgPath));
@@ -102,7 +102,7 @@ namespace CalleVo.Droid
 
                 if (!String.IsNullOrWhiteSpace(cacheImage))
                 {
-                    imagePath = ExternalStoragePathToFile("CiderExpertTwitterShareImage.jpg");
+                    imagePath = ExternalStoragePathToFile("CiderExpertTwitterShareImage" + Guid.NewGuid().ToString("N") + ".jpg");
                     System.IO.File.Copy(cacheImage, imagePath, overwrite);
                 }
                 
