@@ -29,6 +29,13 @@ namespace CiderExpert.Tests
             Assert.Null(await repo.GetCiderNoLoad(7));
             Assert.Equal("Dry Hop", (await repo.GetCiderNoLoad(added.ciderId)).Name);
             Assert.Same(blossom, await repo.GetCiderNoLoad(1));
+
+            // After a removal, a new cider's activity is still the newest in the feed (the fake adds its Test Cider on each
+            // reload), under an id of its own
+            _layer.Service.AddCider(new EditCiderModel { Name = "Wet Hop", CideryId = 3 });
+            var feed = await repo.GetRecentActivityFeed(false, false, true, false);
+            Assert.Equal(new[] { "Test Cider", "Wet Hop" }, feed.Take(2).Select(ra => ra.CiderName));
+            Assert.Equal(feed.Count, feed.Select(ra => ra.Id).Distinct().Count());
         }
 
         [Fact]

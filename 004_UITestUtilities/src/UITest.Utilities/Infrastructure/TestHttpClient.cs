@@ -22,6 +22,7 @@ namespace UITest.Utilities.Infrastructure {
         private List<RecentActivity> _activityFeed = new List<RecentActivity>();
         private static readonly bool _isTestForManyCiders = false;  // Set to "true" to test a list of many ciders
         int _activityFeedFetchCount = 0;
+        int _lastActivityId = 99;  // activity ids are never reused, as the feed's paging by id needs
         private User _user;
         private PublicProfile _publicProfile;
         private Dictionary<string, string> _registeredAccountEmails = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -264,7 +265,7 @@ namespace UITest.Utilities.Infrastructure {
             };
             ciderInfo.ReviewList.Add(newRev);
             RecentActivity activity = new RecentActivity() {
-                Id = _activityFeed.Count() + 100,
+                Id = ++_lastActivityId,
                 Kind = ciderInfo.ReviewList.Count() == 1 ? RecentActivity.ActivityKind.FirstRatePlusReview : RecentActivity.ActivityKind.NewReview,
                 CiderId = ciderId,
                 CiderName = ciderInfo.Name,
@@ -351,13 +352,13 @@ namespace UITest.Utilities.Infrastructure {
             var places = new[] { _locationSchillingCiderHouse, _locationPccStore, _locationTietonBar };
             for (int i = 0; i < 110; i++) {
                 var (user, place, cider) = (_otherUsers[i % _otherUsers.Count], places[i % places.Length], _ciderTestObjects[i % _ciderTestObjects.Count]);
-                _activityFeed.Add(new RecentActivity() { Id = _activityFeed.Count() + 100, Kind = RecentActivity.ActivityKind.CiderCheckin, CiderId = cider.Id, CiderName = cider.Name,
+                _activityFeed.Add(new RecentActivity() { Id = ++_lastActivityId, Kind = RecentActivity.ActivityKind.CiderCheckin, CiderId = cider.Id, CiderName = cider.Name,
                     CideryId = cider.CideryId, CideryName = cider.CideryName, UserName = user.Username, UserId = user.UserId, UserLink = ProfileLink(user.UserId), UserScore = user.Score,
                     AtLocation = place.Name, AtLocationLink = new WebApiLinkModel() { TargetId = place.RetailPlaceId, Verb = "GET", Link = NetworkConstants.urlRetailPlaceInfo + "/" + place.RetailPlaceId } });
             }
 
             AddCiderReview((int)CiderIds.Gold, 20, "Dana", 42, 5m, "Good!", "Schilling");
-            _activityFeed.Add(new RecentActivity() { Id = _activityFeed.Count() + 100, Kind = RecentActivity.ActivityKind.NewTopRated, CiderId = (int)CiderIds.Gold, CiderName = "Gold",
+            _activityFeed.Add(new RecentActivity() { Id = ++_lastActivityId, Kind = RecentActivity.ActivityKind.NewTopRated, CiderId = (int)CiderIds.Gold, CiderName = "Gold",
                 CideryId = (int)CideryIds.Schilling, CideryName = "Schilling Cider", Description = "Overall" });
 
             _cideryDetailsTestObjects.First(c => c.CideryId == 1).TastingRoom = _locationTietonBar;
@@ -392,6 +393,9 @@ namespace UITest.Utilities.Infrastructure {
 
             if (ciders) {
                 _moreCiderDetailsTestObject.First(c => c.Id == model.SurvivorId).ReviewList.AddRange(_moreCiderDetailsTestObject.First(c => c.Id == model.ToMergeId).ReviewList);
+                var survivorEntry = _ciderTestObjects.First(c => c.Id == model.SurvivorId);
+                foreach (var ra in _activityFeed.Where(ra => ra.CiderId == model.ToMergeId))
+                    (ra.CiderId, ra.CiderName, ra.CideryId, ra.CideryName) = (survivorEntry.Id, survivorEntry.Name, survivorEntry.CideryId, survivorEntry.CideryName);
                 DeleteCider(model.ToMergeId);
                 _mergedCiders[model.ToMergeId] = model.SurvivorId;
             } else {
@@ -457,7 +461,7 @@ namespace UITest.Utilities.Infrastructure {
             cideryDetails.Ciders.Add(newCiderInfo);
             cideryDetails.CiderAvailability = _moreCiderDetailsTestObject.Where(c => c.Cidery.TargetId == cideryDetails.CideryId).Max(c => c.Availability);
             var activity = new RecentActivity() {
-                Id = _activityFeed.Count() + 100,
+                Id = ++_lastActivityId,
                 Kind = RecentActivity.ActivityKind.NewCider,
                 CiderId = newCiderInfo.Id,
                 CiderName = newCiderInfo.Name,
@@ -1094,10 +1098,10 @@ namespace UITest.Utilities.Infrastructure {
         private void PopulateManyCiderTestObjectsList() {
             if (_manyCiderTestObjects.Count != 0) {
                 var index = 0;
-                while (_manyCiderTestObjects.Contains(_ciderTestObjects[index]) && index < _ciderTestObjects.Count) {
+                while (index < _ciderTestObjects.Count && _manyCiderTestObjects.Contains(_ciderTestObjects[index])) {
                     index++;
                 }
-                if (!_manyCiderTestObjects.Contains(_ciderTestObjects[index])) {
+                if (index < _ciderTestObjects.Count && !_manyCiderTestObjects.Contains(_ciderTestObjects[index])) {
                     _manyCiderTestObjects.Add(_ciderTestObjects[index]);
                 }
                 return;
@@ -1334,7 +1338,8 @@ namespace UITest.Utilities.Infrastructure {
                 if(rev != null) {
                     rev.UpVotes++;
                     rev.UserVote++;
-                }
+                } else
+                    throw new HttpRequestException("404 (Not Found)");
                 result = new ReviewVoteResponseModel() { reviewId = rev.ReviewId, votes = rev.UpVotes };
             } else if (url.Contains("/clearvote/")) {
                 int revId = GetObjectIdFromUrl(url, _readUpdateDeleteReviewLink.Length+10);
@@ -1345,7 +1350,8 @@ namespace UITest.Utilities.Infrastructure {
                 if (rev != null) {
                     rev.UpVotes--;
                     rev.UserVote--;
-                }
+                } else
+                    throw new HttpRequestException("404 (Not Found)");
                 result = new ReviewVoteResponseModel() { reviewId = rev.ReviewId, votes = rev.UpVotes };
             } else {
                 if (url.StartsWith(_featuredMenuUrl + "item/")) {

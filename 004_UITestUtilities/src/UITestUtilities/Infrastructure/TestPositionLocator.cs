@@ -52,6 +52,7 @@ namespace UITest.Utilities.Infrastructure
         {
             _initialLatitude = latitude;
             _initialLongitude = longitude;
+            _currentPosition = null;
         }
 
         public Task WaitForInitializationAsync()
