@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using System.Net;
 using System.Net.Http.Headers;
@@ -14,11 +15,11 @@ namespace CalleVo.DataAccessLayer.Infrastructure
     public class CEHttpClient : ICEHttpClient
     {
         private static readonly String _keyValueIfTokenIsNull = "   ";
-        private static Dictionary<string, HttpClient> _clientDictionary = new Dictionary<string, HttpClient>();
-        private static Dictionary<string, HttpClient> _clientForImagesDictionary = new Dictionary<string, HttpClient>();
+        private static ConcurrentDictionary<string, HttpClient> _clientDictionary = new ConcurrentDictionary<string, HttpClient>();
+        private static ConcurrentDictionary<string, HttpClient> _clientForImagesDictionary = new ConcurrentDictionary<string, HttpClient>();
 
-        private SemaphoreSlim _lockForClientDictionary = new SemaphoreSlim(1);
-        private SemaphoreSlim _lockForClientForImagesDictionary = new SemaphoreSlim(1);
+        private static SemaphoreSlim _lockForClientDictionary = new SemaphoreSlim(1);
+        private static SemaphoreSlim _lockForClientForImagesDictionary = new SemaphoreSlim(1);
 
         private const int _maxRetryOfNetworkTimeout = 2;
         private INetworkingHelper _networkingHelper;
@@ -53,7 +54,7 @@ namespace CalleVo.DataAccessLayer.Infrastructure
                             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                         }
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                        _clientDictionary.Add(token, client);
+                        _clientDictionary[token] = client;
                     }
                 }
                 finally
@@ -77,7 +78,7 @@ namespace CalleVo.DataAccessLayer.Infrastructure
                         client = new HttpClient();
                         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                        _clientForImagesDictionary.Add(token, client);
+                        _clientForImagesDictionary[token] = client;
                     }
                 }
                 finally
