@@ -27,6 +27,13 @@ namespace CiderExpert.Tests
         }
 
         [Fact]
+        public async Task Images_AnErrorStatusIsAFailure()
+        {
+            var image = await new CEHttpClient(new CalleVo.Infrastructure.NetworkingHelper()).GetImage(ConsoleApp.Service.Value.Url + "images/none.jpg", "dana");
+            Assert.False(image.Succeeded);
+        }
+
+        [Fact]
         public void Urls_StartAtTheConfiguredServiceAndTakeTheirQueries()
         {
             var saved = Environment.GetEnvironmentVariable("CIDEREXPERT_API");

@@ -309,6 +309,7 @@ namespace CalleVo.DataAccessLayer.Infrastructure
             try
             {
                 var response = await client.GetAsync(urlImage).ConfigureAwait(false);
+                response.EnsureSuccessStatusCode();
                 result.Result = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                 result.Succeeded = true;
             }
