@@ -107,9 +107,9 @@ namespace CalleVo.DataAccessLayer.Infrastructure
                 DummyLength = (int)jsonContent.Headers.ContentLength.Value;
 
             var result = await DoRequestWithRetriesAsync(client, c => c.PostAsync(url, jsonContent));
+            UpdateNetworkingInfo(result.Succeeded, result.ErrorCode);
             if (!result.Succeeded)
                 throw result.Ex;
-            UpdateNetworkingInfo(result.Succeeded, result.ErrorCode);
             return result.Result;
         }
 
@@ -139,9 +139,9 @@ namespace CalleVo.DataAccessLayer.Infrastructure
                 DummyLength = (int)jsonContent.Headers.ContentLength.Value;
 
             var result = await DoRequestWithRetriesAsync(client, c => c.PutAsync(url, jsonContent));
+            UpdateNetworkingInfo(result.Succeeded, result.ErrorCode);
             if (!result.Succeeded)
                 throw result.Ex;
-            UpdateNetworkingInfo(result.Succeeded, result.ErrorCode);
             return result.Result;
         }
 
@@ -248,13 +248,17 @@ namespace CalleVo.DataAccessLayer.Infrastructure
                     result.ErrorMessage = hrex.Message;
                     result.Ex = hrex;
                     if (hrex.StatusCode == null) // no answer; an answer's status is already mapped
+                    {
                         result.ErrorCode = CEReturnCode.NetworkTimeout;
+                        done = ++retryCount >= _maxRetryOfNetworkTimeout;
+                    }
                 }
                 catch(TaskCanceledException tcex)
                 {
                     result.ErrorMessage = tcex.Message;
                     result.Ex = tcex;
                     result.ErrorCode = CEReturnCode.NetworkTimeout;
+                    done = ++retryCount >= _maxRetryOfNetworkTimeout;
                 }
                 catch (Exception ex)
                 {
@@ -328,7 +332,7 @@ namespace CalleVo.DataAccessLayer.Infrastructure
         {
             HttpClient client = await GetClient(token).ConfigureAwait(false);
 
-            var response = await client.GetAsync(urlBase + "?url=" + urlQRCode).ConfigureAwait(false);
+            var response = await client.GetAsync(urlBase + "?url=" + Uri.EscapeDataString(urlQRCode)).ConfigureAwait(false);
             HttpContent content = response.Content;
             string result = await content.ReadAsStringAsync().ConfigureAwait(false);
             return result;
@@ -351,7 +355,7 @@ namespace CalleVo.DataAccessLayer.Infrastructure
 
         public async Task<CEStatus<string>> PostForLoginAsync(string url, StringContent jsonContent, string clientId)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             jsonContent.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
             if (jsonContent.Headers.ContentLength.HasValue)
                 DummyLength = (int)jsonContent.Headers.ContentLength.Value;
