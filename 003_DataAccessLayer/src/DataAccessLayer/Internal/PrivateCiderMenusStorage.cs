@@ -133,7 +133,15 @@ namespace CalleVo.DataAccessLayer.Internal
 
         public void RemoveEventsForCider(IEnumerable<int> ciderIds)
         {
-            _privateCiderMenusStorage.RemoveFromDefaultList(ciderIds);
+            _lock.Wait();
+            try
+            {
+                _privateCiderMenusStorage.RemoveFromDefaultList(ciderIds);
+            }
+            finally
+            {
+                _lock.Release();
+            }
 
             // Lets just recreate the menu to adjust to any items that have been changed or sorted, etc
             if (_defaultCiderMenu.Count > 0)
