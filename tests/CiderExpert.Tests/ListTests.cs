@@ -61,6 +61,17 @@ namespace CiderExpert.Tests
         }
 
         [Fact]
+        public async Task CiderDetails_NamingANewerMetadataVersion_ReloadTheMetadata()
+        {
+            var repo = await _layer.Start();
+            var gold = await repo.GetCider(6);
+            Assert.DoesNotContain((await repo.GetCiderCategoryMetadataAsync()).Properties, c => c.Name == "Apple: Ice");
+            _layer.Service.AddCiderCategory("Apple: Ice");
+            await repo.GetMoreCiderDetails("test", gold);
+            Assert.Contains((await repo.GetCiderCategoryMetadataAsync()).Properties, c => c.Name == "Apple: Ice");
+        }
+
+        [Fact]
         public async Task Caches_SurviveARestartWithoutTheService()
         {
             var repo = await _layer.Start();

@@ -874,7 +874,7 @@ namespace CalleVo.DataAccessLayer.Data
 				}
 
 				// If metadata was updated, or we don't have it, reload it
-				if (_currentMetadataVersion < details.MetadataVersion && _metaDataTask == null)
+				if (_currentMetadataVersion < details.MetadataVersion && (_metaDataTask == null || _metaDataTask.IsCompleted))
 					StartMetaDataLoad();
 
 				if (_metaDataTask != null)

@@ -1175,6 +1175,13 @@ namespace UITest.Utilities.Infrastructure {
             }
         }
 
+        // A new cider category: the metadata goes to its next version, which the cider details then name
+        public void AddCiderCategory(string name) {
+            _ciderMetaData.Categories.Add(new CiderCategory() { CategoryId = _ciderMetaData.Categories.Max(c => c.CategoryId) + 1, Name = name, DisplayOrder = _ciderMetaData.Categories.Count + 1 });
+            _ciderMetaData.Version++;
+            _moreCiderDetailsTestObject.ForEach(d => d.MetadataVersion = _ciderMetaData.Version);
+        }
+
         async Task<string> ICEHttpClient.UploadImageUser(string urlUploadImage, byte[] newImage, string token) {
             if (urlUploadImage.StartsWith(_ciderUrlTemplate))
                 return JsonConvert.SerializeObject(AddCiderImage(GetObjectIdFromUrl(urlUploadImage, _ciderUrlTemplate.Length), newImage));
