@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using CalleVo.DataAccessLayer.Utility;
 using CalleVo.DataAccessLayer.JsonModel;
 using CalleVo.DataAccessLayer.PublicModel;
 using Xunit;
@@ -40,6 +41,8 @@ namespace CiderExpert.Tests
             Assert.Equal(new[] { "Blossom Nectar", "Precipice Perry Pear Cider" }, await Ciders("tieton"));
             Assert.Equal(new[] { "Precipice Perry Pear Cider" }, await Ciders("Perry", "TIETON"));
             Assert.Empty(await Ciders("gold", "tieton"));
+            // a cidery whose country the location metadata lacks is left out
+            await SQLDatabase.Current.InsertOrUpdateCideries(new[] { new CideryListEntryModel { CideryId = 99, Name = "Seattle Cidre", City = "Seattle", CountryId = 9 } });
             Assert.Equal(new[] { "Schilling Cider" }, (await repo.GetFilteredListOfCideriesAsync(new[] { "seattle" })).Result.Select(c => c.Name));
         }
 

@@ -176,7 +176,8 @@ namespace CalleVo.Data.Internal
                             _cache[cListEntry.CideryId] = cidery;
                         }
                     }
-                    resultList.Add(cidery);
+                    if (cidery != null)
+                        resultList.Add(cidery);
                 }
             }
             finally
