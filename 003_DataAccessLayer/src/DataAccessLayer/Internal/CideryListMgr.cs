@@ -152,7 +152,7 @@ namespace CalleVo.Data.Internal
                 await UpdateFromServer (forceReload: forceReload);
                 _lastReloadRequest = DateTime.Now;
             }
-            return true;
+            return _locationMetadata != null;
         }
 
         public async Task<CEStatus<IEnumerable<Cidery>>> GetFilteredListOfCideriesAsync (string[] searchTerms)
