@@ -1148,7 +1148,7 @@ namespace CalleVo.DataAccessLayer.Data
 
 			foreach (var n in notificationsModel.NewReviewVotes)
 			{
-				var rev = profile.Reviews.FirstOrDefault(r => r.ReviewId == n.ReviewId);
+				var rev = profile?.Reviews.FirstOrDefault(r => r.ReviewId == n.ReviewId);
 				if (rev == null)
 					continue;
 				Cider cider = await GetCiderNoLoad(rev.CiderId);
@@ -1167,7 +1167,7 @@ namespace CalleVo.DataAccessLayer.Data
 
 			foreach (var n in notificationsModel.RecentSeenReviewVotes)
 			{
-				var rev = profile.Reviews.FirstOrDefault(r => r.ReviewId == n.ReviewId);
+				var rev = profile?.Reviews.FirstOrDefault(r => r.ReviewId == n.ReviewId);
 				if (rev == null)
 					continue;
 				Cider cider = await GetCiderNoLoad(rev.CiderId);
