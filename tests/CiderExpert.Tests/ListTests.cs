@@ -75,6 +75,16 @@ namespace CiderExpert.Tests
         }
 
         [Fact]
+        public async Task Boozemark_WithoutTheService_LeavesTheWishlist()
+        {
+            var repo = await _layer.Start();
+            var gold = await repo.GetCider(6);
+            _layer.Unreachable = true;
+            await gold.SetWishlistFlag(true);
+            Assert.DoesNotContain(gold, repo.GetCiderWishlist());
+        }
+
+        [Fact]
         public async Task Caches_SurviveARestartWithoutTheService()
         {
             var repo = await _layer.Start();

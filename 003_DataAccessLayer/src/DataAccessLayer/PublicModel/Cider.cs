@@ -221,6 +221,8 @@ namespace CalleVo.DataAccessLayer.PublicModel
         public async Task<string> AddReview(string review, ILocationCheckIn tagLocation)
         {
             var details = await GetDetailsAsync(nameof(AddReview)).ConfigureAwait(false);
+            if (details == null)
+                throw new Exception("AddReview: the details of cider " + CiderId.ToString() + " could not be loaded");
             string link = await _repo.PostReview(review, tagLocation, details.NewReview).ConfigureAwait(false);
             await GetDetailsAsync(nameof(AddReview), forceReload: true).ConfigureAwait(false);
             return link;
@@ -308,6 +310,8 @@ namespace CalleVo.DataAccessLayer.PublicModel
         public async Task SetWishlistFlag(bool toState)
         {
             var details = await GetDetailsAsync(nameof(SetWishlistFlag)).ConfigureAwait(false);
+            if (details == null)
+                return;
             await _repo.SetWishlistState(this, toState, details.Wishlist).ConfigureAwait(false);
             details.IsInWishlist = toState;
         }
@@ -315,6 +319,8 @@ namespace CalleVo.DataAccessLayer.PublicModel
         public async Task SendRecommendationFeedback(FeedbackKind kind)
         {
             var details = await GetDetailsAsync(nameof(SendRecommendationFeedback)).ConfigureAwait(false);
+            if (details == null)
+                return;
             await _repo.SendRecommendationFeedback(kind, details.CERecoFeedback.Link).ConfigureAwait(false);
         }
 
@@ -322,6 +328,8 @@ namespace CalleVo.DataAccessLayer.PublicModel
         public async Task<CEStatus<string>> SubmitEdit(EditCiderModel model)
         {
             var details = await GetDetailsAsync(nameof(SubmitEdit)).ConfigureAwait(false);
+            if (details == null)
+                return new CEStatus<string>() { Succeeded = false };
             var response = await _repo.EditCider(details.Edit2, model).ConfigureAwait(false);
             var result = new CEStatus<string>() { Succeeded = response.Succeeded, ErrorCode = response.ErrorCode, ErrorMessage = response.ErrorMessage, Ex = response.Ex };
             if (response.Succeeded)
