@@ -75,6 +75,6 @@ namespace CalleVo.DataAccessLayer.PublicModel
             get { return IsRatedByUser ? UserLike : AvgLike; }
         }
 
-        public bool HasDescription => string.IsNullOrWhiteSpace(Item.ItemDesc);
+        public bool HasDescription => !string.IsNullOrWhiteSpace(Item.ItemDesc);
     }
 }
