@@ -80,7 +80,7 @@ namespace DataAccessLayer
 
         public async Task<LeaderBoard> GetLeaderBoardAsync (bool forceReload = false)
         {
-            if (_leaderBoard == null || DataUtilities.ShouldRefreshList (_lastRefreshTime)) {
+            if (forceReload || _leaderBoard == null || DataUtilities.ShouldRefreshList (_lastRefreshTime)) {
                 await LoadLeaderBoard ();
             }
             return _leaderBoard;
@@ -112,8 +112,10 @@ namespace DataAccessLayer
             await _firstLoad.ConfigureAwait (continueOnCapturedContext: false);
             var leaderBoardUpdateObj = new PersonalLeaderboardUpdate () { action = 3, entry = user, entryId = userId };
             var response = await _serviceWrapper.PostNewObject<PersonalLeaderboardUpdate>(NetworkConstants.urlPersonalLeaderboardUpdate, leaderBoardUpdateObj, true).ConfigureAwait (continueOnCapturedContext: false);
+            if (!response.Succeeded)
+                return null;
 
-            _leaderBoard.personal.Remove (_leaderBoard.personal.Find(l => string.Equals(l.username, user)));
+            await _repo.InvokeOnUIThread(() => _leaderBoard.personal.Remove (_leaderBoard.personal.Find(l => string.Equals(l.username, user))));
             return _leaderBoard.personal;
         }
 

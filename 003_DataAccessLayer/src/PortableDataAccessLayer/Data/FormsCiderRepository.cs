@@ -1394,6 +1394,8 @@ namespace CalleVo.DataAccessLayer.Data
 				{
 					targetUserId = followedUser.userprofile.TargetId;
 					result = await _leaderListMgr.DeleteUserFromPersonalLeaderBoard(user, targetUserId);
+					if (result == null)
+						return result;
 				}
 			}
 			if (targetUserId != 0)
