@@ -79,7 +79,7 @@ namespace CalleVo.DataAccessLayer.Data
 		{
 			_platform = platform;
 			_serviceWrapper = serviceWrapper;
-			_telemetry = new AnalyticsCoordinator(CEServiceResolver.GetAnalyticsServices());
+			_telemetry = telemetry;
 			InvokeOnUIThread = invokeOnMainThread;
 
 			_locationTracker = new LocationTracker(this, _serviceWrapper, _telemetry, positionLocator);
