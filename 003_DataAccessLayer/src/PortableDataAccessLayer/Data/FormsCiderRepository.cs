@@ -486,7 +486,7 @@ namespace CalleVo.DataAccessLayer.Data
 
 		public async Task SetProfilePictureToDefault(string defaultPictureUrl)
 		{
-			string url = NetworkConstants.urlUploadNewProfileImage + "?d=" + defaultPictureUrl;
+			string url = NetworkConstants.urlUploadNewProfileImage + "?d=" + Uri.EscapeDataString(defaultPictureUrl);
 			await _serviceWrapper.PostAsync(url, "SetProfilePictureToDefault").ConfigureAwait(false);
 			var publicProfile = await CurrentUser.UpdateTokenAndGetPublicProfile(this, true, false).ConfigureAwait(false);
 			publicProfile.ProfilePic = defaultPictureUrl;
@@ -1476,7 +1476,7 @@ namespace CalleVo.DataAccessLayer.Data
 		{
 			string searchUrl = NetworkConstants.urlSearchCideriesThatShipToLocation;
 			if (!string.IsNullOrWhiteSpace(usState))
-				searchUrl += "?countryId=1&state=" + usState;
+				searchUrl += "?countryId=1&state=" + Uri.EscapeDataString(usState);
 			else
 				searchUrl += "?countryId=" + countryId.ToString();
 

@@ -890,7 +890,7 @@ namespace UITest.Utilities.Infrastructure {
 
         Task<CEStatus<string>> ICEHttpClient.PostAsync(string url, string token) {
             if (url.StartsWith(NetworkConstants.urlUploadNewProfileImage + "?d=")) {
-                string picture = url.Substring(NetworkConstants.urlUploadNewProfileImage.Length + 3);
+                string picture = Uri.UnescapeDataString(url.Substring(NetworkConstants.urlUploadNewProfileImage.Length + 3));
                 if (!_defaultProfileImages.Contains(picture))
                     return Task.FromResult(new CEStatus<string>() { Succeeded = false, ErrorCode = CEReturnCode.BadServerRequest, ErrorMessage = "Not a default picture: " + picture });
                 AddAccountEdit(token, (user, profile) => profile.ProfilePic = picture);
