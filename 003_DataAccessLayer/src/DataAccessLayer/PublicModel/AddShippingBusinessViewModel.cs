@@ -150,7 +150,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
         {
             get
             {
-                return !string.IsNullOrWhiteSpace(ShipsToCountriesTextToDisplay);
+                return AllCountriesThatShip.Any(c => c.Ships);
             }
         }
 
@@ -172,7 +172,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
         {
             get
             {
-                return !string.IsNullOrWhiteSpace(ShipsToUSStatesTextToDisplay);
+                return AllUSStatesList.Any(s => s.Ships);
             }
         }
 

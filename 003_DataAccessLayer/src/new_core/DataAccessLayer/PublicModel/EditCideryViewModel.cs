@@ -360,7 +360,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
             return result;
          }
       }
-      public bool DisplayShipsToUSStatesList => !string.IsNullOrWhiteSpace(ShipsToUSStatesTextToDisplay);
+      public bool DisplayShipsToUSStatesList => AllUSStatesList.Any(s => s.Ships);
 
       public class ShipsToCountryViewModel : ViewModelBase
       {
@@ -390,7 +390,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
             return result;
          }
       }
-      public bool DisplayShipsToCountriesList => !string.IsNullOrWhiteSpace(ShipsToCountriesTextToDisplay);
+      public bool DisplayShipsToCountriesList => AllCountriesThatShip.Any(c => c.Ships);
 
       #endregion
    }
