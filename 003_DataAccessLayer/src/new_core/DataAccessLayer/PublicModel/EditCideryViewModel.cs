@@ -16,7 +16,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
       private string _cideryName;
 
       // Country List
-      private int _selectedCountryIndex;
+      private int _selectedCountryIndex = -1;
 
       // State/Province List
       private StatesInCountryInfoModel.StateInfo[] _stateList;
