@@ -140,6 +140,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
             set
             {
                 SetMonitoredProperty(ref _tastingRoomForCideryObject, value);
+                _locationIsTastingRoomTextToDisplay = null;
                 OnPropertyChanged(nameof(LocationIsTastingRoomTextToDisplay));
                 OnPropertyChanged(nameof(DisplayLocationTastingRoomDetails));
             }

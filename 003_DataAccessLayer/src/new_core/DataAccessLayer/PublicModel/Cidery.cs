@@ -98,7 +98,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
 
       protected void MonitorAddressPropertyChanges(object sender, System.ComponentModel.PropertyChangedEventArgs args)
       {
-         if (args.PropertyName == nameof(City) || args.PropertyName == nameof(State))
+         if (args.PropertyName == nameof(City) || args.PropertyName == nameof(State) || args.PropertyName == nameof(CountryId))
          {
             _addressString = null;
             OnPropertyChanged(nameof(AddressString));
@@ -151,7 +151,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
       public async Task<MoreCideryInfoObject> GetDetailsAsync(string fromInfoString, bool forceReload = false)
       {
          if (_details == null || forceReload)
-            _details = await _repo.GetMoreCideryDetails(fromInfoString, CideryId).ConfigureAwait(continueOnCapturedContext: false);
+            Details = await _repo.GetMoreCideryDetails(fromInfoString, CideryId).ConfigureAwait(continueOnCapturedContext: false);
          return _details;
       }
 
