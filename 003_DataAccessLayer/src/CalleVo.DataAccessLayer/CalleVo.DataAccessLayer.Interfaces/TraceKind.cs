@@ -6,7 +6,7 @@ namespace CalleVo.DataAccessLayer.Interfaces
         None = 0,
         LocationTracker = 1,
         SearchPageCrashTracker = 2,
-        WebRequestTracker = 3,
+        WebRequestTracker = 32,
         General = 4,
         Analytics = 8,
         Startup = 16

@@ -324,7 +324,8 @@ namespace CalleVo.DataAccessLayer.Internal
                 {
                     locationList = Newtonsoft.Json.JsonConvert.DeserializeObject<LocationLists>(getResponse.Result);
                     // filter out only location for direct mapping
-                    locationList.Known = locationList.Known.Where(l => !l.IsEventOnly).ToList();
+                    if (locationList != null)
+                        locationList.Known = locationList.Known.Where(l => !l.IsEventOnly).ToList();
                 }
                 else // failure, log it
                 {

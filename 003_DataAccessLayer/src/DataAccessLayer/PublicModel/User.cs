@@ -115,7 +115,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
             {
                 NotificationsSeenAt = profile.Timestamp,
             };
-            await repo.UpdateUserAccountAsync(AccountUpdate, updateModel, _publicProfile, false).ConfigureAwait(false);
+            await repo.UpdateUserAccountAsync(AccountUpdate, updateModel, profile, false).ConfigureAwait(false);
         }
 
         public void SetPublicUser(PublicProfile profile)
