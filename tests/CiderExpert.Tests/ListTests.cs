@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using CalleVo.DataAccessLayer.Utility;
 using CalleVo.DataAccessLayer.JsonModel;
 using CalleVo.DataAccessLayer.PublicModel;
 using Xunit;
@@ -47,6 +48,8 @@ namespace CiderExpert.Tests
             Assert.Equal(new[] { "Blossom Nectar", "Precipice Perry Pear Cider" }, await Ciders("tieton"));
             Assert.Equal(new[] { "Precipice Perry Pear Cider" }, await Ciders("Perry", "TIETON"));
             Assert.Empty(await Ciders("gold", "tieton"));
+            // a cidery whose country the location metadata lacks is left out
+            await SQLDatabase.Current.InsertOrUpdateCideries(new[] { new CideryListEntryModel { CideryId = 99, Name = "Seattle Cidre", City = "Seattle", CountryId = 9 } });
             Assert.Equal(new[] { "Schilling Cider" }, (await repo.GetFilteredListOfCideriesAsync(new[] { "seattle" })).Result.Select(c => c.Name));
         }
 
@@ -65,6 +68,27 @@ namespace CiderExpert.Tests
             Assert.True(await repo.FollowOrUnfollowCideryAsync(schilling, false));
             Assert.False(details.UserFollows);
             Assert.DoesNotContain(3, repo.CurrentUser.IsFollowingCideryIds);
+        }
+
+        [Fact]
+        public async Task CiderDetails_NamingANewerMetadataVersion_ReloadTheMetadata()
+        {
+            var repo = await _layer.Start();
+            var gold = await repo.GetCider(6);
+            Assert.DoesNotContain((await repo.GetCiderCategoryMetadataAsync()).Properties, c => c.Name == "Apple: Ice");
+            _layer.Service.AddCiderCategory("Apple: Ice");
+            await repo.GetMoreCiderDetails("test", gold);
+            Assert.Contains((await repo.GetCiderCategoryMetadataAsync()).Properties, c => c.Name == "Apple: Ice");
+        }
+
+        [Fact]
+        public async Task Boozemark_WithoutTheService_LeavesTheWishlist()
+        {
+            var repo = await _layer.Start();
+            var gold = await repo.GetCider(6);
+            _layer.Unreachable = true;
+            await gold.SetWishlistFlag(true);
+            Assert.DoesNotContain(gold, repo.GetCiderWishlist());
         }
 
         [Fact]

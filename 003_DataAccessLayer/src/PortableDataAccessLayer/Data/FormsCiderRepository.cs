@@ -79,7 +79,7 @@ namespace CalleVo.DataAccessLayer.Data
 		{
 			_platform = platform;
 			_serviceWrapper = serviceWrapper;
-			_telemetry = new AnalyticsCoordinator(CEServiceResolver.GetAnalyticsServices());
+			_telemetry = telemetry;
 			InvokeOnUIThread = invokeOnMainThread;
 
 			_locationTracker = new LocationTracker(this, _serviceWrapper, _telemetry, positionLocator);
@@ -486,7 +486,7 @@ namespace CalleVo.DataAccessLayer.Data
 
 		public async Task SetProfilePictureToDefault(string defaultPictureUrl)
 		{
-			string url = NetworkConstants.urlUploadNewProfileImage + "?d=" + defaultPictureUrl;
+			string url = NetworkConstants.urlUploadNewProfileImage + "?d=" + Uri.EscapeDataString(defaultPictureUrl);
 			await _serviceWrapper.PostAsync(url, "SetProfilePictureToDefault").ConfigureAwait(false);
 			var publicProfile = await CurrentUser.UpdateTokenAndGetPublicProfile(this, true, false).ConfigureAwait(false);
 			publicProfile.ProfilePic = defaultPictureUrl;
@@ -874,7 +874,7 @@ namespace CalleVo.DataAccessLayer.Data
 				}
 
 				// If metadata was updated, or we don't have it, reload it
-				if (_currentMetadataVersion < details.MetadataVersion && _metaDataTask == null)
+				if (_currentMetadataVersion < details.MetadataVersion && (_metaDataTask == null || _metaDataTask.IsCompleted))
 					StartMetaDataLoad();
 
 				if (_metaDataTask != null)
@@ -1148,7 +1148,7 @@ namespace CalleVo.DataAccessLayer.Data
 
 			foreach (var n in notificationsModel.NewReviewVotes)
 			{
-				var rev = profile.Reviews.FirstOrDefault(r => r.ReviewId == n.ReviewId);
+				var rev = profile?.Reviews.FirstOrDefault(r => r.ReviewId == n.ReviewId);
 				if (rev == null)
 					continue;
 				Cider cider = await GetCiderNoLoad(rev.CiderId);
@@ -1167,7 +1167,7 @@ namespace CalleVo.DataAccessLayer.Data
 
 			foreach (var n in notificationsModel.RecentSeenReviewVotes)
 			{
-				var rev = profile.Reviews.FirstOrDefault(r => r.ReviewId == n.ReviewId);
+				var rev = profile?.Reviews.FirstOrDefault(r => r.ReviewId == n.ReviewId);
 				if (rev == null)
 					continue;
 				Cider cider = await GetCiderNoLoad(rev.CiderId);
@@ -1394,6 +1394,8 @@ namespace CalleVo.DataAccessLayer.Data
 				{
 					targetUserId = followedUser.userprofile.TargetId;
 					result = await _leaderListMgr.DeleteUserFromPersonalLeaderBoard(user, targetUserId);
+					if (result == null)
+						return result;
 				}
 			}
 			if (targetUserId != 0)
@@ -1474,7 +1476,7 @@ namespace CalleVo.DataAccessLayer.Data
 		{
 			string searchUrl = NetworkConstants.urlSearchCideriesThatShipToLocation;
 			if (!string.IsNullOrWhiteSpace(usState))
-				searchUrl += "?countryId=1&state=" + usState;
+				searchUrl += "?countryId=1&state=" + Uri.EscapeDataString(usState);
 			else
 				searchUrl += "?countryId=" + countryId.ToString();
 

@@ -894,7 +894,7 @@ namespace UITest.Utilities.Infrastructure {
 
         Task<CEStatus<string>> ICEHttpClient.PostAsync(string url, string token) {
             if (url.StartsWith(NetworkConstants.urlUploadNewProfileImage + "?d=")) {
-                string picture = url.Substring(NetworkConstants.urlUploadNewProfileImage.Length + 3);
+                string picture = Uri.UnescapeDataString(url.Substring(NetworkConstants.urlUploadNewProfileImage.Length + 3));
                 if (!_defaultProfileImages.Contains(picture))
                     return Task.FromResult(new CEStatus<string>() { Succeeded = false, ErrorCode = CEReturnCode.BadServerRequest, ErrorMessage = "Not a default picture: " + picture });
                 AddAccountEdit(token, (user, profile) => profile.ProfilePic = picture);
@@ -1177,6 +1177,13 @@ namespace UITest.Utilities.Infrastructure {
                     };
                 }
             }
+        }
+
+        // A new cider category: the metadata goes to its next version, which the cider details then name
+        public void AddCiderCategory(string name) {
+            _ciderMetaData.Categories.Add(new CiderCategory() { CategoryId = _ciderMetaData.Categories.Max(c => c.CategoryId) + 1, Name = name, DisplayOrder = _ciderMetaData.Categories.Count + 1 });
+            _ciderMetaData.Version++;
+            _moreCiderDetailsTestObject.ForEach(d => d.MetadataVersion = _ciderMetaData.Version);
         }
 
         async Task<string> ICEHttpClient.UploadImageUser(string urlUploadImage, byte[] newImage, string token) {

@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using System.Net;
 using System.Net.Http.Headers;
@@ -14,11 +15,11 @@ namespace CalleVo.DataAccessLayer.Infrastructure
     public class CEHttpClient : ICEHttpClient
     {
         private static readonly String _keyValueIfTokenIsNull = "   ";
-        private static Dictionary<string, HttpClient> _clientDictionary = new Dictionary<string, HttpClient>();
-        private static Dictionary<string, HttpClient> _clientForImagesDictionary = new Dictionary<string, HttpClient>();
+        private static ConcurrentDictionary<string, HttpClient> _clientDictionary = new ConcurrentDictionary<string, HttpClient>();
+        private static ConcurrentDictionary<string, HttpClient> _clientForImagesDictionary = new ConcurrentDictionary<string, HttpClient>();
 
-        private SemaphoreSlim _lockForClientDictionary = new SemaphoreSlim(1);
-        private SemaphoreSlim _lockForClientForImagesDictionary = new SemaphoreSlim(1);
+        private static SemaphoreSlim _lockForClientDictionary = new SemaphoreSlim(1);
+        private static SemaphoreSlim _lockForClientForImagesDictionary = new SemaphoreSlim(1);
 
         private const int _maxRetryOfNetworkTimeout = 2;
         private INetworkingHelper _networkingHelper;
@@ -53,7 +54,7 @@ namespace CalleVo.DataAccessLayer.Infrastructure
                             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                         }
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                        _clientDictionary.Add(token, client);
+                        _clientDictionary[token] = client;
                     }
                 }
                 finally
@@ -77,7 +78,7 @@ namespace CalleVo.DataAccessLayer.Infrastructure
                         client = new HttpClient();
                         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                        _clientForImagesDictionary.Add(token, client);
+                        _clientForImagesDictionary[token] = client;
                     }
                 }
                 finally
@@ -106,9 +107,9 @@ namespace CalleVo.DataAccessLayer.Infrastructure
                 DummyLength = (int)jsonContent.Headers.ContentLength.Value;
 
             var result = await DoRequestWithRetriesAsync(client, c => c.PostAsync(url, jsonContent));
+            UpdateNetworkingInfo(result.Succeeded, result.ErrorCode);
             if (!result.Succeeded)
                 throw result.Ex;
-            UpdateNetworkingInfo(result.Succeeded, result.ErrorCode);
             return result.Result;
         }
 
@@ -138,9 +139,9 @@ namespace CalleVo.DataAccessLayer.Infrastructure
                 DummyLength = (int)jsonContent.Headers.ContentLength.Value;
 
             var result = await DoRequestWithRetriesAsync(client, c => c.PutAsync(url, jsonContent));
+            UpdateNetworkingInfo(result.Succeeded, result.ErrorCode);
             if (!result.Succeeded)
                 throw result.Ex;
-            UpdateNetworkingInfo(result.Succeeded, result.ErrorCode);
             return result.Result;
         }
 
@@ -247,13 +248,17 @@ namespace CalleVo.DataAccessLayer.Infrastructure
                     result.ErrorMessage = hrex.Message;
                     result.Ex = hrex;
                     if (hrex.StatusCode == null) // no answer; an answer's status is already mapped
+                    {
                         result.ErrorCode = CEReturnCode.NetworkTimeout;
+                        done = ++retryCount >= _maxRetryOfNetworkTimeout;
+                    }
                 }
                 catch(TaskCanceledException tcex)
                 {
                     result.ErrorMessage = tcex.Message;
                     result.Ex = tcex;
                     result.ErrorCode = CEReturnCode.NetworkTimeout;
+                    done = ++retryCount >= _maxRetryOfNetworkTimeout;
                 }
                 catch (Exception ex)
                 {
@@ -308,6 +313,7 @@ namespace CalleVo.DataAccessLayer.Infrastructure
             try
             {
                 var response = await client.GetAsync(urlImage).ConfigureAwait(false);
+                response.EnsureSuccessStatusCode();
                 result.Result = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                 result.Succeeded = true;
             }
@@ -326,7 +332,7 @@ namespace CalleVo.DataAccessLayer.Infrastructure
         {
             HttpClient client = await GetClient(token).ConfigureAwait(false);
 
-            var response = await client.GetAsync(urlBase + "?url=" + urlQRCode).ConfigureAwait(false);
+            var response = await client.GetAsync(urlBase + "?url=" + Uri.EscapeDataString(urlQRCode)).ConfigureAwait(false);
             HttpContent content = response.Content;
             string result = await content.ReadAsStringAsync().ConfigureAwait(false);
             return result;
@@ -349,7 +355,7 @@ namespace CalleVo.DataAccessLayer.Infrastructure
 
         public async Task<CEStatus<string>> PostForLoginAsync(string url, StringContent jsonContent, string clientId)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             jsonContent.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
             if (jsonContent.Headers.ContentLength.HasValue)
                 DummyLength = (int)jsonContent.Headers.ContentLength.Value;

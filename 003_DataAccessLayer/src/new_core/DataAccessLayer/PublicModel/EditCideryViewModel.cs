@@ -16,7 +16,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
       private string _cideryName;
 
       // Country List
-      private int _selectedCountryIndex;
+      private int _selectedCountryIndex = -1;
 
       // State/Province List
       private StatesInCountryInfoModel.StateInfo[] _stateList;
@@ -360,7 +360,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
             return result;
          }
       }
-      public bool DisplayShipsToUSStatesList => !string.IsNullOrWhiteSpace(ShipsToUSStatesTextToDisplay);
+      public bool DisplayShipsToUSStatesList => AllUSStatesList.Any(s => s.Ships);
 
       public class ShipsToCountryViewModel : ViewModelBase
       {
@@ -390,7 +390,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
             return result;
          }
       }
-      public bool DisplayShipsToCountriesList => !string.IsNullOrWhiteSpace(ShipsToCountriesTextToDisplay);
+      public bool DisplayShipsToCountriesList => AllCountriesThatShip.Any(c => c.Ships);
 
       #endregion
    }
