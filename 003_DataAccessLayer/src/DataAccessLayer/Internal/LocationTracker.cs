@@ -49,7 +49,8 @@ namespace CalleVo.DataAccessLayer.Internal
 
             Task.Run(async () =>
             {
-                await InitializeLocation(true).ConfigureAwait(false);
+                try { await InitializeLocation(true).ConfigureAwait(false); }
+                catch (Exception ex) { _repo.ReportException("InitializeLocationFailure", ex, ErrorSeverity.Warning); }
             });
         }
 
@@ -57,7 +58,8 @@ namespace CalleVo.DataAccessLayer.Internal
         {
             Task.Run(async () =>
             {
-                await InitializeLocation(false).ConfigureAwait(false);
+                try { await InitializeLocation(false).ConfigureAwait(false); }
+                catch (Exception ex) { _repo.ReportException("InitializeLocationFailure", ex, ErrorSeverity.Warning); }
             });
         }
         public bool HasLocationId()

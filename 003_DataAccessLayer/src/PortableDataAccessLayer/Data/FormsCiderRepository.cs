@@ -1348,6 +1348,9 @@ namespace CalleVo.DataAccessLayer.Data
 			{
 				result.ErrorCode = jsonString.ErrorCode;
 				result.ErrorMessage = jsonString.ErrorMessage;
+			}
+			if (!result.Succeeded)
+			{
 				// PUT back the original state
 				if (upVote)
 					_reviewUpVoteManager.DownvoteReview(reviewId, ciderId);
