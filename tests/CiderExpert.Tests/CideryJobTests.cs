@@ -139,6 +139,12 @@ namespace CiderExpert.Tests
                 Assert.Contains("1  Likes", app.Session.Tap("LikeLayout"));
                 Assert.Contains("1  Following", app.Session.Tap("FollowLayout"));
                 Assert.Contains("0  Following", app.Session.Tap("FollowLayout"));
+                // after the ciders list's pull to refresh the counts still go back and forth by one
+                app.Session.Tap("tap to pull to refresh");
+                Assert.Contains("0  Likes", app.Session.Tap("LikeLayout"));
+                Assert.Contains("1  Likes", app.Session.Tap("LikeLayout"));
+                app.Session.Tap("FollowLayout");
+                Assert.Contains("0  Following", app.Session.Tap("FollowLayout"));
                 app.Session.Tap("TwitterImg");
                 app.Session.Tap("WebsiteLbl");
                 Assert.Contains("[open] https://twitter.com/SchillingCider", app.Session.Printed);

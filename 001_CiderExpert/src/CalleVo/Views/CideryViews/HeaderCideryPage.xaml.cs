@@ -128,12 +128,14 @@ namespace CalleVo.Views.CideryViews
             {
                 try
                 {
-                    UserLikeCount.Text = _details.UserLikes ? (_details.NumLikes - 1).ToString() : (_details.NumLikes + 1).ToString();
+                    _details.NumLikes += _details.UserLikes ? -1 : 1;
+                    UserLikeCount.Text = _details.NumLikes.ToString();
                     _details.UserLikes = !_details.UserLikes;
                     bool success = await _data.LikeOrUnlikeCideryAsync(_cidery, _details.UserLikes);
                     if (!success)
                     {
                         await _enclosingPage.DisplayAlert("Network failure", "Unable to retrieve information from server. Please try again later.", "Ok");
+                        _details.NumLikes += _details.UserLikes ? -1 : 1;
                         UserLikeCount.Text = _details.NumLikes.ToString();
                         _details.UserLikes = !_details.UserLikes;
                     }
@@ -151,12 +153,14 @@ namespace CalleVo.Views.CideryViews
             {
                 try
                 {
-                    UserFollCount.Text = _details.UserFollows ? (_details.NumFollowers - 1).ToString() : (_details.NumFollowers + 1).ToString();
+                    _details.NumFollowers += _details.UserFollows ? -1 : 1;
+                    UserFollCount.Text = _details.NumFollowers.ToString();
                     _details.UserFollows = !_details.UserFollows;
                     bool success = await _data.FollowOrUnfollowCideryAsync(_cidery, _details.UserFollows);
                     if (!success)
                     {
                         await _enclosingPage.DisplayAlert("Network failure", "Unable to retrieve information from server. Please try again later.", "Ok");
+                        _details.NumFollowers += _details.UserFollows ? -1 : 1;
                         UserFollCount.Text = _details.NumFollowers.ToString();
                         _details.UserFollows = !_details.UserFollows;
                     }
