@@ -24,6 +24,9 @@ namespace CiderExpert.Server
         // The fake answering the requests; a new one may take its place (a fresh service state on the same URL)
         public TestHttpClient Service { get; set; } = new TestHttpClient();
 
+        // The requests whose URL it names get no answer, as over a dropped network (null: every request is answered)
+        public Func<string, bool> Unreachable { get; set; }
+
         public string Url { get; }
 
         private ServiceStandIn(string urlPrefix, Action<string> log)
@@ -83,6 +86,11 @@ namespace CiderExpert.Server
             var request = context.Request;
             // the URL as the client wrote it: TestHttpClient compares it with the NetworkConstants URLs
             string url = request.Url.GetLeftPart(UriPartial.Authority) + request.RawUrl;
+            if (Unreachable != null && Unreachable(url))
+            {
+                context.Response.Abort();
+                return;
+            }
             int status;
             string body;
             await _serviceLock.WaitAsync().ConfigureAwait(false);

@@ -29,6 +29,7 @@ namespace CiderExpert.Tests
         {
             _createApp = createApp ?? (() => new App());
             Service.Value.Service = new TestHttpClient();
+            Service.Value.Unreachable = null;
             Start();
         }
 

@@ -135,6 +135,11 @@ namespace CiderExpert.Tests
                 Assert.Contains("Eaglemount Wine & Cider", place);
                 app.Session.Tap("708 N 34th St, Seattle, WA");
                 Assert.Contains("[open] geo:0,0?q=708 N 34th St, Seattle, WA(Schilling Cider House)", app.Session.Printed);
+                // a cidery that fails to load leaves no busy indicator over the place once the alert is answered
+                ConsoleApp.Service.Value.Unreachable = url => url.Contains("/cidery/");
+                Assert.Contains("Problem loading cidery", app.Session.Tap("Schilling Cider"));
+                Assert.DoesNotContain("busy: running", app.Session.Answer("Ok"));
+                ConsoleApp.Service.Value.Unreachable = null;
                 Assert.Contains("CideryName: Schilling Cider", app.Session.Tap("Schilling Cider"));
 
                 app.Session.Tab(1);

@@ -157,7 +157,6 @@ namespace CalleVo
                     StartActivityIndicator();
                     var detailsPage = await CalleVo.Pages.CideryPages.CideryDetailsPage.CreatePage(cidery, dataRepository, "LocationDetailsPage");
                     await Navigation.PushAsync(detailsPage);
-                    StopActivityIndicator();
                     _listview.SelectedItem = null;
                 }
                 catch (TaskCanceledException ex)
@@ -174,6 +173,7 @@ namespace CalleVo
                 }
                 finally
                 {
+                    StopActivityIndicator();
                     this.ReleaseTapLock();
                 }
 
