@@ -23,6 +23,22 @@ namespace CiderExpert.Tests
             }
         }
 
+        // The token is good but the start fails after it (the metadata does not come): the page offers Try again.
+        [Fact]
+        public void Job1_RestartWithCachedToken_AFailedStart_OffersTryAgain()
+        {
+            using (var app = new ConsoleApp())
+            {
+                app.LogIn("cachetest", "cachetest");
+                ConsoleApp.Service.Value.Unreachable = url => url.Contains("/metadata");
+                app.Restart();
+                Assert.DoesNotContain("busy: running", app.Session.Wait("Try again"));
+                ConsoleApp.Service.Value.Unreachable = null;
+                app.Session.Tap("Try again");
+                app.Session.Wait("(CiderHomePage)");
+            }
+        }
+
         [Fact]
         public void Job2_WrongPasswordShowsThePagesError_ThenTheRightOneLogsIn()
         {

@@ -164,6 +164,8 @@ namespace CalleVo.Pages.Account
             catch (Exception ex)
             {
                 ReportException("CreateRepoAndMainNavPageFailure", ex);
+                StopActivityIndicator();
+                _retryLayout.IsVisible = true;
             }
         }
     }
