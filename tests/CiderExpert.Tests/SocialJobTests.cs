@@ -82,6 +82,20 @@ namespace CiderExpert.Tests
             }
         }
 
+        // The first fetch of the feed fails: a pull to refresh of the following list, with the feed still unreachable, ends.
+        [Fact]
+        public void Job39_ActivityFeed_UnreachableFeed_FollowingListStopsRefreshing()
+        {
+            using (var app = new ConsoleApp())
+            {
+                ConsoleApp.Service.Value.Unreachable = url => url.StartsWith(NetworkConstants.urlRecentActivity2);
+                app.LogIn("dana", "dana");
+                app.Session.Tab(2);
+                app.Session.Tap("FollowingBtn");
+                Assert.Contains("list: 0 items, tap to pull to refresh", app.Session.Tap("tap to pull to refresh"));
+            }
+        }
+
         [Fact]
         public void Job40_Leaderboard_FollowsByNameRefusesAnUnknownOneRemovesInvitesAndOpensAUser()
         {

@@ -74,12 +74,22 @@ namespace CalleVo.Views
 
         private async Task RefreshActivityFeed(IDataRepository dataRepository, IListContainer enclosingPage)
         {
-            var newFeed = await dataRepository.GetRecentActivityFeed(false, false, true, true);
-            var featuredFeed = dataRepository.GetFeaturedActivityFeed();
-            var page = enclosingPage as RecentActivityMainPage;
-            Refresh(page, newFeed, featuredFeed);
-            EndRefresh();
-            dataRepository.StartBackgroundListRefresh();
+            try
+            {
+                var newFeed = await dataRepository.GetRecentActivityFeed(false, false, true, true);
+                var featuredFeed = dataRepository.GetFeaturedActivityFeed();
+                var page = enclosingPage as RecentActivityMainPage;
+                Refresh(page, newFeed, featuredFeed);
+                dataRepository.StartBackgroundListRefresh();
+            }
+            catch (Exception ex)
+            {
+                enclosingPage.ReportException("ActivityFeedRefreshFailure", ex);
+            }
+            finally
+            {
+                EndRefresh();
+            }
         }
         
         public void AddEmptyListHeaderLabel(RecentActivityMainPage.ActivityListKind listKind)
@@ -103,8 +113,18 @@ namespace CalleVo.Views
             var page = _page as RecentActivityMainPage;
             Device.BeginInvokeOnMainThread(() =>
             {
-                Refresh(page, newFeed, featuredFeed);
-                _page.StopActivityIndicator();
+                try
+                {
+                    Refresh(page, newFeed, featuredFeed);
+                }
+                catch (Exception ex)
+                {
+                    _page.ReportException("ActivityFeedLoadFailure", ex);
+                }
+                finally
+                {
+                    _page.StopActivityIndicator();
+                }
             });
         }
 
