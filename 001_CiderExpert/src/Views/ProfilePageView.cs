@@ -53,20 +53,30 @@ namespace CalleVo.Views
 			//this locked is required because the scrollview can invoke data refreshes faster than the refreshes can complete
 			if (_lock.Wait(0)) //sync because cancellation tokens work weirdly in async locked statements
 			{
-				_enclosingPage.StartActivityIndicator();
-                _profile = await _data.CurrentUser.UpdateTokenAndGetPublicProfile(_data, false, true);
-				BindingContext = new PersonalUserPageViewModel(this._profile, this._data.CurrentUser.GetUserKind());
-				UpdateTextSpans();
-
-				UpdateNotificationsHeaderText();
-				if (UserPageListView.ItemsSource != null)
+				try
 				{
-					NoRevsLabel.IsVisible = _profile.Reviews.Count == 0;
-					UserPageListView.ItemsSource = _profile.Reviews.OrderByDescending(r => r.UpVotes).ThenByDescending(r => r.ReviewDate).ToList();
+					_enclosingPage.StartActivityIndicator();
+					_profile = await _data.CurrentUser.UpdateTokenAndGetPublicProfile(_data, false, true);
+					BindingContext = new PersonalUserPageViewModel(this._profile, this._data.CurrentUser.GetUserKind());
+					UpdateTextSpans();
+
+					UpdateNotificationsHeaderText();
+					if (UserPageListView.ItemsSource != null)
+					{
+						NoRevsLabel.IsVisible = _profile.Reviews.Count == 0;
+						UserPageListView.ItemsSource = _profile.Reviews.OrderByDescending(r => r.UpVotes).ThenByDescending(r => r.ReviewDate).ToList();
+					}
 				}
-				UserPageListView.EndRefresh();
-				_lock.Release();
-				_enclosingPage.StopActivityIndicator();
+				catch (Exception ex)
+				{
+					_data.ReportException("ProfileRefreshFailure", ex);
+				}
+				finally
+				{
+					UserPageListView.EndRefresh();
+					_lock.Release();
+					_enclosingPage.StopActivityIndicator();
+				}
 			}
 			return _profile;
 		}
