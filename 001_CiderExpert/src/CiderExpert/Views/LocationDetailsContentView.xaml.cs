@@ -1,3 +1,4 @@
+using CalleVo.DataAccessLayer.Infrastructure;
 using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.PublicModel;
 using CalleVo.Infrastructure;
@@ -42,7 +43,9 @@ namespace CalleVo
             {
                 await _data.RegisterOnlineStoreClickAsync(_location.RetailPlaceId, false, isShippingBusinessClick);
             });
-            await Launcher.OpenAsync(new Uri(_location.Website));
+            string website = StringUtils.GetValidUrlFromString(_location.Website);
+            if (website != null)
+                await Launcher.OpenAsync(new Uri(website));
         }
 
         private void USStateShippingSummary_Tapped(object sender, EventArgs e)
