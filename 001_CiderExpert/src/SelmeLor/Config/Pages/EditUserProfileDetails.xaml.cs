@@ -200,7 +200,7 @@ namespace CalleVo.Pages.Account
                 }
 
                 var selectedState = StatePicker.Items[StatePicker.SelectedIndex];
-                var abbrev = _currentStates.States.FirstOrDefault(s => s.Name == selectedState.Trim()).Abbrev;
+                var abbrev = _currentStates.States.FirstOrDefault(s => s.Name == selectedState).Abbrev;
                 if (abbrev != _updatedStateAbbrev)
                     CityEntry.Text = "";
                 _updatedStateAbbrev = abbrev;
