@@ -134,7 +134,7 @@ namespace CiderExpert.Tests
                 Assert.Contains("They've stocked ciders from these cideries:", place);
                 Assert.Contains("Eaglemount Wine & Cider", place);
                 app.Session.Tap("708 N 34th St, Seattle, WA");
-                Assert.Contains("[open] geo:0,0?q=708 N 34th St, Seattle, WA(Schilling Cider House)", app.Session.Printed);
+                Assert.Contains("[open] geo:0,0?q=708 N 34th St%2C Seattle%2C WA(Schilling Cider House)", app.Session.Printed);
                 // a cidery that fails to load leaves no busy indicator over the place once the alert is answered
                 ConsoleApp.Service.Value.Unreachable = url => url.Contains("/cidery/");
                 Assert.Contains("Problem loading cidery", app.Session.Tap("Schilling Cider"));

@@ -10,10 +10,10 @@ namespace CalleVo.Infrastructure
     {
         public static async Task LaunchMapApp(CalleVo.DataAccessLayer.PublicModel.Location tastingRoom, ContentPageBase page)
         {
-            var escapedDescription = Uri.EscapeUriString(tastingRoom.Name);
+            var escapedDescription = Uri.EscapeDataString(tastingRoom.Name);
 
             var loc = $"{tastingRoom.Latitude},{tastingRoom.Longitude}";
-            var addr = Uri.EscapeUriString(tastingRoom.GetLocationAddressString());
+            var addr = Uri.EscapeDataString(tastingRoom.GetLocationAddressString());
 
             string request = null;
 
