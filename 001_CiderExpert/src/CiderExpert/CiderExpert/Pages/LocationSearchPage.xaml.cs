@@ -219,6 +219,7 @@ namespace CalleVo.Pages
                 if (newlist == null || newlist.Known.Count == 0)
                 {
                     _footerForEmptyList.IsVisible = _locDistanceListEmpty = true;
+                    LocationResults.ItemsSource = _searchByDistList = null;
                     return;
                 }
                 _footerForEmptyList.IsVisible = _locDistanceListEmpty = false;
