@@ -81,7 +81,7 @@ namespace CalleVo.Pages.Account
                 {
                     UserName = UsernameEntry.Text.Trim(),
                     Email = EmailEntry.Text.Trim(),
-                    Password = PasswordEntry.Text.Trim(),
+                    Password = PasswordEntry.Text,
                     Birthdate = yearOfBirth,
                     CountryId = countryInfoModel.Id,
                     EmailIsValidated = _selectedEmailIsUserEmailOnApp
