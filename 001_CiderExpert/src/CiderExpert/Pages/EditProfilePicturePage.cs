@@ -82,6 +82,7 @@ namespace CalleVo.Pages.Account
             Image thisEnd = null;
             this.VerticalOptions = LayoutOptions.Start;
             _imageList = new List<Image>();
+            _selectedString = null;
 
 
             foreach (string thisImageString in imageList)
