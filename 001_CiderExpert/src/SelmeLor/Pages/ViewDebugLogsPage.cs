@@ -65,13 +65,13 @@ namespace CalleVo.Pages
 
         void ClearBtn_Clicked(object sender, EventArgs e)
         {
-            _logger.ClearLogContent(TraceKind.General);
+            _logger?.ClearLogContent(TraceKind.General);
             _fileContent.Text = "<empty>";
         }
 
         void EmailBtn_Clicked(object sender, EventArgs e)
         {
-            _logger.SendFileToEmail(TraceKind.General);
+            _logger?.SendFileToEmail(TraceKind.General);
         }
 
         void ResetInstructionsBtn_Clicked(object sender, EventArgs e)
