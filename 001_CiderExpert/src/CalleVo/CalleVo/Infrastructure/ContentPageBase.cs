@@ -73,6 +73,10 @@ namespace CalleVo.Infrastructure
             AbsoluteLayout.SetLayoutFlags(content, AbsoluteLayoutFlags.All);
             AbsoluteLayout.SetLayoutBounds(content, new Rectangle(0, 0, 1, 1));
             _overlay.Children[0] = content;
+            if (startsRunning)
+                StartActivityIndicator();
+            else
+                StopActivityIndicator();
 
             return _activityIndicator;
         }
@@ -148,8 +152,8 @@ namespace CalleVo.Infrastructure
         protected override void OnParentSet()
         {
             base.OnParentSet();
+            bool containsIn = Parent != null;
             Task.Run(() => {
-                bool containsIn = Parent != null;
                 var analyticsServices = CEServiceResolver.GetAnalyticsServices();
                 foreach (var service in analyticsServices)
                 {
