@@ -16,7 +16,7 @@ namespace CalleVo
             if (Device.RuntimePlatform == "iOS")
             {
                 Margin = new Thickness(0, 30, 0, 0);
-                Img.HeightRequest = Height - 30;
+                Img.HeightRequest = App.ScreenDim.Height - 30;
                 ButtonNext.WidthRequest = 50;
             }
 
