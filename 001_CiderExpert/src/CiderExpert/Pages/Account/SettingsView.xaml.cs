@@ -135,14 +135,14 @@ namespace CalleVo.Pages.Account
             }
         }
 
-        void About_Tapped(object sender, EventArgs e)
+        async void About_Tapped(object sender, EventArgs e)
         {
             if (_lock.Wait(0))
             {
                 try
                 {
                     var aboutUsPage = AboutUsPage.CreatePage();
-                    _enclosingPage.Navigation.PushAsync(aboutUsPage);
+                    await _enclosingPage.Navigation.PushAsync(aboutUsPage);
                 }
                 finally
                 {
