@@ -197,7 +197,7 @@ namespace CalleVo.Pages.NewVersion
 
         public void TabSwitch(int index, bool supressTabSwitchAct = false)
         {
-            _supressTabSwitchAction = supressTabSwitchAct;
+            _supressTabSwitchAction = supressTabSwitchAct && CurrentPage != Children[index];
             CurrentPage = Children[index];
         }
 
