@@ -305,7 +305,7 @@ public partial class LeaderboardView : ContentView
         {
             if (code != null)
             {
-                b.Append("OR\n");
+                b.Append("\nOR\n");
             }
             b.Append("Use the following link to register for an account:\n");
             b.Append(registrationUrl);
