@@ -197,6 +197,11 @@ namespace CiderExpert.Tests
                 app.Session.Back();
                 var eventPage = app.Session.Tap("Tieton Cidery Event at Tieton Cider Works Bar");
                 Assert.Contains("Tieton Cider Works Bar, 619 West J Street, Yakama, WA", eventPage);
+                // a sponsor that fails to load gets the page's own alert
+                ConsoleApp.Service.Value.Unreachable = url => url.Contains("/cidery/");
+                Assert.Contains("Problem loading cidery", app.Session.Tap("Sponsored by Tieton Cider Works"));
+                app.Session.Answer("Ok");
+                ConsoleApp.Service.Value.Unreachable = null;
                 Assert.Contains("CideryName: Tieton Cider Works", app.Session.Tap("Sponsored by Tieton Cider Works"));
                 app.Session.Back();
                 Assert.Contains("Leave event", app.Session.Tap("Check into event"));

@@ -102,6 +102,11 @@ namespace CalleVo.Pages
 
                 cideryPage = await CideryDetailsPage.CreatePage(cidery, _data, nameof(EventDetailsPage));
             }
+            catch (Exception ex)
+            {
+                _data.ReportException("FailedToGetCidery", ex);
+                cideryPage = null;
+            }
             finally
             {
                 _viewModel.IsLoading = false;
