@@ -1,6 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
+using CalleVo.DataAccessLayer.Infrastructure;
+using CalleVo.DataAccessLayer.Interfaces;
 using CalleVo.DataAccessLayer.JsonModel;
 using CalleVo.DataAccessLayer.PublicModel;
 using Xunit;
@@ -9,7 +12,7 @@ namespace CiderExpert.Tests
 {
     // Jobs 25-31 (JOBS.md): adding, editing and merging ciders and cideries, and the cidery page, run as a user runs them
     // on the console platform against the service stand-in (a fresh state for each test's ConsoleApp); the tests
-    // change only what they add themselves, Tieton's place and shipping, and Raspberry Hopped Cider's ABV.
+    // change only what they add themselves, Tieton's place and shipping, and Raspberry Hopped Cider's ABV and serving size.
     public class CideryJobTests
     {
         // The number of the screen line that shows text (for the entries without a name)
@@ -77,11 +80,16 @@ namespace CiderExpert.Tests
             File.WriteAllBytes(photo, new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, 4, 0, 0, 0, 3, 8, 2, 0, 0, 0 });
             using (var app = ConsoleApp.LoggedIn())
             {
+                // a serving size in a unit the picker does not list (set on the service, as another client may)
+                ((ICEHttpClient)ConsoleApp.Service.Value.Service).PutJsonAsync(NetworkConstants.UrlBase + "api/v1/cider/2",
+                    new StringContent("{\"ServingSize\":33,\"ServingSizeUnits\":\"cl\"}"), "dana").Wait();
                 OpenCidery(app, "Raspberry Hopped Cider");
                 Assert.Contains("EDIT CIDER", app.Session.Tap("EditIcon"));
                 app.Session.Type("ABVEntry", "8.4");
                 Assert.Contains("Success!", app.Session.Tap("SaveBtn"));
-                Assert.Contains("ABV: 8.4%", app.Session.Answer("Ok"));
+                var saved = app.Session.Answer("Ok");
+                Assert.Contains("ABV: 8.4%", saved);
+                Assert.Contains("33 cl serving", saved);
                 app.Session.Tap("EditIcon");
                 app.Session.Tap("PhotoOnlyBtn");
                 app.Session.Answer("Choose from device");

@@ -277,6 +277,8 @@ namespace CalleVo.Pages
             {
                 abbreviatedServingSizeUnits = _cider.ServingSizeUnits;
                 ServingSizeEntry.Text = _cider.ServingSize.ToString();
+                if (!_servingSizeUnitsDictionary.ContainsValue(abbreviatedServingSizeUnits))
+                    _servingSizeUnitsDictionary.TryAdd(abbreviatedServingSizeUnits, abbreviatedServingSizeUnits);
             }
             int servingSizePickerIndex = 0;
             foreach (var item in _servingSizeUnitsDictionary)
