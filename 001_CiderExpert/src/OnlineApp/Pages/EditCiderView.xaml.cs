@@ -222,7 +222,7 @@ namespace CalleVo.Pages
                 success = await SaveChanges();
                 _containingPage.StopActivityIndicatorOnPage();
 
-                MessagingCenter.Send<EditCiderPage, int>(_containingPage, "CiderCreated", _cider.CiderId); // used to update all edit cider pages open in app
+                if (success) MessagingCenter.Send<EditCiderPage, int>(_containingPage, "CiderCreated", _cider.CiderId); // used to update all edit cider pages open in app
             }
             finally
             {
