@@ -244,6 +244,12 @@ namespace CiderExpert.Tests
                     OpenCider(app, "Gold");
                     Assert.Contains("PCC Natural Markets", app.Session.Tap("CiderSpot"));
                     Assert.Contains("CiderSpot: Schilling Cider House", app.Session.Answer("Schilling Cider House"));
+                    Rate(app, 4);
+                    app.Session.Tap("AddOrEditReviewLabel");
+                    app.Session.Type("Review", "Crisp.");
+                    app.Session.Toggle("LocationForNewReviewSwitch");
+                    app.Session.Tap("SubmitLabel");
+                    Assert.Contains("Crisp. | ", app.Session.Answer("Ok"));
                     app.Session.Tap("CiderSpot");
                     Assert.Contains("CiderSpot: Tap to check in", app.Session.Answer("Yes"));
                     app.Session.Tap("CiderSpot");
@@ -252,6 +258,10 @@ namespace CiderExpert.Tests
                     app.Session.Tap("SearchBtn");
                     app.Session.Wait("PCC Natural Markets |");
                     Assert.Contains("CiderSpot: PCC Natural Markets", app.Session.Tap("PCC Natural Markets |"));
+                    // the review moves to the new check-in when that option is ticked over the kept place
+                    app.Session.Toggle(Nth(app.Session.Tap("AddOrEditReviewLabel"), "switch", 1, "Keep review tagged at Schilling Cider House"));
+                    app.Session.Tap("SubmitLabel");
+                    Assert.Matches(@"Crisp\. \| .* \| Found at PCC Natural Markets", app.Session.Answer("Ok"));
                 }
             }
             finally

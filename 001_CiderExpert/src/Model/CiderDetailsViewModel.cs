@@ -339,6 +339,7 @@ namespace CalleVo.Model
                 if (_keepPreviousLocationCheckin != value)
                 {
                     _keepPreviousLocationCheckin = value;
+                    if (value) _updateCheckedinLocation = false;
                     PropertyChangedHandler(nameof(UpdateCheckedinLocation));
                 }
             }
@@ -372,6 +373,7 @@ namespace CalleVo.Model
                 if(_updateCheckedinLocation != value)
                 {
                     _updateCheckedinLocation = value;
+                    if (value) _keepPreviousLocationCheckin = false;
                     PropertyChangedHandler(nameof(KeepPreviousLocationCheckin));
                 }
             }

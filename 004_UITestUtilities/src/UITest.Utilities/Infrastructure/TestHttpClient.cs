@@ -1478,6 +1478,8 @@ namespace UITest.Utilities.Infrastructure {
                 var cider = _moreCiderDetailsTestObject.FirstOrDefault(c => c.Id == ciderId);
                 var rev = cider.ReviewList.FirstOrDefault(r => r.ReviewerId == _user.UserId);
                 rev.ReviewText = newReviewModel.Text;
+                if (newReviewModel.OverrideLocationOnEdit == true)   // tagged at the place sent, else untagged
+                    rev.Location = newReviewModel.TagLocWithReview == true ? _retailPlaces.FirstOrDefault(p => p.LocId == newReviewModel.LocId)?.Name ?? "" : "";
                 EditReviewResponseApiModel response = new EditReviewResponseApiModel() { ActivityUpdate = new RecentActivity(), CiderUrl = "https://www.tastingnotes.example" };
                 return JsonConvert.SerializeObject(response);
             } else if (url.StartsWith(_ciderUrlTemplate) && char.IsNumber(url[_ciderUrlTemplate.Length])) {
