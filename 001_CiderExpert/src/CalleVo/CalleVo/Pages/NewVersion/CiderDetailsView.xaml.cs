@@ -128,12 +128,17 @@ namespace CalleVo.Pages.NewVersion
             if (!_lock.Wait(0))
                 return;
 
-            await _data.CurrentUser.ToggleRaterLevel(_data);
-            this._viewModel.IsInQuickRateMode = _data.CurrentUser.RaterLevel == 1;
+            try
+            {
+                await _data.CurrentUser.ToggleRaterLevel(_data);
+                this._viewModel.IsInQuickRateMode = _data.CurrentUser.RaterLevel == 1;
 
-            EnableTastePropertyRate_Changed?.Invoke(_viewModel.IsInRateMode, _viewModel.IsInQuickRateMode);
-
-            _lock.Release();
+                EnableTastePropertyRate_Changed?.Invoke(_viewModel.IsInRateMode, _viewModel.IsInQuickRateMode);
+            }
+            finally
+            {
+                _lock.Release();
+            }
         }
 
         private void InitializeUserRatingBar()
