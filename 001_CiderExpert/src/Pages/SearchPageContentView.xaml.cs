@@ -296,7 +296,7 @@ namespace CalleVo
             fs.Spans.Add(new Span { Text = "that makes the cider, and add missing cider there." });
             FooterLabel.FormattedText = fs;
 
-            if (await listViewLock.WaitAsync(0)) // if the page's view is not updated
+            if (await listViewLock.WaitAsync(Timeout.Infinite)) // after a search still running, then for the latest text
             {
                 try
                 {
