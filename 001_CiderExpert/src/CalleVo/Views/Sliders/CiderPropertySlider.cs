@@ -16,7 +16,7 @@ namespace CalleVo.Views.Sliders
         private IDataRepository _data;
         private Label _descLabel;
 
-        public static readonly BindableProperty NewRatingProperty = BindableProperty.Create(nameof(Rating), typeof(int), typeof(CiderPropertySlider), defaultValue: 0);
+        public static readonly BindableProperty NewRatingProperty = BindableProperty.Create(nameof(NewRating), typeof(int), typeof(CiderPropertySlider), defaultValue: 0);
         public static readonly BindableProperty RatingProperty = BindableProperty.Create(nameof(Rating), typeof(int), typeof(CiderPropertySlider), defaultValue: 0);
         public static readonly BindableProperty IDProperty = BindableProperty.Create(nameof(PropID), typeof(int), typeof(CiderPropertySlider), defaultValue: 0);
         public static readonly BindableProperty MaxProgressProperty = BindableProperty.Create(nameof(MaxProgress), typeof(int), typeof(CiderPropertySlider), defaultValue: 0);
@@ -95,6 +95,7 @@ namespace CalleVo.Views.Sliders
                     IToastNotificator notificator = DependencyService.Get<IToastNotificator>();
                     var result = await notificator.Notify(ToastNotificationType.Error, "Oops!", "We were unable to save your rating. Check network connection and try again.", TimeSpan.FromSeconds(5));
                     NewRating = Rating;
+                    Value = Rating;
                 }
             }
         }
