@@ -28,6 +28,7 @@ namespace CalleVo.Pages
         public SearchCiderToMergeWithPage(IDataRepository repo, Cider ciderToMerge) : base("SearchCiderToMergeWithPage", repo)
         {
             bool ciderryHasMultipleCiders = ciderToMerge.Cidery.Ciders.Count() > 1;
+            _searchByNameContentIsVisible = !ciderryHasMultipleCiders;
 
             View topPageContent = _searchByNameContent = SearchPageContentView.CreatePage(repo, ciderToMerge, this);
 

@@ -222,7 +222,7 @@ namespace CalleVo.Pages
 
 		private async void NavigateToCombineCiderPage(Cider ciderToMerge, object sender, SelectedItemChangedEventArgs args)
 		{
-            SetLastTappedItems(args);
+            if (SetLastTappedItems(args) == null) return;
 		    var searchPage = _page as SearchCiderToMergeWithPage;
 		    await searchPage.Navigation.PushModalAsync(new CombineCiderOrCideryPage(ciderToMerge, _lastTappedCider, _data));
         }
