@@ -144,7 +144,7 @@ namespace CalleVo.Pages.NewVersion {
             if( !categoryMetaData.Properties.Any(c => c.CategoryId == cider.Category))
                 categoryMetaData = await dataRepository.GetCiderCategoryMetadataAsync(true);
             if ( cider.AvgTaste.Ratings.Any( a => !ciderTasteMetaData.Properties.Any( tp => tp.PropertyId == a.PropertyId )) ) {
-				ciderTasteMetaData = await dataRepository.GetTastePropertyMetadataAsync(false);
+				ciderTasteMetaData = await dataRepository.GetTastePropertyMetadataAsync(true);
             }
 
             var ciderPage = new CiderPage(cider, await cideryTask, dataRepository, ciderTasteMetaData, categoryMetaData, reviewIdToScrollTo);
@@ -453,7 +453,7 @@ namespace CalleVo.Pages.NewVersion {
         }
 
         public void RepopulateCiderLists() {
-            _reviews = _reviews.OrderByDescending(r => r.UpVotes).ThenByDescending(r => r.ReviewDate).ToList();
+            _reviews = _reviews?.OrderByDescending(r => r.UpVotes).ThenByDescending(r => r.ReviewDate).ToList();
             _fullList.UpdateFullList(_othersRatings, _reviews);
         }
 
