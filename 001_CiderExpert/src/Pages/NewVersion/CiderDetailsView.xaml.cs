@@ -26,7 +26,7 @@ namespace CalleVo.Pages.NewVersion
 
             try
             {
-                if (!string.IsNullOrEmpty(Review.Text))
+                if (!string.IsNullOrWhiteSpace(Review.Text))
                 {
                     // check if we need to override our current location check in, or pass null to use current location
                     bool overridePrevLoc = false;

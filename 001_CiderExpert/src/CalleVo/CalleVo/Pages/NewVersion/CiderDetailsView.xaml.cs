@@ -529,7 +529,7 @@ namespace CalleVo.Pages.NewVersion
 
             try
             {
-                if (!string.IsNullOrEmpty(Review.Text))
+                if (!string.IsNullOrWhiteSpace(Review.Text))
                 {
                     ILocationCheckIn tagLocation = (_viewModel.DisplayLocationLayoutForNewReview &&
                                                     LocationForNewReviewSwitch.IsToggled) ?
