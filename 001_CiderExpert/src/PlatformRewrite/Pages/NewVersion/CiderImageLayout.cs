@@ -62,7 +62,7 @@ namespace CalleVo.Pages.NewVersion
 
 			// calculated by the dimension of the image that fits height of frame minus 50
 			// consider this the zoomed in mode for images
-			_maximumScale = ((layHeight - 50)/_imgDim);
+			_maximumScale = ((layHeight - 50.0)/_imgDim);
 			if (_maximumScale <= 1)
 				_maximumScale += 1; 
 
