@@ -66,7 +66,7 @@ namespace CalleVo.Pages
         public static CiderListPage CreateSearchCiderFromCideryCiders(IDataRepository dataRepository, Cidery cidery)
         {
             BaseObservableCollection<Cider> collection = new BaseObservableCollection<Cider>(cidery.Ciders);
-            var page = new CiderListPage(collection, dataRepository, cidery.Name, "CANCEL");
+            var page = new CiderListPage(collection, dataRepository, cidery.Name, "This cidery has no ciders listed yet.");
             return page;
         }
 
