@@ -222,7 +222,7 @@ namespace CalleVo.Pages
                 success = await SaveChanges();
                 _containingPage.StopActivityIndicatorOnPage();
 
-                MessagingCenter.Send<EditCiderPage, int>(_containingPage, "CiderCreated", _cider.CiderId); // used to update all edit cider pages open in app
+                if (success) MessagingCenter.Send<EditCiderPage, int>(_containingPage, "CiderCreated", _cider.CiderId); // used to update all edit cider pages open in app
             }
             finally
             {
@@ -277,6 +277,8 @@ namespace CalleVo.Pages
             {
                 abbreviatedServingSizeUnits = _cider.ServingSizeUnits;
                 ServingSizeEntry.Text = _cider.ServingSize.ToString();
+                if (!_servingSizeUnitsDictionary.ContainsValue(abbreviatedServingSizeUnits))
+                    _servingSizeUnitsDictionary.TryAdd(abbreviatedServingSizeUnits, abbreviatedServingSizeUnits);
             }
             int servingSizePickerIndex = 0;
             foreach (var item in _servingSizeUnitsDictionary)

@@ -128,12 +128,17 @@ namespace CalleVo.Pages.NewVersion
             if (!_lock.Wait(0))
                 return;
 
-            await _data.CurrentUser.ToggleRaterLevel(_data);
-            this._viewModel.IsInQuickRateMode = _data.CurrentUser.RaterLevel == 1;
+            try
+            {
+                await _data.CurrentUser.ToggleRaterLevel(_data);
+                this._viewModel.IsInQuickRateMode = _data.CurrentUser.RaterLevel == 1;
 
-            EnableTastePropertyRate_Changed?.Invoke(_viewModel.IsInRateMode, _viewModel.IsInQuickRateMode);
-
-            _lock.Release();
+                EnableTastePropertyRate_Changed?.Invoke(_viewModel.IsInRateMode, _viewModel.IsInQuickRateMode);
+            }
+            finally
+            {
+                _lock.Release();
+            }
         }
 
         private void InitializeUserRatingBar()
@@ -524,7 +529,7 @@ namespace CalleVo.Pages.NewVersion
 
             try
             {
-                if (!string.IsNullOrEmpty(Review.Text))
+                if (!string.IsNullOrWhiteSpace(Review.Text))
                 {
                     ILocationCheckIn tagLocation = (_viewModel.DisplayLocationLayoutForNewReview &&
                                                     LocationForNewReviewSwitch.IsToggled) ?
