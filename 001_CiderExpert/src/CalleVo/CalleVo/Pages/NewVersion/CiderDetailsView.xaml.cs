@@ -280,10 +280,20 @@ namespace CalleVo.Pages.NewVersion
                     if (_locTask != null)
                     {
                         _containingPage.StartActivityIndicator();
-                        await _locTask;
-                        _locList = _data.GetLatestLocationListFromServer();
-                        _containingPage.StopActivityIndicator();
-                        _locTask = null;
+                        try
+                        {
+                            await _locTask;
+                            _locList = _data.GetLatestLocationListFromServer();
+                        }
+                        catch (Exception ex)
+                        {
+                            _data.ReportException("LocationListRefreshFailure", ex);
+                        }
+                        finally
+                        {
+                            _containingPage.StopActivityIndicator();
+                            _locTask = null;
+                        }
                     }
 
                     await PresentLocationOptions(_locList, "Search by name", "Somewhere else");

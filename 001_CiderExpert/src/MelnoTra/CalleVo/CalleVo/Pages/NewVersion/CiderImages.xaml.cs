@@ -119,6 +119,8 @@ namespace CalleVo.Pages.NewVersion
 
             _imgGallery.Scrolled += (sender, e) =>
             {
+                if (_currentImageScrollPosition != e.CenterItemIndex)
+                    CiderImageLayout.SetImageToDefaultSize?.Invoke(); // another image comes to the middle: the one zoomed goes back to its scale
                 _currentImageScrollPosition= e.CenterItemIndex;
 
                 if (_currentImageScrollPosition == 0)
