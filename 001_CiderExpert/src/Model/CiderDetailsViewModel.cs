@@ -248,6 +248,7 @@ namespace CalleVo.Model
                 if (SetMonitoredProperty(ref _isUserEditingReview, value))
                 {
                     PropertyChangedHandler(nameof(ReviewButtonState));
+                    PropertyChangedHandler(nameof(DisplayDeleteBtn));
                     PropertyChangedHandler(nameof(DisplayLocationLayoutForNewReview));
                     PropertyChangedHandler(nameof(LocationCheckinTextForNewReview));
                     PropertyChangedHandler(nameof(DisplayKeepPreviousLocationCheckinLayout));
