@@ -1,5 +1,5 @@
 // Stand-in for Android's Android.Content, Android.App and Android.Net (Mono.Android), written from this project's
-// calls in 002's TwitterSharing: Application.Context, Context.PackageManager / GrantUriPermission / StartActivity,
+// calls in CalleVo.Droid's TwitterSharing: Application.Context, Context.PackageManager / GrantUriPermission / StartActivity,
 // ContextWrapper(Context).CacheDir, Intent (ActionSend, ExtraText, ExtraStream, PutExtra, SetFlags, SetType,
 // SetClassName), ActivityFlags.GrantReadUriPermission, Android.Net.Uri.
 // A plain device: its folders lie under CIDEREXPERT_DATA, and the activities it starts are printed as a line.

@@ -1,8 +1,8 @@
 // Stand-in for Android's Android.OS.Environment, Java.IO.File, Android.Runtime.ResourceIdManager (Mono.Android) and
 // AndroidX's FileProvider, written from this project's calls:
 // Environment.GetExternalStoragePublicDirectory(Environment.DirectoryDownloads).Path, new Java.IO.File(path).Path /
-// .AbsolutePath, FileProvider.GetUriForFile(context, authority, file) (002's TwitterSharing) and
-// ResourceIdManager.UpdateIdValues() (002's Resource designer).
+// .AbsolutePath, FileProvider.GetUriForFile(context, authority, file) (CalleVo.Droid's TwitterSharing) and
+// ResourceIdManager.UpdateIdValues() (CalleVo.Droid's Resource designer).
 // The device's folders lie under the app's data folder, CIDEREXPERT_DATA.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stand-in for Android's Android.Content.PM (Mono.Android), written from this project's calls in 002's
+// Stand-in for Android's Android.Content.PM (Mono.Android), written from this project's calls in CalleVo.Droid's
 // TwitterSharing: Context.PackageManager.GetApplicationInfo(name, 0), QueryIntentActivities(intent,
 // PackageInfoFlags.MatchDefaultOnly) and each ResolveInfo's ActivityInfo.PackageName / Name.
 // The installed packages are those named in the setting CIDEREXPERT_ANDROID_PACKAGES (a comma list).

@@ -1,6 +1,6 @@
 // Stand-in for the Cider Expert web service, written from this project's calls: an HTTP listener that serves
-// 004's TestHttpClient (the project's own in-memory fake of the service). Each request goes to the ICEHttpClient
-// member that 003's CEHttpClient used to send it; failures go back as the HTTP statuses CEReturnUtils reads.
+// UITest.Utilities' TestHttpClient (the project's own in-memory fake of the service). Each request goes to the ICEHttpClient
+// member that the data layer's CEHttpClient used to send it; failures go back as the HTTP statuses CEReturnUtils reads.
 using System;
 using System.IO;
 using System.Net;

@@ -1,4 +1,4 @@
-// Stand-in for FFImageLoading's FFImageLoading.Helpers.MD5Helper, written from this project's call in 002's
+// Stand-in for FFImageLoading's FFImageLoading.Helpers.MD5Helper, written from this project's call in CalleVo.Droid's
 // TwitterSharing: `new MD5Helper().MD5(url)`, the name of the url's file in the disk cache
 // (<CacheDir>/FFSimpleDiskCache/<MD5(url)>...).
 using System.Text;

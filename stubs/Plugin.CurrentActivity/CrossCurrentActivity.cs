@@ -1,4 +1,4 @@
-// Stand-in for the Plugin.CurrentActivity package, written from this project's calls in 002's TwitterSharing:
+// Stand-in for the Plugin.CurrentActivity package, written from this project's calls in CalleVo.Droid's TwitterSharing:
 // CrossCurrentActivity.Current.AppContext (an Android.Content.Context). The context is the Android stand-in's
 // application context.
 namespace Plugin.CurrentActivity

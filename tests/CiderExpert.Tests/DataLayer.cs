@@ -16,7 +16,7 @@ using Xunit;
 
 namespace CiderExpert.Tests
 {
-    // Joins the data layer as the app does: FormsCiderRepository over WebServiceWrapper, with 004's TestHttpClient as the
+    // Joins the data layer as the app does: FormsCiderRepository over WebServiceWrapper, with UITest.Utilities' TestHttpClient as the
     // service and the SQLite database in a data folder under the temp dir. Start() again is a restart over the same folder.
     public sealed class DataLayer : IDisposable
     {
