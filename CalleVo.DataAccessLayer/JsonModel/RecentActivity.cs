@@ -111,21 +111,21 @@ namespace CalleVo.DataAccessLayer.JsonModel
             }
         }
 
-        string result;
+        string _iconSource;
 
         [JsonIgnore]
         public string IconSource
         {
             get
             {
-                if (result == null)
+                if (_iconSource == null)
                 {
                     if (!string.IsNullOrWhiteSpace(ImageURL) && ImageURL.Contains("https://") && !ImageURL.Contains("/ciderpintsq.png"))
-                        result = ImageURL;
+                        _iconSource = ImageURL;
                     else
-                        result = "ciderpint.png";
+                        _iconSource = "ciderpint.png";
                 }
-                return result;
+                return _iconSource;
             }
         }
 
