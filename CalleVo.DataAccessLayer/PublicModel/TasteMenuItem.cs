@@ -47,7 +47,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
         {
             get
             {
-                return (decimal)Cider.BasicInfo.UserLike;
+                return Cider.BasicInfo.UserLike;
             }
         }
         public decimal AvgLike

@@ -75,7 +75,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
 
         public int GetUpdatedRaterLevel()
         {
-            return 3 - (int)RaterLevel;
+            return 3 - RaterLevel;
         }
 
         public async Task ToggleRaterLevel(IDataRepository repo)
