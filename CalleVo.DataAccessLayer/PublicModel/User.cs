@@ -90,8 +90,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
                 ChangeDrunkListVisibility = true,
                 NewDrunkListVisibility = newDrunkListVisibility,
             };
-            var result = await repo.UpdateUserAccountAsync(AccountUpdate, updateModel, profile, true).ConfigureAwait(false);
-            return result;
+            return await repo.UpdateUserAccountAsync(AccountUpdate, updateModel, profile, true).ConfigureAwait(false);
         }
 
 
