@@ -196,7 +196,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
                 return null;
             }
 
-            var retVal = new OnlineRetailerEditApiModel()
+            return new OnlineRetailerEditApiModel()
             {
                 Name = BusinessName,
                 Website = Website,
@@ -205,8 +205,6 @@ namespace CalleVo.DataAccessLayer.PublicModel
                 ShipToState = new HashSet<string>(AllUSStatesList.Where(s => s.Ships).Select(s => s.Abbrev)),
                 ShipsToCountry = new HashSet<int>(AllCountriesThatShip.Where(c => c.Ships).Select(c => c.CountryId)),
             };
-
-            return retVal;
         }
 
         public OnlineRetailerEditApiModel CreateEditModel(Location existingRetailer, out string errMsg)
