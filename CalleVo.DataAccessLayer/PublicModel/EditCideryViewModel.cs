@@ -169,8 +169,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
                _selectedCountryIndex = value;
                OnPropertyChanged(nameof(SelectedCountryIndex));
 
-               var country = AllCountriesList[_selectedCountryIndex];
-               var statesForCountryModel = _data.GetStatesForCountry(country.Id);
+               var statesForCountryModel = _data.GetStatesForCountry(AllCountriesList[_selectedCountryIndex].Id);
                if (statesForCountryModel != null && statesForCountryModel.States != null && statesForCountryModel.States.Count() > 0)
                {
                   // Add an 'Unknown' state option so people can not choose one
@@ -356,7 +355,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
          {
             var result = string.Join(", ", AllUSStatesList.Where(s => s.Ships).Select(s => s.Abbrev));
             if (string.IsNullOrWhiteSpace(result))
-               return result = "none";
+               return "none";
             return result;
          }
       }
@@ -386,7 +385,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
          {
             var result = string.Join(", ", AllCountriesThatShip.Where(c => c.Ships).Select(c => c.Name));
             if (string.IsNullOrWhiteSpace(result))
-               return result = "none";
+               return "none";
             return result;
          }
       }
