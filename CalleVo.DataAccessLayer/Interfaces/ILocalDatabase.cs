@@ -11,7 +11,7 @@ namespace CalleVo.DataAccessLayer.Interfaces
         Task<DateTime> GetLastServerCiderUpdateTime();
         Task<string> GetCiderInfoTemplate();
         Task<string> GetCiderReviewInfoTemplate();
-        Task SaveCiderMetadata(CiderListApiModel cideryListApiModel);
+        Task SaveCiderMetadata(CiderListApiModel ciderListApiModel);
         Task SaveUserRatings(CiderListApiModel ciderListApiModel);
         Task<List<int>> GetCiderWishList();
         Task UpdateCiderWishList(int ciderId, bool toState);
