@@ -18,7 +18,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
       public Cidery(IDataRepository repo, CideryListEntryModel model, CountryInfoModel country)
       {
          _repo = repo;
-         _basicInfo = model;
+         BasicInfo = model;
          Country = country;
          Ciders = new SortedObservableSet<Cider>();
       }
@@ -32,10 +32,10 @@ namespace CalleVo.DataAccessLayer.PublicModel
       {
          Country = country;
 
-         _basicInfo.Name = basicInfo.Name;
-         _basicInfo.City = basicInfo.City;
-         _basicInfo.State = basicInfo.State;
-         _basicInfo.CountryId = country.Id;
+         BasicInfo.Name = basicInfo.Name;
+         BasicInfo.City = basicInfo.City;
+         BasicInfo.State = basicInfo.State;
+         BasicInfo.CountryId = country.Id;
 
          if (Details == null || details == null)
             Details = details;
@@ -51,10 +51,10 @@ namespace CalleVo.DataAccessLayer.PublicModel
       public void Update(CideryListEntryModel basicInfo, CountryInfoModel country)
       {
          Country = country;
-         _basicInfo.Name = basicInfo.Name;
-         _basicInfo.City = basicInfo.City;
-         _basicInfo.State = basicInfo.State;
-         _basicInfo.CountryId = country.Id;
+         BasicInfo.Name = basicInfo.Name;
+         BasicInfo.City = basicInfo.City;
+         BasicInfo.State = basicInfo.State;
+         BasicInfo.CountryId = country.Id;
       }
 
       public MoreCideryInfoObject Details
@@ -76,7 +76,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
          OnPropertyChanged("Details." + args.PropertyName);
       }
 
-      private CideryListEntryModel _basicInfo
+      private CideryListEntryModel BasicInfo
       {
          get => _listEntryModel;
          set
@@ -86,7 +86,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
                _listEntryModel.PropertyChanged -= MonitorAddressPropertyChanges;
                _listEntryModel.PropertyChanged -= PropertyChangedHandler;
             }
-            if (value != null && _basicInfo != value)
+            if (value != null && BasicInfo != value)
             {
                value.PropertyChanged += PropertyChangedHandler;
                value.PropertyChanged += MonitorAddressPropertyChanges;
@@ -107,12 +107,12 @@ namespace CalleVo.DataAccessLayer.PublicModel
 
       public SortedObservableSet<Cider> Ciders { get; set; }
 
-      public int CideryId => _basicInfo.CideryId;
-      public int CountryId => _basicInfo.CountryId;
+      public int CideryId => BasicInfo.CideryId;
+      public int CountryId => BasicInfo.CountryId;
       public CountryInfoModel Country { get; private set; }
-      public string Name => _basicInfo.Name;
-      public string City => _basicInfo.City;
-      public string State => _basicInfo.State;
+      public string Name => BasicInfo.Name;
+      public string City => BasicInfo.City;
+      public string State => BasicInfo.State;
       public string CountryAbbrev => Country.Abbrev;
       public string LogoUrl => _details.LogoURL;
       public string AddressString
@@ -124,7 +124,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
             return _addressString;
          }
       }
-      int ICachedListElem.Id => _basicInfo.CideryId;
+      int ICachedListElem.Id => BasicInfo.CideryId;
 
       public string GetAddressString()
       {
