@@ -198,7 +198,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
             get { return Name; }
         }
 
-        public void GetFullNameString(bool includeStreet, bool includeCity, bool includeState)
+        public void SetFullName(bool includeStreet, bool includeCity, bool includeState)
         {
             string ret = "";
             if (!string.IsNullOrEmpty(Name))

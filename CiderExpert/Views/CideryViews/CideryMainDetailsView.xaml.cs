@@ -147,7 +147,7 @@ namespace CalleVo.Views.CideryViews
                     useZipCode = false;
                 }
 
-                tapRoom.GetFullNameString(useZipCode, anyTapRoomInDiffCity, anyTapRoomInDiffState);
+                tapRoom.SetFullName(useZipCode, anyTapRoomInDiffCity, anyTapRoomInDiffState);
             }
         }
 
