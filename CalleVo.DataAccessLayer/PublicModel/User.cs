@@ -75,7 +75,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
 
         public int GetUpdatedRaterLevel()
         {
-            return 3 - (int)RaterLevel;
+            return 3 - RaterLevel;
         }
 
         public async Task ToggleRaterLevel(IDataRepository repo)
@@ -90,8 +90,7 @@ namespace CalleVo.DataAccessLayer.PublicModel
                 ChangeDrunkListVisibility = true,
                 NewDrunkListVisibility = newDrunkListVisibility,
             };
-            var result = await repo.UpdateUserAccountAsync(AccountUpdate, updateModel, profile, true).ConfigureAwait(false);
-            return result;
+            return await repo.UpdateUserAccountAsync(AccountUpdate, updateModel, profile, true).ConfigureAwait(false);
         }
 
 
