@@ -90,7 +90,7 @@ namespace CalleVo.DataAccessLayer.Internal
         {
             //directories are implemented inside the platforms
             var encryptedContent = _localFileHandler.ReadTextFile(where, null, fileName);
-            return _pclCrypto.ReadAndDecryptFileDotNet(encryptedContent, _keyMaterial);
+            return _pclCrypto.DecryptText(encryptedContent, _keyMaterial);
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace CalleVo.DataAccessLayer.Internal
         bool EncryptAndWriteFileFromString(DirectoryKind where, string fileName, string content)
         {
             //directories are implemented inside the platforms
-            var encryptedContent = _pclCrypto.EncryptAndWriteFileDotNET(content, _keyMaterial);
+            var encryptedContent = _pclCrypto.EncryptText(content, _keyMaterial);
             return _localFileHandler.SaveTextFile(where, null, fileName, encryptedContent);
         }
 

@@ -12,7 +12,7 @@ namespace CalleVo.Infrastructure
     /// </summary>
     public class CryptoProvider : ICryptoProvider
     {
-        public string EncryptAndWriteFileDotNET(string plainText, byte[] keyMaterial)
+        public string EncryptText(string plainText, byte[] keyMaterial)
         {
             using (var aes = Aes.Create())
             {
@@ -22,7 +22,7 @@ namespace CalleVo.Infrastructure
             }
         }
 
-        public string ReadAndDecryptFileDotNet(string encryptedText, byte[] keyMaterial)
+        public string DecryptText(string encryptedText, byte[] keyMaterial)
         {
             if (encryptedText == null)
                 return null;
