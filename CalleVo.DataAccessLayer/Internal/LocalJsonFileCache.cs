@@ -86,7 +86,7 @@ namespace CalleVo.DataAccessLayer.Internal
         /// <param name="where"></param>
         /// <param name="fileName"></param>
         /// <returns></returns>
-        string ReadAndDecryptFileFromStringDotNet(DirectoryKind where,string fileName)
+        string ReadAndDecryptFile(DirectoryKind where,string fileName)
         {
             //directories are implemented inside the platforms
             var encryptedContent = _localFileHandler.ReadTextFile(where, null, fileName);
@@ -133,7 +133,7 @@ namespace CalleVo.DataAccessLayer.Internal
             {
                 try
                 {
-                    var textToProcess = ReadAndDecryptFileFromStringDotNet(DirectoryKind.AppStorage, _storedJsonFileName + ".json");
+                    var textToProcess = ReadAndDecryptFile(DirectoryKind.AppStorage, _storedJsonFileName + ".json");
                     cachedList = JsonConvert.DeserializeObject<CacheFormat>(textToProcess);
                 }
                 catch (Exception ex)
