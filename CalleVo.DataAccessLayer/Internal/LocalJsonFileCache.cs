@@ -157,7 +157,6 @@ namespace CalleVo.DataAccessLayer.Internal
             {
                 //initial files are embedded in the main project DataAccessLayer
                 var assembly = typeof(FormsCiderRepository).GetTypeInfo().Assembly;
-                var nms = assembly.GetManifestResourceNames();
                 using Stream stream = assembly.GetManifestResourceStream(_initialJsonResourceCache);
                 byte[] gzipBytes;
                 using (var ms = new MemoryStream())
