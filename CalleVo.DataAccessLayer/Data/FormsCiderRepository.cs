@@ -58,7 +58,7 @@ namespace CalleVo.DataAccessLayer.Data
 		public string ReviewClearVoteUrlTemplate => _activityManager.ReviewClearVoteUrlTemplate;
 		public string OnlineRetailerTemplate { get; private set; }
 
-		public delegate Task InvokeOnMainThread<in Action>(Action act);
+		public delegate Task InvokeOnMainThread<in TAction>(TAction act);
 		public InvokeOnMainThread<Action> InvokeOnUIThread { get; private set; }
 
 		string _platform;
