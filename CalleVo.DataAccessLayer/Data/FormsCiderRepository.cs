@@ -1328,12 +1328,12 @@ namespace CalleVo.DataAccessLayer.Data
 			url += reviewId.ToString();
 			var result = new CEStatus<int>() { Succeeded = false };
 
-			var jsonString = await _serviceWrapper.PutAsync(url, "LogReviewVote").ConfigureAwait(false);
-			if (jsonString.Succeeded)
+			var putResponse = await _serviceWrapper.PutAsync(url, "LogReviewVote").ConfigureAwait(false);
+			if (putResponse.Succeeded)
 			{
 				try
 				{
-					ReviewVoteResponseModel response = JsonConvert.DeserializeObject<ReviewVoteResponseModel>(jsonString.Result);
+					ReviewVoteResponseModel response = JsonConvert.DeserializeObject<ReviewVoteResponseModel>(putResponse.Result);
 					result.Succeeded = true;
 					result.Result = response.votes;
 				}
@@ -1346,8 +1346,8 @@ namespace CalleVo.DataAccessLayer.Data
 			}
 			else
 			{
-				result.ErrorCode = jsonString.ErrorCode;
-				result.ErrorMessage = jsonString.ErrorMessage;
+				result.ErrorCode = putResponse.ErrorCode;
+				result.ErrorMessage = putResponse.ErrorMessage;
 			}
 			if (!result.Succeeded)
 			{
