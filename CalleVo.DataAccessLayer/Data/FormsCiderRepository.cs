@@ -141,8 +141,7 @@ namespace CalleVo.DataAccessLayer.Data
 
 		public async Task<LocationLists> GetListOfLocationsNearMe(int dist)
 		{
-			LocationLists list = await _locationTracker.GetRetailLocationListNearMe(dist);
-			return list;
+			return await _locationTracker.GetRetailLocationListNearMe(dist);
 		}
 
 		public async Task<CEStatus<Location>> GetLocationDetails(string url)
@@ -268,8 +267,7 @@ namespace CalleVo.DataAccessLayer.Data
 				return null;
 			}
 
-			LocationLists lists = JsonConvert.DeserializeObject<LocationLists>(result.Result);
-			return lists;
+			return JsonConvert.DeserializeObject<LocationLists>(result.Result);
 		}
 
 
@@ -418,8 +416,7 @@ namespace CalleVo.DataAccessLayer.Data
 			result.ErrorMessage = getResult.ErrorMessage;
 			if (result.Succeeded)
 			{
-				FeaturedActivity featuredAct = JsonConvert.DeserializeObject<FeaturedActivity>(getResult.Result);
-				result.Result = featuredAct;
+				result.Result = JsonConvert.DeserializeObject<FeaturedActivity>(getResult.Result);
 			}
 			else if (result.Ex != null)
 			{
@@ -844,29 +841,25 @@ namespace CalleVo.DataAccessLayer.Data
 			var getResponse = await _serviceWrapper.GetAsync(urlTasteMenuDetails).ConfigureAwait(false);
 			if (!getResponse.Succeeded)
 				throw getResponse.Ex;
-			var tasteMenuDetails = JsonConvert.DeserializeObject<TasteMenuDetailsObject>(getResponse.Result);
-			return tasteMenuDetails;
+			return JsonConvert.DeserializeObject<TasteMenuDetailsObject>(getResponse.Result);
 		}
 
 		public async Task<TasteMenuDetailsObject> GetQRCodeTasteMenuAsync(string urlQRCode)
 		{
 			var jsonString = await _serviceWrapper.GetQRCode(NetworkConstants.urlTasteMenu, urlQRCode).ConfigureAwait(false);
-			var tasteMenuDetails = JsonConvert.DeserializeObject<TasteMenuDetailsObject>(jsonString);
-			return tasteMenuDetails;
+			return JsonConvert.DeserializeObject<TasteMenuDetailsObject>(jsonString);
 		}
 
 		public async Task<MoreCiderDetails> GetMoreCiderDetails(string fromInfoString, Cider cider)
 		{
 			MoreCiderDetails details = null;
 			string url = CiderInfoUrlTemplate + cider.CiderId.ToString() + _locationTracker.GetLocationUrlString(true);
-			string jsonString;
 			try
 			{
 				var getResponse = await _serviceWrapper.GetAsync(url, fromInfoString).ConfigureAwait(false);
 				if (!getResponse.Succeeded) throw getResponse.Ex;
-				jsonString = getResponse.Result;
 
-				details = JsonConvert.DeserializeObject<MoreCiderDetails>(jsonString);
+				details = JsonConvert.DeserializeObject<MoreCiderDetails>(getResponse.Result);
 				Ratings userRating = details.UserTaste.Ratings.FirstOrDefault(r => r.PropertyId == CiderTasteInfo.StarRatingPropId);
 				if (userRating != null && cider.BasicInfo.UserLike != (int)userRating.Rating)
 				{
@@ -899,13 +892,10 @@ namespace CalleVo.DataAccessLayer.Data
 		public async Task<List<ImageCider>> GetMoreImages(string url)
 		{
 			List<ImageCider> details = null;
-			string jsonString;
 			var getResponse = await _serviceWrapper.GetAsync(url).ConfigureAwait(false);
 			if (getResponse.Succeeded)
 			{
-				jsonString = getResponse.Result;
-
-				var imgList = JsonConvert.DeserializeObject<ImageList>(jsonString);
+				var imgList = JsonConvert.DeserializeObject<ImageList>(getResponse.Result);
 				details = imgList.Images;
 			}
 			else
@@ -1054,8 +1044,7 @@ namespace CalleVo.DataAccessLayer.Data
 			try
 			{
 				string jsonString = await _serviceWrapper.PutAsync(model, urlSetRating.Link, "SetTasteRating").ConfigureAwait(false);
-				SetRatingJsonResponse jsonResponse = JsonConvert.DeserializeObject<SetRatingJsonResponse>(jsonString);
-				result.Result = jsonResponse;
+				result.Result = JsonConvert.DeserializeObject<SetRatingJsonResponse>(jsonString);
 				result.Succeeded = true;
 			}
 			catch (Exception e)
