@@ -1213,9 +1213,9 @@ namespace CalleVo.DataAccessLayer.Data
 						if (cider != null)
 						{
 							rev.CiderName = cider.Name;
-							if (rev.UserVote == 0 && reviewUpVoteManager.IsReviewUpvoted(rev.ReviewId))
+							if (rev.UserVote == (int)Vote.NotVoted && reviewUpVoteManager.IsReviewUpvoted(rev.ReviewId))
 							{
-								rev.UserVote = 1;
+								rev.UserVote = (int)Vote.VotedLike;
 								rev.UpVotes++;
 							}
 						}
@@ -1351,12 +1351,12 @@ namespace CalleVo.DataAccessLayer.Data
 
 		public async Task<CEStatus<int>> LogReviewVote(bool upVote, Review rev)
 		{
-			rev.UserVote = upVote ? 1 : 0;
+			rev.UserVote = upVote ? (int)Vote.VotedLike : (int)Vote.NotVoted;
 			rev.UpVotes = upVote ? rev.UpVotes + 1 : rev.UpVotes - 1;
 			var result = await LogReviewVote(upVote, rev.ReviewId, rev.CiderId);
 			if (!result.Succeeded)
 			{
-				rev.UserVote = upVote ? 0 : 1;
+				rev.UserVote = upVote ? (int)Vote.NotVoted : (int)Vote.VotedLike;
 				rev.UpVotes = upVote ? rev.UpVotes - 1 : rev.UpVotes + 1;
 			}
 			return result;
