@@ -95,16 +95,15 @@ namespace CalleVo.DataAccessLayer.Internal
 
                         var getResponse = await _activityFeedTask.ConfigureAwait(false);
                         if (!getResponse.Succeeded) throw getResponse.Ex;
-                        string jsonString = getResponse.Result;
-                        RecentActivityFeed temp = JsonConvert.DeserializeObject<RecentActivityFeed>(jsonString);
-                        List<RecentActivity> actFeed = temp.NewEvents.Where(ra => Enum.IsDefined(typeof(RecentActivity.ActivityKind), ra.Kind)).ToList();
+                        RecentActivityFeed feed = JsonConvert.DeserializeObject<RecentActivityFeed>(getResponse.Result);
+                        List<RecentActivity> actFeed = feed.NewEvents.Where(ra => Enum.IsDefined(typeof(RecentActivity.ActivityKind), ra.Kind)).ToList();
                         _activityFeed = new BaseObservableCollection<RecentActivity>(actFeed);
                         SetFollowedActivityFlag(_activityFeed);
-                        if (temp.FeaturedEvents != null) _featuredActivity = temp.FeaturedEvents.Where(f => Enum.IsDefined(typeof(FeaturedActivity.FeaturedKind), f.Kind)).OrderBy(f => f.EventStart).ToList();
+                        if (feed.FeaturedEvents != null) _featuredActivity = feed.FeaturedEvents.Where(f => Enum.IsDefined(typeof(FeaturedActivity.FeaturedKind), f.Kind)).OrderBy(f => f.EventStart).ToList();
                         else _featuredActivity = null;
                         _lastActivityFeedRefresh = requestTime;
-                        ReviewUpVoteUrlTemplate = temp.ReviewUpVoteUrlTemplate;
-                        ReviewClearVoteUrlTemplate = temp.ReviewClearVoteUrlTemplate;
+                        ReviewUpVoteUrlTemplate = feed.ReviewUpVoteUrlTemplate;
+                        ReviewClearVoteUrlTemplate = feed.ReviewClearVoteUrlTemplate;
                     }
                 }
                 catch (Exception ex)
