@@ -361,7 +361,7 @@ namespace CalleVo.DataAccessLayer.Internal
                 foreach (FeaturedActivity e in tmpList.Where(e => e.CanCheckIn && e.RetailLocation != null))
                 {
                     if (locList.Any(l => l.LocId == e.RetailLocation.LocId))
-                        mergedList.Add(e as ILocationCheckIn);
+                        mergedList.Add(e);
                 }
             }
 
