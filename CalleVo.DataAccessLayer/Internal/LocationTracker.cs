@@ -355,10 +355,10 @@ namespace CalleVo.DataAccessLayer.Internal
         {
             List<ILocationCheckIn> mergedList = new List<ILocationCheckIn>();
 
-            List<FeaturedActivity> tmpList = _repo.GetFeaturedActivityFeed();
-            if (tmpList != null && tmpList.Count() > 0)
+            List<FeaturedActivity> featuredActivities = _repo.GetFeaturedActivityFeed();
+            if (featuredActivities != null && featuredActivities.Count() > 0)
             {
-                foreach (FeaturedActivity e in tmpList.Where(e => e.CanCheckIn && e.RetailLocation != null))
+                foreach (FeaturedActivity e in featuredActivities.Where(e => e.CanCheckIn && e.RetailLocation != null))
                 {
                     if (locList.Any(l => l.LocId == e.RetailLocation.LocId))
                         mergedList.Add(e);
