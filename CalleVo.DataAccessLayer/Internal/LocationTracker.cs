@@ -303,8 +303,7 @@ namespace CalleVo.DataAccessLayer.Internal
             _telemetry.LogTraceDetail(TraceKind.LocationTracker, () => "Done Update New List From Server:\n");
             
             //return true if there are some new location within distance range
-            bool value = _latestUpdatedListFromServer.Count > 0;
-            return value;
+            return _latestUpdatedListFromServer.Count > 0;
         }
 
         public async Task<LocationLists> GetRetailLocationListNearMe(int distanceInMiles)
