@@ -181,11 +181,11 @@ namespace CalleVo.DataAccessLayer.Internal
 
             bool currentLocationHasTimeout = DateTime.UtcNow.Subtract(CheckedInLocationLastSet).TotalMinutes > MinMinutesForCheckinHold;
 
-            bool serverUpdateTooFrequent = DateTime.UtcNow.Subtract(_locationListLastRetrieval).TotalMilliseconds > DataUtilities.LocationTrackerUpdateConstants.MinTimeForChange;
+            bool lastServerCheckLongAgo = DateTime.UtcNow.Subtract(_locationListLastRetrieval).TotalMilliseconds > DataUtilities.LocationTrackerUpdateConstants.MinTimeForChange;
 
             bool shouldCheck = false;
 
-            if (hasCoords && (locationHasChanged || !_locationListUpToDate) && currentLocationHasTimeout && serverUpdateTooFrequent) // distance condition will ensure we immediately re-renter the new zone when we leave
+            if (hasCoords && (locationHasChanged || !_locationListUpToDate) && currentLocationHasTimeout && lastServerCheckLongAgo) // distance condition will ensure we immediately re-renter the new zone when we leave
             {
                 shouldCheck = true;
             }
@@ -194,7 +194,7 @@ namespace CalleVo.DataAccessLayer.Internal
                                                                          "HasCurrentCoordinates(): " + hasCoords + "\n" +
                                                                          "HasLocationChanged(): " + locationHasChanged + "\n" +
                                                                          "HasCurrentLocationSetTimeout: " + currentLocationHasTimeout + "\n" +
-                                                                         "LastServerCheckTooRecent: " + serverUpdateTooFrequent + "\n" +
+                                                                         "LastServerCheckTooRecent: " + lastServerCheckLongAgo + "\n" +
                                                                          "IsLocationListUpToDate " + _locationListUpToDate + "\n" +
                                                                          "ShouldCheck: " + shouldCheck);
 
