@@ -128,9 +128,9 @@ namespace CalleVo.DataAccessLayer.Internal
             _telemetry.LogTraceDetail(TraceKind.LocationTracker, "Start InitializeLocation("+ initializeOnStartup+")");
 
             // First get current location so we can see if we need to repoll the server for an updated list
-            Coordinates dummyCoords = await _locator.InitializeLocation(DataUtilities.LocationTrackerUpdateConstants.MinTimeForChange, MinDistanceChange);
+            Coordinates initialCoords = await _locator.InitializeLocation(DataUtilities.LocationTrackerUpdateConstants.MinTimeForChange, MinDistanceChange);
 
-            if (dummyCoords == null)
+            if (initialCoords == null)
                 return;
 
             await Task.Delay(DataUtilities.LocationTrackerUpdateConstants.MSecForGPSInitialCooldown);
