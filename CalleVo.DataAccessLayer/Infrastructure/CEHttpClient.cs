@@ -333,9 +333,7 @@ namespace CalleVo.DataAccessLayer.Infrastructure
             HttpClient client = await GetClient(token).ConfigureAwait(false);
 
             var response = await client.GetAsync(urlBase + "?url=" + Uri.EscapeDataString(urlQRCode)).ConfigureAwait(false);
-            HttpContent content = response.Content;
-            string result = await content.ReadAsStringAsync().ConfigureAwait(false);
-            return result;
+            return await response.Content.ReadAsStringAsync().ConfigureAwait(false);
         }
 
         public async Task<string> UploadImageUser(string urlUploadImage, byte[] newImage, string token)
@@ -349,8 +347,7 @@ namespace CalleVo.DataAccessLayer.Infrastructure
 
             var postResponse = await client.PostAsync(urlUploadImage, Content).ConfigureAwait(false);
             postResponse.EnsureSuccessStatusCode();
-            var response = await postResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
-            return response;
+            return await postResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
         }
 
         public async Task<CEStatus<string>> PostForLoginAsync(string url, StringContent jsonContent, string clientId)
