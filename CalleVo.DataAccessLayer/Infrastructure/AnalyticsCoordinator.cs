@@ -75,8 +75,7 @@ namespace CalleVo.DataAccessLayer.Infrastructure
         {
             foreach (var service in _analyticsServices) {
                 if (service.ShouldNotify(kind)) {
-                    var debugString = getDebugString();
-                    service.LogTraceDetail(kind, debugString);
+                    service.LogTraceDetail(kind, getDebugString());
                 }
             }
         }
