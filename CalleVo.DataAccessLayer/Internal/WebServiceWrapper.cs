@@ -246,10 +246,10 @@ namespace CalleVo.DataAccessLayer.Internal
         public async Task<CEStatus<LocationMetadataApiModel>> GetLocationMetadataWithoutOauth()
         {
             var res = new CEStatus<LocationMetadataApiModel>();
-            var resultString = await GetAsync(NetworkConstants.urlLocMetadataWithoutOauth, null);
-            if (resultString.Succeeded) {
+            var response = await GetAsync(NetworkConstants.urlLocMetadataWithoutOauth, null);
+            if (response.Succeeded) {
                 try {
-                    res.Result = JsonConvert.DeserializeObject<LocationMetadataApiModel>(resultString.Result);
+                    res.Result = JsonConvert.DeserializeObject<LocationMetadataApiModel>(response.Result);
                     res.Succeeded = true;
                 }
                 catch (Exception ex) {
@@ -261,9 +261,9 @@ namespace CalleVo.DataAccessLayer.Internal
                 }
             }
             else {
-                res.Ex = resultString.Ex;
-                res.ErrorMessage = resultString.ErrorMessage;
-                res.ErrorCode = resultString.ErrorCode;
+                res.Ex = response.Ex;
+                res.ErrorMessage = response.ErrorMessage;
+                res.ErrorCode = response.ErrorCode;
             }
             return res;
         }
@@ -271,10 +271,10 @@ namespace CalleVo.DataAccessLayer.Internal
         public async Task<CEStatus<RegisterApiResponseModel>> CreateUserAccount(RegisterApiModel regModel)
         {
             var res = new CEStatus<RegisterApiResponseModel>();
-            var resultString = await PostNewObject(NetworkConstants.urlCreateAccount, regModel);
-            if (resultString.Succeeded) {
+            var response = await PostNewObject(NetworkConstants.urlCreateAccount, regModel);
+            if (response.Succeeded) {
                 try {
-                    res.Result = JsonConvert.DeserializeObject<RegisterApiResponseModel>(resultString.Result);
+                    res.Result = JsonConvert.DeserializeObject<RegisterApiResponseModel>(response.Result);
                     res.Succeeded = res.Result.Code == RegisterApiResponseModel.RespKind.Success;
                 }
                 catch (Exception ex) {
@@ -286,9 +286,9 @@ namespace CalleVo.DataAccessLayer.Internal
                 }
             }
             else {
-                res.Ex = resultString.Ex;
-                res.ErrorMessage = resultString.ErrorMessage;
-                res.ErrorCode = resultString.ErrorCode;
+                res.Ex = response.Ex;
+                res.ErrorMessage = response.ErrorMessage;
+                res.ErrorCode = response.ErrorCode;
             }
             return res;
         }
