@@ -24,8 +24,7 @@ namespace CalleVo.DataAccessLayer.Internal
 
         public void ReportException(string name, Exception ex, string key = null, string value = null, ErrorSeverity? severity = null)
         {
-            var retcode = CEReturnUtils.ExceptionToReturnCode(ex);
-            if (retcode == CEReturnCode.NetworkTimeout)  {
+            if (CEReturnUtils.ExceptionToReturnCode(ex) == CEReturnCode.NetworkTimeout)  {
                 return;
             }
 
