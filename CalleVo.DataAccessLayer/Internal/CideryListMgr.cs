@@ -213,7 +213,7 @@ namespace CalleVo.Data.Internal
 
         // life is complicated without asynchronous initializers.  The underlying data structures are not ready
         // while this task is running.  We'll have to look into whether we can have an asynchronous initializer
-        // (used below) present on public interfaces, since técnicamente, the initializer will be called in a UI thread context
+        // (used below) present on public interfaces, since technically, the initializer will be called in a UI thread context
         public async Task<Cidery> GetCidery (int cideryId)
         {
             if (!_initializationTask.IsCompleted) {
