@@ -60,7 +60,7 @@ namespace CalleVo.DataAccessLayer.Infrastructure
         // Social
         public static string urlLeaders => Api + "leaders";
         public static string urlPersonalLeaderboardUpdate => Api + "leaders/personal";
-        public static string urlRecentActivity2 => Api + "activity/recent";
+        public static string urlRecentActivity => Api + "activity/recent";
         public static string urlRecentActivityUpdates => Api + "activity/updates";
         public static string urlPrevRecenActivity => Api + "activity/previous";
         public static string urlTasteMenu => Api + "tastemenu";

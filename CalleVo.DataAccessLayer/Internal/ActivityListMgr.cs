@@ -41,7 +41,7 @@ namespace CalleVo.DataAccessLayer.Internal
             _serviceWrapper = serviceWrapper;
             _user = serviceWrapper.CurrentUser;
             _invokeOnUIThread = invokeOnUIThread;
-            _activityFeedTask = _serviceWrapper.GetAsync(NetworkConstants.urlRecentActivity2 + "?n=" + InitialFeedSize.ToString());
+            _activityFeedTask = _serviceWrapper.GetAsync(NetworkConstants.urlRecentActivity + "?n=" + InitialFeedSize.ToString());
             _lastActivityFeedRefresh = DateTime.UtcNow;
             reviewUpVoteManager.OnLike += HandleLikeReviewOnActivityFeed;
             ciderListMgr.OnRemoveCiders += RemoveEventsForCiders;
@@ -81,7 +81,7 @@ namespace CalleVo.DataAccessLayer.Internal
             if (forceReload || ((refresh || getEarlierFeed) && _activityFeed != null && _activityFeed.Count > MaxFeedSize))
             {
                 _activityFeed = null;
-                _activityFeedTask = _serviceWrapper.GetAsync(NetworkConstants.urlRecentActivity2 + "?n=" + InitialFeedSize.ToString());
+                _activityFeedTask = _serviceWrapper.GetAsync(NetworkConstants.urlRecentActivity + "?n=" + InitialFeedSize.ToString());
             }
 
             if (_activityFeed == null)

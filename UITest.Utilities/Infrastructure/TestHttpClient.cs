@@ -523,7 +523,7 @@ namespace UITest.Utilities.Infrastructure {
                 tokenVerifyModel.Notifications = new UserNotificationsModel() { WhenRetrieved = _notificationsSeenAt, NewReviewVotes = new ReviewVoteNotificationModel[0],
                     RecentSeenReviewVotes = new ReviewVoteNotificationModel[0], NewCiderNotifications = _newCiderNotifications.ToArray(), AdminMessageNotifications = _adminMessages.ToArray() };
                 apiResponse.Result = JsonConvert.SerializeObject(tokenVerifyModel);
-            } else if (url.StartsWith(NetworkConstants.urlRecentActivity2)) {
+            } else if (url.StartsWith(NetworkConstants.urlRecentActivity)) {
                 List<CalleVo.DataAccessLayer.JsonModel.FeaturedActivity> featuredEvents = null;
                 if (_activityFeedFetchCount % 2 == 0) {
                     var tomorrow = DateTime.Today.AddDays(1);

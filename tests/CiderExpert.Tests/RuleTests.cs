@@ -45,7 +45,7 @@ namespace CiderExpert.Tests
                 Assert.StartsWith(NetworkConstants.UrlBase, NetworkConstants.urlCideryListUpdates);
                 Assert.EndsWith("=", NetworkConstants.urlCiderListUpdates);
                 Assert.EndsWith("?", NetworkConstants.urlFetchLocations);
-                Assert.False(NetworkConstants.urlPrevRecenActivity.StartsWith(NetworkConstants.urlRecentActivity2));
+                Assert.False(NetworkConstants.urlPrevRecenActivity.StartsWith(NetworkConstants.urlRecentActivity));
             }
             finally
             {

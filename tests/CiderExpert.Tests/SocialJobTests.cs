@@ -88,7 +88,7 @@ namespace CiderExpert.Tests
         {
             using (var app = new ConsoleApp())
             {
-                ConsoleApp.Service.Value.Unreachable = url => url.StartsWith(NetworkConstants.urlRecentActivity2);
+                ConsoleApp.Service.Value.Unreachable = url => url.StartsWith(NetworkConstants.urlRecentActivity);
                 app.LogIn("dana", "dana");
                 app.Session.Tab(2);
                 app.Session.Tap("FollowingBtn");
