@@ -85,7 +85,7 @@ namespace CalleVo.DataAccessLayer.Internal
             _ciderListManager = ciderListMgr;
             _data = data;
 
-            _ciderListManager.OnRemoveCiders += RemoveEventsForCider;
+            _ciderListManager.OnRemoveCiders += RemoveCidersFromDefaultMenu;
 
             _ciderListManager.AddEventOnListReady(async () =>
             {
@@ -131,7 +131,7 @@ namespace CalleVo.DataAccessLayer.Internal
             return _defaultCiderMenu;
         }
 
-        public void RemoveEventsForCider(IEnumerable<int> ciderIds)
+        public void RemoveCidersFromDefaultMenu(IEnumerable<int> ciderIds)
         {
             _lock.Wait();
             try
