@@ -323,9 +323,9 @@ namespace CalleVo.Data.Internal
              result.Ex = response.Ex;
              return result;
             }
-            var jsonResult = JsonConvert.DeserializeObject<MergeResponseModel>(response.Result);
+            var mergeResponse = JsonConvert.DeserializeObject<MergeResponseModel>(response.Result);
             result.Succeeded = true;
-            result.Result = jsonResult.Message;
+            result.Result = mergeResponse.Message;
             return result;
         }
 
