@@ -58,7 +58,7 @@ namespace CalleVo.DataAccessLayer.Data
 		public string ReviewClearVoteUrlTemplate => _activityManager.ReviewClearVoteUrlTemplate;
 		public string OnlineRetailerTemplate { get; private set; }
 
-		public delegate Task InvokeOnMainThread<in Action>(Action act);
+		public delegate Task InvokeOnMainThread<in TAction>(TAction act);
 		public InvokeOnMainThread<Action> InvokeOnUIThread { get; private set; }
 
 		string _platform;
@@ -141,8 +141,7 @@ namespace CalleVo.DataAccessLayer.Data
 
 		public async Task<LocationLists> GetListOfLocationsNearMe(int dist)
 		{
-			LocationLists list = await _locationTracker.GetRetailLocationListNearMe(dist);
-			return list;
+			return await _locationTracker.GetRetailLocationListNearMe(dist);
 		}
 
 		public async Task<CEStatus<Location>> GetLocationDetails(string url)
@@ -268,8 +267,7 @@ namespace CalleVo.DataAccessLayer.Data
 				return null;
 			}
 
-			LocationLists lists = JsonConvert.DeserializeObject<LocationLists>(result.Result);
-			return lists;
+			return JsonConvert.DeserializeObject<LocationLists>(result.Result);
 		}
 
 
@@ -418,8 +416,7 @@ namespace CalleVo.DataAccessLayer.Data
 			result.ErrorMessage = getResult.ErrorMessage;
 			if (result.Succeeded)
 			{
-				FeaturedActivity featuredAct = JsonConvert.DeserializeObject<FeaturedActivity>(getResult.Result);
-				result.Result = featuredAct;
+				result.Result = JsonConvert.DeserializeObject<FeaturedActivity>(getResult.Result);
 			}
 			else if (result.Ex != null)
 			{
@@ -844,29 +841,25 @@ namespace CalleVo.DataAccessLayer.Data
 			var getResponse = await _serviceWrapper.GetAsync(urlTasteMenuDetails).ConfigureAwait(false);
 			if (!getResponse.Succeeded)
 				throw getResponse.Ex;
-			var tasteMenuDetails = JsonConvert.DeserializeObject<TasteMenuDetailsObject>(getResponse.Result);
-			return tasteMenuDetails;
+			return JsonConvert.DeserializeObject<TasteMenuDetailsObject>(getResponse.Result);
 		}
 
 		public async Task<TasteMenuDetailsObject> GetQRCodeTasteMenuAsync(string urlQRCode)
 		{
 			var jsonString = await _serviceWrapper.GetQRCode(NetworkConstants.urlTasteMenu, urlQRCode).ConfigureAwait(false);
-			var tasteMenuDetails = JsonConvert.DeserializeObject<TasteMenuDetailsObject>(jsonString);
-			return tasteMenuDetails;
+			return JsonConvert.DeserializeObject<TasteMenuDetailsObject>(jsonString);
 		}
 
 		public async Task<MoreCiderDetails> GetMoreCiderDetails(string fromInfoString, Cider cider)
 		{
 			MoreCiderDetails details = null;
 			string url = CiderInfoUrlTemplate + cider.CiderId.ToString() + _locationTracker.GetLocationUrlString(true);
-			string jsonString;
 			try
 			{
 				var getResponse = await _serviceWrapper.GetAsync(url, fromInfoString).ConfigureAwait(false);
 				if (!getResponse.Succeeded) throw getResponse.Ex;
-				jsonString = getResponse.Result;
 
-				details = JsonConvert.DeserializeObject<MoreCiderDetails>(jsonString);
+				details = JsonConvert.DeserializeObject<MoreCiderDetails>(getResponse.Result);
 				Ratings userRating = details.UserTaste.Ratings.FirstOrDefault(r => r.PropertyId == CiderTasteInfo.StarRatingPropId);
 				if (userRating != null && cider.BasicInfo.UserLike != (int)userRating.Rating)
 				{
@@ -899,13 +892,10 @@ namespace CalleVo.DataAccessLayer.Data
 		public async Task<List<ImageCider>> GetMoreImages(string url)
 		{
 			List<ImageCider> details = null;
-			string jsonString;
 			var getResponse = await _serviceWrapper.GetAsync(url).ConfigureAwait(false);
 			if (getResponse.Succeeded)
 			{
-				jsonString = getResponse.Result;
-
-				var imgList = JsonConvert.DeserializeObject<ImageList>(jsonString);
+				var imgList = JsonConvert.DeserializeObject<ImageList>(getResponse.Result);
 				details = imgList.Images;
 			}
 			else
@@ -1054,8 +1044,7 @@ namespace CalleVo.DataAccessLayer.Data
 			try
 			{
 				string jsonString = await _serviceWrapper.PutAsync(model, urlSetRating.Link, "SetTasteRating").ConfigureAwait(false);
-				SetRatingJsonResponse jsonResponse = JsonConvert.DeserializeObject<SetRatingJsonResponse>(jsonString);
-				result.Result = jsonResponse;
+				result.Result = JsonConvert.DeserializeObject<SetRatingJsonResponse>(jsonString);
 				result.Succeeded = true;
 			}
 			catch (Exception e)
@@ -1224,9 +1213,9 @@ namespace CalleVo.DataAccessLayer.Data
 						if (cider != null)
 						{
 							rev.CiderName = cider.Name;
-							if (rev.UserVote == 0 && reviewUpVoteManager.IsReviewUpvoted(rev.ReviewId))
+							if (rev.UserVote == (int)Vote.NotVoted && reviewUpVoteManager.IsReviewUpvoted(rev.ReviewId))
 							{
-								rev.UserVote = 1;
+								rev.UserVote = (int)Vote.VotedLike;
 								rev.UpVotes++;
 							}
 						}
@@ -1328,12 +1317,12 @@ namespace CalleVo.DataAccessLayer.Data
 			url += reviewId.ToString();
 			var result = new CEStatus<int>() { Succeeded = false };
 
-			var jsonString = await _serviceWrapper.PutAsync(url, "LogReviewVote").ConfigureAwait(false);
-			if (jsonString.Succeeded)
+			var putResponse = await _serviceWrapper.PutAsync(url, "LogReviewVote").ConfigureAwait(false);
+			if (putResponse.Succeeded)
 			{
 				try
 				{
-					ReviewVoteResponseModel response = JsonConvert.DeserializeObject<ReviewVoteResponseModel>(jsonString.Result);
+					ReviewVoteResponseModel response = JsonConvert.DeserializeObject<ReviewVoteResponseModel>(putResponse.Result);
 					result.Succeeded = true;
 					result.Result = response.votes;
 				}
@@ -1346,8 +1335,8 @@ namespace CalleVo.DataAccessLayer.Data
 			}
 			else
 			{
-				result.ErrorCode = jsonString.ErrorCode;
-				result.ErrorMessage = jsonString.ErrorMessage;
+				result.ErrorCode = putResponse.ErrorCode;
+				result.ErrorMessage = putResponse.ErrorMessage;
 			}
 			if (!result.Succeeded)
 			{
@@ -1362,12 +1351,12 @@ namespace CalleVo.DataAccessLayer.Data
 
 		public async Task<CEStatus<int>> LogReviewVote(bool upVote, Review rev)
 		{
-			rev.UserVote = upVote ? 1 : 0;
+			rev.UserVote = upVote ? (int)Vote.VotedLike : (int)Vote.NotVoted;
 			rev.UpVotes = upVote ? rev.UpVotes + 1 : rev.UpVotes - 1;
 			var result = await LogReviewVote(upVote, rev.ReviewId, rev.CiderId);
 			if (!result.Succeeded)
 			{
-				rev.UserVote = upVote ? 0 : 1;
+				rev.UserVote = upVote ? (int)Vote.NotVoted : (int)Vote.VotedLike;
 				rev.UpVotes = upVote ? rev.UpVotes - 1 : rev.UpVotes + 1;
 			}
 			return result;

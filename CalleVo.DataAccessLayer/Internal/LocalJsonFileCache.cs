@@ -86,11 +86,11 @@ namespace CalleVo.DataAccessLayer.Internal
         /// <param name="where"></param>
         /// <param name="fileName"></param>
         /// <returns></returns>
-        string ReadAndDecryptFileFromStringDotNet(DirectoryKind where,string fileName)
+        string ReadAndDecryptFile(DirectoryKind where,string fileName)
         {
             //directories are implemented inside the platforms
             var encryptedContent = _localFileHandler.ReadTextFile(where, null, fileName);
-            return _pclCrypto.ReadAndDecryptFileDotNet(encryptedContent, _keyMaterial);
+            return _pclCrypto.DecryptText(encryptedContent, _keyMaterial);
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace CalleVo.DataAccessLayer.Internal
         bool EncryptAndWriteFileFromString(DirectoryKind where, string fileName, string content)
         {
             //directories are implemented inside the platforms
-            var encryptedContent = _pclCrypto.EncryptAndWriteFileDotNET(content, _keyMaterial);
+            var encryptedContent = _pclCrypto.EncryptText(content, _keyMaterial);
             return _localFileHandler.SaveTextFile(where, null, fileName, encryptedContent);
         }
 
@@ -133,7 +133,7 @@ namespace CalleVo.DataAccessLayer.Internal
             {
                 try
                 {
-                    var textToProcess = ReadAndDecryptFileFromStringDotNet(DirectoryKind.AppStorage, _storedJsonFileName + ".json");
+                    var textToProcess = ReadAndDecryptFile(DirectoryKind.AppStorage, _storedJsonFileName + ".json");
                     cachedList = JsonConvert.DeserializeObject<CacheFormat>(textToProcess);
                 }
                 catch (Exception ex)
@@ -157,7 +157,6 @@ namespace CalleVo.DataAccessLayer.Internal
             {
                 //initial files are embedded in the main project DataAccessLayer
                 var assembly = typeof(FormsCiderRepository).GetTypeInfo().Assembly;
-                var nms = assembly.GetManifestResourceNames();
                 using Stream stream = assembly.GetManifestResourceStream(_initialJsonResourceCache);
                 byte[] gzipBytes;
                 using (var ms = new MemoryStream())

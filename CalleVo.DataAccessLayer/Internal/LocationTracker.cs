@@ -128,9 +128,9 @@ namespace CalleVo.DataAccessLayer.Internal
             _telemetry.LogTraceDetail(TraceKind.LocationTracker, "Start InitializeLocation("+ initializeOnStartup+")");
 
             // First get current location so we can see if we need to repoll the server for an updated list
-            Coordinates dummyCoords = await _locator.InitializeLocation(DataUtilities.LocationTrackerUpdateConstants.MinTimeForChange, MinDistanceChange);
+            Coordinates initialCoords = await _locator.InitializeLocation(DataUtilities.LocationTrackerUpdateConstants.MinTimeForChange, MinDistanceChange);
 
-            if (dummyCoords == null)
+            if (initialCoords == null)
                 return;
 
             await Task.Delay(DataUtilities.LocationTrackerUpdateConstants.MSecForGPSInitialCooldown);
@@ -181,11 +181,11 @@ namespace CalleVo.DataAccessLayer.Internal
 
             bool currentLocationHasTimeout = DateTime.UtcNow.Subtract(CheckedInLocationLastSet).TotalMinutes > MinMinutesForCheckinHold;
 
-            bool serverUpdateTooFrequent = DateTime.UtcNow.Subtract(_locationListLastRetrieval).TotalMilliseconds > DataUtilities.LocationTrackerUpdateConstants.MinTimeForChange;
+            bool lastServerCheckLongAgo = DateTime.UtcNow.Subtract(_locationListLastRetrieval).TotalMilliseconds > DataUtilities.LocationTrackerUpdateConstants.MinTimeForChange;
 
             bool shouldCheck = false;
 
-            if (hasCoords && (locationHasChanged || !_locationListUpToDate) && currentLocationHasTimeout && serverUpdateTooFrequent) // distance condition will ensure we immediately re-renter the new zone when we leave
+            if (hasCoords && (locationHasChanged || !_locationListUpToDate) && currentLocationHasTimeout && lastServerCheckLongAgo) // distance condition will ensure we immediately re-renter the new zone when we leave
             {
                 shouldCheck = true;
             }
@@ -194,7 +194,7 @@ namespace CalleVo.DataAccessLayer.Internal
                                                                          "HasCurrentCoordinates(): " + hasCoords + "\n" +
                                                                          "HasLocationChanged(): " + locationHasChanged + "\n" +
                                                                          "HasCurrentLocationSetTimeout: " + currentLocationHasTimeout + "\n" +
-                                                                         "LastServerCheckTooRecent: " + serverUpdateTooFrequent + "\n" +
+                                                                         "LastServerCheckTooRecent: " + lastServerCheckLongAgo + "\n" +
                                                                          "IsLocationListUpToDate " + _locationListUpToDate + "\n" +
                                                                          "ShouldCheck: " + shouldCheck);
 
@@ -303,8 +303,7 @@ namespace CalleVo.DataAccessLayer.Internal
             _telemetry.LogTraceDetail(TraceKind.LocationTracker, () => "Done Update New List From Server:\n");
             
             //return true if there are some new location within distance range
-            bool value = _latestUpdatedListFromServer.Count > 0;
-            return value;
+            return _latestUpdatedListFromServer.Count > 0;
         }
 
         public async Task<LocationLists> GetRetailLocationListNearMe(int distanceInMiles)
@@ -355,13 +354,13 @@ namespace CalleVo.DataAccessLayer.Internal
         {
             List<ILocationCheckIn> mergedList = new List<ILocationCheckIn>();
 
-            List<FeaturedActivity> tmpList = _repo.GetFeaturedActivityFeed();
-            if (tmpList != null && tmpList.Count() > 0)
+            List<FeaturedActivity> featuredActivities = _repo.GetFeaturedActivityFeed();
+            if (featuredActivities != null && featuredActivities.Count() > 0)
             {
-                foreach (FeaturedActivity e in tmpList.Where(e => e.CanCheckIn && e.RetailLocation != null))
+                foreach (FeaturedActivity e in featuredActivities.Where(e => e.CanCheckIn && e.RetailLocation != null))
                 {
                     if (locList.Any(l => l.LocId == e.RetailLocation.LocId))
-                        mergedList.Add(e as ILocationCheckIn);
+                        mergedList.Add(e);
                 }
             }
 
