@@ -132,14 +132,14 @@ namespace CalleVo.Views
                 string imageName = null;
                 if (val > _oldRating)
                 {
-                    increment = (int)_oldRating;
-                    to = (int)val;
+                    increment = _oldRating;
+                    to = val;
                     imageName = FilledStarImageName;
                 }
                 else if (val < _oldRating)
                 {
-                    increment = (int)val;
-                    to = (int)_oldRating;
+                    increment = val;
+                    to = _oldRating;
                     imageName = EmptyStarImageName;
                 }
                 for (int i = increment; i < to; i++)
