@@ -127,22 +127,22 @@ namespace CalleVo.Views
         {
             lock(_imageLocker)
             {
-                int increment = 0;
+                int from = 0;
                 int to = 0;
                 string imageName = null;
                 if (val > _oldRating)
                 {
-                    increment = _oldRating;
+                    from = _oldRating;
                     to = val;
                     imageName = FilledStarImageName;
                 }
                 else if (val < _oldRating)
                 {
-                    increment = val;
+                    from = val;
                     to = _oldRating;
                     imageName = EmptyStarImageName;
                 }
-                for (int i = increment; i < to; i++)
+                for (int i = from; i < to; i++)
                     _stars[i].Source = imageName;
                 _oldRating = val;
             }
