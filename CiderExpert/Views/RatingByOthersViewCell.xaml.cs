@@ -24,8 +24,6 @@ namespace CalleVo.Views
             _data = data;
 
             InitializeComponent();
-
-            var myIsUserRated = RatingAvg.isUserRated;
         }
 
         public async void UserName_Tapped(object sender, EventArgs e)
