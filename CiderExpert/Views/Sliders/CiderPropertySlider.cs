@@ -93,7 +93,7 @@ namespace CalleVo.Views.Sliders
                 else
                 {
                     IToastNotificator notificator = DependencyService.Get<IToastNotificator>();
-                    var result = await notificator.Notify(ToastNotificationType.Error, "Oops!", "We were unable to save your rating. Check network connection and try again.", TimeSpan.FromSeconds(5));
+                    await notificator.Notify(ToastNotificationType.Error, "Oops!", "We were unable to save your rating. Check network connection and try again.", TimeSpan.FromSeconds(5));
                     NewRating = Rating;
                     Value = Rating;
                 }
