@@ -247,7 +247,7 @@ namespace CalleVo.Views
 
             _enclosingPage.StartActivityIndicator();
 
-            BaseObservableCollection<Cider> results = _ciderList = _filteredCiderList = await _data.GetListOfCiderTastePropertySearch(query);
+            _ciderList = _filteredCiderList = await _data.GetListOfCiderTastePropertySearch(query);
 
             _enclosingPage.StopActivityIndicator();
 
