@@ -280,7 +280,7 @@ namespace CalleVo.Views
                     }
                     else
                     {
-                        IEnumerable<Cider> lambdaFilteredCiders = (IEnumerable<Cider>)_ciderList;
+                        IEnumerable<Cider> lambdaFilteredCiders = _ciderList;
 
                         // Create our filter lambda for applying the search text
                         lambdaFilteredCiders = SearchUtils.FilterCiders(searchText, lambdaFilteredCiders);
