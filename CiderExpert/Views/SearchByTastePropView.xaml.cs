@@ -232,9 +232,7 @@ namespace CalleVo.Views
 
             urlSearch.Append(tpQueryStr);
 
-            string urlStr = urlSearch.ToString();
-
-            bool thereAreCidersFromSearch = await SearchTastePropTap(urlStr);
+            bool thereAreCidersFromSearch = await SearchTastePropTap(urlSearch.ToString());
 
             if (thereAreCidersFromSearch)
                 EmptyLabel.IsVisible = false;
