@@ -177,8 +177,7 @@ namespace CalleVo.Views.CideryViews
 
         public static EditCideryContentView CreateView(Cidery cidery, MoreCideryInfoObject details, DataAccessLayer.Interfaces.IDataRepository data, EditCideryPage enclosingPage, bool editShippingInfoOnly)
         {
-            var view = new EditCideryContentView(data, enclosingPage, cidery.CountryId, cidery, details, editShippingInfoOnly);
-            return view;
+            return new EditCideryContentView(data, enclosingPage, cidery.CountryId, cidery, details, editShippingInfoOnly);
         }
     }
 }
