@@ -87,7 +87,7 @@ namespace CalleVo.Views.CideryViews
             for (int i = 0; i < _details.OtherTapRooms.Count(); ++i)
             {
                 // Since for each tap room we add another row, the row counts for these should be accurate
-                var tapRoomCount = i;
+                var tapRoomIndex = i;
                 _websiteLblRow++;
                 _ownershipDetailsRow++;
                 _cideryPicRowSpan++;
@@ -100,10 +100,10 @@ namespace CalleVo.Views.CideryViews
 
                 var otherTapRoomInnerLayout = new StackLayout { Orientation = StackOrientation.Horizontal, Padding = new Thickness(0, 5, 0, 0) };
                 var otherTapRoomLocImage = new Image { Source = "cideryLoc.png", Aspect = Aspect.AspectFit, HeightRequest = 20 };
-                var otherTapRoomLocLabel = new Label { FontSize = 13, TextColor = (Color)Application.Current.Resources["DarkGray"], Text = _details.OtherTapRooms[tapRoomCount].FullName };
+                var otherTapRoomLocLabel = new Label { FontSize = 13, TextColor = (Color)Application.Current.Resources["DarkGray"], Text = _details.OtherTapRooms[tapRoomIndex].FullName };
                 otherTapRoomInnerLayout.Children.Add(otherTapRoomLocImage);
                 otherTapRoomInnerLayout.Children.Add(otherTapRoomLocLabel);
-                SetupTastingRoomButton(otherTapRoomInnerLayout, d => d.OtherTapRooms[tapRoomCount], _enclosingPage);
+                SetupTastingRoomButton(otherTapRoomInnerLayout, d => d.OtherTapRooms[tapRoomIndex], _enclosingPage);
                 Grid.SetRow(otherTapRoomInnerLayout, _websiteLblRow - 1);
                 if (_img == null)
                 {
