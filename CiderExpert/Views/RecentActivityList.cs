@@ -78,8 +78,7 @@ namespace CalleVo.Views
             {
                 var newFeed = await dataRepository.GetRecentActivityFeed(false, false, true, true);
                 var featuredFeed = dataRepository.GetFeaturedActivityFeed();
-                var page = enclosingPage as RecentActivityMainPage;
-                Refresh(page, newFeed, featuredFeed);
+                Refresh(enclosingPage as RecentActivityMainPage, newFeed, featuredFeed);
                 dataRepository.StartBackgroundListRefresh();
             }
             catch (Exception ex)
@@ -134,8 +133,7 @@ namespace CalleVo.Views
             if (ActivityList.Count < 1000) scrollToPosAfterRef = (ActivityList.Count - 1);
             var newFeed = await _data.GetRecentActivityFeed(false, true, false, false);
             var featuredFeed = _data.GetFeaturedActivityFeed();
-            var page = _page as RecentActivityMainPage;
-            Refresh(page, newFeed, featuredFeed);
+            Refresh(_page as RecentActivityMainPage, newFeed, featuredFeed);
             if (scrollToPosAfterRef >= 0 && scrollToPosAfterRef < ActivityList.Count) ScrollTo(ActivityList[scrollToPosAfterRef], ScrollToPosition.Center, true);
             EndRefresh();
         }
