@@ -109,12 +109,11 @@ namespace CalleVo.Views
         {
             var newFeed = await _data.GetRecentActivityFeed(true, false, false, false);
             var featuredFeed = _data.GetFeaturedActivityFeed();
-            var page = _page as RecentActivityMainPage;
             Device.BeginInvokeOnMainThread(() =>
             {
                 try
                 {
-                    Refresh(page, newFeed, featuredFeed);
+                    Refresh(_page as RecentActivityMainPage, newFeed, featuredFeed);
                 }
                 catch (Exception ex)
                 {
