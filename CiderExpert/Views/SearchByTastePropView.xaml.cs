@@ -232,9 +232,7 @@ namespace CalleVo.Views
 
             urlSearch.Append(tpQueryStr);
 
-            string urlStr = urlSearch.ToString();
-
-            bool thereAreCidersFromSearch = await SearchTastePropTap(urlStr);
+            bool thereAreCidersFromSearch = await SearchTastePropTap(urlSearch.ToString());
 
             if (thereAreCidersFromSearch)
                 EmptyLabel.IsVisible = false;
@@ -247,7 +245,7 @@ namespace CalleVo.Views
 
             _enclosingPage.StartActivityIndicator();
 
-            BaseObservableCollection<Cider> results = _ciderList = _filteredCiderList = await _data.GetListOfCiderTastePropertySearch(query);
+            _ciderList = _filteredCiderList = await _data.GetListOfCiderTastePropertySearch(query);
 
             _enclosingPage.StopActivityIndicator();
 
@@ -280,7 +278,7 @@ namespace CalleVo.Views
                     }
                     else
                     {
-                        IEnumerable<Cider> lambdaFilteredCiders = (IEnumerable<Cider>)_ciderList;
+                        IEnumerable<Cider> lambdaFilteredCiders = _ciderList;
 
                         // Create our filter lambda for applying the search text
                         lambdaFilteredCiders = SearchUtils.FilterCiders(searchText, lambdaFilteredCiders);
