@@ -86,16 +86,16 @@ namespace UITest.Utilities.Infrastructure {
                 ABV = 8.0m, Category = 5, Organic = OrganicKind.Organic, Sulfites = SulfiteKind.NoSulfites,
                 CideryReportedSweetness = SweetnessKind.Sweet, Gluten = GlutenKind.NoGluten, Availability = AvailabilityKind.National, ReviewList = new List<Review>() },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 3, Name = "Precipice Perry Pear Cider", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 1 },
-                ABV = 5.5m, Category = 2, Organic = (OrganicKind)2, Sulfites = (SulfiteKind)0, CideryReportedSweetness = (SweetnessKind)2, Gluten = (GlutenKind)2, Availability = (AvailabilityKind)2, ReviewList = new List<Review>() },
+                ABV = 5.5m, Category = 2, Organic = OrganicKind.PartialOrganic, Sulfites = SulfiteKind.Unknown, CideryReportedSweetness = SweetnessKind.SemiDry, Gluten = GlutenKind.NoGluten, Availability = AvailabilityKind.Regional, ReviewList = new List<Review>() },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 4, Name = "Homestead Semisweet Cider", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 2 },
-                ABV = 8.0m, Category = 1, Organic = (OrganicKind)2, Sulfites = (SulfiteKind)0, CideryReportedSweetness = (SweetnessKind)3, Gluten = (GlutenKind)0, Availability = (AvailabilityKind)2, ReviewList = new List<Review>() },
+                ABV = 8.0m, Category = 1, Organic = OrganicKind.PartialOrganic, Sulfites = SulfiteKind.Unknown, CideryReportedSweetness = SweetnessKind.SemiSweet, Gluten = GlutenKind.Unknown, Availability = AvailabilityKind.Regional, ReviewList = new List<Review>() },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 5, Name = "Cyser", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 2 },
-                ABV = 8.0m, Category = 4, Organic = (OrganicKind)2, Sulfites = (SulfiteKind)0, CideryReportedSweetness = (SweetnessKind)4, Gluten = (GlutenKind)0, Availability = (AvailabilityKind)2, ReviewList = new List<Review>() },
+                ABV = 8.0m, Category = 4, Organic = OrganicKind.PartialOrganic, Sulfites = SulfiteKind.Unknown, CideryReportedSweetness = SweetnessKind.SemiSweetSweet, Gluten = GlutenKind.Unknown, Availability = AvailabilityKind.Regional, ReviewList = new List<Review>() },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 6, Name = "Gold", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 3 },
-                ABV = 5.5m, Category = 4, Organic = (OrganicKind)3, Sulfites = (SulfiteKind)1, CideryReportedSweetness = (SweetnessKind)5, Gluten = (GlutenKind)2, JuiceSource = (JuiceSourceKind)1, Availability = (AvailabilityKind)2, ReviewList = new List<Review>(),
+                ABV = 5.5m, Category = 4, Organic = OrganicKind.NotOrganic, Sulfites = SulfiteKind.Sulfites, CideryReportedSweetness = SweetnessKind.Sweet, Gluten = GlutenKind.NoGluten, JuiceSource = JuiceSourceKind.OnlyPressed, Availability = AvailabilityKind.Regional, ReviewList = new List<Review>(),
                 IconUrl = "https://images.ciderexpert.example/cider/6.jpg" },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 7, Name = "Oak Aged Cider", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 3 },
-                ABV = 6.5m, Category = 4, Organic = (OrganicKind)3, Sulfites = (SulfiteKind)1, CideryReportedSweetness = (SweetnessKind)0, Gluten = (GlutenKind)2, JuiceSource = (JuiceSourceKind)1, Availability = (AvailabilityKind)2, IsRetired = true, ReviewList = new List<Review>() }
+                ABV = 6.5m, Category = 4, Organic = OrganicKind.NotOrganic, Sulfites = SulfiteKind.Sulfites, CideryReportedSweetness = SweetnessKind.Unknown, Gluten = GlutenKind.NoGluten, JuiceSource = JuiceSourceKind.OnlyPressed, Availability = AvailabilityKind.Regional, IsRetired = true, ReviewList = new List<Review>() }
         };
 
         private List<CideryListEntryModel> _cideryTestObjects = new List<CideryListEntryModel>();
