@@ -1009,18 +1009,18 @@ namespace UITest.Utilities.Infrastructure {
         }
 
         private int GetObjectIdFromUrl(string url, int startIndex) {
-            int ID_SIZE = 0;
+            int idLength = 0;
             char[] arr = url.ToCharArray();
 
             for (int i = startIndex; i < url.Length; i++) {
                 if (char.IsNumber(arr[i])) {
-                    ID_SIZE++;
+                    idLength++;
                 } else {
                     break;
                 }
             }
 
-            int ciderId = Convert.ToInt32(url.Substring(startIndex, ID_SIZE));
+            int ciderId = Convert.ToInt32(url.Substring(startIndex, idLength));
             return ciderId;
         }
         private void CreateUserRatingList() {
