@@ -1020,8 +1020,7 @@ namespace UITest.Utilities.Infrastructure {
                 }
             }
 
-            int ciderId = Convert.ToInt32(url.Substring(startIndex, idLength));
-            return ciderId;
+            return Convert.ToInt32(url.Substring(startIndex, idLength));
         }
         private void CreateUserRatingList() {
             var ciderList = _isTestForManyCiders ? _manyCiderTestObjects : _ciderTestObjects;
