@@ -1083,15 +1083,15 @@ namespace UITest.Utilities.Infrastructure {
         }
 
         private List<TasteMenuItemModel> CreateTasteMenuItemModelListFromCiderListEntryModelList(List<CiderListEntryModel> ciderList) {
-            List<TasteMenuItemModel> listOfMenuItemsForTestMenu1 = new List<TasteMenuItemModel>();
+            List<TasteMenuItemModel> menuItems = new List<TasteMenuItemModel>();
             foreach (CiderListEntryModel ce in ciderList) {
                 var tasteMenuItemModel = new TasteMenuItemModel() {
                     CiderId = ce.Id, CiderInfo = ce, ItemDesc = null,
                     LinkTrack = new WebApiLinkModel() { TargetId = ce.Id, Verb = "PUT", Link = _featuredMenuUrl + "item/" + ce.Id.ToString() }
                 };
-                listOfMenuItemsForTestMenu1.Add(tasteMenuItemModel);
+                menuItems.Add(tasteMenuItemModel);
             }
-            return listOfMenuItemsForTestMenu1;
+            return menuItems;
         }
 
         private void PopulateManyCiderTestObjectsList() {
