@@ -1085,11 +1085,10 @@ namespace UITest.Utilities.Infrastructure {
         private List<TasteMenuItemModel> CreateTasteMenuItemModelListFromCiderListEntryModelList(List<CiderListEntryModel> ciderList) {
             List<TasteMenuItemModel> menuItems = new List<TasteMenuItemModel>();
             foreach (CiderListEntryModel ce in ciderList) {
-                var tasteMenuItemModel = new TasteMenuItemModel() {
+                menuItems.Add(new TasteMenuItemModel() {
                     CiderId = ce.Id, CiderInfo = ce, ItemDesc = null,
                     LinkTrack = new WebApiLinkModel() { TargetId = ce.Id, Verb = "PUT", Link = _featuredMenuUrl + "item/" + ce.Id.ToString() }
-                };
-                menuItems.Add(tasteMenuItemModel);
+                });
             }
             return menuItems;
         }
