@@ -1480,7 +1480,7 @@ namespace UITest.Utilities.Infrastructure {
                     CreateUserRatingList();
                 }
 
-                SetRatingJsonResponse response = new SetRatingJsonResponse() { newAverage = (decimal)newRatingAvg, success = true, newDesc = avgRating.RatingDesc, newUserDesc = userRating.RatingDesc };
+                SetRatingJsonResponse response = new SetRatingJsonResponse() { newAverage = newRatingAvg, success = true, newDesc = avgRating.RatingDesc, newUserDesc = userRating.RatingDesc };
                 return JsonConvert.SerializeObject(response);
             } else if (url.StartsWith(_readUpdateDeleteReviewLink)) {
                 string jsonString = await jsonContent.ReadAsStringAsync();
