@@ -474,13 +474,12 @@ namespace UITest.Utilities.Infrastructure {
             if (_user != null && _user.IsFollowingCideryIds.Contains(newCiderInfo.CideryId))
                 _newCiderNotifications.Add(new NewCiderNotificationModel() { CiderId = newCiderInfo.Id, NotificationDateStamp = DateTime.UtcNow });
 
-            JsonResponseAddCider returnValue = new JsonResponseAddCider() {
+            return new JsonResponseAddCider() {
                 ciderId = newId + 1,
                 link = $"{NetworkConstants.urlCiderList}/{(newId + 1).ToString()}",
                 basicInfo = newCiderInfo,
                 details = newMoreCider
             };
-            return returnValue;
         }
 
         public event Action<DataAccessLayer.JsonModel.CheckInModel> OnUserCheckin;
