@@ -579,8 +579,7 @@ namespace UITest.Utilities.Infrastructure {
                 };
                 apiResponse.Result = JsonConvert.SerializeObject(activityFeed);
             } else if (url == NetworkConstants.urlLeaders) {
-                LeaderBoard result = GetLeaderBoard(true);
-                apiResponse.Result = JsonConvert.SerializeObject(result);
+                apiResponse.Result = JsonConvert.SerializeObject(GetLeaderBoard(true));
             } else if (url.StartsWith(NetworkConstants.urlCiderList + "?")) {
                 if (_isTestForManyCiders) {
                     PopulateManyCiderTestObjectsList();
@@ -1213,8 +1212,7 @@ namespace UITest.Utilities.Infrastructure {
                 var newCider = JsonConvert.DeserializeObject<EditCiderModel>(content);
                 if (_ciderTestObjects.Any(c => c.CideryId == newCider.CideryId && string.Equals(c.Name, newCider.Name?.Trim(), StringComparison.OrdinalIgnoreCase)))
                     throw new HttpRequestException("409 (Conflict)");   // the cidery already lists a cider of that name
-                JsonResponseAddCider response = AddCider(newCider);
-                return JsonConvert.SerializeObject(response);
+                return JsonConvert.SerializeObject(AddCider(newCider));
             } else if (url.Equals(NetworkConstants.urlCideryList)) {
                 string content = await jsonContent.ReadAsStringAsync();
                 var newCideryModel = JsonConvert.DeserializeObject<EditCideryModel>(content);
