@@ -133,7 +133,7 @@ namespace UITest.Utilities.Infrastructure {
                     LongDesc = "This is technically a sensation, not a taste, and can leave your mouth feeling somewhat dry after swallowing. In traditional apple ciders, this is one result of higher levels of tannins. Other fruits, like blackthorn, quince and persimmon, as well as black tea, are typically astringent." },
                 new CiderTasteInfo(){ DisplayOrder = 5, Name = "Body", PropertyId = 7, ShortDesc = "From thin to full-bodied", MinValue = 1m, MaxValue = 5m,
                     RaterLevel = 1, LongDesc = "A full-bodied cider will feel thicker, and even 'chewier' in your mouth, whereas a thin-bodied cider will not linger, and may even taste watery." },
-                new CiderTasteInfo(){ DisplayOrder = 0, Name = "Avg", PropertyId = 100, ShortDesc = null, LongDesc = null, MinValue = 0, MaxValue = 0, RaterLevel = 30 }
+                new CiderTasteInfo(){ DisplayOrder = 0, Name = "Avg", PropertyId = CiderTasteInfo.StarRatingPropId, ShortDesc = null, LongDesc = null, MinValue = 0, MaxValue = 0, RaterLevel = 30 }
             },
             Categories = new List<CiderCategory>() {
                 new CiderCategory() { CategoryId = 1, Name = "Apple: Common/Draft", DisplayOrder = 1 },
