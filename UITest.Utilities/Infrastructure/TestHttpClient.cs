@@ -86,16 +86,16 @@ namespace UITest.Utilities.Infrastructure {
                 ABV = 8.0m, Category = 5, Organic = OrganicKind.Organic, Sulfites = SulfiteKind.NoSulfites,
                 CideryReportedSweetness = SweetnessKind.Sweet, Gluten = GlutenKind.NoGluten, Availability = AvailabilityKind.National, ReviewList = new List<Review>() },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 3, Name = "Precipice Perry Pear Cider", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 1 },
-                ABV = 5.5m, Category = 2, Organic = (OrganicKind)2, Sulfites = (SulfiteKind)0, CideryReportedSweetness = (SweetnessKind)2, Gluten = (GlutenKind)2, Availability = (AvailabilityKind)2, ReviewList = new List<Review>() },
+                ABV = 5.5m, Category = 2, Organic = OrganicKind.PartialOrganic, Sulfites = SulfiteKind.Unknown, CideryReportedSweetness = SweetnessKind.SemiDry, Gluten = GlutenKind.NoGluten, Availability = AvailabilityKind.Regional, ReviewList = new List<Review>() },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 4, Name = "Homestead Semisweet Cider", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 2 },
-                ABV = 8.0m, Category = 1, Organic = (OrganicKind)2, Sulfites = (SulfiteKind)0, CideryReportedSweetness = (SweetnessKind)3, Gluten = (GlutenKind)0, Availability = (AvailabilityKind)2, ReviewList = new List<Review>() },
+                ABV = 8.0m, Category = 1, Organic = OrganicKind.PartialOrganic, Sulfites = SulfiteKind.Unknown, CideryReportedSweetness = SweetnessKind.SemiSweet, Gluten = GlutenKind.Unknown, Availability = AvailabilityKind.Regional, ReviewList = new List<Review>() },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 5, Name = "Cyser", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 2 },
-                ABV = 8.0m, Category = 4, Organic = (OrganicKind)2, Sulfites = (SulfiteKind)0, CideryReportedSweetness = (SweetnessKind)4, Gluten = (GlutenKind)0, Availability = (AvailabilityKind)2, ReviewList = new List<Review>() },
+                ABV = 8.0m, Category = 4, Organic = OrganicKind.PartialOrganic, Sulfites = SulfiteKind.Unknown, CideryReportedSweetness = SweetnessKind.SemiSweetSweet, Gluten = GlutenKind.Unknown, Availability = AvailabilityKind.Regional, ReviewList = new List<Review>() },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 6, Name = "Gold", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 3 },
-                ABV = 5.5m, Category = 4, Organic = (OrganicKind)3, Sulfites = (SulfiteKind)1, CideryReportedSweetness = (SweetnessKind)5, Gluten = (GlutenKind)2, JuiceSource = (JuiceSourceKind)1, Availability = (AvailabilityKind)2, ReviewList = new List<Review>(),
+                ABV = 5.5m, Category = 4, Organic = OrganicKind.NotOrganic, Sulfites = SulfiteKind.Sulfites, CideryReportedSweetness = SweetnessKind.Sweet, Gluten = GlutenKind.NoGluten, JuiceSource = JuiceSourceKind.OnlyPressed, Availability = AvailabilityKind.Regional, ReviewList = new List<Review>(),
                 IconUrl = "https://images.ciderexpert.example/cider/6.jpg" },
             new MoreCiderDetails() { MetadataVersion = 13, Id = 7, Name = "Oak Aged Cider", Cidery = new WebApiLinkModel() { Link = "cidery", TargetId = 3 },
-                ABV = 6.5m, Category = 4, Organic = (OrganicKind)3, Sulfites = (SulfiteKind)1, CideryReportedSweetness = (SweetnessKind)0, Gluten = (GlutenKind)2, JuiceSource = (JuiceSourceKind)1, Availability = (AvailabilityKind)2, IsRetired = true, ReviewList = new List<Review>() }
+                ABV = 6.5m, Category = 4, Organic = OrganicKind.NotOrganic, Sulfites = SulfiteKind.Sulfites, CideryReportedSweetness = SweetnessKind.Unknown, Gluten = GlutenKind.NoGluten, JuiceSource = JuiceSourceKind.OnlyPressed, Availability = AvailabilityKind.Regional, IsRetired = true, ReviewList = new List<Review>() }
         };
 
         private List<CideryListEntryModel> _cideryTestObjects = new List<CideryListEntryModel>();
@@ -133,7 +133,7 @@ namespace UITest.Utilities.Infrastructure {
                     LongDesc = "This is technically a sensation, not a taste, and can leave your mouth feeling somewhat dry after swallowing. In traditional apple ciders, this is one result of higher levels of tannins. Other fruits, like blackthorn, quince and persimmon, as well as black tea, are typically astringent." },
                 new CiderTasteInfo(){ DisplayOrder = 5, Name = "Body", PropertyId = 7, ShortDesc = "From thin to full-bodied", MinValue = 1m, MaxValue = 5m,
                     RaterLevel = 1, LongDesc = "A full-bodied cider will feel thicker, and even 'chewier' in your mouth, whereas a thin-bodied cider will not linger, and may even taste watery." },
-                new CiderTasteInfo(){ DisplayOrder = 0, Name = "Avg", PropertyId = 100, ShortDesc = null, LongDesc = null, MinValue = 0, MaxValue = 0, RaterLevel = 30 }
+                new CiderTasteInfo(){ DisplayOrder = 0, Name = "Avg", PropertyId = CiderTasteInfo.StarRatingPropId, ShortDesc = null, LongDesc = null, MinValue = 0, MaxValue = 0, RaterLevel = 30 }
             },
             Categories = new List<CiderCategory>() {
                 new CiderCategory() { CategoryId = 1, Name = "Apple: Common/Draft", DisplayOrder = 1 },
@@ -474,13 +474,12 @@ namespace UITest.Utilities.Infrastructure {
             if (_user != null && _user.IsFollowingCideryIds.Contains(newCiderInfo.CideryId))
                 _newCiderNotifications.Add(new NewCiderNotificationModel() { CiderId = newCiderInfo.Id, NotificationDateStamp = DateTime.UtcNow });
 
-            JsonResponseAddCider returnValue = new JsonResponseAddCider() {
+            return new JsonResponseAddCider() {
                 ciderId = newId + 1,
                 link = $"{NetworkConstants.urlCiderList}/{(newId + 1).ToString()}",
                 basicInfo = newCiderInfo,
                 details = newMoreCider
             };
-            return returnValue;
         }
 
         public event Action<DataAccessLayer.JsonModel.CheckInModel> OnUserCheckin;
@@ -580,8 +579,7 @@ namespace UITest.Utilities.Infrastructure {
                 };
                 apiResponse.Result = JsonConvert.SerializeObject(activityFeed);
             } else if (url == NetworkConstants.urlLeaders) {
-                LeaderBoard result = GetLeaderBoard(true);
-                apiResponse.Result = JsonConvert.SerializeObject(result);
+                apiResponse.Result = JsonConvert.SerializeObject(GetLeaderBoard(true));
             } else if (url.StartsWith(NetworkConstants.urlCiderList + "?")) {
                 if (_isTestForManyCiders) {
                     PopulateManyCiderTestObjectsList();
@@ -1009,19 +1007,18 @@ namespace UITest.Utilities.Infrastructure {
         }
 
         private int GetObjectIdFromUrl(string url, int startIndex) {
-            int ID_SIZE = 0;
+            int idLength = 0;
             char[] arr = url.ToCharArray();
 
             for (int i = startIndex; i < url.Length; i++) {
                 if (char.IsNumber(arr[i])) {
-                    ID_SIZE++;
+                    idLength++;
                 } else {
                     break;
                 }
             }
 
-            int ciderId = Convert.ToInt32(url.Substring(startIndex, ID_SIZE));
-            return ciderId;
+            return Convert.ToInt32(url.Substring(startIndex, idLength));
         }
         private void CreateUserRatingList() {
             var ciderList = _isTestForManyCiders ? _manyCiderTestObjects : _ciderTestObjects;
@@ -1084,15 +1081,14 @@ namespace UITest.Utilities.Infrastructure {
         }
 
         private List<TasteMenuItemModel> CreateTasteMenuItemModelListFromCiderListEntryModelList(List<CiderListEntryModel> ciderList) {
-            List<TasteMenuItemModel> listOfMenuItemsForTestMenu1 = new List<TasteMenuItemModel>();
+            List<TasteMenuItemModel> menuItems = new List<TasteMenuItemModel>();
             foreach (CiderListEntryModel ce in ciderList) {
-                var tasteMenuItemModel = new TasteMenuItemModel() {
+                menuItems.Add(new TasteMenuItemModel() {
                     CiderId = ce.Id, CiderInfo = ce, ItemDesc = null,
                     LinkTrack = new WebApiLinkModel() { TargetId = ce.Id, Verb = "PUT", Link = _featuredMenuUrl + "item/" + ce.Id.ToString() }
-                };
-                listOfMenuItemsForTestMenu1.Add(tasteMenuItemModel);
+                });
             }
-            return listOfMenuItemsForTestMenu1;
+            return menuItems;
         }
 
         private void PopulateManyCiderTestObjectsList() {
@@ -1216,8 +1212,7 @@ namespace UITest.Utilities.Infrastructure {
                 var newCider = JsonConvert.DeserializeObject<EditCiderModel>(content);
                 if (_ciderTestObjects.Any(c => c.CideryId == newCider.CideryId && string.Equals(c.Name, newCider.Name?.Trim(), StringComparison.OrdinalIgnoreCase)))
                     throw new HttpRequestException("409 (Conflict)");   // the cidery already lists a cider of that name
-                JsonResponseAddCider response = AddCider(newCider);
-                return JsonConvert.SerializeObject(response);
+                return JsonConvert.SerializeObject(AddCider(newCider));
             } else if (url.Equals(NetworkConstants.urlCideryList)) {
                 string content = await jsonContent.ReadAsStringAsync();
                 var newCideryModel = JsonConvert.DeserializeObject<EditCideryModel>(content);
@@ -1482,7 +1477,7 @@ namespace UITest.Utilities.Infrastructure {
                     CreateUserRatingList();
                 }
 
-                SetRatingJsonResponse response = new SetRatingJsonResponse() { newAverage = (decimal)newRatingAvg, success = true, newDesc = avgRating.RatingDesc, newUserDesc = userRating.RatingDesc };
+                SetRatingJsonResponse response = new SetRatingJsonResponse() { newAverage = newRatingAvg, success = true, newDesc = avgRating.RatingDesc, newUserDesc = userRating.RatingDesc };
                 return JsonConvert.SerializeObject(response);
             } else if (url.StartsWith(_readUpdateDeleteReviewLink)) {
                 string jsonString = await jsonContent.ReadAsStringAsync();
