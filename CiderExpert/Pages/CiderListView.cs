@@ -486,9 +486,7 @@ namespace CalleVo.Pages
 				};
 			}
 
-			var cListView = new CiderListView(pageTitle, listView, ciders, dataRepository, enclosingPage, messageIfListViewIsEmpty, includeSearchBar);
-
-		    return cListView;
+			return new CiderListView(pageTitle, listView, ciders, dataRepository, enclosingPage, messageIfListViewIsEmpty, includeSearchBar);
         }
 
 		public static CiderListView CreateView(string pageTitle, IObservableCollection<TopRatedViewModel> ciders, IObservableCollection<Cider> displayedCiders, 
@@ -503,9 +501,7 @@ namespace CalleVo.Pages
 				BackgroundColor = Color.White
 			};
 			
-			var cListView = new CiderListView(pageTitle, listView, ciders, displayedCiders, dataRepository, enclosingPage, messageIfListViewIsEmpty, includeSearchBar, initialPickerValue);
-
-			return cListView;
+			return new CiderListView(pageTitle, listView, ciders, displayedCiders, dataRepository, enclosingPage, messageIfListViewIsEmpty, includeSearchBar, initialPickerValue);
         }
 
         public static CiderListView CreateView(IObservableCollection<TasteMenuItem> ciders, IDataRepository dataRepository, 
@@ -520,9 +516,7 @@ namespace CalleVo.Pages
 				HasUnevenRows = true
 			};
 
-			var cListView = new CiderListView(listView, ciders, dataRepository, enclosingPage, "There are no ciders in this menu", header, includeSearchBar);
-
-			return cListView;
+			return new CiderListView(listView, ciders, dataRepository, enclosingPage, "There are no ciders in this menu", header, includeSearchBar);
         }
 
 
@@ -549,9 +543,7 @@ namespace CalleVo.Pages
             
             
             listView.Footer = closePageButton;
-            var cListView = new CiderListView(ciders, ciderToMerge, listView, dataRepository, enclosingPage, null, true);
-
-            return cListView;
+            return new CiderListView(ciders, ciderToMerge, listView, dataRepository, enclosingPage, null, true);
         }
 
         
