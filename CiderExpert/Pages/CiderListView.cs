@@ -54,7 +54,7 @@ namespace CalleVo.Pages
             InitializeCiderListView(NavigateToCider, header);
 		}
 
-		private CiderListView(string pageTitle, ListView listView, IObservableCollection<TopRatedViewModel> ciders, IObservableCollection<Cider> displayedCiders, 
+		private CiderListView(string pageTitle, ListView listView, IObservableCollection<TopRatedViewModel> topRatedLists, IObservableCollection<Cider> displayedCiders, 
             IDataRepository dataRepository, ICiderListContainerPage enclosingPage, string messageIfListViewIsEmpty, bool includeSearchBar, string initialPickerValue)
 		{
 			_data = dataRepository;
@@ -68,17 +68,17 @@ namespace CalleVo.Pages
 		    BackgroundColor = (Color)Application.Current.Resources["MediumGray"];
 		    Spacing = 0;
 		    _picker = new Picker {HorizontalOptions = LayoutOptions.Center, WidthRequest = 100, TextColor = (Color)Application.Current.Resources["DarkGray"]};
-		    foreach (var cider in ciders)
+		    foreach (var topRatedList in topRatedLists)
 		    {
-                _picker.Items.Add(cider.Label);
+                _picker.Items.Add(topRatedList.Label);
             }
 		    _picker.SelectedIndex = _picker.Items.IndexOf(initialPickerValue);
 		    _picker.SelectedIndexChanged += (object sender, EventArgs e) => 
 		    {
-			    Picker_SelectedIndexChanged(sender, ciders);
+			    Picker_SelectedIndexChanged(sender, topRatedLists);
 		    };
-		    if (ciders == null) _includeSearchBar = false;
-		    else _count = ciders.Count();
+		    if (topRatedLists == null) _includeSearchBar = false;
+		    else _count = topRatedLists.Count();
 
             AbsoluteLayout title = new AbsoluteLayout {BackgroundColor = (Color)Application.Current.Resources["BrightGreen"], Padding = 5};
 		    Label titleText = new Label
@@ -96,12 +96,11 @@ namespace CalleVo.Pages
             _headerForListViews.Children.Add(_picker);
         }
 
-	    private void Picker_SelectedIndexChanged(object sender, IObservableCollection<TopRatedViewModel> ciders)
+	    private void Picker_SelectedIndexChanged(object sender, IObservableCollection<TopRatedViewModel> topRatedLists)
 	    {
-		    TopRatedViewModel selectedCider = ciders.FirstOrDefault(c => c.Label == _picker.Items[_picker.SelectedIndex]);
-		    var observableCollection = selectedCider.Ciders;
+		    TopRatedViewModel selectedList = topRatedLists.FirstOrDefault(c => c.Label == _picker.Items[_picker.SelectedIndex]);
 		    _listView.ItemsSource = null;
-		    _listView.ItemsSource = _fullCiderList = _curDisplayedCiderList = observableCollection;
+		    _listView.ItemsSource = _fullCiderList = _curDisplayedCiderList = selectedList.Ciders;
 		    _previousSearch = null;
 		    _previousFilteredList = null;
 		    SetListView();
@@ -489,7 +488,7 @@ namespace CalleVo.Pages
 			return new CiderListView(pageTitle, listView, ciders, dataRepository, enclosingPage, messageIfListViewIsEmpty, includeSearchBar);
         }
 
-		public static CiderListView CreateView(string pageTitle, IObservableCollection<TopRatedViewModel> ciders, IObservableCollection<Cider> displayedCiders, 
+		public static CiderListView CreateView(string pageTitle, IObservableCollection<TopRatedViewModel> topRatedLists, IObservableCollection<Cider> displayedCiders, 
                                         IDataRepository dataRepository, ICiderListContainerPage enclosingPage, string messageIfListViewIsEmpty, string initialPickerValue, bool includeSearchBar = true)
 		{
 			var listView = new ListView(App.ListElementCaching)
@@ -501,7 +500,7 @@ namespace CalleVo.Pages
 				BackgroundColor = Color.White
 			};
 			
-			return new CiderListView(pageTitle, listView, ciders, displayedCiders, dataRepository, enclosingPage, messageIfListViewIsEmpty, includeSearchBar, initialPickerValue);
+			return new CiderListView(pageTitle, listView, topRatedLists, displayedCiders, dataRepository, enclosingPage, messageIfListViewIsEmpty, includeSearchBar, initialPickerValue);
         }
 
         public static CiderListView CreateView(IObservableCollection<TasteMenuItem> ciders, IDataRepository dataRepository, 
