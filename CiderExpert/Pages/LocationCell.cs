@@ -25,22 +25,22 @@ namespace CalleVo.Pages
             };
             distanceText.SetBinding(Label.TextProperty, "DistancefromUser");
           
-            var addressLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
-            addressLayout.Children.Add(nameText);
-            addressLayout.Children.Add(distanceText);
+            var nameAndDistanceLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
+            nameAndDistanceLayout.Children.Add(nameText);
+            nameAndDistanceLayout.Children.Add(distanceText);
 
-            var ciderLabel = new Label
+            var addressLabel = new Label
             {
                 TextColor = (Color)Xamarin.Forms.Application.Current.Resources["DarkGray"],
                 TranslationX = 10,
                 FontSize = 13
             };
-            ciderLabel.SetBinding(Label.TextProperty, "FullAddress");
+            addressLabel.SetBinding(Label.TextProperty, "FullAddress");
 
             // Wrap the labels in a StackLayout and set as the View for ViewCell
             var layout = new StackLayout { Padding = 5 };
-            layout.Children.Add(addressLayout);
-            layout.Children.Add(ciderLabel);
+            layout.Children.Add(nameAndDistanceLayout);
+            layout.Children.Add(addressLabel);
             View = layout;
         }
     }
