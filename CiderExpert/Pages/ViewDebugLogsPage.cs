@@ -37,8 +37,8 @@ namespace CalleVo.Pages
             var resetInstructionsBtn = new Button { Text = "Reset Instruction Progress" };
             resetInstructionsBtn.Clicked += ResetInstructionsBtn_Clicked;
             
-            var goTesdFlowBtn = new Button { Text = "See Redirected Cider" };
-            goTesdFlowBtn.Clicked += SeeRedirectedCiderBtn_Clicked;
+            var seeRedirectedCiderBtn = new Button { Text = "See Redirected Cider" };
+            seeRedirectedCiderBtn.Clicked += SeeRedirectedCiderBtn_Clicked;
 
             // Build the page.
             Content = new StackLayout
@@ -50,7 +50,7 @@ namespace CalleVo.Pages
                     scrollView,
                     buttonsLayout,
                     resetInstructionsBtn,
-                    goTesdFlowBtn
+                    seeRedirectedCiderBtn
                 }
             };
         }
