@@ -46,9 +46,7 @@ namespace CalleVo.Pages
             if (wishlist == null)
                 return null;
 
-            var page = new CiderListPage(wishlist, dataRepository, "BOOZEMARKS", "You have not Boozemarked any ciders yet.", "Use Boozemarks to mark your favorites, ciders you want to try, or other ciders you want to remember in the future.");
-
-            return page;
+            return new CiderListPage(wishlist, dataRepository, "BOOZEMARKS", "You have not Boozemarked any ciders yet.", "Use Boozemarks to mark your favorites, ciders you want to try, or other ciders you want to remember in the future.");
         }
 
         public static CiderListPage CreateRecommendedCiderListPage(IDataRepository dataRepository)
@@ -57,17 +55,14 @@ namespace CalleVo.Pages
             if (recommendedList == null)
                 return null;
 
-            var page = new CiderListPage(recommendedList, dataRepository, "RECOMMENDED FOR ME",
+            return new CiderListPage(recommendedList, dataRepository, "RECOMMENDED FOR ME",
                 "You don't have any recommended ciders yet.\n\nAfter you rate 10 ciders,\nour recommendation system can go to work.\nYou may have to wait up to 24 hours after rating your 10th cider to see recommendations.\n\nUntil then, try out Taste Property Search to find your next cider!");
-
-            return page;
         }
 
         public static CiderListPage CreateSearchCiderFromCideryCiders(IDataRepository dataRepository, Cidery cidery)
         {
             BaseObservableCollection<Cider> collection = new BaseObservableCollection<Cider>(cidery.Ciders);
-            var page = new CiderListPage(collection, dataRepository, cidery.Name, "This cidery has no ciders listed yet.");
-            return page;
+            return new CiderListPage(collection, dataRepository, cidery.Name, "This cidery has no ciders listed yet.");
         }
 
         public static CiderListPage CreateTopCiderListPage(IDataRepository dataRepository, string initialPickerValue = "Overall")
@@ -76,8 +71,7 @@ namespace CalleVo.Pages
             if (topCiderList == null)
                 return null;
 
-            var page = new CiderListPage(topCiderList, dataRepository, "TOP RATED", "No top rated ciders", initialPickerValue);
-            return page;
+            return new CiderListPage(topCiderList, dataRepository, "TOP RATED", "No top rated ciders", initialPickerValue);
         }
 
         public static CiderListPage CreatePrivateCiderMenuPage(IDataRepository dataRepository)
@@ -104,8 +98,7 @@ namespace CalleVo.Pages
 
             string headerMessage = "Planning a cider tasting? Use list to easily create and edit your own menu whenever you need one.\n\nYou don't have any ciders in your personal menu yet.\n\n" + addCiderMessage;
 
-            var page = new CiderListPage(privateCiderMenu, dataRepository, "MY PERSONAL MENU", headerMessage);
-            return page;
+            return new CiderListPage(privateCiderMenu, dataRepository, "MY PERSONAL MENU", headerMessage);
         }
         #endregion
 

@@ -42,19 +42,15 @@ namespace CalleVo.Pages
                 headerText = $"You've rated {ciderCount} ciders from {differentCideries} cideries";
             }
 
-            var page = new CiderListPageWithSortingOption(ciderList, dataRepository, "DRUNK LIST", headerText,
+            return new CiderListPageWithSortingOption(ciderList, dataRepository, "DRUNK LIST", headerText,
                                                          "You don't have any rated or reviewed ciders yet.");
-
-            return page;
         }
 
         public static CiderListPageWithSortingOption CreateFollowersRatedCidersPage(IDataRepository dataRepository, PublicProfile profile, IObservableCollection<IDisplayCider> ciderList)
         {
-            var page = new CiderListPageWithSortingOption(ciderList, dataRepository, 
+            return new CiderListPageWithSortingOption(ciderList, dataRepository, 
                                                          "DRUNK LIST for " + profile.Username, null,
                                                          "They don't have any rated or reviewed ciders yet.");
-
-            return page;
         }
 
         protected override void OnAppearing()

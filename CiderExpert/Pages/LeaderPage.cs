@@ -71,8 +71,7 @@ namespace CalleVo.Pages
 
         public static LeaderPage CreatePage(IDataRepository dataRepository)
         {
-            var page = new LeaderPage(dataRepository);
-            return page;
+            return new LeaderPage(dataRepository);
         }
     }
 }

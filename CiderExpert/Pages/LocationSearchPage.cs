@@ -174,14 +174,12 @@ namespace CalleVo.Pages
         // Public static methods ---------------
         public static LocationSearchPage CreateSearchLocByNamePage(IDataRepository data)
         {
-            var page = new LocationSearchPage(data, false);
-            return page;
+            return new LocationSearchPage(data, false);
         }
 
         public static LocationSearchPage CreateCiderSpotPage(IDataRepository data)
         {
-            var locationPage = new LocationSearchPage(data, true);
-            return locationPage;
+            return new LocationSearchPage(data, true);
         }
     }
 }

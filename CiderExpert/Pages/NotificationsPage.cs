@@ -73,8 +73,7 @@ namespace CalleVo.Pages
         // Public static methods -------------
         public static NotificationsPage CreatePage(IDataRepository dataRepository, ObservableCollection<NotificationModel> notifications, PublicProfile profile)
         {
-            var page = new NotificationsPage(notifications, dataRepository, profile);
-            return page;
+            return new NotificationsPage(notifications, dataRepository, profile);
         }
     }
 }

@@ -47,8 +47,7 @@ namespace CalleVo.Pages
             if (resizedData == null) return null;
             
             // Create page 
-            var page = new PhotoConfirmPage(data, cider, profile, (int)width, (int)height, resizedData, nextMainPage);
-            return page;
+            return new PhotoConfirmPage(data, cider, profile, (int)width, (int)height, resizedData, nextMainPage);
         }
 
     }

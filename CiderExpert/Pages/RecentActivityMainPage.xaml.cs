@@ -176,9 +176,7 @@ namespace CalleVo.Pages
 
         public static RecentActivityMainPage CreatePage(IDataRepository dataRepository)
         {
-            var r = new RecentActivityMainPage(dataRepository);
-
-            return r;
+            return new RecentActivityMainPage(dataRepository);
         }
     }
 }
