@@ -63,7 +63,7 @@ namespace CalleVo.Pages.CideryPages
             {
                 Text = "CIDERY",
                 TextColor = Color.White,
-                FontFamily = (string)(OnPlatform<string>)Xamarin.Forms.Application.Current.Resources
+                FontFamily = (OnPlatform<string>)Xamarin.Forms.Application.Current.Resources
                     ["RalewayBold"],
                 FontSize = 17
             };

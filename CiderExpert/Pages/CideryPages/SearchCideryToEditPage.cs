@@ -34,7 +34,7 @@ namespace CalleVo.Pages.CideryPages
                 Text = "EDIT SHIPPING INFORMATION",
                 LineBreakMode = LineBreakMode.TailTruncation,
                 TextColor = Color.White,
-                FontFamily = (string)(OnPlatform<string>)Xamarin.Forms.Application.Current.Resources
+                FontFamily = (OnPlatform<string>)Xamarin.Forms.Application.Current.Resources
                     ["RalewayBold"],
                 FontSize = 17
             };
