@@ -62,7 +62,7 @@ namespace CalleVo.Pages
 
         async Task ICiderListContainerPage.DisplayAlert(string title, string message, string cancel)
         {
-            await ((Page)this).DisplayAlert(title, message, cancel);
+            await DisplayAlert(title, message, cancel);
         }
 
         void ICiderListContainerPage.StartActivityIndicator()
