@@ -42,12 +42,12 @@ namespace CalleVo.Pages
             {
                 if (_viewModel.IsCheckedIn)
                 {
-                    _data.SetLocation((ILocationCheckIn)null, (Cider)null);
+                    _data.SetLocation(null, null);
                     _viewModel.IsCheckedIn = false;
                 }
                 else
                 {
-                    _data.SetLocation(_viewModel.Activity, (Cider)null);
+                    _data.SetLocation(_viewModel.Activity, null);
                     _viewModel.IsCheckedIn = true;
                 }
             }
