@@ -24,13 +24,13 @@ namespace CalleVo.Pages
             SetContentWithActivityIndicator(_listView, false);
         }
 
-        private CiderListPage(IObservableCollection<TopRatedViewModel> ciderList, IDataRepository repo, string pageTitle, string messageIfListViewIsEmpty, string initialPickerValue)
+        private CiderListPage(IObservableCollection<TopRatedViewModel> topRatedLists, IDataRepository repo, string pageTitle, string messageIfListViewIsEmpty, string initialPickerValue)
             :base("CiderListPage",repo)
         {
-            var selectedTopList = ciderList.FirstOrDefault(l => l.Label == initialPickerValue) ?? ciderList.FirstOrDefault(l => l.IsDefault);
+            var selectedTopList = topRatedLists.FirstOrDefault(l => l.Label == initialPickerValue) ?? topRatedLists.FirstOrDefault(l => l.IsDefault);
             var ciders = selectedTopList.Ciders;
 
-            _listView = CiderListView.CreateView(pageTitle, ciderList, ciders, repo, this, messageIfListViewIsEmpty, initialPickerValue, true);
+            _listView = CiderListView.CreateView(pageTitle, topRatedLists, ciders, repo, this, messageIfListViewIsEmpty, initialPickerValue, true);
             SetContentWithActivityIndicator(_listView, false);
         }
 
