@@ -43,12 +43,12 @@ namespace CalleVo.Pages.CideryPages
             var headerView = new HeaderCideryPage(cidery, details, repo, this);
 
             var newCiderList = cidery.Ciders ?? new SortedObservableSet<Cider>();          
-            var cideryListGroup = new ListGroup<IListGroup>("Ciders", null, new BaseObservableCollection<IListGroup>(newCiderList));
+            var ciderListGroup = new ListGroup<IListGroup>("Ciders", null, new BaseObservableCollection<IListGroup>(newCiderList));
 
             var activityList = details.RecentActivity ?? new List<RecentActivity>();
             var recentActivityGroup = new ListGroup<IListGroup>("Recent Activity", null, new BaseObservableCollection<IListGroup>(activityList));
 
-            _listView = CideryPageListView.CreateViewWithHeaderAndFooter(details, cidery, cideryListGroup, recentActivityGroup, headerView, repo, this);
+            _listView = CideryPageListView.CreateViewWithHeaderAndFooter(details, cidery, ciderListGroup, recentActivityGroup, headerView, repo, this);
             _listView.SetPullToRefresh(RefreshCiderList);
             _listView.OnKeyboardShown += _listView_OnKeyboardShown;
 
