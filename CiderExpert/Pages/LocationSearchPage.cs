@@ -93,9 +93,9 @@ namespace CalleVo.Pages
             nameGesture.Tapped += this.Name_Tapped;
             _labelName.GestureRecognizers.Add(nameGesture);
 
-            var ciderGesture = new TapGestureRecognizer();
-            ciderGesture.Tapped += this.Cidery_Tapped;
-            _labelCidery.GestureRecognizers.Add(ciderGesture);
+            var cideryGesture = new TapGestureRecognizer();
+            cideryGesture.Tapped += this.Cidery_Tapped;
+            _labelCidery.GestureRecognizers.Add(cideryGesture);
 
             // Relative layout for buttons ---------------
             var relativeButtonLayout = new RelativeLayout
