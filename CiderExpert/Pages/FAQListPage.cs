@@ -25,7 +25,7 @@ namespace CalleVo.Pages
         {
             NavigationPage.SetTitleIconImageSource(this, "NAVLogo");
 
-            var listView = new ListView
+            _list = new ListView
             {
                 RowHeight = 70,
                 BackgroundColor = Color.White,
@@ -41,7 +41,6 @@ namespace CalleVo.Pages
                 })
             };
 
-            _list = listView;
             _list.ItemTapped += async (sender, args) => await HandleTap(args);
 
 
