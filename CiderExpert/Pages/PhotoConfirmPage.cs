@@ -33,8 +33,7 @@ namespace CalleVo.Pages
             var fullFilePath = local.GetFullPathToPicture(imageFilename);
             if (fullFilePath == null || !local.FileExists(fullFilePath))
             {
-                var ex = new Exception();
-                data.ReportException("Can't find image", ex, ErrorSeverity.Warning, "imageFileName", imageFilename ?? "<null>");
+                data.ReportException("Can't find image", new Exception(), ErrorSeverity.Warning, "imageFileName", imageFilename ?? "<null>");
                 return null;
             }
 
