@@ -235,8 +235,7 @@ namespace CalleVo.Pages
                             Latitude = loc.Latitude,
                             Longitude = loc.Longitude
                         };
-                        var dis = FindDistance.DistanceFromInMiles(currPos, locPos);
-                        loc.DistancefromUser = dis.ToString("0.0") + " mi";
+                        loc.DistancefromUser = FindDistance.DistanceFromInMiles(currPos, locPos).ToString("0.0") + " mi";
                     }
                 }
 
