@@ -51,7 +51,7 @@ namespace CalleVo.Pages
                 BackgroundColor = (Color)Application.Current.Resources["BrightGreen"],
                 Padding = 5,
             };
-            var hamburgerTitle = new Label
+            var titleLabel = new Label
             {
                 Text = "HELP",
                 TextColor = Color.White,
@@ -59,10 +59,10 @@ namespace CalleVo.Pages
                 FontSize = 17,
             };
 
-            AbsoluteLayout.SetLayoutFlags(hamburgerTitle, AbsoluteLayoutFlags.All);
-            AbsoluteLayout.SetLayoutBounds(hamburgerTitle, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+            AbsoluteLayout.SetLayoutFlags(titleLabel, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutBounds(titleLabel, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
 
-            headerLayout.Children.Add(hamburgerTitle);
+            headerLayout.Children.Add(titleLabel);
 
             var listViewLayout = new StackLayout
             {
