@@ -42,19 +42,15 @@ namespace CalleVo.Pages
                 headerText = $"You've rated {ciderCount} ciders from {differentCideries} cideries";
             }
 
-            var page = new CiderListPageWithSortingOption(ciderList, dataRepository, "DRUNK LIST", headerText,
+            return new CiderListPageWithSortingOption(ciderList, dataRepository, "DRUNK LIST", headerText,
                                                          "You don't have any rated or reviewed ciders yet.");
-
-            return page;
         }
 
         public static CiderListPageWithSortingOption CreateFollowersRatedCidersPage(IDataRepository dataRepository, PublicProfile profile, IObservableCollection<IDisplayCider> ciderList)
         {
-            var page = new CiderListPageWithSortingOption(ciderList, dataRepository, 
+            return new CiderListPageWithSortingOption(ciderList, dataRepository, 
                                                          "DRUNK LIST for " + profile.Username, null,
                                                          "They don't have any rated or reviewed ciders yet.");
-
-            return page;
         }
 
         protected override void OnAppearing()
@@ -66,7 +62,7 @@ namespace CalleVo.Pages
 
         async Task ICiderListContainerPage.DisplayAlert(string title, string message, string cancel)
         {
-            await ((Page)this).DisplayAlert(title, message, cancel);
+            await DisplayAlert(title, message, cancel);
         }
 
         void ICiderListContainerPage.StartActivityIndicator()

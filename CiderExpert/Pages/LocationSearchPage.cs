@@ -93,9 +93,9 @@ namespace CalleVo.Pages
             nameGesture.Tapped += this.Name_Tapped;
             _labelName.GestureRecognizers.Add(nameGesture);
 
-            var ciderGesture = new TapGestureRecognizer();
-            ciderGesture.Tapped += this.Cidery_Tapped;
-            _labelCidery.GestureRecognizers.Add(ciderGesture);
+            var cideryGesture = new TapGestureRecognizer();
+            cideryGesture.Tapped += this.Cidery_Tapped;
+            _labelCidery.GestureRecognizers.Add(cideryGesture);
 
             // Relative layout for buttons ---------------
             var relativeButtonLayout = new RelativeLayout
@@ -174,14 +174,12 @@ namespace CalleVo.Pages
         // Public static methods ---------------
         public static LocationSearchPage CreateSearchLocByNamePage(IDataRepository data)
         {
-            var page = new LocationSearchPage(data, false);
-            return page;
+            return new LocationSearchPage(data, false);
         }
 
         public static LocationSearchPage CreateCiderSpotPage(IDataRepository data)
         {
-            var locationPage = new LocationSearchPage(data, true);
-            return locationPage;
+            return new LocationSearchPage(data, true);
         }
     }
 }

@@ -33,8 +33,7 @@ namespace CalleVo.Pages
             var fullFilePath = local.GetFullPathToPicture(imageFilename);
             if (fullFilePath == null || !local.FileExists(fullFilePath))
             {
-                var ex = new Exception();
-                data.ReportException("Can't find image", ex, ErrorSeverity.Warning, "imageFileName", imageFilename ?? "<null>");
+                data.ReportException("Can't find image", new Exception(), ErrorSeverity.Warning, "imageFileName", imageFilename ?? "<null>");
                 return null;
             }
 
@@ -47,8 +46,7 @@ namespace CalleVo.Pages
             if (resizedData == null) return null;
             
             // Create page 
-            var page = new PhotoConfirmPage(data, cider, profile, (int)width, (int)height, resizedData, nextMainPage);
-            return page;
+            return new PhotoConfirmPage(data, cider, profile, (int)width, (int)height, resizedData, nextMainPage);
         }
 
     }
