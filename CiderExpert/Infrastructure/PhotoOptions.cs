@@ -17,7 +17,7 @@ namespace CalleVo.Infrastructure
     /// </summary>
     public class PhotoOptions : IPhotoOptions
     {
-        public async Task<bool> TakeOrChoosePicture(Page page, IDataRepository data, Cider cider, PublicProfile path, string type, bool useCamera = false)
+        public async Task<bool> TakeOrChoosePicture(Page page, IDataRepository data, Cider cider, PublicProfile profile, string type, bool useCamera = false)
         {
             var local = DependencyService.Get<ILocalFile>();
             // LoginPageWithUserCredentials reads a cider's id after the last '_' of the picture's name

@@ -39,6 +39,6 @@ namespace CalleVo.Interfaces
     /// </summary>
     public interface IPhotoOptions
     {
-        Task<bool> TakeOrChoosePicture(Page page, IDataRepository data, Cider cider, PublicProfile path, string type, bool useCamera = false);
+        Task<bool> TakeOrChoosePicture(Page page, IDataRepository data, Cider cider, PublicProfile profile, string type, bool useCamera = false);
     }
 }

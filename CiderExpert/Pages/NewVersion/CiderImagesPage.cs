@@ -55,11 +55,11 @@ namespace CalleVo.Pages.NewVersion
                 string result = await DisplayActionSheet("Add Photo", "Cancel", null, takePhotoActionSheetOptions);
                 if (result == chooseOptionString)
                 {
-                    await DependencyService.Get<IPhotoOptions>().TakeOrChoosePicture(this, _data, _cider, path: null, type: "cider", useCamera: false);
+                    await DependencyService.Get<IPhotoOptions>().TakeOrChoosePicture(this, _data, _cider, profile: null, type: "cider", useCamera: false);
                 }
                 else if (result == cameraOptionString)
                 {
-                    await DependencyService.Get<IPhotoOptions>().TakeOrChoosePicture(this, _data, _cider, path: null, type: "cider", useCamera: true);
+                    await DependencyService.Get<IPhotoOptions>().TakeOrChoosePicture(this, _data, _cider, profile: null, type: "cider", useCamera: true);
                 }
             }
             finally
