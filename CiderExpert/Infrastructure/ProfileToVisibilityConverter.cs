@@ -8,23 +8,23 @@ namespace CalleVo.Infrastructure
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            var rActivity = value as PublicProfile;
+            var profile = value as PublicProfile;
             var isVisible = true;
 
-            if (rActivity != null)
+            if (profile != null)
             {
                 switch (parameter.ToString())
                 {
                     case "AboutHeader":
-                        if (string.IsNullOrWhiteSpace(rActivity.Blog) && string.IsNullOrWhiteSpace(rActivity.Statement))
+                        if (string.IsNullOrWhiteSpace(profile.Blog) && string.IsNullOrWhiteSpace(profile.Statement))
                             isVisible = false;
                         break;
                     case "Blog":
-                        if (string.IsNullOrWhiteSpace(rActivity.Blog))
+                        if (string.IsNullOrWhiteSpace(profile.Blog))
                             isVisible = false;
                         break;
                     case "Statement":
-                        if (string.IsNullOrWhiteSpace(rActivity.Statement))
+                        if (string.IsNullOrWhiteSpace(profile.Statement))
                             isVisible = false;
                         break;
                 }
