@@ -152,12 +152,12 @@ namespace CalleVo.Infrastructure
         protected override void OnParentSet()
         {
             base.OnParentSet();
-            bool containsIn = Parent != null;
+            bool hasParent = Parent != null;
             Task.Run(() => {
                 var analyticsServices = CEServiceResolver.GetAnalyticsServices();
                 foreach (var service in analyticsServices)
                 {
-                    if (containsIn)
+                    if (hasParent)
                         service.LogViewLoaded(_pageName);
                     else
                         service.LogViewUnloaded(_pageName);
