@@ -34,7 +34,7 @@ namespace CalleVo
     public static class SearchUtils
     {
         // A query with a digit can match differently when it grows, so an earlier result is not narrowed.
-        public static bool IsCharNumber(string query)
+        public static bool ContainsDigit(string query)
         {
             return query != null && query.Any(char.IsDigit);
         }

@@ -292,7 +292,7 @@ namespace CalleVo.Pages
 		            IEnumerable<object> filteredList = null;
 
 		            if (!string.IsNullOrWhiteSpace(_previousSearch) && searchText.StartsWith(_previousSearch) &&
-		                !SearchUtils.IsCharNumber(searchText))
+		                !SearchUtils.ContainsDigit(searchText))
 		            {
 		                filteredList = _previousFilteredList;
 		            }

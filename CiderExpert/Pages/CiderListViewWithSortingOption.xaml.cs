@@ -156,7 +156,7 @@ namespace CalleVo.Pages
                 {
                     IEnumerable<IDisplayCider> iteratedList = null;
 
-                    if (!string.IsNullOrWhiteSpace(_previousSearch) && search.StartsWith(_previousSearch) && !SearchUtils.IsCharNumber(search))
+                    if (!string.IsNullOrWhiteSpace(_previousSearch) && search.StartsWith(_previousSearch) && !SearchUtils.ContainsDigit(search))
                     {
                         iteratedList = _previousFilteredList;
                     }

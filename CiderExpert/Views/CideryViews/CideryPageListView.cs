@@ -214,7 +214,7 @@ namespace CalleVo.Views.CideryViews
                 else
                 {
                     IEnumerable<object> curList = null;
-                    if (!string.IsNullOrWhiteSpace(_previousSearch) && searchText.StartsWith(_previousSearch) && !SearchUtils.IsCharNumber(searchText))
+                    if (!string.IsNullOrWhiteSpace(_previousSearch) && searchText.StartsWith(_previousSearch) && !SearchUtils.ContainsDigit(searchText))
                     {
                         curList = _previousFilteredList;
                     }
