@@ -29,7 +29,7 @@ namespace CalleVo
             _ratingBar = RatingBarUser;
             
             LikeBtn.LinkedLabel = LikeCount;
-            LikeBtn.SetBinding(LikeButton.ReviewProperty, ".");
+            LikeBtn.SetBinding(LikeButton.LinkedReviewProperty, ".");
             var likeButtonTapRecognizer = new TapGestureRecognizer();
             likeButtonTapRecognizer.Tapped += async (sender, args) =>
             {
