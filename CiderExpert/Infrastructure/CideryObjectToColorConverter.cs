@@ -16,17 +16,17 @@ namespace CalleVo.Infrastructure
                 {
                     case "Follow":
                         if (valueIsBool == false)
-                            return (Color)Xamarin.Forms.Application.Current.Resources["MediumGray"];
+                            return Xamarin.Forms.Application.Current.Resources["MediumGray"];
                     
                         
-                        return (Color)Xamarin.Forms.Application.Current.Resources["BrightGreen"];
+                        return Xamarin.Forms.Application.Current.Resources["BrightGreen"];
 
                     case "Like":
                         if (valueIsBool == true)
-                            return (Color)Xamarin.Forms.Application.Current.Resources["BrightGreen"];
+                            return Xamarin.Forms.Application.Current.Resources["BrightGreen"];
                         
 
-                        return (Color)Xamarin.Forms.Application.Current.Resources["MediumGray"];
+                        return Xamarin.Forms.Application.Current.Resources["MediumGray"];
 
 
                 }
