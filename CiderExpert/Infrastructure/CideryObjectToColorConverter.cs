@@ -11,18 +11,18 @@ namespace CalleVo.Infrastructure
             var colorInvalid = Color.White;
             if (value != null && value is bool)
             {
-                var valueIsBool = (bool)value;
+                var boolValue = (bool)value;
                 switch (parameter.ToString())
                 {
                     case "Follow":
-                        if (valueIsBool == false)
+                        if (boolValue == false)
                             return Xamarin.Forms.Application.Current.Resources["MediumGray"];
                     
                         
                         return Xamarin.Forms.Application.Current.Resources["BrightGreen"];
 
                     case "Like":
-                        if (valueIsBool == true)
+                        if (boolValue == true)
                             return Xamarin.Forms.Application.Current.Resources["BrightGreen"];
                         
 
