@@ -17,8 +17,7 @@ namespace CalleVo
 
         public static InstructionPage CreatePage(IDataRepository data, string[] instructionImages, int pageNumber)
         {
-            var page = new InstructionPage(data, instructionImages, pageNumber);
-            return page;
+            return new InstructionPage(data, instructionImages, pageNumber);
         }
 
         public void StartActivityIndicatorForPage()
