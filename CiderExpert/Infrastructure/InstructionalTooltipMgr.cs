@@ -13,14 +13,12 @@ namespace CalleVo.Infrastructure
 
         public static void MarkTooltipSeen(string tooltip)
         {
-            var local_settings = CEServiceResolver.LocalSettings;
-            local_settings.AddSetting(tooltip,"true");
+            CEServiceResolver.LocalSettings.AddSetting(tooltip,"true");
         }
 
         public static bool HasTooltipBeenSeen(string tooltip)
         {
-            var local_settings = CEServiceResolver.LocalSettings;
-            return local_settings.LookupSetting(tooltip) != null;
+            return CEServiceResolver.LocalSettings.LookupSetting(tooltip) != null;
         }
     }
 }
