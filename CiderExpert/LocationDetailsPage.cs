@@ -107,11 +107,9 @@ namespace CalleVo
             var cidTastingRoomList = new List<Cidery>();
             if (location.TastingRoomFor != null)
             {
-                var tastingRoomCids = location.TastingRoomFor;
-                foreach (int cid in tastingRoomCids)
+                foreach (int cid in location.TastingRoomFor)
                 {
-                    Cidery cidery = await data.GetCidery(cid);
-                    cidTastingRoomList.Add(cidery);
+                    cidTastingRoomList.Add(await data.GetCidery(cid));
                 }
                 location.TastingRoomForCideryObject = cidTastingRoomList;
             }
@@ -120,21 +118,18 @@ namespace CalleVo
             allCid.AddRange(cidTastingRoomList);
             if (location.CideriesSeenHere != null)
             {
-                var cidsSeenHereCids = location.CideriesSeenHere;
-                foreach (int cid in cidsSeenHereCids)
+                foreach (int cid in location.CideriesSeenHere)
                 {
                     if (location.TastingRoomFor != null)
                     {
                         if (!location.TastingRoomFor.Contains(cid))
                         {
-                            Cidery cidery = await data.GetCidery(cid);
-                            allCid.Add(cidery);
+                            allCid.Add(await data.GetCidery(cid));
                         }
                     }
                     else
                     {
-                        Cidery cidery = await data.GetCidery(cid);
-                        allCid.Add(cidery);
+                        allCid.Add(await data.GetCidery(cid));
                     }
                 }
                 location.CideriesSeenHereObject = allCid;
