@@ -17,8 +17,7 @@ namespace CalleVo.Model
             _activeStyle = activeStyle;
             _inactiveStyle = inactiveStyle;
 
-            var usStatesInCountry = data.GetStatesForCountry(1);
-            USStates = usStatesInCountry.States.OrderBy(s => s.Name).ToList();
+            USStates = data.GetStatesForCountry(1).States.OrderBy(s => s.Name).ToList();
             if (currentUserLocation != null && currentUserLocation.USState != null)
             {
                 var state = USStates.FirstOrDefault(s => s.Abbrev == currentUserLocation.USState.Abbrev);
