@@ -384,8 +384,7 @@ namespace CalleVo.Model
         public ICommand SetRateMode { get; }
         public void DoSetRateMode(object value)
         {
-            bool isChecked = value.ToString().ToLower() == "true";
-            IsInRateMode = isChecked;
+            IsInRateMode = value.ToString().ToLower() == "true";
         }
     }
 }
