@@ -8,8 +8,6 @@ namespace CalleVo.Infrastructure
 
         public static void Init()
         {
-            var time = DateTime.UtcNow;
-
         }
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
