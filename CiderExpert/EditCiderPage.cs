@@ -16,8 +16,7 @@ namespace CalleVo
             : base("EditCiderPage", data)
         {
             var addCider = new EditCiderView(user, cider, data, ciderDetails, categories, this);
-            var iOSSpecific = this.On<Xamarin.Forms.PlatformConfiguration.iOS>();
-            iOSSpecific.SetModalPresentationStyle(UIModalPresentationStyle.OverFullScreen);
+            this.On<Xamarin.Forms.PlatformConfiguration.iOS>().SetModalPresentationStyle(UIModalPresentationStyle.OverFullScreen);
             SetContentWithActivityIndicator(addCider);
         }
 
