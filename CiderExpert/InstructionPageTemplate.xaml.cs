@@ -13,7 +13,7 @@ namespace CalleVo
             InitializeComponent();
             Img.Source = ImageSource.FromFile(instructionImages[pageNumber]);
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 Margin = new Thickness(0, 30, 0, 0);
                 Img.HeightRequest = App.ScreenDim.Height - 30;
@@ -28,7 +28,7 @@ namespace CalleVo
                     {
                         containingPage.StartActivityIndicator();
                         var mainPage = await CalleVo.Pages.NewVersion.MainPage.CreateMainPage(data);
-                        App.LocalSettings.AddSetting("InstructionVersion", InstructionPageFactory.GetLatestVersion().ToString());
+                        App.LocalSettings.AddSetting(InstructionPageFactory.InstructionVersionSettingKey, InstructionPageFactory.GetLatestVersion().ToString());
 
                         containingPage.StopActivityIndicator();
                         if (mainPage != null)

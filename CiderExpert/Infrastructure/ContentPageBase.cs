@@ -123,7 +123,7 @@ namespace CalleVo.Infrastructure
                 RetryCount = 3,
                 CacheDuration = TimeSpan.FromDays(30)
             };
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 cachedImage.HeightRequest = 250;
                 cachedImage.WidthRequest = 250;
