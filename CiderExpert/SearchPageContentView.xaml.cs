@@ -249,8 +249,7 @@ namespace CalleVo
                 _addedCidery = cidery;
             }));
 
-            AddCideryPage addCideryPage = AddCideryPage.CreatePage(_data);
-            await _enclosingPage.Navigation.PushModalAsync(addCideryPage);
+            await _enclosingPage.Navigation.PushModalAsync(AddCideryPage.CreatePage(_data));
         }
 
         private async void AddRetailBusinessBtn_Clicked(object sender, EventArgs e)
@@ -260,8 +259,7 @@ namespace CalleVo
                 _addedOnlineRetailer = retailer;
             }));
 
-            AddShippingBusinessPage addShippingBusiness = AddShippingBusinessPage.CreatePage(_data);
-            await _enclosingPage.Navigation.PushModalAsync(addShippingBusiness);
+            await _enclosingPage.Navigation.PushModalAsync(AddShippingBusinessPage.CreatePage(_data));
         }
 
         #region BusinessLogics
@@ -419,8 +417,7 @@ namespace CalleVo
                             await _enclosingPage.DisplayAlert("Problem loading information about this retailer", "Please try again or restart the app", "Ok");
                             return;
                         }
-                        var editRetailerPage = AddShippingBusinessPage.CreatePage(location.Result, _data, true);
-                        await this.Navigation.PushModalAsync(editRetailerPage);
+                        await this.Navigation.PushModalAsync(AddShippingBusinessPage.CreatePage(location.Result, _data, true));
                     }
 
                     listView.SelectedItem = null;
