@@ -55,8 +55,7 @@ namespace CalleVo
 
         private async void Edit_Clicked(object sender, EventArgs e)
         {
-            AddShippingBusinessPage editPage = AddShippingBusinessPage.CreatePage(_location, _data, false);
-            await _enclosingPage.Navigation.PushModalAsync(editPage);
+            await _enclosingPage.Navigation.PushModalAsync(AddShippingBusinessPage.CreatePage(_location, _data, false));
           
         }
 
