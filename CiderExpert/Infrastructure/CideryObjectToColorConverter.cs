@@ -11,22 +11,22 @@ namespace CalleVo.Infrastructure
             var colorInvalid = Color.White;
             if (value != null && value is bool)
             {
-                var valueIsBool = (bool)value;
+                var boolValue = (bool)value;
                 switch (parameter.ToString())
                 {
                     case "Follow":
-                        if (valueIsBool == false)
-                            return (Color)Xamarin.Forms.Application.Current.Resources["MediumGray"];
+                        if (boolValue == false)
+                            return Xamarin.Forms.Application.Current.Resources["MediumGray"];
                     
                         
-                        return (Color)Xamarin.Forms.Application.Current.Resources["BrightGreen"];
+                        return Xamarin.Forms.Application.Current.Resources["BrightGreen"];
 
                     case "Like":
-                        if (valueIsBool == true)
-                            return (Color)Xamarin.Forms.Application.Current.Resources["BrightGreen"];
+                        if (boolValue == true)
+                            return Xamarin.Forms.Application.Current.Resources["BrightGreen"];
                         
 
-                        return (Color)Xamarin.Forms.Application.Current.Resources["MediumGray"];
+                        return Xamarin.Forms.Application.Current.Resources["MediumGray"];
 
 
                 }
