@@ -14,7 +14,7 @@ namespace CalleVo.Pages.NewVersion
         private readonly CiderImagesPage _enclosingPg;
         private readonly List<ImageCider> _imgs;
         private bool _initializedLayImg = false;
-        private readonly Button? _labelSetAsDefImg;
+        private readonly Button? _setAsDefaultImageBtn;
         private readonly List<ImageSource> _imgSources = new();
         private CollectionView? _imgGallery;
         private int _currentImageScrollPosition;
@@ -47,7 +47,7 @@ namespace CalleVo.Pages.NewVersion
             {
                 if (enclosingPage.CanSetDefaultImage())
                 {
-                    _labelSetAsDefImg = new Button
+                    _setAsDefaultImageBtn = new Button
                     {
                         Text = " Set default ",
                         Style = (Style)Application.Current.Resources["btnStyleSecondary"],
@@ -55,9 +55,9 @@ namespace CalleVo.Pages.NewVersion
                         IsEnabled = false
                     };
 
-                    _labelSetAsDefImg.Clicked += SetDefaultImage_Clicked;
+                    _setAsDefaultImageBtn.Clicked += SetDefaultImage_Clicked;
 
-                    LayoutBtns.Children.Insert(0, _labelSetAsDefImg);
+                    LayoutBtns.Children.Insert(0, _setAsDefaultImageBtn);
                 }
 
                 SizeChanged += (a, b) => 
@@ -127,15 +127,15 @@ namespace CalleVo.Pages.NewVersion
                 {
                     LabelDefault.IsVisible = true;
 
-                    if (_labelSetAsDefImg != null) 
-                        _labelSetAsDefImg.IsEnabled = false;
+                    if (_setAsDefaultImageBtn != null) 
+                        _setAsDefaultImageBtn.IsEnabled = false;
                 }
                 else
                 {
                     LabelDefault.IsVisible = false;
 
-                    if (_labelSetAsDefImg != null)
-                        _labelSetAsDefImg.IsEnabled = true;
+                    if (_setAsDefaultImageBtn != null)
+                        _setAsDefaultImageBtn.IsEnabled = true;
                 }
             };
 
