@@ -13,7 +13,7 @@ namespace CalleVo.Pages.NewVersion
     {
         private readonly CiderImagesPage _enclosingPg;
         private readonly List<ImageCider> _imgs;
-        private bool _initializedLayImg = false;
+        private bool _imageLayoutInitialized = false;
         private readonly Button? _setAsDefaultImageBtn;
         private readonly List<ImageSource> _imgSources = new();
         private CollectionView? _imgGallery;
@@ -37,7 +37,7 @@ namespace CalleVo.Pages.NewVersion
                 SizeChanged += (a, b) =>
                 {
                     // Prevent extra layout changes.
-                    if (Width < 0 || _initializedLayImg)
+                    if (Width < 0 || _imageLayoutInitialized)
                         return;
 
                     SetImageLayout(imageSource);
@@ -63,10 +63,10 @@ namespace CalleVo.Pages.NewVersion
                 SizeChanged += (a, b) => 
                 {
                     // Prevent extra layout changes.
-                    if (Width < 0 || _initializedLayImg)
+                    if (Width < 0 || _imageLayoutInitialized)
                         return;
 
-                    SetMultipleImageLay();
+                    SetMultipleImageLayout();
                 };
             }
         }
@@ -80,7 +80,7 @@ namespace CalleVo.Pages.NewVersion
 
         private void SetImageLayout(ImageSource imageSource)
         {
-            _initializedLayImg = true;
+            _imageLayoutInitialized = true;
 
             var imgHeight = Device.RuntimePlatform == "iOS" ? Height * 0.5 : Height * 0.7;
             var imgWidth = Width;
@@ -89,9 +89,9 @@ namespace CalleVo.Pages.NewVersion
                 new CiderImageLayout(imageSource, null, (int)imgHeight, (int)imgWidth));
         }
 
-        private void SetMultipleImageLay()
+        private void SetMultipleImageLayout()
         {
-            _initializedLayImg = true;
+            _imageLayoutInitialized = true;
             
             var imgHeight = Device.RuntimePlatform == "iOS" ? Height * 0.5 : Height * 0.7;
             var imgWidth = Width;
