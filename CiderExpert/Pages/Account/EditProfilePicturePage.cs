@@ -35,7 +35,7 @@ namespace CalleVo.Pages.Account
             public ProfilePicture()
             {
                 Aspect = Aspect.AspectFill;
-                if (!App.ScreenDim.IsWide || Device.RuntimePlatform == "iOS")
+                if (!App.ScreenDim.IsWide || Device.RuntimePlatform == Device.iOS)
                 {
                     WidthRequest = 60;
                     HeightRequest = 60;

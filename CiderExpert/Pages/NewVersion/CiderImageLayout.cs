@@ -33,7 +33,7 @@ namespace CalleVo.Pages.NewVersion
 			HeightRequest = _layHeight; 
 			_layWidth = layWidth;
 			WidthRequest = _layWidth; 
-			_imgDim = Device.RuntimePlatform == "iOS" ? 250 : 300;
+			_imgDim = Device.RuntimePlatform == Device.iOS ? 250 : 300;
 
 		    // set image
 		    _img = new CachedImage
@@ -54,7 +54,7 @@ namespace CalleVo.Pages.NewVersion
 
 			// for some reason iOS will freak out if you only set scale of image
 			// but if you first request the size and then scale, it works. xamarin bug.
-			if (Device.RuntimePlatform == "iOS")
+			if (Device.RuntimePlatform == Device.iOS)
 			{
 				_img.HeightRequest = _imgDim;
 				_img.WidthRequest = _imgDim; 

@@ -27,7 +27,7 @@ namespace CalleVo.Pages.NewVersion
             if (_imgs != null && _imgs.Count > 0)
                 PopulateImageSourceList();
             Header.Text = name;
-            ImgLayout.Margin = Device.RuntimePlatform == "iOS" ? new Thickness(0, 20, 0, 0) : 0;
+            ImgLayout.Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(0, 20, 0, 0) : 0;
             if (_imgs == null || _imgs.Count <= 1)
             {
                 var imageSource = _imgSources.Count == 0
@@ -82,7 +82,7 @@ namespace CalleVo.Pages.NewVersion
         {
             _imageLayoutInitialized = true;
 
-            var imgHeight = Device.RuntimePlatform == "iOS" ? Height * 0.5 : Height * 0.7;
+            var imgHeight = Device.RuntimePlatform == Device.iOS ? Height * 0.5 : Height * 0.7;
             var imgWidth = Width;
 
             ImgLayout.Children.Insert(4,
@@ -93,7 +93,7 @@ namespace CalleVo.Pages.NewVersion
         {
             _imageLayoutInitialized = true;
             
-            var imgHeight = Device.RuntimePlatform == "iOS" ? Height * 0.5 : Height * 0.7;
+            var imgHeight = Device.RuntimePlatform == Device.iOS ? Height * 0.5 : Height * 0.7;
             var imgWidth = Width;
 
             _imgGallery = new CollectionView
