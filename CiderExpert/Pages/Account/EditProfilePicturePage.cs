@@ -79,7 +79,7 @@ namespace CalleVo.Pages.Account
         {
             int count = 0;
             Image thisStart = null;
-            Image thisEnd = null;
+            Image thisCenter = null;
             this.VerticalOptions = LayoutOptions.Start;
             _imageList = new List<Image>();
             _selectedString = null;
@@ -88,13 +88,13 @@ namespace CalleVo.Pages.Account
             foreach (string thisImageString in imageList)
             {
                 count++;
-                if (count % 3 == 0 && thisStart != null && thisEnd != null)
+                if (count % 3 == 0 && thisStart != null && thisCenter != null)
                 {
-                    Image thisCenter = new ProfilePicture { ImageString = thisImageString, HorizontalOptions = LayoutOptions.EndAndExpand, Source = GetImage(thisImageString) };
-                    _imageList.Add(thisCenter);
-                    var thisStack = GetImageRow(thisStart, thisEnd, thisCenter);
+                    Image thisEnd = new ProfilePicture { ImageString = thisImageString, HorizontalOptions = LayoutOptions.EndAndExpand, Source = GetImage(thisImageString) };
+                    _imageList.Add(thisEnd);
+                    var thisStack = GetImageRow(thisStart, thisCenter, thisEnd);
 
-                    thisStart = null; thisEnd = null;
+                    thisStart = null; thisCenter = null;
 
                     this.Children.Add(thisStack);
                     continue;
@@ -104,10 +104,10 @@ namespace CalleVo.Pages.Account
                     thisStart = new ProfilePicture { ImageString = thisImageString, HorizontalOptions = LayoutOptions.StartAndExpand, Source = GetImage(thisImageString) };
                     _imageList.Add(thisStart);
                 }
-                else if (thisEnd == null)
+                else if (thisCenter == null)
                 {
-                    thisEnd = new ProfilePicture { ImageString = thisImageString, HorizontalOptions = LayoutOptions.CenterAndExpand, Source = GetImage(thisImageString) };
-                    _imageList.Add(thisEnd);
+                    thisCenter = new ProfilePicture { ImageString = thisImageString, HorizontalOptions = LayoutOptions.CenterAndExpand, Source = GetImage(thisImageString) };
+                    _imageList.Add(thisCenter);
                 }
 
             }
@@ -117,9 +117,9 @@ namespace CalleVo.Pages.Account
                 StackLayout stack = new StackLayout { Orientation = StackOrientation.Horizontal };
 
                 stack.Children.Add(thisStart);
-                if (thisEnd != null)
+                if (thisCenter != null)
                 {
-                    stack.Children.Add(thisEnd);
+                    stack.Children.Add(thisCenter);
                 }
 
                 this.Children.Add(stack);
