@@ -80,12 +80,12 @@ namespace CalleVo.Pages.Account
         }
         private async Task TryLogin()
         {
-            LoginResult success = await _loginMgr.ValidateUserWithAccessToken(_accessToken, null);
+            LoginResult result = await _loginMgr.ValidateUserWithAccessToken(_accessToken, null);
 
-            if (success != LoginResult.CompleteLogin)
+            if (result != LoginResult.CompleteLogin)
             {
                 StopActivityIndicator();
-                if (success != LoginResult.BadUsernameOrPassword)
+                if (result != LoginResult.BadUsernameOrPassword)
                 {
                     var tries = 0;
                     var triesString = CEServiceResolver.LocalSettings.LookupSetting("loginErrorCount");
@@ -93,7 +93,7 @@ namespace CalleVo.Pages.Account
                     if (tries == 10)
                     {
                         CEServiceResolver.LocalSettings.RemoveSetting("loginErrorCount");
-                        success = LoginResult.BadUsernameOrPassword;
+                        result = LoginResult.BadUsernameOrPassword;
                     }
                     else
                     {
@@ -102,7 +102,7 @@ namespace CalleVo.Pages.Account
                     }
                 }
 
-                if (success == LoginResult.BadUsernameOrPassword)
+                if (result == LoginResult.BadUsernameOrPassword)
                 {
                     App.StoreCachedUserAccessToken(null);
                     Application.Current.MainPage = new LoginPageNew(_loginMgr);
