@@ -113,7 +113,7 @@ namespace CalleVo.Pages.Account
 
             try
             {
-                var oldIndex = _updatedCountryID;
+                var oldCountryId = _updatedCountryID;
 
                 var selectedCountry = CountryPicker.Items[CountryPicker.SelectedIndex];
                 var country = _countries.First(c => c.Name == selectedCountry);
@@ -127,12 +127,12 @@ namespace CalleVo.Pages.Account
                     StateEntryLabel.Text = "State/Province";
                     StatePicker.IsVisible = false;
                     StateEntry.IsVisible = true;
-                    if (oldIndex == _updatedCountryID)
+                    if (oldCountryId == _updatedCountryID)
                         StateEntry.Text = _updatedStateAbbrev;
                     else
                         StateEntry.Text = "";
                 }
-                else if (oldIndex != _updatedCountryID || !StatePicker.Items.Any())
+                else if (oldCountryId != _updatedCountryID || !StatePicker.Items.Any())
                 {
                     // Fill in the state/province picker for the new location
                     StateEntryLabel.Text = _currentStates.StateTerm;
