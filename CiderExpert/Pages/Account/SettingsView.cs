@@ -36,12 +36,12 @@ namespace CalleVo.Pages.Account
             Score.Text = prof.Score.ToString();
             BadgeCount.Text = prof.BadgeCount.ToString();
 
-            var actEventGesture = new TapGestureRecognizer();
-            actEventGesture.Tapped += EditPhoto_Tapped;
-            EditPhotoLay.GestureRecognizers.Add(actEventGesture);
-            var actionEventNameGesture = new TapGestureRecognizer();
-            actionEventNameGesture.Tapped += EditAboutTap_Tapped;
-            EditAboutLay.GestureRecognizers.Add(actionEventNameGesture);
+            var editPhotoGesture = new TapGestureRecognizer();
+            editPhotoGesture.Tapped += EditPhoto_Tapped;
+            EditPhotoLay.GestureRecognizers.Add(editPhotoGesture);
+            var editAboutGesture = new TapGestureRecognizer();
+            editAboutGesture.Tapped += EditAboutTap_Tapped;
+            EditAboutLay.GestureRecognizers.Add(editAboutGesture);
             var recognizerHelp = new TapGestureRecognizer();
             recognizerHelp.Tapped += Help_Tapped;
             HelpLayout.GestureRecognizers.Add(recognizerHelp);
