@@ -7,7 +7,6 @@ using CalleVo.Infrastructure;
 using CalleVo.Pages.CideryPages;
 using CalleVo.Pages.Account;
 using Xamarin.Forms;
-using AppNav = Xamarin.Forms.NavigationPage;
 using System.Linq;
 using CalleVo.DataAccessLayer.JsonModel;
 
@@ -55,25 +54,25 @@ namespace CalleVo.Pages.NewVersion
             NavigationPage.SetTitleIconImageSource(searchPage, "NAVLogo.png");
             UnselectedTabColor = Color.FromHex("#ffffff");
             SelectedTabColor = Color.FromHex("#85C92D");
-            var activityNavPage = new AppNav(activityPage)
+            var activityNavPage = new NavigationPage(activityPage)
             {
                 IconImageSource = "NAVAct.png",
                 BarTextColor = Color.White
             };
 
             
-            _leaderboardNavPage = new AppNav(leaderboardPlaceholder)
+            _leaderboardNavPage = new NavigationPage(leaderboardPlaceholder)
             {
                 IconImageSource = "NAVArrow.png",
                 BarTextColor = Color.White
             };
             
-            var ciderHomeNavPage = new AppNav(_ciderHomePage)
+            var ciderHomeNavPage = new NavigationPage(_ciderHomePage)
             {
                 IconImageSource = "NAVApple.png",
                 BarTextColor = Color.White
             };
-            var searchNavPage = new AppNav(searchPage)
+            var searchNavPage = new NavigationPage(searchPage)
             {
                 IconImageSource = "NAVMagnify.png",
                 BarTextColor = Color.White
@@ -85,7 +84,7 @@ namespace CalleVo.Pages.NewVersion
                 NotificationCount = data.Notifications.Where(n => n.HaveSeen == false).Count()
             };
             data.NotificationCountChanged += UpdateNotificationCount;
-            var profileNavPage = new AppNav(profilePage)
+            var profileNavPage = new NavigationPage(profilePage)
             {
                 IconImageSource = "NAVPerson.png",
                 BarTextColor = Color.White
