@@ -179,11 +179,11 @@ namespace CalleVo.Pages.NewVersion
                     searchPage,
                     dataRepository);
 
-                return (Page)mainPage;
+                return mainPage;
             }
             else
             {
-                return (Page)new ObsoleteVersionMessagePage("Unable to retrieve activity list from server. Please try again later or restart the app.");
+                return new ObsoleteVersionMessagePage("Unable to retrieve activity list from server. Please try again later or restart the app.");
             }
         }
 
