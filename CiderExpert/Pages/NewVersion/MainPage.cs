@@ -115,7 +115,6 @@ namespace CalleVo.Pages.NewVersion
                 CurrentPage = activityNavPage;
             TabReselected += MainPage_TabReselected;
             this.CurrentPageChanged += MainPage_CurrentPageChanged;
-            var initTime = DateTime.Now - App.AppStartTime;
         }
 
         private async void MainPage_CurrentPageChanged(object sender, EventArgs e)
@@ -159,7 +158,6 @@ namespace CalleVo.Pages.NewVersion
                 await App.PositionLocator.WaitForInitializationAsync();
             // We are going to try and start the async in parallel to improve bandwidth
             var profileTask = dataRepository.CurrentUser.UpdateTokenAndGetPublicProfile(dataRepository);
-            var start = DateTime.Now;
             var isCiderListAvailable = await dataRepository.IsCiderListAvailable();
             var isCideryListAvailable = await dataRepository.IsCideryListAvailable();
             if (!isCiderListAvailable || !isCideryListAvailable) return null;
