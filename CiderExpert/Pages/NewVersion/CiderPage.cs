@@ -276,7 +276,7 @@ namespace CalleVo.Pages.NewVersion {
                 };
                 fields.Add("Category", viewCell);
             } else {
-                var entry = fields != null ? fields["Category"] as CustomCiderDescriptionCell : null;
+                var entry = fields != null ? fields["Category"] : null;
                 var cell = entry?.BindingContext as CiderDescriptionViewModel;
                 cell.Value = category.Name;
                 cell.HasProperty = category.Name != "Unknown";
@@ -297,7 +297,7 @@ namespace CalleVo.Pages.NewVersion {
                 };
                 fields.Add("Category Details", viewCell);
             } else {
-                var entry = fields != null ? fields["Category Details"] as CustomCiderDescriptionCell : null;
+                var entry = fields != null ? fields["Category Details"] : null;
                 var cell = entry?.BindingContext as CiderDescriptionViewModel;
                 cell.Key = category.DetailsInfo;
                 cell.Value = cider.CategoryDetails;
@@ -348,7 +348,7 @@ namespace CalleVo.Pages.NewVersion {
                 };
                 fields.Add(desc, viewCell);
             } else {
-                var entry = fields != null ? fields[desc] as CustomCiderDescriptionCell : null;
+                var entry = fields != null ? fields[desc] : null;
                 var cell = entry?.BindingContext as CiderDescriptionViewModel;
                 cell.Value = valueStr;
                 cell.HasProperty = !value.Equals(defaultValue);
