@@ -276,10 +276,10 @@ namespace CalleVo.Pages.NewVersion {
                 };
                 fields.Add("Category", viewCell);
             } else {
-                var entry = fields != null ? fields["Category"] : null;
-                var cell = entry?.BindingContext as CiderDescriptionViewModel;
-                cell.Value = category.Name;
-                cell.HasProperty = category.Name != "Unknown";
+                var viewCell = fields != null ? fields["Category"] : null;
+                var viewModel = viewCell?.BindingContext as CiderDescriptionViewModel;
+                viewModel.Value = category.Name;
+                viewModel.HasProperty = category.Name != "Unknown";
             }
             
             // Category Details
@@ -297,11 +297,11 @@ namespace CalleVo.Pages.NewVersion {
                 };
                 fields.Add("Category Details", viewCell);
             } else {
-                var entry = fields != null ? fields["Category Details"] : null;
-                var cell = entry?.BindingContext as CiderDescriptionViewModel;
-                cell.Key = category.DetailsInfo;
-                cell.Value = cider.CategoryDetails;
-                cell.HasProperty = category.HasCategoryDetails && !String.IsNullOrWhiteSpace(category.DetailsInfo);
+                var viewCell = fields != null ? fields["Category Details"] : null;
+                var viewModel = viewCell?.BindingContext as CiderDescriptionViewModel;
+                viewModel.Key = category.DetailsInfo;
+                viewModel.Value = cider.CategoryDetails;
+                viewModel.HasProperty = category.HasCategoryDetails && !String.IsNullOrWhiteSpace(category.DetailsInfo);
             }
 
             // Sweetness
@@ -348,10 +348,10 @@ namespace CalleVo.Pages.NewVersion {
                 };
                 fields.Add(desc, viewCell);
             } else {
-                var entry = fields != null ? fields[desc] : null;
-                var cell = entry?.BindingContext as CiderDescriptionViewModel;
-                cell.Value = valueStr;
-                cell.HasProperty = !value.Equals(defaultValue);
+                var viewCell = fields != null ? fields[desc] : null;
+                var viewModel = viewCell?.BindingContext as CiderDescriptionViewModel;
+                viewModel.Value = valueStr;
+                viewModel.HasProperty = !value.Equals(defaultValue);
             }
         }
 
