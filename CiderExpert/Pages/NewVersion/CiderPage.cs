@@ -147,9 +147,7 @@ namespace CalleVo.Pages.NewVersion {
 				ciderTasteMetaData = await dataRepository.GetTastePropertyMetadataAsync(true);
             }
 
-            var ciderPage = new CiderPage(cider, await cideryTask, dataRepository, ciderTasteMetaData, categoryMetaData, reviewIdToScrollTo);
-
-            return ciderPage;
+            return new CiderPage(cider, await cideryTask, dataRepository, ciderTasteMetaData, categoryMetaData, reviewIdToScrollTo);
         }
 
 		static List<CiderTastePropertyObject> GetTastePropertyRatings(CiderTasteMetaData ciderTasteMetaData, MoreCiderDetails details)
