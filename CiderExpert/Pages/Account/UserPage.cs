@@ -131,8 +131,7 @@ namespace CalleVo.Pages.Account
 
         public static UserPage CreatePageForSelf(IDataRepository data, PublicProfile publicProfile)
         {
-            UserPage userPage = new UserPage(data, publicProfile, isFollowedByUser: false, isPersonalEditable: true);
-            return userPage;
+            return new UserPage(data, publicProfile, isFollowedByUser: false, isPersonalEditable: true);
         }
 
         public static async Task<UserPage> CreatePage(IDataRepository data, PublicProfile publicProfile)
@@ -141,9 +140,7 @@ namespace CalleVo.Pages.Account
 
             bool isFollowedByUser = leaderBoard.personal.Exists(l => string.Equals(l.username, publicProfile.Username));
 
-            UserPage userPage = new UserPage(data, publicProfile, isFollowedByUser: isFollowedByUser, isPersonalEditable: false);
-
-            return userPage;
+            return new UserPage(data, publicProfile, isFollowedByUser: isFollowedByUser, isPersonalEditable: false);
         }
 
         protected override void OnAppearing()
