@@ -73,9 +73,7 @@ namespace CalleVo.Pages.NewVersion
 
         private async void SetDefaultImage_Clicked(object sender, EventArgs e)
         {
-            var correspondingImageCider = _imgs[_currentImageScrollPosition];
-            
-            await _enclosingPg.SetImageAsDefault(correspondingImageCider);
+            await _enclosingPg.SetImageAsDefault(_imgs[_currentImageScrollPosition]);
         }
 
         private void SetImageLayout(ImageSource imageSource)
@@ -157,8 +155,7 @@ namespace CalleVo.Pages.NewVersion
 
             foreach (var img in _imgs)
             {
-                var modifiedImageUrl = img.LargeUrl;
-                _imgSources.Add(modifiedImageUrl);
+                _imgSources.Add(img.LargeUrl);
             }
         }
 
