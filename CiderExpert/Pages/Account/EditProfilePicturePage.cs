@@ -14,9 +14,7 @@ namespace CalleVo.Pages.Account
     {
         public EditProfilePicturePage(IDataRepository data, PublicProfile profile, IEnumerable<string> defaultProfilePictures) : base(nameof(EditProfilePicturePage), data)
         {
-            EditProfilePictureView view = new EditProfilePictureView(data, profile, defaultProfilePictures, this);
-
-            SetContentWithActivityIndicator(view, false);
+            SetContentWithActivityIndicator(new EditProfilePictureView(data, profile, defaultProfilePictures, this), false);
         }
         public static async Task<EditProfilePicturePage> Create(IDataRepository data, PublicProfile profile)
         {
