@@ -243,8 +243,7 @@ namespace CalleVo.Pages.Account
             if (args.Url.StartsWith("https://www.selmelor.com") && args.Url.Contains("access_denied") && !args.Url.Contains("/api/"))
             {
                 args.Cancel = true;
-                var telemetry = new AnalyticsCoordinator(CEServiceResolver.GetAnalyticsServices());
-                telemetry.ReportException("FacebookLoginError", null, ErrorSeverity.Error);
+                new AnalyticsCoordinator(CEServiceResolver.GetAnalyticsServices()).ReportException("FacebookLoginError", null, ErrorSeverity.Error);
                 await DisplayAlert("Login Error", "Unable to login with facebook at the moment, try using other login credentials", "Ok");
                 Application.Current.MainPage = new LoginPageNew(_loginMgr);
                 return;
