@@ -78,8 +78,8 @@ namespace CalleVo.Pages.Account
 
         private async void DrunkList_Tapped(object sender, EventArgs e)
         {
-            IObservableCollection<IDisplayCider> followersList = await _profile.GetDrunkList(_data);
-            CiderListPageWithSortingOption followersDrunkList = CiderListPageWithSortingOption.CreateFollowersRatedCidersPage(_data, _profile, followersList);
+            IObservableCollection<IDisplayCider> drunkList = await _profile.GetDrunkList(_data);
+            CiderListPageWithSortingOption followersDrunkList = CiderListPageWithSortingOption.CreateFollowersRatedCidersPage(_data, _profile, drunkList);
             await Navigation.PushAsync(followersDrunkList);
         }
 
