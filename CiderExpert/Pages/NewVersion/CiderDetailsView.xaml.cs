@@ -145,7 +145,7 @@ namespace CalleVo.Pages.NewVersion
         {
             var starRating = _cider.GetDetailsNoLoad().UserTaste.Ratings.FirstOrDefault(o => o.PropertyId == DataAccessLayer.JsonModel.CiderTasteInfo.StarRatingPropId);
 
-            var sratelabel = new Label()
+            var starRatingLabel = new Label()
             {
                 Text = (starRating.Rating == Decimal.Zero) ? "" : starRating.RatingDesc,
                 HorizontalTextAlignment = TextAlignment.End,
@@ -155,7 +155,7 @@ namespace CalleVo.Pages.NewVersion
                 FontAttributes = FontAttributes.Italic
             };
 
-            var userStarRatingBar = new CiderPropertyRatingBar(_cider, _data, sratelabel);
+            var userStarRatingBar = new CiderPropertyRatingBar(_cider, _data, starRatingLabel);
             userStarRatingBar.OnSetRating += RatingBarUser_OnSetRating;
             userStarRatingBar.HorizontalOptions = LayoutOptions.CenterAndExpand;
             userStarRatingBar.Rating = (int)_viewModel.UserLike;
@@ -163,7 +163,7 @@ namespace CalleVo.Pages.NewVersion
             var userstarlayout = new StackLayout()
             {
                 Orientation = StackOrientation.Vertical,
-                Children = { userStarRatingBar, sratelabel }
+                Children = { userStarRatingBar, starRatingLabel }
             };
             UserStarRatingLayout.Children.Insert(0, userstarlayout);
         }
