@@ -13,8 +13,8 @@ namespace CalleVo.Pages.NewVersion
     {
         private readonly CiderImagesPage _enclosingPg;
         private readonly List<ImageCider> _imgs;
-        private bool _initializedLayImg = false;
-        private readonly Button? _labelSetAsDefImg;
+        private bool _imageLayoutInitialized = false;
+        private readonly Button? _setAsDefaultImageBtn;
         private readonly List<ImageSource> _imgSources = new();
         private CollectionView? _imgGallery;
         private int _currentImageScrollPosition;
@@ -27,7 +27,7 @@ namespace CalleVo.Pages.NewVersion
             if (_imgs != null && _imgs.Count > 0)
                 PopulateImageSourceList();
             Header.Text = name;
-            ImgLayout.Margin = Device.RuntimePlatform == "iOS" ? new Thickness(0, 20, 0, 0) : 0;
+            ImgLayout.Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(0, 20, 0, 0) : 0;
             if (_imgs == null || _imgs.Count <= 1)
             {
                 var imageSource = _imgSources.Count == 0
@@ -37,7 +37,7 @@ namespace CalleVo.Pages.NewVersion
                 SizeChanged += (a, b) =>
                 {
                     // Prevent extra layout changes.
-                    if (Width < 0 || _initializedLayImg)
+                    if (Width < 0 || _imageLayoutInitialized)
                         return;
 
                     SetImageLayout(imageSource);
@@ -47,7 +47,7 @@ namespace CalleVo.Pages.NewVersion
             {
                 if (enclosingPage.CanSetDefaultImage())
                 {
-                    _labelSetAsDefImg = new Button
+                    _setAsDefaultImageBtn = new Button
                     {
                         Text = " Set default ",
                         Style = (Style)Application.Current.Resources["btnStyleSecondary"],
@@ -55,45 +55,43 @@ namespace CalleVo.Pages.NewVersion
                         IsEnabled = false
                     };
 
-                    _labelSetAsDefImg.Clicked += SetDefaultImage_Clicked;
+                    _setAsDefaultImageBtn.Clicked += SetDefaultImage_Clicked;
 
-                    LayoutBtns.Children.Insert(0, _labelSetAsDefImg);
+                    LayoutBtns.Children.Insert(0, _setAsDefaultImageBtn);
                 }
 
                 SizeChanged += (a, b) => 
                 {
                     // Prevent extra layout changes.
-                    if (Width < 0 || _initializedLayImg)
+                    if (Width < 0 || _imageLayoutInitialized)
                         return;
 
-                    SetMultipleImageLay();
+                    SetMultipleImageLayout();
                 };
             }
         }
 
         private async void SetDefaultImage_Clicked(object sender, EventArgs e)
         {
-            var correspondingImageCider = _imgs[_currentImageScrollPosition];
-            
-            await _enclosingPg.SetImageAsDefault(correspondingImageCider);
+            await _enclosingPg.SetImageAsDefault(_imgs[_currentImageScrollPosition]);
         }
 
         private void SetImageLayout(ImageSource imageSource)
         {
-            _initializedLayImg = true;
+            _imageLayoutInitialized = true;
 
-            var imgHeight = Device.RuntimePlatform == "iOS" ? Height * 0.5 : Height * 0.7;
+            var imgHeight = Device.RuntimePlatform == Device.iOS ? Height * 0.5 : Height * 0.7;
             var imgWidth = Width;
 
             ImgLayout.Children.Insert(4,
                 new CiderImageLayout(imageSource, null, (int)imgHeight, (int)imgWidth));
         }
 
-        private void SetMultipleImageLay()
+        private void SetMultipleImageLayout()
         {
-            _initializedLayImg = true;
+            _imageLayoutInitialized = true;
             
-            var imgHeight = Device.RuntimePlatform == "iOS" ? Height * 0.5 : Height * 0.7;
+            var imgHeight = Device.RuntimePlatform == Device.iOS ? Height * 0.5 : Height * 0.7;
             var imgWidth = Width;
 
             _imgGallery = new CollectionView
@@ -127,15 +125,15 @@ namespace CalleVo.Pages.NewVersion
                 {
                     LabelDefault.IsVisible = true;
 
-                    if (_labelSetAsDefImg != null) 
-                        _labelSetAsDefImg.IsEnabled = false;
+                    if (_setAsDefaultImageBtn != null) 
+                        _setAsDefaultImageBtn.IsEnabled = false;
                 }
                 else
                 {
                     LabelDefault.IsVisible = false;
 
-                    if (_labelSetAsDefImg != null)
-                        _labelSetAsDefImg.IsEnabled = true;
+                    if (_setAsDefaultImageBtn != null)
+                        _setAsDefaultImageBtn.IsEnabled = true;
                 }
             };
 
@@ -157,8 +155,7 @@ namespace CalleVo.Pages.NewVersion
 
             foreach (var img in _imgs)
             {
-                var modifiedImageUrl = img.LargeUrl;
-                _imgSources.Add(modifiedImageUrl);
+                _imgSources.Add(img.LargeUrl);
             }
         }
 

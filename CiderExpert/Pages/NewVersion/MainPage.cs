@@ -7,7 +7,6 @@ using CalleVo.Infrastructure;
 using CalleVo.Pages.CideryPages;
 using CalleVo.Pages.Account;
 using Xamarin.Forms;
-using AppNav = Xamarin.Forms.NavigationPage;
 using System.Linq;
 using CalleVo.DataAccessLayer.JsonModel;
 
@@ -55,25 +54,25 @@ namespace CalleVo.Pages.NewVersion
             NavigationPage.SetTitleIconImageSource(searchPage, "NAVLogo.png");
             UnselectedTabColor = Color.FromHex("#ffffff");
             SelectedTabColor = Color.FromHex("#85C92D");
-            var activityNavPage = new AppNav(activityPage)
+            var activityNavPage = new NavigationPage(activityPage)
             {
                 IconImageSource = "NAVAct.png",
                 BarTextColor = Color.White
             };
 
             
-            _leaderboardNavPage = new AppNav(leaderboardPlaceholder)
+            _leaderboardNavPage = new NavigationPage(leaderboardPlaceholder)
             {
                 IconImageSource = "NAVArrow.png",
                 BarTextColor = Color.White
             };
             
-            var ciderHomeNavPage = new AppNav(_ciderHomePage)
+            var ciderHomeNavPage = new NavigationPage(_ciderHomePage)
             {
                 IconImageSource = "NAVApple.png",
                 BarTextColor = Color.White
             };
-            var searchNavPage = new AppNav(searchPage)
+            var searchNavPage = new NavigationPage(searchPage)
             {
                 IconImageSource = "NAVMagnify.png",
                 BarTextColor = Color.White
@@ -85,7 +84,7 @@ namespace CalleVo.Pages.NewVersion
                 NotificationCount = data.Notifications.Where(n => n.HaveSeen == false).Count()
             };
             data.NotificationCountChanged += UpdateNotificationCount;
-            var profileNavPage = new AppNav(profilePage)
+            var profileNavPage = new NavigationPage(profilePage)
             {
                 IconImageSource = "NAVPerson.png",
                 BarTextColor = Color.White
@@ -116,7 +115,6 @@ namespace CalleVo.Pages.NewVersion
                 CurrentPage = activityNavPage;
             TabReselected += MainPage_TabReselected;
             this.CurrentPageChanged += MainPage_CurrentPageChanged;
-            var initTime = DateTime.Now - App.AppStartTime;
         }
 
         private async void MainPage_CurrentPageChanged(object sender, EventArgs e)
@@ -160,7 +158,6 @@ namespace CalleVo.Pages.NewVersion
                 await App.PositionLocator.WaitForInitializationAsync();
             // We are going to try and start the async in parallel to improve bandwidth
             var profileTask = dataRepository.CurrentUser.UpdateTokenAndGetPublicProfile(dataRepository);
-            var start = DateTime.Now;
             var isCiderListAvailable = await dataRepository.IsCiderListAvailable();
             var isCideryListAvailable = await dataRepository.IsCideryListAvailable();
             if (!isCiderListAvailable || !isCideryListAvailable) return null;
@@ -180,11 +177,11 @@ namespace CalleVo.Pages.NewVersion
                     searchPage,
                     dataRepository);
 
-                return (Page)mainPage;
+                return mainPage;
             }
             else
             {
-                return (Page)new ObsoleteVersionMessagePage("Unable to retrieve activity list from server. Please try again later or restart the app.");
+                return new ObsoleteVersionMessagePage("Unable to retrieve activity list from server. Please try again later or restart the app.");
             }
         }
 
